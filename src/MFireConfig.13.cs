@@ -1,0 +1,651 @@
+using System;
+using System.Xml.Serialization;
+using System.Runtime.InteropServices;
+using MELVANIA.Events;
+using MELVANIA.Events.AirwayEvents;
+using MELVANIA.Events.SettingEvents;
+
+namespace MELVANIA
+{
+    public partial class MFireConfig : IDisposable
+    {
+        /// <summary>
+        /// Sets type-wide limits and shared objects once, before the first instance or static
+        /// member of MFireConfig is used.
+        /// </summary>
+        static MFireConfig()
+        {
+            MAXJUNCTIONNUMBER = 99999;
+            MAXAIRWAYNUMBER = 99999;
+            IMY = 40;
+            IMX = 30;
+            BIGMODEL = 2000;
+            NMZ = 4000;
+            // NMZ << 2 is four times NMZ, so 4000 gives 16000. NXX follows a change to NMZ only
+            // because it is assigned after NMZ.
+            NXX = NMZ << 2;
+            EncryptMe = true;
+            MyDB = new CppSQL();
+            DoTiming = false;
+        }
+
+        /// <summary>
+        /// Cleanup runs only when disposing is true. A call with false does nothing here.
+        /// </summary>
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            if (disposing)
+            {
+                this.__dtor_MELVANIA_MFireConfig();
+            }
+        }
+
+        /// <summary>
+        /// Finalization is suppressed after cleanup, so a finalizer, if the type has one, does not
+        /// repeat it.
+        /// </summary>
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+        
+        /// <summary>
+        /// Applies one timed event to the network. Data changes happen in every phase, but most
+        /// notices print only when ActivePhase is MFire2. Fans and Fires are kept equal in length
+        /// to NumOfFans and NumOfFires by hand, so every add or remove must change both.
+        /// </summary>
+        internal void ProcessLegacyEvent(SimulationEvent e)
+        {
+            // These scratch variables are shared by several cases. Each case assigns them before
+            // reading.
+            int a0, a1, i, i0, i1;
+            double d0;
+            
+            switch (e.EventType)
+            {
+                case EventType.NORMALAIRWAY:
+                    AirwayNormalEvent ane = (AirwayNormalEvent)e;
+                    int nIdx = GetAirwayIndex(ane.AirwayNo);
+                    // msg is declared here but is in scope for the whole switch, and later cases
+                    // assign it before use. Moving this declaration into a block breaks them.
+                    string msg = string.Empty;
+                    // For an unknown airway number a notice is printed in any phase and nothing is
+                    // changed.
+                    if (nIdx == -1)
+                    {
+                        msg = "\r\n\r\n * ATTENTION *  AIRWAY " + ane.AirwayNo + " NOT FOUND, DATA IGNORED.";
+                        COutput.OutMsg(msg);
+                        break;
+                    }
+
+                    Airways[nIdx].StandardResistance = ane.StandardResistance;
+                    // Both temperatures take the same +460 offset before rq. Worked: when
+                    // AverageTemperature equals ReferenceTemperature, d equals dRef and Resistance
+                    // equals StandardResistance.
+                    double t = Airways[nIdx].AverageTemperature + 460;
+                    double d = Module1.rq(t, 2);
+                    t = ReferenceTemperature + 460;
+                    double dRef = Module1.rq(t, 2);
+                    double resistance = Airways[nIdx].StandardResistance * d / dRef;
+                    Airways[nIdx].Resistance = resistance;
+                    // Type 0 is set before the fan lookup, so the airway ends up ordinary even
+                    // when it has no fan entry.
+                    Airways[nIdx].Type = 0;
+                    if (this.NumOfFans > 0)
+                    {
+                        int nFanIdx = -1;
+                        for (int iTmp = 0; iTmp < NumOfFans; iTmp++)
+                        {
+                            if (Fans[iTmp].AirwayNo == ane.AirwayNo)
+                            {
+                                nFanIdx = iTmp;
+                                break;
+                            }
+                        }
+
+                        if (nFanIdx != -1)
+                        {
+                            // Only the first fan on this airway is removed. The count drops with
+                            // it to stay equal to Fans.Count.
+                            Fans.RemoveAt(nFanIdx);
+                            // The mesh reform is flagged, in MFire2 only, when a fan has actually
+                            // been removed.
+                            if (ActivePhase == MFirePhase.MFire2)
+                            {
+                                MeshReformFlag = 1;
+                            }
+                            this.NumOfFans--;
+                        }
+                    }
+
+                    if (ActivePhase == MFirePhase.MFire2)
+                    {
+                        int airwayNo = Airways[nIdx].Number;
+                        msg = "\r\n\r\n * ATTENTION *  AIRWAY " + RJ(airwayNo.ToString("0"), 4) + " BECAME AN ORDINARY AIRWAY WITH\r\n";
+                        COutput.OutMsg(msg);
+                        d0 = e.TS;
+                        double d2 = Airways[nIdx].StandardResistance;
+                        // The printed R is the standard resistance, not the corrected Resistance
+                        // set above.
+                        double d3 = ConvertOutputUnits(ConversionType.Resistance, d2, this.OutputUnits);
+                        msg = " R =" + RJ(d3.ToString(".000"), 9) + " AT" + RJ(d0.ToString(".0"), 6) + " MIN. AFTER EVENT.";
+                        COutput.OutMsg(msg);
+                    }
+                    break;
+                case EventType.FANBRANCH:
+                    FanEvent fe = (FanEvent)e;
+                    int nAirwayIdx = GetAirwayIndex(fe.AirwayNo);
+                    if (nAirwayIdx == -1)
+                    {
+                        msg = "\r\n\r\n * ATTENTION *  AIRWAY " + fe.AirwayNo + " NOT FOUND, DATA IGNORED.)\r\n";
+                        COutput.OutMsg(msg);
+                        break;
+                    }
+                    // The scratch curves hold 40 points. i is kept at 40 or less below, so
+                    // indexing stays inside them.
+                    double[] q = new double[40];
+                    double[] p = new double[40];
+                    int nFanSn = 0;
+                    int nDataCnt = fe.Count;
+                    i = nDataCnt;
+                    // A zero or negative count only prints a warning, in any phase. The airway and
+                    // the fan list are left as they were.
+                    if (i <= 0)
+                    {
+                        msg = "* WARNING *  INVALID NUMBER OF DATA POINTS FOR A FAN CURVE,\r\n";
+                        COutput.OutMsg(msg);
+                        int nMaxDataPoints = 40;
+                        msg = "WHICH IN THE TIME TABLE IS 1 TO " + nMaxDataPoints.ToString() + ".\r\n";
+                        COutput.OutMsg(msg);
+                    }
+                    else if (i == 1)
+                    {
+                        double fixedPressure = nDataCnt;
+                        if (NumOfFans > 0 )
+                        {
+                            for (int iTmp = 0; iTmp < NumOfFans; iTmp++)
+                            {
+                                if (Fans[iTmp].AirwayNo == fe.AirwayNo)
+                                {
+                                    // Every later fan's airway number, count and first 30 points
+                                    // move down one slot. The last list entry is then dropped, so
+                                    // the list and NumOfFans shrink together.
+                                    for (int j = iTmp; j < NumOfFans - 1; j++)
+                                    {
+                                        Fans[j].AirwayNo = Fans[j + 1].AirwayNo;
+                                        Fans[j].DataCount = Fans[j + 1].DataCount;
+
+                                        for (int k = 0; k < 30; k++)
+                                        {
+                                            Fans[j].AirFlowData[k] = Fans[j + 1].AirFlowData[k];
+                                            Fans[j].PressureData[k] = Fans[j + 1].PressureData[k];
+                                        }
+                                    }
+                                    NumOfFans--;
+                                    Fans.RemoveAt(NumOfFans);
+                                }                                
+                            }
+                        }
+                        // Type 1 marks a fan branch. With a single point, Resistance carries the
+                        // fixed pressure.
+                        Airways[nAirwayIdx].Type = 1;
+                        Airways[nAirwayIdx].Resistance = fixedPressure;
+                        if (ActivePhase == MFirePhase.MFire2)
+                        {
+                            msg = "\r\n * ATTENTION *  AIRWAY " + fe.AirwayNo + " BECAME A FAN BRANCH WITH PRESSURE\r\n";
+                            COutput.OutMsg(msg);
+                        }
+                    }
+                    else
+                    {
+                        // With more than 40 points a warning is printed and only the first 5 are
+                        // used. Worked: a Count of 45 reads fe.Data[0] to fe.Data[4].
+                        if (i > 40)
+                        {
+                            msg = "* WARNING *  INVALID NUMBER OF DATA POINTS FOR A FAN CURVE\r\n";
+                            COutput.OutMsg(msg);
+                            int nMaxDataPoints = 40;
+                            msg = "WHICH IN TIME TABLE IS 1 TO " + nMaxDataPoints.ToString() + ".\r\n";
+                            COutput.OutMsg(msg);
+                            i = 5;
+                        }
+
+                        // fe.Data must hold at least i entries.
+                        for (int iTmp = 0; iTmp < i; iTmp++)
+                        {
+                            q[iTmp] = fe.Data[iTmp].AirFlowData;
+                            p[iTmp] = fe.Data[iTmp].PressureData;
+                        }
+
+                        int nFanIdx = -1;
+                        if (NumOfFans > 0)
+                        {
+                            for (int iTmp = 0; iTmp < NumOfFans; iTmp++)
+                            {
+                                if (Fans[iTmp].AirwayNo == Airways[nAirwayIdx].Number)
+                                {
+                                    nFanIdx = iTmp;
+                                    break;
+                                }                                
+                            }
+                        }
+
+                        if (nFanIdx != -1)
+                        {
+                            nFanSn = nFanIdx;
+                            // An existing fan is reused. Its first i points are overwritten, and
+                            // entries past i keep their old values.
+                            Fans[nFanIdx].DataCount = i;
+                            for (int iTmp = 0; iTmp < i; iTmp++)
+                            {
+                                Fans[nFanIdx].AirFlowData[iTmp] = q[iTmp];
+                                Fans[nFanIdx].PressureData[iTmp] = p[iTmp];
+                            }
+                        }
+                        else
+                        {
+                            // In MFire2 the first fan forces a mesh reform. Every new fan in
+                            // MFire2 sets the flag again further down.
+                            if (ActivePhase == MFirePhase.MFire2 && this.NumOfFans == 0)
+                            {
+                                this.MeshReformFlag = 1;
+                            }
+                            // The count is raised before the limit test and lowered again on
+                            // overflow. Worked: with 30 fans present, a 31st takes the count to
+                            // 31, it drops back to 30, and the airway becomes a fixed-pressure
+                            // branch at p[0]. The break skips the activation printout.
+                            this.NumOfFans++;
+                            if (this.NumOfFans > 30)
+                            {
+                                if (ActivePhase == MFirePhase.MFire2)
+                                {
+                                    int nMaxFans = 30;
+                                    msg = "* WARNING *  NUMBER OF FANS BECAME EXCESSIVE (MORE THAN " + nMaxFans.ToString() + "), FAN IN\r\n";
+                                    msg += "BRANCH ";
+                                    msg += Airways[nAirwayIdx].Number;
+                                    msg += " IS TAKEN AS FIXED-P FAN OF " + string.Format("{0:0000.000}", p[0]);
+                                    msg += " IN.W.G.\r\n";
+                                    COutput.OutMsg(msg);
+                                }
+                                this.NumOfFans--;
+                                Airways[nAirwayIdx].Type = 1;
+                                Airways[nAirwayIdx].Resistance = p[0];
+                                break;
+                            }
+
+                            Fan fan = new Fan();
+                            fan.AirFlowData = new double[40];
+                            fan.PressureData = new double[40];
+                            fan.LeastSquareCoeff = new double[120];
+                            // Only rows 0 to 4 of PolynomialCoeff are allocated. Rows 5 to 39 stay
+                            // null.
+                            fan.PolynomialCoeff = new double[40][];
+                            for (int iDim = 0; iDim < 5; iDim++)
+                            {
+                                fan.PolynomialCoeff[iDim] = new double[39];
+                                for (int jDim = 0; jDim < 4; jDim++)
+                                {
+                                    fan.PolynomialCoeff[iDim][jDim] = 0.0;
+                                }
+                            }
+                            fan.SplineParm1 = new double[40];
+                            fan.SplineParm2 = new double[40];
+                            fan.SplineParm3 = new double[40];
+                            fan.InterpolatedAirFlow = new double[40];
+                            fan.FanCoefficient = new double[40];
+                            // The fan is appended after NumOfFans was raised, so Fans[NumOfFans -
+                            // 1] is this fan only while Fans.Count equals NumOfFans.
+                            this.Fans.Add(fan);
+
+                            Airways[nAirwayIdx].Type = 1;
+                            Fans[NumOfFans-1].AirwayNo = Airways[nAirwayIdx].Number;
+                            Fans[NumOfFans - 1].DataCount = i;
+                            
+                            if (ActivePhase== MFirePhase.MFire2)
+                            {
+                                // The curve-fitting flag and the characteristic index are set only
+                                // in MFire2.
+                                Fans[NumOfFans - 1].CurveFittingDone = 0;
+                                Fans[NumOfFans - 1].FanCharacteristic = nAirwayIdx;
+                            }
+                            for (int iTmp = 0 ; iTmp < i; iTmp++)
+                            {
+
+                                // Each point goes through AddData and is also written straight
+                                // into the arrays.
+                                Fans[NumOfFans - 1].AddData(q[iTmp], p[iTmp]);
+
+                                Fans[NumOfFans-1].AirFlowData[iTmp] = q[iTmp];
+                                Fans[NumOfFans-1].PressureData[iTmp] = p[iTmp];                            
+                            }
+                            
+                            if (ActivePhase== MFirePhase.MFire2)
+                            {
+                                this.MeshReformFlag = 1;
+                                // nFanSn is set for a new fan only in MFire2, which is the only
+                                // phase whose printout reads it.
+                                nFanSn = NumOfFans - 1;
+                            }
+                        }
+
+                        if (ActivePhase == MFirePhase.MFire2)
+                        {
+                            d0 = e.TS;
+                            msg = "\r\n\r\n * ATTENTION *  THE FOLLOWING CHARACTERISTICS FOR FAN " + fe.AirwayNo + "\r\n";
+                            msg += " ACTIVATED AT "+ RJ(d0.ToString(".00"),7)+" MIN. AFTER EVENT.\r\n";
+                            msg += "  Q/1000   PF";
+                            COutput.OutMsg(msg);
+                            // The column header repeats once per point on one line. The points
+                            // then print one per call.
+                            if (i > 1)
+                            {
+                                a1 = i - 1;
+                                for (int iTmp = 0; iTmp < a1; iTmp++)
+                                {
+                                    COutput.OutMsg("    Q/1000   PF");
+                                }
+                            }
+                            COutput.OutMsg("\r\n");
+
+                            a0 = 0;
+                            i1 = i;
+                            if (a0 < i1)
+                            {
+                                do
+                                {
+                                    
+                                    double d1 = Fans[nFanSn].PressureData[a0];
+                                    double d2 = ConvertOutputUnits(ConversionType.Pressure, d1, this.OutputUnits);
+                                    double d3 = Fans[nFanSn].AirFlowData[a0];
+                                    double d4 = ConvertOutputUnits(ConversionType.Airflow, d3, this.OutputUnits);
+
+                                    msg = RJ(d4.ToString("0"), 7);
+                                    msg += ".";
+                                    msg += RJ(d2.ToString(".00"), 7);
+                                    COutput.OutMsg(msg);
+                                    a0++;
+                                } while (a0 < i1);
+                            }
+                        }
+                    }                   
+                    break;
+                case EventType.FIRESOURCE:
+                    FireSourceEvent fse = (FireSourceEvent)e;
+                    int idx = GetAirwayIndex(fse.AirwayNo);
+                    int fiSn = 0;
+                    bool bNewFireSource = true;
+                    double cff = fse.ContamFlowRate;
+                    double cc = fse.ContamConcentration;
+                    double hi = fse.HeatInput;
+                    double oc = fse.O2ConcLeavingFire;
+                    double col = fse.ContamPerCuFtO2;
+                    double hopc = fse.HeatPerCuFtO2;
+                    double saf = fse.StandardAirFlow;
+                    double tt = fse.TransitionTime;
+                    if (idx == -1)
+                    {
+                        msg = "\r\n * ATTENTION *  AIRWAY " + fse.AirwayNo + " NOT FOUND, DATA IGNORED.\r\n";
+                        COutput.OutMsg(msg);
+                        break;
+                    }
+                    if (ActivePhase == MFirePhase.MFire2 || ActivePhase == MFirePhase.MFire1B)
+                    {
+                        // In MFire2 and MFire1B, a transition time below 1e-5 (including zero or
+                        // negative) is raised to 1e-5. Other phases keep the given value.
+                        if (tt < 0.00001)
+                        {
+                            tt = 1e-5;
+                        }
+                    }
+                    if (this.NumOfFires > 0)
+                    {
+                        // There is no break here. Every fire already on this airway is updated,
+                        // and in MFire2 fiSn ends on the last match.
+                        for (a1 = 0; a1 < this.NumOfFires; a1++)
+                        {
+                            if (Fires[a1].AirwayNo == fse.AirwayNo)
+                            {
+                                Fires[a1].ContamFlowRate = cff;
+                                Fires[a1].ContamConcentration = cc;
+                                Fires[a1].HeatInput = hi;
+                                Fires[a1].O2ConcLeavingFire = oc;
+                                Fires[a1].ContamPerCuFtO2 = col;
+                                Fires[a1].HeatPerCuFtO2 = hopc;
+                                Fires[a1].StandardAirFlow = saf;
+                                Fires[a1].TransitionTime = tt;
+                                fiSn = ((ActivePhase != MFirePhase.MFire2) ? fiSn : a1);
+                                bNewFireSource = false;
+                            }
+                        }
+                        if (!bNewFireSource && ActivePhase == MFirePhase.MFire2)
+                        {
+                            msg = "\r\n * ATTENTION *  AIRWAY " + Airways[idx].Number + " ALREADY CONTAINS A FIRE SOURCE\r\n";
+                            msg += " EXISTING FIRE SOURCE UPDATED WITH NEW PARAMETERS\r\n";
+                            COutput.OutMsg(msg);
+                            CLogger.LogMsg(LogSeverityLevel.WARNING, "Airway " + Airways[idx].Number + " already has a fire defined");
+                        }
+                    }
+                    
+                    if (bNewFireSource)
+                    {
+                        // The count is raised before the limit test of 30 and restored on
+                        // overflow. The break then skips the Type change and all printout. Worked:
+                        // with 30 fires present, a 31st is rejected and NumOfFires stays 30.
+                        a0 = this.NumOfFires + 1;
+                        this.NumOfFires = a0;
+                        if (a0 > 30)
+                        {
+                            if (ActivePhase == MFirePhase.MFire2)
+                            {
+                                msg = "* WARNING *  NUMBER OF FIRE SOURCES BECAME EXCESSIVE.  SPECIFIED\r\n";
+                                COutput.OutMsg(msg);
+                                msg = "CONDITION CHANGE IN TIME TABLE IGNORED.\r\n";
+                                COutput.OutMsg(msg);
+                            }
+                            this.NumOfFires--;
+                            break;
+                        }
+
+                        Fire fr = new Fire();
+                        fr.AirwayNo = fse.AirwayNo;
+                        fr.ContamFlowRate = cff;
+                        fr.ContamConcentration = cc;
+                        fr.HeatInput = hi;
+                        fr.O2ConcLeavingFire = oc;
+                        fr.ContamPerCuFtO2 = col;
+                        fr.HeatPerCuFtO2 = hopc;
+                        fr.StandardAirFlow = saf;
+                        fr.TransitionTime = tt;
+                        this.Fires.Add(fr);
+
+                        // Fires[NumOfFires - 1] is the fire just added only while Fires.Count
+                        // equals NumOfFires. Outside MFire2 fiSn stays 0 and is never read.
+                        fiSn = (ActivePhase==MFirePhase.MFire2)?NumOfFires-1: fiSn;
+                    }
+
+                    if (ActivePhase == MFirePhase.MFire2)
+                    {
+                        // Type 10 is set only in MFire2. In other phases the fire is recorded but
+                        // the airway Type is unchanged.
+                        Airways[idx].Type = 10;
+                    }
+                    // Every airway whose Number matches is checked. The limit of 30 is compared
+                    // with the stored Length before any unit conversion.
+                    for (i0 = 0; i0 < this.NumOfAirways; i0++)
+                    {
+                        if (Airways[i0].Number == fse.AirwayNo && Airways[i0].Length > 30 && ActivePhase == MFirePhase.MFire2)
+                        {
+                            if (this.OutputUnits == EngineeringUnits.ImperialUnits)
+                            {
+                                d0 = fse.TS;
+                                double d1 = Airways[i0].Length;
+                                double d2 = this.ConvertOutputUnits(ConversionType.Length, d1, this.OutputUnits);
+                                int nn = Airways[i0].Number;
+                                msg = "\r\n\r\n * ATTENTION *  AIRWAY" + RJ(nn.ToString("0"), 5) + " OF LENGTH " + RJ(d2.ToString("0") + ".", 8) + " FT CONTAINS A\r\n";
+                                msg += " HEAT/CONTAMINANT SOURCE AT" + RJ(d0.ToString(".00"), 7) + " MIN. AFTER EVENT.\r\n";
+                                msg += " IT IS ADVISED TO DIVIDE THE AIRWAY INTO TWO AND LOCATE THE\r\n";
+                                msg += " FIRE SOURCE IN THE ONE SHORTER THAN 30 FT.";
+                                COutput.OutMsg(msg);
+                            }
+                            else
+                            {
+                                // The advised limit is 30 converted to output units.
+                                double d3 = ConvertOutputUnits(ConversionType.Length, 30, this.OutputUnits);
+                                double d4 = fse.TS;
+                                double d5 = Airways[i0].Length;
+                                double d6 = this.ConvertOutputUnits(ConversionType.Length, d5, this.OutputUnits);
+                                int nn = Airways[i0].Number;
+                                msg = "\r\n\r\n * ATTENTION *  AIRWAY" + RJ(nn.ToString("0"), 5) + " OF LENGTH " + RJ(d6.ToString("0") + ".", 8) + " FT CONTAINS A\r\n";
+                                msg += " HEAT/CONTAMINANT SOURCE AT" + RJ(d4.ToString(".00"), 7) + " MIN. AFTER EVENT.\r\n";
+                                msg += " IT IS ADVISED TO DIVIDE THE AIRWAY INTO TWO AND LOCATE THE\r\n";
+                                msg += " FIRE SOURCE IN THE ONE SHORTER THAN " + RJ(d3.ToString("0.00"), 1) + " M.";
+                                COutput.OutMsg(msg);
+                            }
+                        }
+                    }
+
+                    if (ActivePhase == MFirePhase.MFire2)
+                    {
+                        d0 = fse.TS;
+                        a1 = fse.AirwayNo;
+                        msg = "\r\n\r\n * ATTENTION *  BRANCH" + RJ(a1.ToString("0"), 5) + " CAUGHT IN FIRE AT" + RJ(d0.ToString(".00"), 7) + " MIN.\r\n";
+                        COutput.OutMsg(msg);
+                        // The table reads values back from the stored fire record. An update
+                        // therefore shows the stored values, including a transition time that was
+                        // raised.
+                        double d1 = Fires[fiSn].TransitionTime;
+                        msg = " LEADING TIME: " + RJ(d1.ToString(".0"), 5) + "  PARAMETERS AS FOLLOWS:\r\n\r\n";
+                        COutput.OutMsg(msg);
+                        COutput.OutMsg("      FIXED-HEAT-INPUT       OXYGEN-RICH       FUEL-RICH\r\n");
+                        COutput.OutMsg(" FLOWRATE    CONC.    HEAT       (%)      FUME P O2  HEAT PO2    REF. Q\r\n\r\n");
+                        saf = Fires[fiSn].StandardAirFlow;
+                        double d2 = this.ConvertOutputUnits(ConversionType.Airflow, saf, this.OutputUnits);
+                        hopc = Fires[fiSn].HeatPerCuFtO2;
+                        double d3 = this.ConvertOutputUnits(ConversionType.HeatPerCuFtO2, hopc, this.OutputUnits);
+                        col = Fires[fiSn].ContamPerCuFtO2;
+                        double d4 = this.ConvertOutputUnits(ConversionType.ContamPerCuFtO2, col, this.OutputUnits);
+                        oc = Fires[fiSn].O2ConcLeavingFire;
+                        double d5 = this.ConvertOutputUnits(ConversionType.Concentration, oc, this.OutputUnits);
+                        hi = Fires[fiSn].HeatInput;
+                        double d6 = this.ConvertOutputUnits(ConversionType.HeatInput, hi, this.OutputUnits);
+                        cc = Fires[fiSn].ContamConcentration;
+                        double d7 = this.ConvertOutputUnits(ConversionType.Concentration, cc, this.OutputUnits);
+                        cff = Fires[fiSn].ContamFlowRate;
+                        double d8 = this.ConvertOutputUnits(ConversionType.ContamPerCuFtO2, cff, this.OutputUnits);
+                        msg = " " + RJ(d8.ToString("0.")+".", 8) + " " + RJ(d7.ToString(".00"), 8) + "  ";
+                        msg += RJ(d6.ToString(".000E+00"), 8) + " " + RJ(d5.ToString(".00"), 7) + "      ";
+                        msg += RJ(d4.ToString(".00"), 7) + "   " + RJ(d3.ToString(".00"), 7) + "   ";
+                        msg += RJ(d2.ToString("0.")+".", 9);
+                        COutput.OutMsg(msg);
+                    }
+                    break;
+                case EventType.FIRECEEASE:
+                    ClearFireEvent cfe = (ClearFireEvent)e;
+                    i0 = GetAirwayIndex(cfe.AirwayNo);
+                    if (i0 == -1)
+                    {
+                        msg = "\r\n * ATTENTION *  AIRWAY " + cfe.AirwayNo + " NOT FOUND, DATA IGNORED.  (CDCH)\r\n";
+                        COutput.OutMsg(msg);
+                        break;
+                    }
+
+                    // Nothing happens when no fires exist.
+                    a0 = this.NumOfFires;
+                    if (a0 > 0)
+                    {
+                        int iDel = -1;
+                        // Only the first matching fire is removed. Later entries are copied down
+                        // field by field, then the last list element is dropped.
+                        for (int iTmp = 0; iTmp < 0 + a0; iTmp++)
+                        {
+                            if (Fires[iTmp].AirwayNo == cfe.AirwayNo)
+                            {
+                                iDel = iTmp;
+                                for (i1 = iDel; i1 < this.NumOfFires - 1; i1++)
+                                {
+                                    Fires[i1].AirwayNo = Fires[i1 + 1].AirwayNo;
+                                    Fires[i1].ContamFlowRate = Fires[i1 + 1].ContamFlowRate;
+                                    Fires[i1].ContamConcentration = Fires[i1 + 1].ContamConcentration;
+                                    Fires[i1].HeatInput = Fires[i1 + 1].HeatInput;
+                                    Fires[i1].O2ConcLeavingFire = Fires[i1 + 1].O2ConcLeavingFire;
+                                    Fires[i1].ContamPerCuFtO2 = Fires[i1 + 1].ContamPerCuFtO2;
+                                    Fires[i1].HeatPerCuFtO2 = Fires[i1 + 1].HeatPerCuFtO2;
+                                    Fires[i1].StandardAirFlow = Fires[i1 + 1].StandardAirFlow;
+                                    Fires[i1].TransitionTime = Fires[i1 + 1].TransitionTime;
+                                }
+
+                                break;
+                            }
+                        }
+                        // When no fire matches, the airway Type is left unchanged.
+                        if (iDel == -1)
+                        {
+                            break;
+                        }
+                        NumOfFires--;
+                        Fires.RemoveAt(NumOfFires);
+                        // The airway returns to Type 0 in every phase. The notice prints only in
+                        // MFire2.
+                        Airways[i0].Type = 0;
+                        if (ActivePhase == MFirePhase.MFire2)
+                        {
+                            msg = "\r\n * ATTENTION *  FIRE " + cfe.AirwayNo + " CEESED AT " + string.Format("{0:0000.00}", cfe.TS) + " MIN.\r\n";
+                            COutput.OutMsg(msg);
+                        }
+                    }
+                    
+                    break;
+                case EventType.CHANGESIMULATIONTIMEINCREMENT:
+                    d0 = ((ChangeTimeIncrementEvent)e).TimeIncrement;
+                    // A step is accepted only above 0.001 and up to TimeSpan * 60 -
+                    // TimeAfterEvent. Worked: TimeSpan 2 and TimeAfterEvent 30 allow steps up to
+                    // 90.
+                    if (d0 > 0.001 && d0 <= (this.TimeSpan * 60) - this.TimeAfterEvent)
+                    {
+                        if (ActivePhase == MFirePhase.MFire2)
+                        {
+                            // The notice is built before the assignment, so it shows both the old
+                            // and the new step.
+                            msg = " * ATTENTION *  SIMULATION STEP WAS CHANGED FROM ";
+                            msg += string.Format("{0:0000.00}", this.TimeSpanIncrement) + " TO ";
+                            msg += string.Format("{0:0000.00}", d0) + " AT ";
+                            msg += string.Format("{0:0000.00}", e.TS) + " MINS. AFTER EVENT.\r\n";
+                            COutput.OutMsg(msg);
+                        }
+                        this.TimeIncrement = d0;
+                        this.TimeSpanIncrement = d0;
+                        break;
+                    }
+                    if (ActivePhase == MFirePhase.MFire2)
+                    {
+                        msg = "* WARNING *  INVALID SIMULATION STEP (" + string.Format("{0:0000.00}", d0);
+                        msg += ") IGNORED\r\n";
+                        COutput.OutMsg(msg);
+                    }
+                    break;
+                case EventType.CHANGEOUTPUTTIMEINTERVAL:
+                    d0 = ((ChangeOutputTimeIntervalEvent)e).TimeIntervalForReport;
+                    // Values below 1e-5, including zero and negatives, become 1.0. The setting
+                    // applies in every phase and is not reported.
+                    if (d0 < 0.00001)
+                    {
+                        d0 = 1.0;
+                    }
+                    this.TimeIntervalForReport = d0;
+                    this.TimeIntervalForVerboseReport = d0;
+                    break;
+                case EventType.CHANGEJUNCTIONDATA:
+                    ShowDetailedJunctionOutputEvent sdjoe = (ShowDetailedJunctionOutputEvent)e;
+                    // JunctionNo is used directly as a position in Airways, not looked up by
+                    // number, so it must be a valid index.
+                    Airways[sdjoe.JunctionNo].CollectDetailedData = true;
+                    break;
+                // Other event types are ignored.
+                default:
+                    break;
+                
+            }
+        }
+    }
+}
