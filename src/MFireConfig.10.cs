@@ -436,7 +436,7 @@ namespace MELVANIA
                     {
                         COutput.OutMsg("\r\n\r\n\r\n THE CALCULATION WAS NOT COMPLETED SINCE THE" + " NUMBER OF EXCHANGES BETWEEN" + "\r\n");
                         COutput.OutMsg(" NETWORK AND TEMPERATURE PARTS OF THE PROGRAM BECAME EXCESSIVE.\r\n");
-                        if (OutputUnits == EngineeringUnits.US)
+                        if (OutputUnits == EngineeringUnits.Imperial)
                         {
                             COutput.OutMsg(" THRESHOLD IN NVP IS 0.0002 IN.W.G. PER MESH. THE NVP CORRECTION PER\r\n");
                             // Divides by NumOfMeshes, which is assumed to be non-zero.
@@ -480,7 +480,7 @@ namespace MELVANIA
 
                             switch (OutputUnits)
                             {
-                                case EngineeringUnits.US:
+                                case EngineeringUnits.Imperial:
                                     {
                                         COutput.OutMsg("AIRWAY" + RJ(Airways[K16].Number.ToString("0"), 5) + " OF AIRFLOW RATE" + RJ(Airways[K16].FlowRate.ToString("0.") + ".", 7)
                                          + " (CFM) AND HEADLOSS OF " + RJ(K2548.ToString(".000"), 7) + " IN W.G.\r\n");
@@ -510,7 +510,7 @@ namespace MELVANIA
                             COutput.OutMsg("\r\n\r\n\r\n THE FAILURE IN CONVERGING WAS NOT CAUSED BY A CYCLIC PATTERN.  DATA OF\r\n");
                             COutput.OutMsg(" SIGNIFICANT CONDITION CHANGE DURING LAST 10 ITERATIONS FOLLOW.  FURTHER\r\n");
                             COutput.OutMsg(" ANALYSES ARE NEEDED.  (\"ITR\" STANDS FOR ITERATION)\r\n\r\n");
-                            if (OutputUnits == EngineeringUnits.US)
+                            if (OutputUnits == EngineeringUnits.Imperial)
                             {
                                 COutput.OutMsg(" UNITS: Q: AIRFLOW RATE IN 1000 FT3/MIN;                 T: TEMP. IN F;\r\n");
                                 COutput.OutMsg("        H: NVP CORRECTION PER MESH IN IN.W.G. \r\n\r\n");
@@ -533,7 +533,7 @@ namespace MELVANIA
                             COutput.OutMsg("\r\n\r\n\r\n THE FAILURE IN CONVERGING WAS CAUSED BY A CYCLIC PATTERN IN EVERY" + RJ(K12.ToString("0"), 3)
                                 + "\r\n");
                             COutput.OutMsg(" ITERATIONS AS SHOWN BELOW: (\"ITR\" STANDS FOR ITERATION)\r\n\r\n");
-                            if (OutputUnits == EngineeringUnits.US)
+                            if (OutputUnits == EngineeringUnits.Imperial)
                             {
                                 COutput.OutMsg(" UNITS: Q: AIRFLOW RATE IN 1000FT3/MIN;                 T: TEMP. IN F;\r\n");
                                 COutput.OutMsg("        H: NVP CORRECTION PER MESH IN IN.W.G.\r\n\r\n");
@@ -634,7 +634,7 @@ namespace MELVANIA
                         // unit systems.
                         if (SumOfNVPCorrection / NumOfMeshes <= 0.0002)
                         {
-                            if (OutputUnits == EngineeringUnits.US)
+                            if (OutputUnits == EngineeringUnits.Imperial)
                             {
                                 COutput.OutMsg("\r\n\r\n\r\n\r\n\r\n THRESHOLD IN ACCURACY (SUM OF NVP CORRECTIONS PER MESH < 2.E-4 IN.W.G.)\r\n");
                                 K172 = K34;
@@ -659,7 +659,7 @@ namespace MELVANIA
                         // exactly one of the two messages is written.
                         if (SumOfNVPCorrection / NumOfMeshes > 0.0002)
                         {
-                            if (OutputUnits == EngineeringUnits.US)
+                            if (OutputUnits == EngineeringUnits.Imperial)
                             {
                                 COutput.OutMsg("\r\n\r\n\r\n\r\n\r\n THRESHOLD IN ACCURACY (SUM OF NVP CORRECTIONS PER MESH<2.E-4 IN. W.G.)\r\n");
                                 K202 = K34;

@@ -36,7 +36,7 @@ namespace MELVANIA
         {
             if (disposing)
             {
-                this.__dtor_MELVANIA_MFireConfig();
+                this.InternalCleanup();
             }
         }
 
@@ -62,9 +62,9 @@ namespace MELVANIA
             int a0, a1, i, i0, i1;
             double d0;
             
-            switch (e.EventType)
+            switch ((EventType)e.EventType)
             {
-                case EventType.NORMALAIRWAY:
+                case EventType.ChangeAirwayResistance:
                     AirwayNormalEvent ane = (AirwayNormalEvent)e;
                     int nIdx = GetAirwayIndex(ane.AirwayNo);
                     // msg is declared here but is in scope for the whole switch, and later cases
@@ -133,7 +133,7 @@ namespace MELVANIA
                         COutput.OutMsg(msg);
                     }
                     break;
-                case EventType.FANBRANCH:
+                case EventType.EditFan:
                     FanEvent fe = (FanEvent)e;
                     int nAirwayIdx = GetAirwayIndex(fe.AirwayNo);
                     if (nAirwayIdx == -1)
@@ -370,7 +370,7 @@ namespace MELVANIA
                         }
                     }                   
                     break;
-                case EventType.FIRESOURCE:
+                case EventType.AddFire:
                     FireSourceEvent fse = (FireSourceEvent)e;
                     int idx = GetAirwayIndex(fse.AirwayNo);
                     int fiSn = 0;
@@ -476,7 +476,7 @@ namespace MELVANIA
                     {
                         if (Airways[i0].Number == fse.AirwayNo && Airways[i0].Length > 30 && ActivePhase == MFirePhase.MFire2)
                         {
-                            if (this.OutputUnits == EngineeringUnits.ImperialUnits)
+                            if (this.OutputUnits == EngineeringUnits.Imperial)
                             {
                                 d0 = fse.TS;
                                 double d1 = Airways[i0].Length;
@@ -540,7 +540,7 @@ namespace MELVANIA
                         COutput.OutMsg(msg);
                     }
                     break;
-                case EventType.FIRECEEASE:
+                case EventType.RemoveFire:
                     ClearFireEvent cfe = (ClearFireEvent)e;
                     i0 = GetAirwayIndex(cfe.AirwayNo);
                     if (i0 == -1)
@@ -596,7 +596,7 @@ namespace MELVANIA
                     }
                     
                     break;
-                case EventType.CHANGESIMULATIONTIMEINCREMENT:
+                case EventType.ChangeTimeIncrement:
                     d0 = ((ChangeTimeIncrementEvent)e).TimeIncrement;
                     // A step is accepted only above 0.001 and up to TimeSpan * 60 -
                     // TimeAfterEvent. Worked: TimeSpan 2 and TimeAfterEvent 30 allow steps up to
@@ -624,7 +624,7 @@ namespace MELVANIA
                         COutput.OutMsg(msg);
                     }
                     break;
-                case EventType.CHANGEOUTPUTTIMEINTERVAL:
+                case EventType.ChangeOutputTimeInterval:
                     d0 = ((ChangeOutputTimeIntervalEvent)e).TimeIntervalForReport;
                     // Values below 1e-5, including zero and negatives, become 1.0. The setting
                     // applies in every phase and is not reported.
@@ -635,7 +635,7 @@ namespace MELVANIA
                     this.TimeIntervalForReport = d0;
                     this.TimeIntervalForVerboseReport = d0;
                     break;
-                case EventType.CHANGEJUNCTIONDATA:
+                case EventType.ShowDetailedJunctionOutput:
                     ShowDetailedJunctionOutputEvent sdjoe = (ShowDetailedJunctionOutputEvent)e;
                     // JunctionNo is used directly as a position in Airways, not looked up by
                     // number, so it must be a valid index.

@@ -19,7 +19,6 @@ using System.IO;
 
 
 
-using EasySQL0;
 
 namespace MELVANIA
 {
@@ -314,6 +313,19 @@ namespace MELVANIA
         private ValueType ParseFloat(string lineToParse)
         {
             return ParseFloat(lineToParse, 0.0);
+        }
+
+        /// <summary>
+        /// The number in the field, read with the invariant culture, or the default when it holds none
+        /// </summary>
+        private double ParseFloat(string lineToParse, double defaultValue)
+        {
+            double value;
+            if (lineToParse != null && double.TryParse(lineToParse.Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value))
+            {
+                return value;
+            }
+            return defaultValue;
         }
 
         private int GetJunctionCount()

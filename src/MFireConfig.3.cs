@@ -9,10 +9,8 @@ namespace MELVANIA {
     using System.Security.Cryptography;
     using System.Reflection.Emit;
     using System.Resources;
-    using ModUtils;
     using MELVANIA.Events;
     using MELVANIA.Events.AirwayEvents;
-    using MELVANIA.Events.JunctionEvents;
 
     #endregion
 

@@ -1,8 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using System.Runtime;
-using Priverex.Code;
-using Priverex.Objects;
 
 namespace MELVANIA
 {
@@ -42,7 +40,7 @@ namespace MELVANIA
                     COutput.OutMsg( "\r\n\r\n"+
                                     " AVE.-VALUE CARD WAS OMITTED BY USER (NAV=0)"+
                                     "\r\n" );
-                if ( OutputUnits == EngineeringUnits.English ) {
+                if ( OutputUnits == EngineeringUnits.Imperial ) {
                     COutput.OutMsg( "\r\n\r\n\r\n THE FOLLOWING AVERAGE VALUES WILL BE USED TO FILL ANY MISSING DATA:"+
                                     "\r\n" );
                     double Location4AveDiffusivity = AverageDiffusivity;
@@ -155,7 +153,7 @@ namespace MELVANIA
                             Airways[ I ].Length = TL;
                             if ( A_0 <= 0 ) {
                                 COutput.OutMsg( "\r\n * ATTENTION *  THE LENGTH OF AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " WAS LESS THAN ITS ELEVATION" );
-                                if ( OutputUnits == EngineeringUnits.English ) {
+                                if ( OutputUnits == EngineeringUnits.Imperial ) {
                                     double P9999 = Airways[ I ].Length;
                                     double TEST_TENTRCOXVT = ConvertOutputUnits( ConversionType.Length, P9999, OutputUnits );
                                     COutput.OutMsg( "\r\n  DIFFERENCE. THEY ARE NOW TAKEN EQUAL TO EACH OTHER AS: " + RJ( TEST_TENTRCOXVT.ToString( "#.0" ), 9 ) + " FT\r\n" );
@@ -187,7 +185,7 @@ namespace MELVANIA
                             JE = JS;
                         } //if
                         if ( Airways[ I ].RockTemperature > 150 && A_0 <= 0 ) {
-                            if ( OutputUnits == EngineeringUnits.English ) {
+                            if ( OutputUnits == EngineeringUnits.Imperial ) {
                                 COutput.OutMsg( "\r\n * ATTENTION *  THE UNLIKELY INPUT VALUE OF ROCK  TEMPERATURE (" + RJ( Airways[ I ].RockTemperature.ToString( "0." ), 6 ) + " F)" );
                                 COutput.OutMsg( "\r\n FOR AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " IS IGNORED.\r\n" );
                                 CLogger.LogMsg( LogSeverityLevel.WARNING, "\r\n * ATTENTION *  THE UNLIKELY INPUT VALUE OF ROCK  TEMPERATURE (" + RJ( Airways[ I ].RockTemperature.ToString( "0." ), 6 ) +

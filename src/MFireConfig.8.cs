@@ -1,10 +1,5 @@
 using System;
-using ASA_SessionStateManager;
 using System.Xml.Serialization;
-using System.Data.OleDb;
-using System.Data.SqlClient;
-using System.Data.Odbc;
-using System.Windows.Forms;
 
 
 namespace MELVANIA
@@ -83,7 +78,7 @@ namespace MELVANIA
                             // the type change happens either way.
                             if (printLevel <= 0)
                             {
-                                if (OutputUnits == EngineeringUnits.IMPERIAL)
+                                if (OutputUnits == EngineeringUnits.Imperial)
                                 {
                                     COutput.OutMsg($"\r\n\r\n * ATTENTION *  A CONSTANT PRESSURE FAN OF {RJ(Airways[I].PressureLoss.ToString("#.000"), 6)} IN.W.G.");
                                     COutput.OutMsg($"\r\n IS INSTALLED IN PREVIOUSLY FIXED-Q AIRWAY {RJ(Airways[I].Number.ToString("0"), 5)}\r\n");
@@ -110,7 +105,7 @@ namespace MELVANIA
                             Airways[I].Type = 0;
                             if (printLevel <= 0)
                             {
-                                if (OutputUnits == EngineeringUnits.IMPERIAL)
+                                if (OutputUnits == EngineeringUnits.Imperial)
                                 {
                                     COutput.OutMsg($"\r\n\r\n * ATTENTION *  RESISTANCE OF {RJ(Airways[I].Resistance.ToString(".000E+00"), 10)} IN.W.G./CFM2");
                                     COutput.OutMsg($"\r\n IS PROVIDED IN PREVIOUSLY FIXED-Q AIRWAY {RJ(Airways[I].Number.ToString("0"), 5)}\r\n");

@@ -708,7 +708,7 @@ namespace MELVANIA
             double ReturnValue = value;
 
             // Just return the original value if units are in English
-            if (units == EngineeringUnits.English)
+            if (units == EngineeringUnits.Imperial)
             {
                 // Any unit setting other than English is treated as metric from here on.
                 return value;
@@ -864,7 +864,7 @@ namespace MELVANIA
             double ReturnValue = value;
 
             // Just return the original value if units are in English
-            if (units == EngineeringUnits.English)
+            if (units == EngineeringUnits.Imperial)
             {
                 // Any unit setting other than English is treated as metric from here on.
                 return value;
@@ -1017,7 +1017,7 @@ namespace MELVANIA
             double ReturnValue = value;
 
             // Convert everything from metric to English
-            if (TargetUnits == EngineeringUnits.English)
+            if (TargetUnits == EngineeringUnits.Imperial)
             {
                 // This branch performs the same steps as the metric cases of ConvertInputUnits. A
                 // change to one should be made in both.

@@ -1002,7 +1002,7 @@ namespace MELVANIA
         public void AddModelQueryEvent(double timestamp, double interval)
         {
             MELVANIA.Events.SimulationEvent newEvent = new MELVANIA.Events.SimulationEvent();
-            newEvent.EventType = (int)MELVANIA.Events.EventType.ModelQuery;
+            newEvent.EventType = (int)MELVANIA.Events.EventType.QuerySimulationModel;
             newEvent.TS = timestamp;
             newEvent.RecurringInterval = interval;
             // An interval of 0 makes a one-time query. Any other value repeats at that interval
@@ -1382,7 +1382,7 @@ namespace MELVANIA
                         // so report timing is rounded up to the compute interval.
                         m_DataReportPending = true;
                         break;
-                    case Events.EventType.ModelQuery:
+                    case Events.EventType.QuerySimulationModel:
                         Dictionary<string, Object> networkModelOnQuery = GetSimulationSnapshot();
                         modelPublishedHandler = OnEngineModelPublished;
                         if (modelPublishedHandler != null)
@@ -1511,7 +1511,7 @@ namespace MELVANIA
             if (m_Config.TimeIntervalForModelQuery > 0)
             {
                 MELVANIA.Events.SimulationEvent publishEvent = new MELVANIA.Events.SimulationEvent();
-                publishEvent.EventType = (int)MELVANIA.Events.EventType.ModelQuery;
+                publishEvent.EventType = (int)MELVANIA.Events.EventType.QuerySimulationModel;
                 publishEvent.Periodic = true;
                 publishEvent.TS = 0;
                 publishEvent.RecurringInterval = m_Config.TimeIntervalForModelQuery;
