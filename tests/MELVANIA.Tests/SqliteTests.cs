@@ -8,6 +8,7 @@ using MELVANIA;
 using MELVANIA.Events;
 using MELVANIA.Events.AirwayEvents;
 using MELVANIA.Events.SettingEvents;
+using Microsoft.Data.Sqlite;
 using Xunit;
 
 namespace MELVANIA.Tests
@@ -34,7 +35,7 @@ namespace MELVANIA.Tests
         {
             CLogger.Instance().OnLogReceived -= logHandler;
             CppSQL.Close();
-            if (Environment.GetEnvironmentVariable("KEEP") == null) Directory.Delete(dir, true);
+            Directory.Delete(dir, true);
         }
 
         private string File(string name)
@@ -168,6 +169,92 @@ namespace MELVANIA.Tests
             Assert.True(metric.Save(File("metric.xml"), true));
             EngineeringUnits units = EngineeringUnits.Imperial;
             SameNetwork(original, MFireConfig.LoadMFire(File("metric.xml"), EngineeringUnits.Imperial, ref units));
+        }
+    
+        private static object Call(MFireConfig c, string method, params object[] args)
+        {
+            return typeof(MFireConfig).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, args);
+        }
+
+        private static void SetPhase(MFireConfig c, MFirePhase phase)
+        {
+            typeof(MFireConfig).GetField("ActivePhase", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, phase);
+        }
+
+        private List<object[]> Rows(string db, string sql)
+        {
+            List<object[]> rows = new List<object[]>();
+            using (SqliteConnection connection = new SqliteConnection("Data Source=" + db + ";Pooling=False"))
+            {
+                connection.Open();
+                using (SqliteCommand command = new SqliteCommand(sql, connection))
+                using (SqliteDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        object[] row = new object[reader.FieldCount];
+                        reader.GetValues(row);
+                        rows.Add(row);
+                    }
+                }
+            }
+            return rows;
+        }
+
+        [Fact]
+        public void ReportWritesResultRowsAndDisposeBuildsIndexes()
+        {
+            MFireConfig c = Network();
+            string db = File("result.db");
+            c.setOutputDatabase(db, EngineeringUnits.Imperial, EngineeringUnits.Imperial, EngineeringUnits.Imperial);
+            SetPhase(c, MFirePhase.MFire2);
+            c.TimeAfterEvent = 60;
+            c.OutputDetail = 1;
+            c.Airways[1].RoadEndTemperature = 130;
+            c.Airways[2].SimulationReversals = 1;
+            c.Junctions[2].ContamConcentration = 0.02;
+            c.Junctions[3].ContamConcentration = 0.02;
+            Call(c, "MF2_OUTPUT", 4, 5, 0);
+            Call(c, "MF2_OUTPUT", 5, 0, 0);
+            c.Dispose();
+            Assert.False(CppSQL.isOpenDB());
+
+            foreach (string table in new[] { "TEMPANDCONCENTRAAIRWAY", "HEATSOURCES", "AIRINJUNCTIONS", "AIRREVERSALS", "CRITICALAIRWAYS", "CRITICALJUNCTIONS" })
+            {
+                Assert.True(Rows(db, "SELECT * FROM " + table).Count > 0, table);
+            }
+            object[] airway = Rows(db, "SELECT * FROM TEMPANDCONCENTRAAIRWAY WHERE Airway = 11").Single();
+            Assert.Equal(new object[] { 60.0, "MFire2", 11L, 2L, 3L, 0.0, 20001.0 }, airway.Take(7));
+            Near(130, (double)airway[8]);
+            Assert.Equal(new object[] { 60.0, 12L, 2L, 3L }, Rows(db, "SELECT * FROM AIRREVERSALS").Single());
+            Assert.Equal(new object[] { 60.0, 11L, "MFire2" }, Rows(db, "SELECT * FROM CRITICALAIRWAYS").Single().Take(3));
+            Assert.Equal(new object[] { 3L, 2.0, 4L, 2.0 }, Rows(db, "SELECT Junction, Fumes FROM CRITICALJUNCTIONS ORDER BY Junction").SelectMany(r => r));
+            Assert.Equal(new[] { "CRITICALAIRWAYS_Index", "CRITICALJUNCTIONS_Index", "HEATSOURCES_INDEX", "TEMPANDCONCENTRAAIRWAY_INDEX" },
+                Rows(db, "SELECT name FROM sqlite_master WHERE type = 'index' ORDER BY name").Select(r => (string)r[0]));
+        }
+
+        [Fact]
+        public void TimingFlagLeavesTimingRows()
+        {
+            MFireConfig c = Network();
+            string db = File("timing.db");
+            c.setOutputDatabase(db, EngineeringUnits.Imperial);
+            c.setTimingFlag(true);
+            try
+            {
+                SetPhase(c, MFirePhase.MFire1A);
+                Call(c, "WriteTiming", Environment.TickCount - 20, Environment.TickCount - 10, "1a_MF1_CHECK1");
+                SetPhase(c, MFirePhase.MFire2);
+                Call(c, "WriteTiming", Environment.TickCount - 20, Environment.TickCount - 10, "2_MF2_PARAM");
+            }
+            finally
+            {
+                c.setTimingFlag(false);
+            }
+            c.Dispose();
+            List<object[]> rows = Rows(db, "SELECT Phase, Function, Ticks FROM TIMING ORDER BY rowid");
+            Assert.Equal(new[] { "1a MF1_CHECK1", "2 MF2_PARAM" }, rows.Select(r => r[0] + " " + r[1]));
+            Assert.All(rows, r => Assert.True((long)r[2] >= 10));
         }
     }
 }
