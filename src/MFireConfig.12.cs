@@ -184,6 +184,12 @@ namespace MELVANIA
                     config.VDSInputUnits = EngineeringUnits.Metric;
                     config.VDSOutputUnits = EngineeringUnits.Metric;
                     config.LoadValuesFromVDSFile(filename, EngineeringUnits.Imperial, EngineeringUnits.Metric, EngineeringUnits.Metric);
+                    // The loader logs its failure; null tells the caller, as on the other paths.
+                    if (!config.SQLiteLoadSuccessful)
+                    {
+                        config.Dispose();
+                        config = null;
+                    }
                 }
             }
             else

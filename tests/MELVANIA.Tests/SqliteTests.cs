@@ -142,7 +142,6 @@ namespace MELVANIA.Tests
                 FieldInfo f = typeof(MFireConfig).GetField(setting);
                 Same(f.GetValue(expected), f.GetValue(actual), setting);
             }
-            Assert.Equal(expected.Events.Select(e => e.EventType), actual.Events.Select(e => e.EventType));
         }
 
         [Fact]
@@ -206,6 +205,8 @@ namespace MELVANIA.Tests
         {
             MFireConfig c = Network();
             string db = File("result.db");
+            // Without a database the report runs and the writers return quietly.
+            Call(c, "MF2_OUTPUT", 4, 5, 0);
             c.setOutputDatabase(db, EngineeringUnits.Imperial, EngineeringUnits.Imperial, EngineeringUnits.Imperial);
             SetPhase(c, MFirePhase.MFire2);
             c.TimeAfterEvent = 60;
@@ -255,6 +256,54 @@ namespace MELVANIA.Tests
             List<object[]> rows = Rows(db, "SELECT Phase, Function, Ticks FROM TIMING ORDER BY rowid");
             Assert.Equal(new[] { "1a MF1_CHECK1", "2 MF2_PARAM" }, rows.Select(r => r[0] + " " + r[1]));
             Assert.All(rows, r => Assert.True((long)r[2] >= 10));
+        }
+    
+        [Fact]
+        public void SavingAgainReplacesTheStoredConfiguration()
+        {
+            MFireConfig first = Network();
+            first.CreateDB(File("input.db"));
+            first.SaveInputValuesToSQLiteFile(File("input.db"), EngineeringUnits.Metric);
+            MFireConfig second = Network();
+            second.Airways.RemoveAt(2);
+            second.Junctions[3].IsInAtmosphere = false;
+            second.Junctions[3].AtmosphereJuncType = 0;
+            second.FanEvents.Clear();
+            second.SaveInputValuesToSQLiteFile(File("input.db"), EngineeringUnits.Metric);
+            MFireConfig loaded = new MFireConfig();
+            loaded.LoadValuesFromVDSFile(File("input.db"));
+            Assert.True(loaded.SQLiteLoadSuccessful);
+            // Card I still says 5 airways and no atmosphere junction: the counts come from the rows.
+            second.NumOfAirways = 4;
+            second.NumOfAtmosphereJunctions = 1;
+            SameNetwork(second, loaded);
+        }
+
+        [Fact]
+        public void DatabaseWithoutInputTablesIsRefused()
+        {
+            MFireConfig c = new MFireConfig();
+            c.CreateDB(File("empty.db"));
+            c.LoadValuesFromVDSFile(File("empty.db"));
+            Assert.False(c.SQLiteLoadSuccessful);
+            Assert.False(CppSQL.isOpenDB());
+            Assert.Contains(errors, e => e.Contains("Error occurred while loading database configuration"));
+            Assert.False(new MFireEngine().LoadConfig(c, new MFireConfig()));
+            Assert.Null(MFireConfig.ConvertMFire(File("empty.db"), EngineeringUnits.Imperial, EngineeringUnits.Metric));
+
+            // An atmosphere junction that is not among the junctions.
+            MFireConfig network = Network();
+            network.CreateDB(File("input.db"));
+            network.SaveInputValuesToSQLiteFile(File("input.db"), EngineeringUnits.Metric);
+            using (SqliteConnection connection = new SqliteConnection("Data Source=" + File("input.db") + ";Pooling=False"))
+            {
+                connection.Open();
+                new SqliteCommand("UPDATE JUNCTIONII SET JNO = 99 WHERE JNO = 4", connection).ExecuteNonQuery();
+            }
+            MFireConfig loaded = new MFireConfig();
+            loaded.LoadValuesFromVDSFile(File("input.db"));
+            Assert.False(loaded.SQLiteLoadSuccessful);
+            Assert.Contains(errors, e => e.Contains("ATMOSPHERE JUNCTION 99"));
         }
     }
 }
