@@ -175,6 +175,11 @@ namespace MELVANIA.Tests
             return typeof(MFireConfig).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, args);
         }
 
+        private static object Field(MFireConfig c, string name)
+        {
+            return typeof(MFireConfig).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c);
+        }
+
         private static void SetPhase(MFireConfig c, MFirePhase phase)
         {
             typeof(MFireConfig).GetField("ActivePhase", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, phase);
@@ -215,12 +220,24 @@ namespace MELVANIA.Tests
             c.Airways[2].SimulationReversals = 1;
             c.Junctions[2].ContamConcentration = 0.02;
             c.Junctions[3].ContamConcentration = 0.02;
+            c.Airways[1].ControlVolumeDataFlag = 1;
+            c.Airways[1].ControlVolumeDataIndex = 0;
+            ControlVolumeIterationData cv = ((ControlVolumeData[])Field(c, "ControlVolumes"))[0].Iteration[0];
+            cv.Length = 50; cv.Temperature = 80; cv.FumeConc = 0.01;
+            OmittedAirwayData omitted = ((OmittedAirwayData[])Field(c, "AirwaysOmitted"))[0];
+            omitted.AirwayNo = 0; omitted.Temperature = 70; omitted.FumeConc = 0.01; omitted.CH4Conc = 0.002;
+            typeof(MFireConfig).GetField("OmittedAirwayIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, 1);
             Call(c, "MF2_OUTPUT", 4, 5, 0);
             Call(c, "MF2_OUTPUT", 5, 0, 0);
+            double pressure = 0;
+            unsafe
+            {
+                Call(c, "SJ_CONSTANTPRESSURE", 0, 1000.0, Pointer.Box(&pressure, typeof(double*)), 60.0, false);
+            }
             c.Dispose();
             Assert.False(CppSQL.isOpenDB());
 
-            foreach (string table in new[] { "TEMPANDCONCENTRAAIRWAY", "HEATSOURCES", "AIRINJUNCTIONS", "AIRREVERSALS", "CRITICALAIRWAYS", "CRITICALJUNCTIONS" })
+            foreach (string table in new[] { "TEMPANDCONCENTRAAIRWAY", "FUMEFRONT", "HEATSOURCES", "AIRINJUNCTIONS", "AIRREVERSALS", "CRITICALAIRWAYS", "CRITICALJUNCTIONS", "OMITTED" })
             {
                 Assert.True(Rows(db, "SELECT * FROM " + table).Count > 0, table);
             }
@@ -229,8 +246,11 @@ namespace MELVANIA.Tests
             Near(130, (double)airway[8]);
             Assert.Equal(new object[] { 60.0, 12L, 2L, 3L }, Rows(db, "SELECT * FROM AIRREVERSALS").Single());
             Assert.Equal(new object[] { 60.0, 11L, "MFire2" }, Rows(db, "SELECT * FROM CRITICALAIRWAYS").Single().Take(3));
+            Assert.Equal(new object[] { 60.0, 11L, 50.0, 2L, 80.0, 1.0, 0.0 }, Rows(db, "SELECT * FROM FUMEFRONT").Single());
+            Assert.Equal(new object[] { 10L, 1L, 70.0, 0.01, 0.002 }, Rows(db, "SELECT * FROM OMITTED").Single());
+            Assert.Equal(new object[] { 60.0, 14L, 1000.0, 6.0, 60.0, -6L, -1L, 0L }, Rows(db, "SELECT * FROM FANCALCS").Single());
             Assert.Equal(new object[] { 3L, 2.0, 4L, 2.0 }, Rows(db, "SELECT Junction, Fumes FROM CRITICALJUNCTIONS ORDER BY Junction").SelectMany(r => r));
-            Assert.Equal(new[] { "CRITICALAIRWAYS_Index", "CRITICALJUNCTIONS_Index", "HEATSOURCES_INDEX", "TEMPANDCONCENTRAAIRWAY_INDEX" },
+            Assert.Equal(new[] { "CRITICALAIRWAYS_Index", "CRITICALJUNCTIONS_Index", "FUMEFRONT_INDEX", "HEATSOURCES_INDEX", "TEMPANDCONCENTRAAIRWAY_INDEX" },
                 Rows(db, "SELECT name FROM sqlite_master WHERE type = 'index' ORDER BY name").Select(r => (string)r[0]));
         }
 
