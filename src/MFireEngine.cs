@@ -765,6 +765,7 @@ namespace MELVANIA
             }
 
             MELVANIA.Events.AirwayEvents.AirwayNormalEvent newEvent = new MELVANIA.Events.AirwayEvents.AirwayNormalEvent();
+            newEvent.EventType = (int)MELVANIA.Events.EventType.ChangeAirwayResistance;
             newEvent.TS = timestamp;
             newEvent.AirwayNo = airwayNumber;
             newEvent.StandardResistance = standardResistance;
@@ -792,6 +793,7 @@ namespace MELVANIA
             }
 
             MELVANIA.Events.AirwayEvents.FanEvent newEvent = new MELVANIA.Events.AirwayEvents.FanEvent();
+            newEvent.EventType = (int)MELVANIA.Events.EventType.EditFan;
             newEvent.TS = timestamp;
             newEvent.AirwayNo = airwayNumber;
             // Points are paired by index, and the longer list's extra values are ignored. For
@@ -834,6 +836,7 @@ namespace MELVANIA
             }
 
             MELVANIA.Events.AirwayEvents.FireSourceEvent newEvent = new MELVANIA.Events.AirwayEvents.FireSourceEvent();
+            newEvent.EventType = (int)MELVANIA.Events.EventType.AddFire;
             newEvent.TS = timestamp;
             newEvent.AirwayNo = airwayNumber;
             newEvent.ContamFlowRate = contamFlowRate;
@@ -863,6 +866,7 @@ namespace MELVANIA
             }
 
             MELVANIA.Events.AirwayEvents.ClearFireEvent newEvent = new MELVANIA.Events.AirwayEvents.ClearFireEvent();
+            newEvent.EventType = (int)MELVANIA.Events.EventType.RemoveFire;
             newEvent.TS = timestamp;
             newEvent.AirwayNo = airwayNumber;
             m_Config.ClearFireEvents.Add(newEvent);
@@ -884,6 +888,7 @@ namespace MELVANIA
             }
 
             MELVANIA.Events.SettingEvents.ChangeTimeIncrementEvent newEvent = new MELVANIA.Events.SettingEvents.ChangeTimeIncrementEvent();
+            newEvent.EventType = (int)MELVANIA.Events.EventType.ChangeTimeIncrement;
             newEvent.TS = timestamp;
             newEvent.TimeIncrement = timeIncrement;
             m_Config.ChangeTimeIncrementEvents.Add(newEvent);
@@ -905,6 +910,7 @@ namespace MELVANIA
             }
 
             MELVANIA.Events.SettingEvents.ChangeOutputTimeIntervalEvent newEvent = new MELVANIA.Events.SettingEvents.ChangeOutputTimeIntervalEvent();
+            newEvent.EventType = (int)MELVANIA.Events.EventType.ChangeOutputTimeInterval;
             newEvent.TS = timestamp;
             newEvent.TimeIntervalForReport = outputTimeInterval;
             m_Config.ChangeOutputTimeIntervalEvents.Add(newEvent);
@@ -926,6 +932,7 @@ namespace MELVANIA
             }
 
             MELVANIA.Events.SettingEvents.ShowDetailedJunctionOutputEvent newEvent = new MELVANIA.Events.SettingEvents.ShowDetailedJunctionOutputEvent();
+            newEvent.EventType = (int)MELVANIA.Events.EventType.ShowDetailedJunctionOutput;
             newEvent.TS = timestamp;
             newEvent.JunctionNo = junctionNumber;
             m_Config.ShowDetailedJunctionOutputEvents.Add(newEvent);
@@ -948,6 +955,7 @@ namespace MELVANIA
             }
 
             MELVANIA.Events.SettingEvents.ChangeParameterEvent newEvent = new MELVANIA.Events.SettingEvents.ChangeParameterEvent();
+            newEvent.EventType = (int)MELVANIA.Events.EventType.ChangeParameter;
             newEvent.TS = timestamp;
             newEvent.Parameter = parameter;
             newEvent.Value = value;
