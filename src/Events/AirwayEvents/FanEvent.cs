@@ -9,6 +9,11 @@ namespace MELVANIA.Events.AirwayEvents
     /// </summary>
     public class FanEvent : SimulationAirwayEvent
     {
+        public FanEvent()
+        {
+            Data = new List<FanDataPoint>();
+        }
+
         /// <summary>
         /// Private and never called from this class, so disposing a FanEvent does not clear its
         /// points.
@@ -29,8 +34,7 @@ namespace MELVANIA.Events.AirwayEvents
         public int Count;
 
         /// <summary>
-        /// Never initialized in this class, so AddData throws NullReferenceException until Data is
-        /// assigned a list.
+        /// The fan curve data points, created by the constructor as Fan's are
         /// </summary>
         public List<FanDataPoint> Data;
         #region Member Function
