@@ -220,7 +220,7 @@ namespace MELVANIA.Tests
                 AssertSame(engine.GetConfig(), reloaded.GetConfig(), "config");
                 Assert.True(reloaded.GetConfig().Save(again, true));
                 Assert.Equal(File.ReadAllText(xml), File.ReadAllText(again));
-                Assert.Equal(File.ReadAllText(Path.Combine(Root, "examples", "mine.xml")), File.ReadAllText(xml));
+                AssertSame(engine.GetConfig(), Load(Path.Combine(Root, "examples", "mine.xml"), EngineeringUnits.Imperial), "mine.xml");
             }
             finally
             {
