@@ -23,38 +23,38 @@ namespace MELVANIA
         {
             string remaining = text.Trim();
 
-            double[] v = NextRecord(ref remaining, "CONTROL CARD I", 22);
-            NumOfAirways = ToInt(v[0]);
-            NumOfFans = ToInt(v[1]);
-            NumOfFires = ToInt(v[2]);
-            NumOfJunctions = ToInt(v[3]);
-            OmitJunctions = ToInt(v[4]);
-            NetworkOnly = ToInt(v[5]);
+            double[] v = NextTextRecord(ref remaining, "CONTROL CARD I", 22);
+            NumOfAirways = TextInt(v[0]);
+            NumOfFans = TextInt(v[1]);
+            NumOfFires = TextInt(v[2]);
+            NumOfJunctions = TextInt(v[3]);
+            OmitJunctions = TextInt(v[4]);
+            NetworkOnly = TextInt(v[5]);
             ReferenceTemperature = v[6];
-            MaxTemperatureIterations = ToInt(v[7]);
-            MaxDynamicIterations = ToInt(v[8]);
-            TemperatureOnly = ToInt(v[9]);
+            MaxTemperatureIterations = TextInt(v[7]);
+            MaxDynamicIterations = TextInt(v[8]);
+            TemperatureOnly = TextInt(v[9]);
             TimeIncrement = v[10];
             TimeSpan = v[11];
             TimeAfterEvent = v[12];
-            OutputDetail = ToInt(v[13]);
+            OutputDetail = TextInt(v[13]);
             TimeIntervalForReport = v[14];
             TimeIntervalForVerboseReport = v[15];
             TimeIntervalForModelQuery = v[16];
-            TransientState = ToInt(v[17]);
+            TransientState = TextInt(v[17]);
             ReferenceDensity = v[18];
-            NumOfAtmosphereJunctions = ToInt(v[19]);
-            FanCurveBoundry = ToInt(v[20]);
-            AvgValueDataPresent = ToInt(v[21]);
+            NumOfAtmosphereJunctions = TextInt(v[19]);
+            FanCurveBoundry = TextInt(v[20]);
+            AvgValueDataPresent = TextInt(v[21]);
 
             for (int index = 0; index < NumOfAirways; index++)
             {
-                v = NextRecord(ref remaining, "AIRWAY", 15);
+                v = NextTextRecord(ref remaining, "AIRWAY", 15);
                 Airway airway = CreateAirway();
-                airway.Number = ToInt(v[0]);
-                airway.StartJunction = ToInt(v[1]);
-                airway.EndJunction = ToInt(v[2]);
-                airway.Type = ToInt(v[3]);
+                airway.Number = TextInt(v[0]);
+                airway.StartJunction = TextInt(v[1]);
+                airway.EndJunction = TextInt(v[2]);
+                airway.Type = TextInt(v[3]);
                 airway.Resistance = v[4];
                 airway.FlowRate = v[5];
                 airway.FrictionFactor = v[6];
@@ -73,9 +73,9 @@ namespace MELVANIA
             int junctionCount = (NumOfJunctions > 0) ? NumOfJunctions : GetJunctionCount();
             for (int index = 0; index < junctionCount; index++)
             {
-                v = NextRecord(ref remaining, "JUNCTION", 4);
+                v = NextTextRecord(ref remaining, "JUNCTION", 4);
                 Junction junction = CreateJunction();
-                junction.Number = ToInt(v[0]);
+                junction.Number = TextInt(v[0]);
                 junction.Temperature = v[1];
                 junction.Elevation = v[2];
                 junction.CH4InitialConc = v[3];
@@ -85,30 +85,30 @@ namespace MELVANIA
 
             for (int index = 0; index < NumOfAtmosphereJunctions; index++)
             {
-                v = NextRecord(ref remaining, "ATMOSPHERE JUNCTION", 2);
-                int number = ToInt(v[0]);
+                v = NextTextRecord(ref remaining, "ATMOSPHERE JUNCTION", 2);
+                int number = TextInt(v[0]);
                 Junction junction = Junctions.Find(j => j.Number == number);
                 if (junction == null)
                 {
                     throw new FormatException("ATMOSPHERE JUNCTION " + number + " IS NOT DEFINED");
                 }
                 junction.IsInAtmosphere = true;
-                junction.AtmosphereJuncType = ToInt(v[1]);
+                junction.AtmosphereJuncType = TextInt(v[1]);
             }
 
             for (int index = 0; index < NumOfFans; index++)
             {
-                v = NextRecord(ref remaining, "FAN CARD I", 3);
+                v = NextTextRecord(ref remaining, "FAN CARD I", 3);
                 Fan fan = new Fan();
-                fan.AirwayNo = ToInt(v[0]);
-                fan.DataCount = ToInt(v[1]);
-                fan.CurveFittingMethod = ToInt(v[2]);
+                fan.AirwayNo = TextInt(v[0]);
+                fan.DataCount = TextInt(v[1]);
+                fan.CurveFittingMethod = TextInt(v[2]);
                 if (fan.DataCount < 1)
                 {
                     throw new FormatException("FAN " + fan.AirwayNo + " HAS NO CURVE POINTS");
                 }
-                double[] airflows = NextRecord(ref remaining, "FAN CARD II", fan.DataCount);
-                double[] pressures = NextRecord(ref remaining, "FAN CARD III", fan.DataCount);
+                double[] airflows = NextTextRecord(ref remaining, "FAN CARD II", fan.DataCount);
+                double[] pressures = NextTextRecord(ref remaining, "FAN CARD III", fan.DataCount);
                 for (int point = 0; point < fan.DataCount; point++)
                 {
                     fan.AddData(airflows[point], pressures[point]);
@@ -118,9 +118,9 @@ namespace MELVANIA
 
             for (int index = 0; index < NumOfFires; index++)
             {
-                v = NextRecord(ref remaining, "FIRE", 9);
+                v = NextTextRecord(ref remaining, "FIRE", 9);
                 Fire fire = new Fire();
-                fire.AirwayNo = ToInt(v[0]);
+                fire.AirwayNo = TextInt(v[0]);
                 fire.ContamFlowRate = v[1];
                 fire.ContamConcentration = v[2];
                 fire.HeatInput = v[3];
@@ -132,8 +132,8 @@ namespace MELVANIA
                 Fires.Add(fire);
             }
 
-            v = NextRecord(ref remaining, "CONTROL CARD II", 10);
-            StartJunction = ToInt(v[0]);
+            v = NextTextRecord(ref remaining, "CONTROL CARD II", 10);
+            StartJunction = TextInt(v[0]);
             StartJunctionTemperature = v[1];
             TimeEquillibrium = v[2];
             FumeCriteria = v[3];
@@ -146,7 +146,7 @@ namespace MELVANIA
 
             if (AvgValueDataPresent >= 1)
             {
-                v = NextRecord(ref remaining, "AVERAGE VALUES", 6);
+                v = NextTextRecord(ref remaining, "AVERAGE VALUES", 6);
                 AverageDiffusivity = v[0];
                 AverageConductivity = v[1];
                 AverageFrictionFactor = v[2];
@@ -157,38 +157,38 @@ namespace MELVANIA
 
             while (remaining.Length > 0)
             {
-                v = NextRecord(ref remaining, "TIME TABLE", 0);
-                int table = (v.Length >= 3) ? ToInt(v[0]) : 0;
+                v = NextTextRecord(ref remaining, "TIME TABLE", 0);
+                int table = (v.Length >= 3) ? TextInt(v[0]) : 0;
                 switch (table)
                 {
                     case 1:
-                        CheckFieldCount(v, 4);
+                        CheckTimeTableRecord(v, 4);
                         AirwayNormalEvent ane = new AirwayNormalEvent();
-                        ane.AirwayNo = ToInt(v[2]);
+                        ane.AirwayNo = TextInt(v[2]);
                         ane.StandardResistance = v[3];
-                        SetTimeTableEvent(ane, v);
+                        SetTextTimeTableEvent(ane, v);
                         AirwayNormalEvents.Add(ane);
                         break;
                     case 2:
                         FanEvent fe = new FanEvent();
-                        fe.AirwayNo = ToInt(v[2]);
-                        fe.Count = (v.Length > 3) ? ToInt(v[3]) : 0;
+                        fe.AirwayNo = TextInt(v[2]);
+                        fe.Count = (v.Length > 3) ? TextInt(v[3]) : 0;
                         if (fe.Count < 1)
                         {
                             throw new FormatException("FAN EVENT FOR AIRWAY " + fe.AirwayNo + " HAS NO CURVE POINTS");
                         }
-                        CheckFieldCount(v, 4 + 2 * fe.Count);
+                        CheckTimeTableRecord(v, 4 + 2 * fe.Count);
                         for (int point = 0; point < fe.Count; point++)
                         {
                             fe.AddData(v[4 + 2 * point], v[5 + 2 * point]);
                         }
-                        SetTimeTableEvent(fe, v);
+                        SetTextTimeTableEvent(fe, v);
                         FanEvents.Add(fe);
                         break;
                     case 3:
-                        CheckFieldCount(v, 11);
+                        CheckTimeTableRecord(v, 11);
                         FireSourceEvent fse = new FireSourceEvent();
-                        fse.AirwayNo = ToInt(v[2]);
+                        fse.AirwayNo = TextInt(v[2]);
                         fse.ContamFlowRate = v[3];
                         fse.ContamConcentration = v[4];
                         fse.HeatInput = v[5];
@@ -197,35 +197,35 @@ namespace MELVANIA
                         fse.HeatPerCuFtO2 = v[8];
                         fse.StandardAirFlow = v[9];
                         fse.TransitionTime = v[10];
-                        SetTimeTableEvent(fse, v);
+                        SetTextTimeTableEvent(fse, v);
                         FireSourceEvents.Add(fse);
                         break;
                     case 4:
-                        CheckFieldCount(v, 3);
+                        CheckTimeTableRecord(v, 3);
                         ClearFireEvent cfe = new ClearFireEvent();
-                        cfe.AirwayNo = ToInt(v[2]);
-                        SetTimeTableEvent(cfe, v);
+                        cfe.AirwayNo = TextInt(v[2]);
+                        SetTextTimeTableEvent(cfe, v);
                         ClearFireEvents.Add(cfe);
                         break;
                     case 5:
-                        CheckFieldCount(v, 3);
+                        CheckTimeTableRecord(v, 3);
                         ChangeTimeIncrementEvent ctie = new ChangeTimeIncrementEvent();
                         ctie.TimeIncrement = v[2];
-                        SetTimeTableEvent(ctie, v);
+                        SetTextTimeTableEvent(ctie, v);
                         ChangeTimeIncrementEvents.Add(ctie);
                         break;
                     case 6:
-                        CheckFieldCount(v, 3);
+                        CheckTimeTableRecord(v, 3);
                         ChangeOutputTimeIntervalEvent cotie = new ChangeOutputTimeIntervalEvent();
                         cotie.TimeIntervalForReport = v[2];
-                        SetTimeTableEvent(cotie, v);
+                        SetTextTimeTableEvent(cotie, v);
                         ChangeOutputTimeIntervalEvents.Add(cotie);
                         break;
                     case 7:
-                        CheckFieldCount(v, 3);
+                        CheckTimeTableRecord(v, 3);
                         ShowDetailedJunctionOutputEvent sdjoe = new ShowDetailedJunctionOutputEvent();
-                        sdjoe.JunctionNo = ToInt(v[2]);
-                        SetTimeTableEvent(sdjoe, v);
+                        sdjoe.JunctionNo = TextInt(v[2]);
+                        SetTextTimeTableEvent(sdjoe, v);
                         ShowDetailedJunctionOutputEvents.Add(sdjoe);
                         break;
                     default:
@@ -240,7 +240,7 @@ namespace MELVANIA
         /// Takes the next line off the text and reads its comma-separated numbers; count > 0 is the
         /// number of values the record must hold.
         /// </summary>
-        private double[] NextRecord(ref string remaining, string record, int count)
+        private double[] NextTextRecord(ref string remaining, string record, int count)
         {
             if (remaining.Length == 0)
             {
@@ -269,7 +269,7 @@ namespace MELVANIA
         /// <summary>
         /// A value that must be a whole number.
         /// </summary>
-        private static int ToInt(double value)
+        private static int TextInt(double value)
         {
             if (value != Math.Floor(value) || Math.Abs(value) > int.MaxValue)
             {
@@ -281,7 +281,7 @@ namespace MELVANIA
         /// <summary>
         /// Throws unless a time-table record holds the given number of values.
         /// </summary>
-        private static void CheckFieldCount(double[] values, int count)
+        private static void CheckTimeTableRecord(double[] values, int count)
         {
             if (values.Length != count)
             {
@@ -292,9 +292,9 @@ namespace MELVANIA
         /// <summary>
         /// Sets the event type (the table number) and the time stamp (minutes) of a time-table event.
         /// </summary>
-        private static void SetTimeTableEvent(SimulationEvent e, double[] values)
+        private static void SetTextTimeTableEvent(SimulationEvent e, double[] values)
         {
-            e.EventType = ToInt(values[0]);
+            e.EventType = TextInt(values[0]);
             e.TS = values[1];
         }
     }
