@@ -108,7 +108,6 @@ namespace MELVANIA
                         eventNo = (long)row[0];
                         fanEvent = new FanEvent();
                         fanEvent.EventType = (int)EventType.EditFan;
-                        fanEvent.Data = new List<FanDataPoint>();
                         fanEvent.TS = Convert.ToDouble(row[1], CultureInfo.InvariantCulture);
                         fanEvent.AirwayNo = Convert.ToInt32(row[2], CultureInfo.InvariantCulture);
                         FanEvents.Add(fanEvent);

@@ -76,7 +76,7 @@ namespace MELVANIA.Tests
             c.Fires.Add(new Fire { AirwayNo = 11, ContamFlowRate = 10, ContamConcentration = 0.5, HeatInput = 40000, O2ConcLeavingFire = 0.1,
                 ContamPerCuFtO2 = 0.2, HeatPerCuFtO2 = 90, StandardAirFlow = 15000, TransitionTime = 2 });
             c.AirwayNormalEvents.Add(new AirwayNormalEvent { EventType = 1, TS = 2, AirwayNo = 12, StandardResistance = 9 });
-            FanEvent fe = new FanEvent { EventType = 2, TS = 3, AirwayNo = 14, Data = new List<FanDataPoint>() };
+            FanEvent fe = new FanEvent { EventType = 2, TS = 3, AirwayNo = 14 };
             fe.AddData(20000, 7); fe.AddData(60000, 2); fe.Count = 2;
             c.FanEvents.Add(fe);
             c.FireSourceEvents.Add(new FireSourceEvent { EventType = 3, TS = 4, AirwayNo = 13, ContamFlowRate = 5, ContamConcentration = 0.4, HeatInput = 30000,
