@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using MELVANIA;
 using MELVANIA.Events;
 using MELVANIA.Events.AirwayEvents;
 using MELVANIA.Events.SettingEvents;
@@ -169,7 +168,7 @@ namespace MELVANIA.Tests
             EngineeringUnits units = EngineeringUnits.Imperial;
             SameNetwork(original, MFireConfig.LoadMFire(File("metric.xml"), EngineeringUnits.Imperial, ref units));
         }
-    
+
         private static object Call(MFireConfig c, string method, params object[] args)
         {
             return typeof(MFireConfig).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, args);
@@ -277,7 +276,7 @@ namespace MELVANIA.Tests
             Assert.Equal(new[] { "1a MF1_CHECK1", "2 MF2_PARAM" }, rows.Select(r => r[0] + " " + r[1]));
             Assert.All(rows, r => Assert.True((long)r[2] >= 10));
         }
-    
+
         [Fact]
         public void SavingAgainReplacesTheStoredConfiguration()
         {
