@@ -42,7 +42,7 @@ namespace MELVANIA
 
       // Example: with TimeIncrement = 15 and a smaller report interval, the interval becomes 15 /
       // 60 = 0.25.
-      if (TimeIntervalForReport < TimeIncrement)
+      if (TimeIntervalForReport < TimeIncrement / 60e0)
       {
         TimeIntervalForReport = TimeIncrement / 60e0;
       }

@@ -374,10 +374,126 @@ namespace MELVANIA
         }
 
 
+        /// <summary>
+        /// Takes the spanning tree from the front of AirwaysSortedByRQ: an airway joins the tree
+        /// when it links two parts of the network not yet joined, until NumOfJunctions - 1
+        /// branches are found; every other airway is a chord. The tree is then walked from the
+        /// first junction. Branch k goes to AirwayIndexes[k] and FlowDirection[k] (+1 when the
+        /// airway points from the parent junction to the child), to BaseAirways[k], and its parent
+        /// and child junction numbers to BaseStartJunctions[k] and BaseEndJunctions[k]; the rest of
+        /// the Base arrays is set to -1. ErrorFlag is set to 1 when the network is not connected,
+        /// or when a fixed-flow airway or a fan airway with a curve would have to stand in the tree.
+        /// </summary>
         private unsafe void MF_BASE_SJPROCESS(int* ErrorFlag,
             ref int[] AirwaysStartJunction, ref int[] AirwaysEndJunction,
             ref int[] AirwayIndexes, ref int[] FlowDirection, ref int[] AirwaysType)
         {
+            System.Collections.Generic.Dictionary<int, int> JunctionIndex = new System.Collections.Generic.Dictionary<int, int>();
+            for (int j = 0; j < NumOfJunctions; j++)
+            {
+                JunctionIndex[Math.Abs(Junctions[j].Number)] = j;
+            }
+            int[] StartIndex = new int[NumOfAirways];
+            int[] EndIndex = new int[NumOfAirways];
+            for (int i = 0; i < NumOfAirways; i++)
+            {
+                StartIndex[i] = JunctionIndex[Math.Abs(AirwaysStartJunction[i])];
+                EndIndex[i] = JunctionIndex[Math.Abs(AirwaysEndJunction[i])];
+            }
+
+            // Each junction points to another of its part; the root of a part points to itself.
+            int[] Part = new int[NumOfJunctions];
+            for (int j = 0; j < NumOfJunctions; j++)
+            {
+                Part[j] = j;
+            }
+            bool[] InTree = new bool[NumOfAirways];
+            int Branches = 0;
+            for (int s = 0; s < NumOfAirways && Branches < NumOfJunctions - 1; s++)
+            {
+                int i = AirwaysSortedByRQ[s];
+                int p = StartIndex[i];
+                while (Part[p] != p)
+                {
+                    p = Part[p];
+                }
+                int q = EndIndex[i];
+                while (Part[q] != q)
+                {
+                    q = Part[q];
+                }
+                if (p == q)
+                {
+                    continue;
+                }
+                Part[p] = q;
+                InTree[i] = true;
+                Branches += 1;
+                bool IsCurveFan = false;
+                for (int f = 0; f < NumOfFans && AirwaysType[i] == 1; f++)
+                {
+                    if (Fans[f].AirwayNo == Airways[i].Number)
+                    {
+                        IsCurveFan = true;
+                    }
+                }
+                if (AirwaysType[i] < 0 || IsCurveFan)
+                {
+                    CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  FIXED-FLOW OR FAN AIRWAY " + Airways[i].Number.ToString("0") + " CANNOT CLOSE A MESH.\r\n", true);
+                    *ErrorFlag = 1;
+                }
+            }
+            if (Branches < NumOfJunctions - 1)
+            {
+                CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE NETWORK IS NOT CONNECTED.\r\n", true);
+                *ErrorFlag = 1;
+            }
+
+            // The tree is walked breadth first, so a parent is always listed before its children.
+            bool[] Reached = new bool[NumOfJunctions];
+            int[] Queue = new int[NumOfJunctions];
+            int Head = 0;
+            int Tail = 0;
+            int k = 0;
+            if (NumOfJunctions > 0)
+            {
+                Reached[0] = true;
+                Queue[Tail++] = 0;
+            }
+            while (Head < Tail)
+            {
+                int u = Queue[Head++];
+                for (int i = 0; i < NumOfAirways; i++)
+                {
+                    if (!InTree[i] || (StartIndex[i] != u && EndIndex[i] != u))
+                    {
+                        continue;
+                    }
+                    int v = (StartIndex[i] == u) ? EndIndex[i] : StartIndex[i];
+                    if (Reached[v])
+                    {
+                        continue;
+                    }
+                    Reached[v] = true;
+                    Queue[Tail++] = v;
+                    AirwayIndexes[k] = i;
+                    FlowDirection[k] = (StartIndex[i] == u) ? 1 : -1;
+                    BaseAirways[k].AirwayIndex = i;
+                    BaseAirways[k].FlowDirection = FlowDirection[k];
+                    BaseStartJunctions[k] = Junctions[u].Number;
+                    BaseEndJunctions[k] = Junctions[v].Number;
+                    k += 1;
+                }
+            }
+            for (; k < NXX; k++)
+            {
+                AirwayIndexes[k] = -1;
+                FlowDirection[k] = 0;
+                BaseAirways[k].AirwayIndex = -1;
+                BaseAirways[k].FlowDirection = -1;
+                BaseStartJunctions[k] = -1;
+                BaseEndJunctions[k] = -1;
+            }
         }
 
         /// <summary>

@@ -80,18 +80,18 @@ namespace MELVANIA
                             {
                                 if (OutputUnits == EngineeringUnits.Imperial)
                                 {
-                                    COutput.OutMsg($"\r\n\r\n * ATTENTION *  A CONSTANT PRESSURE FAN OF {RJ(Airways[I].PressureLoss.ToString("#.000"), 6)} IN.W.G.");
+                                    COutput.OutMsg($"\r\n\r\n * ATTENTION *  A CONSTANT PRESSURE FAN OF {RJ(Airways[I].Resistance.ToString("#.000"), 6)} IN.W.G.");
                                     COutput.OutMsg($"\r\n IS INSTALLED IN PREVIOUSLY FIXED-Q AIRWAY {RJ(Airways[I].Number.ToString("0"), 5)}\r\n");
                                     CLogger.LogMsg(LogSeverityLevel.WARNING,
-                                      $"\r\n * ATTENTION *  A CONSTANT PRESSURE FAN OF {RJ(Airways[I].PressureLoss.ToString("#.000"), 6)} IN.W.G." +
+                                      $"\r\n * ATTENTION *  A CONSTANT PRESSURE FAN OF {RJ(Airways[I].Resistance.ToString("#.000"), 6)} IN.W.G." +
                                       $" IS INSTALLED IN PREVIOUSLY FIXED-Q AIRWAY {RJ(Airways[I].Number.ToString("0"), 5)}\r\n");
                                 }
                                 else
                                 {
-                                    double output = ConvertOutputUnits(ConversionType.Pressure, Airways[I].PressureLoss, OutputUnits);
+                                    double output = ConvertOutputUnits(ConversionType.Pressure, Airways[I].Resistance, OutputUnits);
                                     COutput.OutMsg($"\r\n\r\n * ATTENTION *  A CONSTANT PRESSURE FAN OF {RJ(output.ToString("#.000"), 6)} mPa");
                                     COutput.OutMsg($"\r\n IS INSTALLED IN PREVIOUSLY FIXED-Q AIRWAY {RJ(Airways[I].Number.ToString("0"), 5)}\r\n");
-                                    output = ConvertOutputUnits(ConversionType.Pressure, Airways[I].PressureLoss, OutputUnits);
+                                    output = ConvertOutputUnits(ConversionType.Pressure, Airways[I].Resistance, OutputUnits);
                                     CLogger.LogMsg(LogSeverityLevel.WARNING,
                                         $"\r\n * ATTENTION *  A CONSTANT PRESSURE FAN OF {RJ(output.ToString("#.000"), 6)} mPa" +
                                        $" IS INSTALLED IN PREVIOUSLY FIXED-Q AIRWAY {RJ(Airways[I].Number.ToString("0"), 5)}\r\n");

@@ -27,7 +27,7 @@ namespace MELVANIA
         /// </summary>
         internal Regression(Fan fan)
         {
-            int count = fan.AirFlowData.Length;
+            int count = fan.DataCount;
             scale = 0.0;
             for (int i = 0; i < count; i++)
             {
