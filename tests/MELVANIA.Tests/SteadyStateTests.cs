@@ -4,14 +4,16 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using MELVANIA;
+using MELVANIA.Events.AirwayEvents;
 using Xunit;
 
 namespace MELVANIA.Tests
 {
     /// <summary>
     /// Phases 1A and 1B on a small closed network: surface junction 1 (the start junction,
-    /// 1000 ft up), intake shaft 1-2, two ways 2-3-4 and 2-4 underground, return shaft 4-5 and
-    /// the fan airway 5-1 on the surface.
+    /// 1000 ft up), intake shaft 1-2, the ways 2-3-4 and 2-4 underground, return shaft 4-5 and
+    /// the fan airway 5-1 on the surface. The fan curve is a straight line, P = 6 - 4e-5 Q, which
+    /// the spline and the regression both follow exactly.
     /// </summary>
     public class SteadyStateTests
     {
@@ -27,8 +29,6 @@ namespace MELVANIA.Tests
             c.StartJunctionTemperature = 60; c.TimeEquillibrium = 8760; c.FumeCriteria = 0.001;
             c.CH4Criteria = 0.001; c.TemperatureCriteria = 0.01; c.PressureDropWarningLimit = 0.01;
             c.FumeWarningLimit = 0.5; c.CH4WarningLimit = 1; c.TemperatureLimit = 120;
-            c.AverageDiffusivity = 0.04; c.AverageConductivity = 1.5; c.AverageFrictionFactor = 50;
-            c.AverageLength = 1000; c.AverageCrossSection = 100; c.AveragePerimiter = 40;
             double[] elevation = { 1000, 0, 0, 0, 1000 };
             for (int j = 0; j < 5; j++)
             {
@@ -46,12 +46,10 @@ namespace MELVANIA.Tests
                     RockTemperature = 80
                 });
             }
-            Fan fan = new Fan { AirwayNo = 6, DataCount = 5 };
-            double[] q = { 0, 50000, 100000, 150000, 180000 };
-            double[] p = { 6, 5.5, 4, 1.5, 0 };
-            for (int k = 0; k < 5; k++)
+            Fan fan = new Fan { AirwayNo = 6, DataCount = 4 };
+            for (int k = 0; k < 4; k++)
             {
-                fan.AddData(q[k], p[k]);
+                fan.AddData(k * 50000, 6 - k * 2);
             }
             c.Fans.Add(fan);
             change?.Invoke(c);
@@ -60,44 +58,201 @@ namespace MELVANIA.Tests
             EngineeringUnits units = EngineeringUnits.Imperial;
             MFireConfig loaded = MFireConfig.LoadMFire(file, EngineeringUnits.Imperial, ref units);
             File.Delete(file);
+            Assert.True(loaded.ValidationSuccessful);
             return loaded;
+        }
+
+        private static string Capture(Action run)
+        {
+            StringBuilder text = new StringBuilder();
+            OutputEventHandler collect = s => text.Append(s);
+            COutput.Instance().OnOutputReceived += collect;
+            try
+            {
+                run();
+            }
+            finally
+            {
+                COutput.Instance().OnOutputReceived -= collect;
+            }
+            return text.ToString();
         }
 
         private static string Run1A(MFireConfig c)
         {
-            StringBuilder text = new StringBuilder();
-            COutput.Instance().OnOutputReceived += Collect;
-            try
+            return Capture(() =>
             {
                 c.InitMFire1A();
                 Assert.True(c.DoMFire1a());
-            }
-            finally
-            {
-                COutput.Instance().OnOutputReceived -= Collect;
-            }
-            return text.ToString();
+            });
+        }
 
-            void Collect(string s) => text.Append(s);
+        private static Airway No(MFireConfig c, int number) => c.Airways.First(a => a.Number == number);
+
+        private static Junction Junction(MFireConfig c, int number) => c.Junctions.First(j => j.Number == number);
+
+        /// <summary>
+        /// Pressure the straight fan curve gives at the fan airway's flow, at its inlet temperature
+        /// </summary>
+        private static double CurvePressure(MFireConfig c, Airway fan)
+        {
+            double inlet = Junction(c, fan.StartJunction).Temperature;
+            return (6 - 4e-5 * fan.FlowRate) * 520 / (inlet + 460);
         }
 
         [Fact]
-        public void Phase1ABalancesTheNetwork()
+        public void Phase1ABalancesTheNetworkAndReportsIt()
         {
             MFireConfig c = Network();
-            Assert.True(c.ValidationSuccessful);
             string report = Run1A(c);
-            Console.WriteLine(report);
-            foreach (Airway a in c.Airways)
-            {
-                Console.WriteLine($"{a.Number} {a.StartJunction}->{a.EndJunction} T{a.Type} Q={a.FlowRate:0.0} R={a.Resistance:0.000} Tb={a.RoadBegTemperature:0.00} Te={a.RoadEndTemperature:0.00} TE={a.TemperatureExponent:E3} Tavg={a.AverageTemperature:0.00} TbE={a.TemperatureByElevation:0.000}");
-            }
+
             foreach (Junction j in c.Junctions)
             {
                 double inflow = c.Airways.Where(a => a.EndJunction == j.Number).Sum(a => a.FlowRate);
                 double outflow = c.Airways.Where(a => a.StartJunction == j.Number).Sum(a => a.FlowRate);
                 Assert.Equal(inflow, outflow, 3);
             }
+            foreach (Mesh m in c.Meshes)
+            {
+                double sum = m.MeshList.Sum(e => e.FlowDirection * c.Airways[e.AirwayIndex].PressureLoss * (c.Airways[e.AirwayIndex].Type == 1 ? -1 : 1));
+                Assert.True(Math.Abs(sum - m.AccumulatedNVP) <= 0.0002);
+            }
+            Airway fan = No(c, 6);
+            Assert.Equal(CurvePressure(c, fan), fan.Resistance, 4);
+            // Cold intake air goes down (compressed, warmed) and the rock at 80 F warms it further.
+            Airway level = No(c, 2);
+            Assert.True(level.RoadEndTemperature > level.RoadBegTemperature && level.RoadEndTemperature < level.RockTemperature);
+            Assert.Contains("STEADY STATE SIMULATION OUTPUT (MFire1A)", report);
+            Assert.Contains("TIME AT     0. SEC. AFTER EVENT", report);
+            Assert.Contains("SATISFIED.", report);
+            Assert.Contains(" JUNC.     AIRWAYS\r\n    1      IN:      6", report);
+        }
+        [Theory]
+        [InlineData(15000, 0)]
+        [InlineData(60000, 1)]
+        public void AFixedFlowAirwayKeepsItsFlowAndGetsARegulatorOrAFan(double flow, int type)
+        {
+            MFireConfig c = Network(n => { n.Airways[3].Type = -1; n.Airways[3].FlowRate = flow; });
+            string report = Run1A(c);
+
+            Airway fixedQ = No(c, 4);
+            Assert.Equal(flow, fixedQ.FlowRate, 6);
+            Assert.Equal(type, fixedQ.Type);
+            Mesh mesh = c.Meshes.First(m => m.MeshList[0].AirwayIndex == c.Airways.IndexOf(fixedQ));
+            double others = mesh.MeshList.Skip(1).Sum(e => e.FlowDirection * c.Airways[e.AirwayIndex].PressureLoss);
+            if (type == 0)
+            {
+                // A regulator: the square law over the fixed flow balances the rest of the mesh.
+                Assert.Equal(-others + mesh.AccumulatedNVP, fixedQ.Resistance * flow * flow * 1e-10, 6);
+                Assert.Contains("IS PROVIDED IN PREVIOUSLY FIXED-Q AIRWAY     4", report);
+            }
+            else
+            {
+                // A booster fan: its pressure is printed, not the headloss of phase 1 (0).
+                Assert.True(fixedQ.Resistance > 0.1);
+                Assert.Contains("A CONSTANT PRESSURE FAN OF " + fixedQ.Resistance.ToString("#.000").PadLeft(6) + " IN.W.G.", report);
+            }
+        }
+
+        [Fact]
+        public void SourcesReachDownstreamJunctionsDividedByTheMixedAirflow()
+        {
+            // Two fires: CHECK1 adds a junction for each, beyond the arrays sized at load.
+            MFireConfig c = Network(n =>
+            {
+                n.Fires.Add(new Fire { AirwayNo = 2, ContamFlowRate = 100, HeatInput = 20000, TransitionTime = 1 });
+                n.Fires.Add(new Fire { AirwayNo = 3, ContamFlowRate = 50, TransitionTime = 1 });
+                n.Airways[3].CH4EmissionRateAirway = 40;
+            });
+            Run1A(c);
+
+            Assert.Equal(8, c.Airways.Count);
+            Assert.Equal(7, c.Junctions.Count);
+            Airway fire = No(c, 2);
+            Assert.Equal(10, fire.Type);
+            Assert.True(fire.RoadEndTemperature > fire.RoadBegTemperature + 5);
+            double returnFlow = No(c, 5).FlowRate;
+            Assert.Equal(150 / returnFlow, Junction(c, 4).ContamConcentration, 9);
+            Assert.Equal(40 / returnFlow, Junction(c, 4).CH4Concentration, 9);
+            Assert.Equal(0, Junction(c, 1).ContamConcentration);
+        }
+
+        [Theory]
+        [InlineData(1, 1)]
+        [InlineData(4, 2)]
+        public void FansWithOnePointOrARegressionWorkOnTheirCurve(int points, int method)
+        {
+            MFireConfig c = Network(n =>
+            {
+                n.Fans[0].CurveFittingMethod = method;
+                n.Fans[0].DataCount = points;
+                n.Fans[0].Data.RemoveRange(points, 4 - points);
+            });
+            Run1A(c);
+
+            Airway fan = No(c, 6);
+            double inlet = Junction(c, 5).Temperature;
+            double expected = points == 1 ? 6 * 520 / (inlet + 460) : CurvePressure(c, fan);
+            Assert.Equal(expected, fan.Resistance, 4);
+        }
+
+        [Fact]
+        public void AnAirwayRunningAgainstItsDirectionIsTurnedRoundAndCounted()
+        {
+            MFireConfig c = Network(n => { n.Airways[3].StartJunction = 4; n.Airways[3].EndJunction = 2; });
+            Run1A(c);
+
+            Airway turned = No(c, 4);
+            Assert.Equal(2, turned.StartJunction);
+            Assert.Equal(4, turned.EndJunction);
+            Assert.Equal(4, turned.StartJunctionBkp);
+            Assert.True(turned.FlowRate > 0);
+            Assert.Equal(1, turned.SimulationReversals);
+            Assert.Contains(c.Junctions[1].ExitingAirways, i => i == c.Airways.IndexOf(turned));
+        }
+
+        [Fact]
+        public void AFixedFlowAirwayThatMustStandInTheTreeFailsThePhase()
+        {
+            MFireConfig c = Network(n =>
+            {
+                // Loop 6-7-6 hangs on the network by the fixed-flow airway 3-6 alone.
+                n.Junctions.Add(new Junction { Number = 6, Temperature = 60 });
+                n.Junctions.Add(new Junction { Number = 7, Temperature = 60 });
+                int[,] ends = { { 3, 6 }, { 6, 7 }, { 7, 6 } };
+                for (int i = 0; i < 3; i++)
+                {
+                    n.Airways.Add(new Airway { Number = 7 + i, StartJunction = ends[i, 0], EndJunction = ends[i, 1], Type = (i == 0) ? -1 : 0, FlowRate = 100, Resistance = 1, Length = 100, CrossSectionalArea = 100, Perimeter = 40, FrictionFactor = 50 });
+                }
+            });
+            string report = Capture(() =>
+            {
+                c.InitMFire1A();
+                Assert.False(c.DoMFire1a());
+            });
+            Assert.Contains("FIXED-FLOW OR FAN AIRWAY 7 CANNOT CLOSE A MESH", report);
+        }
+
+        [Fact]
+        public void Phase1BShowsTheNetworkAfterTheEvents()
+        {
+            MFireConfig c = Network(n => n.AirwayNormalEvents.Add(new AirwayNormalEvent { EventType = 1, TS = 0, AirwayNo = 4, StandardResistance = 3000 }));
+            MFireEngine engine = new MFireEngine();
+            Assert.True(engine.LoadConfig(c, c));
+            c.InitMFire1B();
+            string report = Capture(() => c.DoMFire1b(engine));
+
+            Assert.Equal(No(c, 5).FlowRate, No(c, 1).FlowRate, 3);
+            Assert.True(No(c, 4).FlowRate < 0.2 * No(c, 2).FlowRate);
+            Assert.Contains("STEADY STATE SIMULATION OUTPUT (MFire1B)", report);
+            Assert.DoesNotContain(" MESH         FNVP", report);
+        }
+
+        [Fact]
+        public void ValidateKeepsAReportIntervalLongerThanTheTimeStep()
+        {
+            Assert.Equal(5, Network().TimeIntervalForReport);
+            Assert.Equal(1, Network(n => n.TimeIntervalForReport = 0.1).TimeIntervalForReport);
         }
     }
 }
