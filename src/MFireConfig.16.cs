@@ -444,7 +444,8 @@ namespace MELVANIA
         /// The steady heat and gas step. Junctions are taken in the order the air reaches them;
         /// each mixes the air of its entering airways weighted by airflow (TotalAirFlow,
         /// TotalHeat, TotalContaminant, TotalCH4). StartJunction (at StartJunctionTemperature)
-        /// and the atmosphere junctions are boundaries holding fresh air. Each airway takes its
+        /// and the atmosphere junctions where air enters (no air from underground reaches them)
+        /// are boundaries holding fresh air. Each airway takes its
         /// RoadBegTemperature from the junction the air comes from; the wall heat exchange with
         /// MF1_KALPHA's ratio sets TemperatureExponent, and the exit temperature follows the
         /// profile that MF1_TEVAL averages. CH4EmissionRateAirway and a fire's HeatInput and
@@ -454,12 +455,37 @@ namespace MELVANIA
         internal unsafe void SteadyHeatStep()
         {
             Dictionary<int, int> JunctionIndex = JunctionIndexes();
+            // The airways that carry air out of and into each junction, by the sign of the flow.
             int[] From = new int[NumOfAirways];
             int[] To = new int[NumOfAirways];
+            List<int>[] Leaving = new List<int>[NumOfJunctions];
+            List<int>[] Entering = new List<int>[NumOfJunctions];
             bool[] Boundary = new bool[NumOfJunctions];
             for (int j = 0; j < NumOfJunctions; j++)
             {
+                Leaving[j] = new List<int>();
+                Entering[j] = new List<int>();
+            }
+            for (int i = 0; i < NumOfAirways; i++)
+            {
+                int S = JunctionIndex[Math.Abs(Airways[i].StartJunction)];
+                int E = JunctionIndex[Math.Abs(Airways[i].EndJunction)];
+                From[i] = (Airways[i].FlowRate >= 0.0) ? S : E;
+                To[i] = (Airways[i].FlowRate >= 0.0) ? E : S;
+                Leaving[From[i]].Add(i);
+                if (Math.Abs(Airways[i].FlowRate) > StillAirFlow)
+                {
+                    Entering[To[i]].Add(i);
+                }
+            }
+            for (int j = 0; j < NumOfJunctions; j++)
+            {
+                // An atmosphere junction is an inlet unless air from underground reaches it.
                 Boundary[j] = Math.Abs(Junctions[j].Number) == StartJunction || Junctions[j].IsInAtmosphere;
+                for (int k = 0; k < Entering[j].Count && Boundary[j] && Math.Abs(Junctions[j].Number) != StartJunction; k++)
+                {
+                    Boundary[j] = Junctions[From[Entering[j][k]]].IsInAtmosphere;
+                }
                 if (Boundary[j])
                 {
                     if (Math.Abs(Junctions[j].Number) == StartJunction)
@@ -470,23 +496,13 @@ namespace MELVANIA
                     Junctions[j].CH4Concentration = Junctions[j].CH4InitialConc / 100.0;
                 }
             }
-            for (int i = 0; i < NumOfAirways; i++)
-            {
-                int S = JunctionIndex[Math.Abs(Airways[i].StartJunction)];
-                int E = JunctionIndex[Math.Abs(Airways[i].EndJunction)];
-                From[i] = (Airways[i].FlowRate >= 0.0) ? S : E;
-                To[i] = (Airways[i].FlowRate >= 0.0) ? E : S;
-            }
 
             for (int Pass = 0; Pass < 100; Pass++)
             {
                 int[] Waiting = new int[NumOfJunctions];
-                for (int i = 0; i < NumOfAirways; i++)
+                for (int j = 0; j < NumOfJunctions; j++)
                 {
-                    if (Math.Abs(Airways[i].FlowRate) > StillAirFlow && !Boundary[To[i]])
-                    {
-                        Waiting[To[i]] += 1;
-                    }
+                    Waiting[j] = Boundary[j] ? 0 : Entering[j].Count;
                 }
                 bool[] Done = new bool[NumOfJunctions];
                 Queue<int> Ready = new Queue<int>();
@@ -522,14 +538,10 @@ namespace MELVANIA
                     Done[J] = true;
                     if (!Boundary[J])
                     {
-                        Change = Math.Max(Change, MixJunction(J, To));
+                        Change = Math.Max(Change, MixJunction(Junctions[J], Entering[J]));
                     }
-                    for (int i = 0; i < NumOfAirways; i++)
+                    foreach (int i in Leaving[J])
                     {
-                        if (From[i] != J)
-                        {
-                            continue;
-                        }
                         SteadyAirway(i, Junctions[J]);
                         if (Math.Abs(Airways[i].FlowRate) > StillAirFlow && !Boundary[To[i]])
                         {
@@ -541,7 +553,7 @@ namespace MELVANIA
                         }
                     }
                 }
-                if (!Recirculation || Change < 1.0E-6)
+                if (!Recirculation || Change < 1.0E-7)
                 {
                     break;
                 }
@@ -549,29 +561,24 @@ namespace MELVANIA
         }
 
         /// <summary>
-        /// Mixes the air entering junction J by airflow; a junction no air enters keeps its
-        /// temperature and its initial CH4. Returns how far the temperature moved.
+        /// Mixes the air of the Entering airways by airflow; a junction no air enters keeps its
+        /// temperature and its initial CH4. Returns how far the values moved.
         /// </summary>
-        private double MixJunction(int J, int[] To)
+        private double MixJunction(Junction ThisJunction, List<int> Entering)
         {
-            Junction ThisJunction = Junctions[J];
             ThisJunction.TotalAirFlow = 0.0;
             ThisJunction.TotalHeat = 0.0;
             ThisJunction.TotalContaminant = 0.0;
             ThisJunction.TotalCH4 = 0.0;
-            for (int i = 0; i < NumOfAirways; i++)
+            foreach (int i in Entering)
             {
                 double Q = Math.Abs(Airways[i].FlowRate);
-                if (To[i] != J || Q <= StillAirFlow)
-                {
-                    continue;
-                }
                 ThisJunction.TotalAirFlow += Q;
                 ThisJunction.TotalHeat += Q * Airways[i].RoadEndTemperature;
                 ThisJunction.TotalContaminant += Q * Airways[i].RoadEndContamConc;
                 ThisJunction.TotalCH4 += Q * Airways[i].RoadEndCH4Conc;
             }
-            double OldTemperature = ThisJunction.Temperature;
+            double Old = ThisJunction.Temperature + ThisJunction.ContamConcentration + ThisJunction.CH4Concentration;
             if (ThisJunction.TotalAirFlow > 0.0)
             {
                 ThisJunction.Temperature = ThisJunction.TotalHeat / ThisJunction.TotalAirFlow;
@@ -583,7 +590,7 @@ namespace MELVANIA
                 ThisJunction.ContamConcentration = 0.0;
                 ThisJunction.CH4Concentration = ThisJunction.CH4InitialConc / 100.0;
             }
-            return Math.Abs(ThisJunction.Temperature - OldTemperature);
+            return Math.Abs(ThisJunction.Temperature + ThisJunction.ContamConcentration + ThisJunction.CH4Concentration - Old);
         }
 
         /// <summary>

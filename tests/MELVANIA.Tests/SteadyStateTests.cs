@@ -163,6 +163,7 @@ namespace MELVANIA.Tests
                 n.Fires.Add(new Fire { AirwayNo = 2, ContamFlowRate = 100, HeatInput = 20000, TransitionTime = 1 });
                 n.Fires.Add(new Fire { AirwayNo = 3, ContamFlowRate = 50, TransitionTime = 1 });
                 n.Airways[3].CH4EmissionRateAirway = 40;
+                n.Junctions[4].IsInAtmosphere = true;
             });
             Run1A(c);
 
@@ -174,7 +175,25 @@ namespace MELVANIA.Tests
             double returnFlow = No(c, 5).FlowRate;
             Assert.Equal(150 / returnFlow, Junction(c, 4).ContamConcentration, 9);
             Assert.Equal(40 / returnFlow, Junction(c, 4).CH4Concentration, 9);
+            // Junction 5 is an atmosphere junction the return air reaches: mixed, not fresh air.
+            Assert.Equal(150 / returnFlow, Junction(c, 5).ContamConcentration, 9);
             Assert.Equal(0, Junction(c, 1).ContamConcentration);
+        }
+
+        [Fact]
+        public void RecirculatedAirLeavesWithTheSourceOverTheReturnFlow()
+        {
+            // A booster of fixed pressure (Type 1, no curve) pushes air from 4 back to 2.
+            MFireConfig c = Network(n =>
+            {
+                n.Airways.Add(new Airway { Number = 7, StartJunction = 4, EndJunction = 2, Type = 1, Resistance = 3, FlowRate = 10000, FrictionFactor = 50, Length = 500, CrossSectionalArea = 100, Perimeter = 40, ThermalDefusivity = 0.04, ThermalConductivity = 1.5, RockTemperature = 80 });
+                n.Fires.Add(new Fire { AirwayNo = 2, ContamFlowRate = 100, TransitionTime = 1 });
+            });
+            Run1A(c);
+
+            Assert.True(No(c, 7).FlowRate > 1000);
+            Assert.True(Junction(c, 2).ContamConcentration > 0);
+            Assert.Equal(100 / No(c, 5).FlowRate, Junction(c, 4).ContamConcentration, 7);
         }
 
         [Theory]
