@@ -40,8 +40,8 @@ namespace MELVANIA
         TimeIncrement = 15e0;
       }
 
-      // Example: with TimeIncrement = 15 and a smaller report interval, the interval becomes 15 /
-      // 60 = 0.25.
+      // Example: with TimeIncrement = 15 s and a report interval under 0.25 min, the interval
+      // becomes 15 / 60 = 0.25.
       if (TimeIntervalForReport < TimeIncrement / 60e0)
       {
         TimeIntervalForReport = TimeIncrement / 60e0;
