@@ -445,7 +445,7 @@ namespace MELVANIA
         /// each mixes the air of its entering airways weighted by airflow (TotalAirFlow,
         /// TotalHeat, TotalContaminant, TotalCH4). StartJunction (at StartJunctionTemperature)
         /// and the atmosphere junctions where air enters (no air from underground reaches them)
-        /// are boundaries holding fresh air. Each airway takes its
+        /// are boundaries holding fresh air at their own temperature. Each airway takes its
         /// RoadBegTemperature from the junction the air comes from; the wall heat exchange with
         /// MF1_KALPHA's ratio sets TemperatureExponent, and the exit temperature follows the
         /// profile that MF1_TEVAL averages. CH4EmissionRateAirway and a fire's HeatInput and
