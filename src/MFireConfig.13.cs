@@ -161,7 +161,7 @@ namespace MELVANIA
                     }
                     else if (i == 1)
                     {
-                        double fixedPressure = nDataCnt;
+                        double fixedPressure = fe.Data[0].PressureData;
                         if (NumOfFans > 0 )
                         {
                             for (int iTmp = 0; iTmp < NumOfFans; iTmp++)
@@ -278,12 +278,10 @@ namespace MELVANIA
                             fan.AirFlowData = new double[40];
                             fan.PressureData = new double[40];
                             fan.LeastSquareCoeff = new double[120];
-                            // Only rows 0 to 4 of PolynomialCoeff are allocated. Rows 5 to 39 stay
-                            // null.
                             fan.PolynomialCoeff = new double[40][];
-                            for (int iDim = 0; iDim < 5; iDim++)
+                            for (int iDim = 0; iDim < 40; iDim++)
                             {
-                                fan.PolynomialCoeff[iDim] = new double[39];
+                                fan.PolynomialCoeff[iDim] = new double[4];
                                 for (int jDim = 0; jDim < 4; jDim++)
                                 {
                                     fan.PolynomialCoeff[iDim][jDim] = 0.0;
@@ -637,9 +635,20 @@ namespace MELVANIA
                     break;
                 case EventType.ShowDetailedJunctionOutput:
                     ShowDetailedJunctionOutputEvent sdjoe = (ShowDetailedJunctionOutputEvent)e;
-                    // JunctionNo is used directly as a position in Airways, not looked up by
-                    // number, so it must be a valid index.
-                    Airways[sdjoe.JunctionNo].CollectDetailedData = true;
+                    // The airways that meet the junction give their detail at every step.
+                    if (Junctions.FindIndex(jn => jn.Number == sdjoe.JunctionNo) == -1)
+                    {
+                        msg = "\r\n * ATTENTION *  JUNCTION " + sdjoe.JunctionNo + " NOT FOUND, DATA IGNORED.\r\n";
+                        COutput.OutMsg(msg);
+                        break;
+                    }
+                    for (i0 = 0; i0 < this.NumOfAirways; i0++)
+                    {
+                        if (Math.Abs(Airways[i0].StartJunction) == sdjoe.JunctionNo || Math.Abs(Airways[i0].EndJunction) == sdjoe.JunctionNo)
+                        {
+                            Airways[i0].CollectDetailedData = true;
+                        }
+                    }
                     break;
                 // Other event types are ignored.
                 default:
