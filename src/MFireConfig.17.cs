@@ -69,13 +69,9 @@ namespace MELVANIA
                 }
 
                 int[] start0 = new int[NumOfAirways];
-                int[] end0 = new int[NumOfAirways];
-                int[] reversals0 = new int[NumOfAirways];
                 for (int i = 0; i < NumOfAirways; i++)
                 {
                     start0[i] = Airways[i].StartJunction;
-                    end0[i] = Airways[i].EndJunction;
-                    reversals0[i] = Airways[i].SimulationReversals;
                 }
 
                 bool failed = false;
@@ -83,7 +79,7 @@ namespace MELVANIA
                 {
                     if (DynamicIterationCounter > 1)
                     {
-                        RestoreStep(start0, end0, reversals0);
+                        RestoreStep(start0);
                     }
 
                     if (TransientState != 1)
@@ -190,18 +186,16 @@ namespace MELVANIA
         }
 
         /// <summary>
-        /// Puts back the start-of-step state (the *Bkp fields and the airway directions) before
-        /// another exchange of the same step.
+        /// Puts back the start-of-step state from the *Bkp fields before another exchange of the
+        /// same step. Airways keep the direction the network gave them (reversals are counted per
+        /// exchange), so a turned airway starts from the negated airflow.
         /// </summary>
-        private void RestoreStep(int[] start0, int[] end0, int[] reversals0)
+        private void RestoreStep(int[] start0)
         {
             for (int i = 0; i < NumOfAirways; i++)
             {
                 Airway a = Airways[i];
-                a.StartJunction = start0[i];
-                a.EndJunction = end0[i];
-                a.SimulationReversals = reversals0[i];
-                a.FlowRate = a.FlowRateBkp;
+                a.FlowRate = a.StartJunction == start0[i] ? a.FlowRateBkp : -a.FlowRateBkp;
                 a.RoadBegTemperature = a.RoadBegTemperatureBkp;
                 a.RoadEndTemperature = a.RoadEndTemperatureBkp;
                 a.RoadEndContamConc = a.RoadEndContamConcBkp;
@@ -284,7 +278,8 @@ namespace MELVANIA
         /// <summary>
         /// The temperature and gas part of one step: the airways in the order of the airflow (a
         /// junction is mixed once all the air entering it is known; in a recirculation loop the
-        /// start-of-step values stand in), each moving its air over the step.
+        /// start-of-step values stand in), each moving its air over the step. StartJunction and the
+        /// atmosphere junctions that air leaves by keep their values as boundaries.
         /// </summary>
         private unsafe void TransportStep(int[] start0)
         {
@@ -360,9 +355,9 @@ namespace MELVANIA
                 remaining--;
                 AdvanceAirway(next, Junctions[junctionIdx[Math.Abs(Airways[next].StartJunction)]]);
                 int end = junctionIdx[Math.Abs(Airways[next].EndJunction)];
-                if (--pending[end] == 0 && Math.Abs(Junctions[end].Number) != StartJunction)
+                Junction jn = Junctions[end];
+                if (--pending[end] == 0 && Math.Abs(jn.Number) != StartJunction && !(jn.IsInAtmosphere && jn.ExitingAirways.Count > 0))
                 {
-                    Junction jn = Junctions[end];
                     jn.TotalAirFlow = 0.0;
                     jn.TotalHeat = 0.0;
                     jn.TotalContaminant = 0.0;
@@ -421,13 +416,12 @@ namespace MELVANIA
             a.CoeffOfAge = a.Biot * (1.0 - ax1);
             double absorp = -(a.Perimeter * a.Perimeter * a.ThermalConductivity * a.CoeffOfAge) /
                 (a.CrossSectionalArea * q * ReferenceDensity * (a.AverageTemperature * 2.4E-05 + .2376) * 120.0);
-            double rock = a.RockTemperature;
             int cv = a.ControlVolumeDataIndex;
             if (cv < 0)
             {
                 // No control volume is left for this airway: its air passes in one step.
                 OmitRecord(i, tin, cin, hin);
-                a.RoadEndTemperature = rock + (tin - rock) * Math.Exp(absorp * a.Length);
+                a.RoadEndTemperature = AlongAirway(a, absorp, tin, a.Length);
                 a.RoadEndContamConc = cin;
                 a.RoadEndCH4Conc = hin;
                 return;
@@ -520,19 +514,19 @@ namespace MELVANIA
             for (int k = n - 1; k >= 0; k--)
             {
                 double length;
-                double temperature = rock + (d.AirTempRearSegment[k] - rock) * Math.Exp(absorp * (pos - oldRear[k]));
+                double temperature = AlongAirway(a, absorp, d.AirTempRearSegment[k], pos - oldRear[k]);
                 d.AirTempRearSegment[k] = temperature;
                 rear[k] = pos;
                 MF2_COLUMN(temperature, &length, i, cv, k);
                 pos += length;
                 d.Iteration[k].Length = pos;
-                d.Iteration[k].Temperature = rock + (temperature - rock) * Math.Exp(absorp * length);
+                d.Iteration[k].Temperature = AlongAirway(a, absorp, temperature, length);
             }
 
             if (n == 0 || pos < a.Length)
             {
-                d.AirTempFirstSegment = rock + (d.AirTempFirstSegment - rock) * Math.Exp(absorp * (pos - oldBaseRear));
-                a.RoadEndTemperature = rock + (d.AirTempFirstSegment - rock) * Math.Exp(absorp * (a.Length - pos));
+                d.AirTempFirstSegment = AlongAirway(a, absorp, d.AirTempFirstSegment, pos - oldBaseRear);
+                a.RoadEndTemperature = AlongAirway(a, absorp, d.AirTempFirstSegment, a.Length - pos);
             }
             else
             {
@@ -544,7 +538,7 @@ namespace MELVANIA
                 }
 
                 d.AirTempFirstSegment = d.AirTempRearSegment[k];
-                a.RoadEndTemperature = rock + (d.AirTempRearSegment[k] - rock) * Math.Exp(absorp * (a.Length - rear[k]));
+                a.RoadEndTemperature = AlongAirway(a, absorp, d.AirTempRearSegment[k], a.Length - rear[k]);
                 a.RoadEndContamConc = d.Iteration[k].FumeConc;
                 a.RoadEndCH4Conc = d.Iteration[k].CH4Conc;
                 for (int s = k + 1; s < n; s++)
@@ -564,6 +558,18 @@ namespace MELVANIA
 
             a.ControlVolumeDataCount = n;
             a.ControlVolumeDataFlag = n > 0 ? 1 : 0;
+        }
+
+        /// <summary>
+        /// Temperature of air after the distance dx (ft) along airway a: exchange with the rock at
+        /// the rate absorp (1/ft, as MF2_COLUMN's ABSORP) and the elevation term, the profile of the
+        /// steady heat step.
+        /// </summary>
+        private double AlongAirway(Airway a, double absorp, double temperature, double dx)
+        {
+            double y = Math.Exp(absorp * dx);
+            double p = a.ElevationDifference * dx / a.Length / ((temperature * 2.4E-05 + .2376) * 1556.52);
+            return a.RockTemperature + (temperature - a.RockTemperature) * y - p * (1.0 + y);
         }
 
         /// <summary>
@@ -662,7 +668,23 @@ namespace MELVANIA
 
         internal void BuildJunctionLists()
         {
-            throw new NotImplementedException();
+            for (int j = 0; j < NumOfJunctions; j++)
+            {
+                Junctions[j].EnteringAirways.Clear();
+                Junctions[j].ExitingAirways.Clear();
+                for (int i = 0; i < NumOfAirways; i++)
+                {
+                    if (Math.Abs(Airways[i].StartJunction) == Junctions[j].Number)
+                    {
+                        Junctions[j].ExitingAirways.Add(i);
+                    }
+
+                    if (Math.Abs(Airways[i].EndJunction) == Junctions[j].Number)
+                    {
+                        Junctions[j].EnteringAirways.Add(i);
+                    }
+                }
+            }
         }
 
         internal unsafe void CorrectAirflows(bool firstCall)
