@@ -660,36 +660,5 @@ namespace MELVANIA
             }
         }
 
-        // TEMPORARY: stand-ins for the steady-state branch's network members, dropped on merge.
-        internal unsafe bool FormMeshes()
-        {
-            throw new NotImplementedException();
-        }
-
-        internal void BuildJunctionLists()
-        {
-            for (int j = 0; j < NumOfJunctions; j++)
-            {
-                Junctions[j].EnteringAirways.Clear();
-                Junctions[j].ExitingAirways.Clear();
-                for (int i = 0; i < NumOfAirways; i++)
-                {
-                    if (Math.Abs(Airways[i].StartJunction) == Junctions[j].Number)
-                    {
-                        Junctions[j].ExitingAirways.Add(i);
-                    }
-
-                    if (Math.Abs(Airways[i].EndJunction) == Junctions[j].Number)
-                    {
-                        Junctions[j].EnteringAirways.Add(i);
-                    }
-                }
-            }
-        }
-
-        internal unsafe void CorrectAirflows(bool firstCall)
-        {
-            throw new NotImplementedException();
-        }
     }
 }
