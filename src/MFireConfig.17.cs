@@ -98,8 +98,24 @@ namespace MELVANIA
                         break;
                     }
 
+                    // MF2_PARAM scales a Type 1 airway's StandardResistance as a fixed pressure: a
+                    // fan with a curve keeps the pressure the network found on it.
                     t = Environment.TickCount;
+                    double[] fanPressure = new double[NumOfAirways];
+                    for (int i = 0; i < NumOfAirways; i++)
+                    {
+                        fanPressure[i] = Airways[i].Resistance;
+                    }
+
                     MF2_PARAM();
+                    for (int i = 0; i < NumOfAirways; i++)
+                    {
+                        if (Airways[i].Type == 1 && FanOfAirway(Airways[i].Number) >= 0)
+                        {
+                            Airways[i].Resistance = fanPressure[i];
+                        }
+                    }
+
                     MF_NVP2();
                     WriteTiming(start_time, t, "2_PARAM");
                     for (int k = 0; k < 9; k++)
