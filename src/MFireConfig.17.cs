@@ -592,8 +592,8 @@ namespace MELVANIA
         /// The fire in an airway with airflow q (cfm): oxygen is consumed down to
         /// O2ConcLeavingFire, as far as the heat input asks (HeatInput / HeatPerCuFtO2) and the air
         /// reaching the fire carries; the heat and contaminant come from HeatPerCuFtO2 and
-        /// ContamPerCuFtO2, or from the fixed HeatInput and ContamFlowRate x ContamConcentration
-        /// when those are zero. All ramp up over TransitionTime (min). Sets O2BehindFire (%),
+        /// ContamPerCuFtO2, or from the fixed HeatInput and ContamFlowRate (cfm, as the steady heat
+        /// step adds it) when those are zero. All ramp up over TransitionTime (min). Sets O2BehindFire (%),
         /// ReducedHeatInput (BTU/min) and TemperatureBehindFire, and the air leaving the fire.
         /// </summary>
         private void BurnFire(Fire fire, double q, double dt, ref double temperature, ref double contam, double ch4)
@@ -614,7 +614,7 @@ namespace MELVANIA
             }
 
             double heat = fire.HeatPerCuFtO2 > 0 ? o2Used * fire.HeatPerCuFtO2 : ramp * fire.HeatInput;
-            double source = fire.ContamPerCuFtO2 > 0 ? o2Used * fire.ContamPerCuFtO2 : ramp * fire.ContamFlowRate * fire.ContamConcentration / 100.0;
+            double source = fire.ContamPerCuFtO2 > 0 ? o2Used * fire.ContamPerCuFtO2 : ramp * fire.ContamFlowRate;
             fire.O2BehindFire = o2In - 100.0 * o2Used / q;
             fire.ReducedHeatInput = heat;
             double rise = Math.Pow(temperature + 9900.0, 2) + 2.0 * heat / (q * ReferenceDensity * 24e-6);

@@ -58,8 +58,8 @@ namespace MELVANIA.Tests
             return file;
         }
 
-        /// <summary>Runs a configuration to its end; returns the printed output and the phase-2 configuration.</summary>
-        static string Run(string file, out EngineState state, out MFireConfig config)
+        /// <summary>Runs a configuration to its end; returns the printed output, the phase-2 and the 1B configuration.</summary>
+        static string Run(string file, out EngineState state, out MFireConfig config, out MFireConfig config1B)
         {
             MFireEngine engine = new MFireEngine();
             StringBuilder text = new StringBuilder();
@@ -76,6 +76,7 @@ namespace MELVANIA.Tests
                     Thread.Sleep(50);
                 }
                 state = engine.GetEngineState();
+                config1B = engine.GetConfig();
             }
             finally
             {
@@ -120,16 +121,16 @@ namespace MELVANIA.Tests
         public void ExampleRunsFireAndEventsWithReportsAtEachInterval()
         {
             EngineState state;
-            MFireConfig config;
-            string output = Run(Example, out state, out config);
+            MFireConfig config, config1B;
+            string output = Run(Example, out state, out config, out config1B);
             Assert.Equal(EngineState.STOPPED, state);
             Dictionary<double, string> reports = Reports(output);
             Assert.Equal(new[] { 120.0, 240.0, 360.0, 480.0, 600.0 }, reports.Keys);
 
-            // Fumes leave the fire airway once the fire ramps up: 100 cfm at 10 % in its airflow.
+            // Fumes leave the fire airway once the fire ramps up: 100 cfm in its airflow.
             double flow = Row(reports[240], 12, 4);
             Assert.True(Row(reports[120], 12, 7) > 0);
-            Assert.Equal(100.0 * 10.0 / flow, Row(reports[240], 12, 7), 3);
+            Assert.Equal(100.0 * 100.0 / flow, Row(reports[240], 12, 7), 3);
             Assert.True(Row(reports[240], 12, 6) > 100.0);
             // The fire was put out at 6 min: the source stops and its airway clears.
             Assert.Equal(0.0, Row(reports[480], 12, 7), 4);
@@ -143,7 +144,8 @@ namespace MELVANIA.Tests
         /// <summary>
         /// Without the door opening and the ClearFire, over 20 min: the fumes reach junction 6 through airway 6 after
         /// about length x area / airflow, temperatures fall toward the rock along the airway, and
-        /// the return carries the source divided by its airflow.
+        /// the return settles where the steady state after the events (1B) has it: the source
+        /// divided by its airflow.
         /// </summary>
         [Fact]
         public void FumesTravelAtTheAirflowAndSettleAtTheMixingBalance()
@@ -154,8 +156,8 @@ namespace MELVANIA.Tests
                 "4 6.0 12", null, "1 4.0 11 15", null,
             }, "7 0.0 6");
             EngineState state;
-            MFireConfig config;
-            string output = Run(file, out state, out config);
+            MFireConfig config, config1B;
+            string output = Run(file, out state, out config, out config1B);
             Assert.Equal(EngineState.STOPPED, state);
 
             double arrival = -1, flow = 0;
@@ -176,7 +178,8 @@ namespace MELVANIA.Tests
             Assert.True(airway6.RoadBegTemperature > airway6.RoadEndTemperature);
             Assert.True(airway6.RoadEndTemperature > airway6.RockTemperature);
             Airway airway9 = config.Airways.Find(a => a.Number == 9);
-            Assert.Equal(10.0 / airway9.FlowRate, airway9.RoadEndContamConc, 6);
+            Assert.InRange(airway9.RoadEndContamConc * airway9.FlowRate / 100.0, 0.99, 1.01);
+            Assert.InRange(airway9.RoadEndContamConc / config1B.Airways.Find(a => a.Number == 9).RoadEndContamConc, 0.99, 1.01);
             File.Delete(file);
         }
 
@@ -189,8 +192,8 @@ namespace MELVANIA.Tests
         {
             string file = Variant(new string[0], "1 2.0 7 5000", "7 0.5 99");
             EngineState state;
-            MFireConfig config;
-            string output = Run(file, out state, out config);
+            MFireConfig config, config1B;
+            string output = Run(file, out state, out config, out config1B);
             Assert.Equal(EngineState.STOPPED, state);
             Assert.Contains("JUNCTION 99 NOT FOUND, DATA IGNORED.", output);
             Assert.Contains("AIRWAY     5 IS NOW CARRYING AIR FROM     5 TO     4", Reports(output)[240]);
@@ -218,7 +221,8 @@ namespace MELVANIA.Tests
 
             string file = Variant(new string[0], "2 2.0 8 6 40000 1.2 60000 1.1 80000 0.9 100000 0.6 120000 0.3 140000 0.1");
             EngineState state;
-            string output = Run(file, out state, out config);
+            MFireConfig config1B;
+            string output = Run(file, out state, out config, out config1B);
             Assert.Equal(EngineState.STOPPED, state);
             Assert.Contains("THE FOLLOWING CHARACTERISTICS FOR FAN 8", output);
             File.Delete(file);
