@@ -37,7 +37,6 @@ namespace MELVANIA
 
                 if (MeshReformFlag == 1)
                 {
-                    MF_ARR(NumOfFires, false);
                     if (!FormMeshes())
                     {
                         CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "MFire2: the meshes could not be formed again");
@@ -51,7 +50,7 @@ namespace MELVANIA
                 // Each airway gets a control volume while slots last; the others are omitted.
                 for (int i = 0; i < NumOfAirways; i++)
                 {
-                    if (Airways[i].ControlVolumeDataIndex < 0 && LastControlVolumeIndex <= NMZ && LastControlVolumeIndex < ControlVolumes.Length)
+                    if (Airways[i].ControlVolumeDataIndex < 0 && LastControlVolumeIndex < ControlVolumes.Length)
                     {
                         ControlVolumeData d = ControlVolumes[LastControlVolumeIndex];
                         for (int k = 0; k < 10; k++)
