@@ -169,21 +169,6 @@ namespace MELVANIA.Tests
             SameNetwork(original, MFireConfig.LoadMFire(File("metric.xml"), EngineeringUnits.Imperial, ref units));
         }
 
-        private static object Call(MFireConfig c, string method, params object[] args)
-        {
-            return typeof(MFireConfig).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, args);
-        }
-
-        private static object Field(MFireConfig c, string name)
-        {
-            return typeof(MFireConfig).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c);
-        }
-
-        private static void SetPhase(MFireConfig c, MFirePhase phase)
-        {
-            typeof(MFireConfig).GetField("ActivePhase", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, phase);
-        }
-
         private List<object[]> Rows(string db, string sql)
         {
             List<object[]> rows = new List<object[]>();
@@ -205,76 +190,57 @@ namespace MELVANIA.Tests
         }
 
         [Fact]
-        public void ReportWritesResultRowsAndDisposeBuildsIndexes()
+        public void RunWithAResultDatabaseLeavesTheReportedRowsTimingAndIndexes()
         {
-            MFireConfig c = Network();
+            string example = AppContext.BaseDirectory;
+            while (!System.IO.File.Exists(Path.Combine(example, "examples", "mine.txt")))
+            {
+                example = Path.GetDirectoryName(example.TrimEnd(Path.DirectorySeparatorChar));
+            }
             string db = File("result.db");
-            // Without a database the report runs and the writers return quietly.
-            Call(c, "MF2_OUTPUT", 4, 5, 0);
-            c.setOutputDatabase(db, EngineeringUnits.Imperial, EngineeringUnits.Imperial, EngineeringUnits.Imperial);
-            SetPhase(c, MFirePhase.MFire2);
-            c.TimeAfterEvent = 60;
-            c.OutputDetail = 1;
-            c.Airways[1].RoadEndTemperature = 130;
-            c.Airways[2].SimulationReversals = 1;
-            c.Junctions[2].ContamConcentration = 0.02;
-            c.Junctions[3].ContamConcentration = 0.02;
-            c.Airways[1].ControlVolumeDataFlag = 1;
-            c.Airways[1].ControlVolumeDataIndex = 0;
-            ControlVolumeIterationData cv = ((ControlVolumeData[])Field(c, "ControlVolumes"))[0].Iteration[0];
-            cv.Length = 50; cv.Temperature = 80; cv.FumeConc = 0.01;
-            OmittedAirwayData omitted = ((OmittedAirwayData[])Field(c, "AirwaysOmitted"))[0];
-            omitted.AirwayNo = 0; omitted.Temperature = 70; omitted.FumeConc = 0.01; omitted.CH4Conc = 0.002;
-            typeof(MFireConfig).GetField("OmittedAirwayIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, 1);
-            Call(c, "MF2_OUTPUT", 4, 5, 0);
-            Call(c, "MF2_OUTPUT", 5, 0, 0);
-            double pressure = 0;
-            unsafe
-            {
-                Call(c, "SJ_CONSTANTPRESSURE", 0, 1000.0, Pointer.Box(&pressure, typeof(double*)), 60.0, false);
-            }
-            c.Dispose();
-            Assert.False(CppSQL.isOpenDB());
-
-            foreach (string table in new[] { "TEMPANDCONCENTRAAIRWAY", "FUMEFRONT", "HEATSOURCES", "AIRINJUNCTIONS", "AIRREVERSALS", "CRITICALAIRWAYS", "CRITICALJUNCTIONS", "OMITTED" })
-            {
-                Assert.True(Rows(db, "SELECT * FROM " + table).Count > 0, table);
-            }
-            object[] airway = Rows(db, "SELECT * FROM TEMPANDCONCENTRAAIRWAY WHERE Airway = 11").Single();
-            Assert.Equal(new object[] { 60.0, "MFire2", 11L, 2L, 3L, 0.0, 20001.0 }, airway.Take(7));
-            Near(130, (double)airway[8]);
-            Assert.Equal(new object[] { 60.0, 12L, 2L, 3L }, Rows(db, "SELECT * FROM AIRREVERSALS").Single());
-            Assert.Equal(new object[] { 60.0, 11L, "MFire2" }, Rows(db, "SELECT * FROM CRITICALAIRWAYS").Single().Take(3));
-            Assert.Equal(new object[] { 60.0, 11L, 50.0, 2L, 80.0, 1.0, 0.0 }, Rows(db, "SELECT * FROM FUMEFRONT").Single());
-            Assert.Equal(new object[] { 10L, 1L, 70.0, 0.01, 0.002 }, Rows(db, "SELECT * FROM OMITTED").Single());
-            Assert.Equal(new object[] { 60.0, 14L, 1000.0, 6.0, 60.0, -6L, -1L, 0L }, Rows(db, "SELECT * FROM FANCALCS").Single());
-            Assert.Equal(new object[] { 3L, 2.0, 4L, 2.0 }, Rows(db, "SELECT Junction, Fumes FROM CRITICALJUNCTIONS ORDER BY Junction").SelectMany(r => r));
-            Assert.Equal(new[] { "CRITICALAIRWAYS_Index", "CRITICALJUNCTIONS_Index", "FUMEFRONT_INDEX", "HEATSOURCES_INDEX", "TEMPANDCONCENTRAAIRWAY_INDEX" },
-                Rows(db, "SELECT name FROM sqlite_master WHERE type = 'index' ORDER BY name").Select(r => (string)r[0]));
-        }
-
-        [Fact]
-        public void TimingFlagLeavesTimingRows()
-        {
-            MFireConfig c = Network();
-            string db = File("timing.db");
-            c.setOutputDatabase(db, EngineeringUnits.Imperial);
-            c.setTimingFlag(true);
+            string report = null;
+            OutputEventHandler handler = message => report = message;
+            MFireEngine engine = new MFireEngine();
+            engine.RegisterDataReportCallback(handler);
             try
             {
-                SetPhase(c, MFirePhase.MFire1A);
-                Call(c, "WriteTiming", Environment.TickCount - 20, Environment.TickCount - 10, "1a_MF1_CHECK1");
-                SetPhase(c, MFirePhase.MFire2);
-                Call(c, "WriteTiming", Environment.TickCount - 20, Environment.TickCount - 10, "2_MF2_PARAM");
+                Assert.True(engine.LoadConfig(Path.Combine(example, "examples", "mine.txt")));
+                engine.GetConfig().setOutputDatabase(db, EngineeringUnits.Imperial, EngineeringUnits.Imperial, EngineeringUnits.Imperial);
+                engine.GetConfig().setTimingFlag(true);
+                engine.RunSimulation();
+                while (engine.GetEngineState() != EngineState.STOPPED && engine.GetEngineState() != EngineState.FATAL_ERROR)
+                {
+                    System.Threading.Thread.Sleep(10);
+                }
+                Assert.Equal(EngineState.STOPPED, engine.GetEngineState());
+                engine.GetConfig().Dispose();
             }
             finally
             {
-                c.setTimingFlag(false);
+                engine.GetConfig().setTimingFlag(false);
+                engine.UnregisterDataReportCallback(handler);
             }
-            c.Dispose();
-            List<object[]> rows = Rows(db, "SELECT Phase, Function, Ticks FROM TIMING ORDER BY rowid");
-            Assert.Equal(new[] { "1a MF1_CHECK1", "2 MF2_PARAM" }, rows.Select(r => r[0] + " " + r[1]));
-            Assert.All(rows, r => Assert.True((long)r[2] >= 10));
+
+            // The last data report ends with phase 1B's: its airway lines are the MFire1B rows.
+            string[] lines = report.Substring(report.LastIndexOf("STEADY STATE SIMULATION OUTPUT")).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            List<object[]> rows = Rows(db, "SELECT Airway, FromJunction, ToJunction, DeltaQ, Airflow, AveTemperature, EndTemperature, Fumes, CH4, Headloss FROM TEMPANDCONCENTRAAIRWAY WHERE Phase = 'MFire1B' ORDER BY rowid");
+            Assert.Equal(12, rows.Count);
+            foreach (object[] row in rows)
+            {
+                string printed = lines.First(l => l.StartsWith(row[0] + ", "));
+                Assert.Equal(printed, string.Join(", ", row.Select((v, i) => i < 3 ? v.ToString() : ((double)v).ToString("0.000000E+00"))));
+            }
+            foreach (string phase in new[] { "MFire1A", "MFire2" })
+            {
+                Assert.NotEmpty(Rows(db, "SELECT * FROM TEMPANDCONCENTRAAIRWAY WHERE Phase = '" + phase + "'"));
+            }
+            // The fire burns in airway 12 from 1 to 6 minutes.
+            Assert.NotEmpty(Rows(db, "SELECT * FROM HEATSOURCES WHERE Airway = 12 AND Phase = 'MFire2'"));
+            Assert.NotEmpty(Rows(db, "SELECT * FROM FUMEFRONT WHERE Fume > 0"));
+            Assert.NotEmpty(Rows(db, "SELECT * FROM FANCALCS WHERE Airway = 10"));
+            Assert.Equal(new[] { "1a", "1b", "2" }, Rows(db, "SELECT DISTINCT Phase FROM TIMING ORDER BY Phase").Select(r => (string)r[0]));
+            Assert.Equal(new[] { "CRITICALAIRWAYS_Index", "CRITICALJUNCTIONS_Index", "FUMEFRONT_INDEX", "HEATSOURCES_INDEX", "TEMPANDCONCENTRAAIRWAY_INDEX" },
+                Rows(db, "SELECT name FROM sqlite_master WHERE type = 'index' ORDER BY name").Select(r => (string)r[0]));
         }
 
         [Fact]
