@@ -294,7 +294,7 @@ namespace MELVANIA
         /// The temperature and gas part of one step: the airways in the order of the airflow (a
         /// junction is mixed once all the air entering it is known; in a recirculation loop the
         /// start-of-step values stand in), each moving its air over the step. StartJunction and the
-        /// atmosphere junctions that air leaves by keep their values as boundaries.
+        /// atmosphere junctions that no underground air reaches keep their values as boundaries.
         /// </summary>
         private unsafe void TransportStep(int[] start0)
         {
@@ -371,7 +371,10 @@ namespace MELVANIA
                 AdvanceAirway(next, Junctions[junctionIdx[Math.Abs(Airways[next].StartJunction)]]);
                 int end = junctionIdx[Math.Abs(Airways[next].EndJunction)];
                 Junction jn = Junctions[end];
-                if (--pending[end] == 0 && Math.Abs(jn.Number) != StartJunction && !(jn.IsInAtmosphere && jn.ExitingAirways.Count > 0))
+                // An atmosphere junction is an inlet unless air from underground reaches it, as in
+                // the steady state.
+                bool inlet = jn.IsInAtmosphere && jn.EnteringAirways.TrueForAll(e => Airways[e].FlowRate <= 1e-6 || Junctions[junctionIdx[Math.Abs(Airways[e].StartJunction)]].IsInAtmosphere);
+                if (--pending[end] == 0 && Math.Abs(jn.Number) != StartJunction && !inlet)
                 {
                     jn.TotalAirFlow = 0.0;
                     jn.TotalHeat = 0.0;
