@@ -1768,6 +1768,8 @@ namespace MELVANIA
                     // Service the Engine Event Queue
                     // Simulated Events will occur here
                     ProcessCurrentEvents();
+                    // A ChangeTimeIncrement event changes the exchange interval from here on.
+                    configInterval = m_Config.TimeIncrement * 1000;
 
                     // Simulation is running, and we aren't restarting it modifications.
                     if (m_CurrentState == EngineState.RUNNING)

@@ -228,6 +228,20 @@ namespace MELVANIA.Tests
             File.Delete(file);
         }
 
+        /// <summary>A time-step change at 2 min: the steps keep pace with the engine's clock.</summary>
+        [Fact]
+        public void ChangedTimeStepKeepsPaceWithTheEngine()
+        {
+            string file = Variant(new string[0], "5 2.0 30");
+            EngineState state;
+            MFireConfig config, config1B;
+            string output = Run(file, out state, out config, out config1B);
+            Assert.Equal(EngineState.STOPPED, state);
+            Assert.Contains("SIMULATION STEP WAS CHANGED FROM 0015.00 TO 0030.00", output);
+            Assert.Equal(new[] { 120.0, 240.0, 360.0, 480.0, 600.0 }, Reports(output).Keys);
+            File.Delete(file);
+        }
+
         /// <summary>An exception inside a step makes DoMFire2 return false (the engine then ends in FATAL_ERROR).</summary>
         [Fact]
         public void StepFailsOnException()
