@@ -472,6 +472,7 @@ namespace MELVANIA
                 fan.AirFlowData = new double[40];
                 fan.PressureData = new double[40];
                 fan.LeastSquareCoeff = new double[30];
+                fan.DataCount = fan.Data.Count;
                 for (int dataIndex = 0; dataIndex < fan.Data.Count; dataIndex++)
                 {
                     FanDataPoint data = Fans[index].Data[dataIndex];

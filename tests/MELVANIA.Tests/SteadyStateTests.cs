@@ -46,7 +46,8 @@ namespace MELVANIA.Tests
                     RockTemperature = 80
                 });
             }
-            Fan fan = new Fan { AirwayNo = 6, DataCount = 4 };
+            // DataCount is left to the load (PerformLegacyInit counts the points).
+            Fan fan = new Fan { AirwayNo = 6 };
             for (int k = 0; k < 4; k++)
             {
                 fan.AddData(k * 50000, 6 - k * 2);
@@ -204,7 +205,6 @@ namespace MELVANIA.Tests
             MFireConfig c = Network(n =>
             {
                 n.Fans[0].CurveFittingMethod = method;
-                n.Fans[0].DataCount = points;
                 n.Fans[0].Data.RemoveRange(points, 4 - points);
             });
             Run1A(c);
