@@ -149,9 +149,9 @@ namespace MELVANIA
         /// </summary>
         internal unsafe bool FormMeshes()
         {
+            NXX = NumOfJunctions;
             if (BaseAirways == null || BaseAirways.Length != NumOfJunctions)
             {
-                NXX = NumOfJunctions;
                 BaseStartJunctions = new int[NXX];
                 BaseEndJunctions = new int[NXX];
                 BaseAirways = new MeshEntry[NXX];

@@ -197,6 +197,18 @@ namespace MELVANIA.Tests
             Assert.Equal(100 / No(c, 5).FlowRate, Junction(c, 4).ContamConcentration, 7);
         }
 
+        [Fact]
+        public void APhaseWithoutTheFireAfterOneWithItFormsItsMeshes()
+        {
+            // 1A splits the fire airway (one junction more); a 1B whose fire was put out has the
+            // junctions of the load again.
+            MFireConfig fire = Network(n => n.Fires.Add(new Fire { AirwayNo = 2, ContamFlowRate = 100, TransitionTime = 1 }));
+            MFireConfig c = Network();
+            Run1A(fire);
+            Run1A(c);
+            Assert.Equal(2, c.Meshes.Count);
+        }
+
         [Theory]
         [InlineData(1, 1)]
         [InlineData(4, 2)]
