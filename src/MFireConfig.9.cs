@@ -359,6 +359,13 @@ namespace MELVANIA
                         else
                         {
                             K = K + 1;
+                            // The kept paths share BaseEndJunctions: when they outgrow it the
+                            // detection stops as it does for a long walk.
+                            if (K > BaseEndJunctions.Length)
+                            {
+                                CLogger.LogMsg(LogSeverityLevel.WARNING, "FWCTA MF2 EXCEED ");
+                                return;
+                            }
                             BaseEndJunctions[K - 1] = BaseStartJunctions[IP];
                             KTRAV[BaseStartJunctions[IP]] = 1;
                         }

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using MELVANIA;
 using MELVANIA.Events.AirwayEvents;
@@ -195,6 +196,23 @@ namespace MELVANIA.Tests
             Assert.True(No(c, 7).FlowRate > 1000);
             Assert.True(Junction(c, 2).ContamConcentration > 0);
             Assert.Equal(100 / No(c, 5).FlowRate, Junction(c, 4).ContamConcentration, 7);
+        }
+
+        [Fact]
+        public void RecirculationPathsLongerThanTheJunctionCountAreNotFatal()
+        {
+            // Three loops through the booster 4-2 keep more airways than there are junctions.
+            MFireConfig c = Network(n =>
+            {
+                int[,] ends = { { 4, 2 }, { 3, 4 }, { 2, 3 } };
+                for (int i = 0; i < 3; i++)
+                {
+                    n.Airways.Add(new Airway { Number = 7 + i, StartJunction = ends[i, 0], EndJunction = ends[i, 1], Type = (i == 0) ? 1 : 0, Resistance = (i == 0) ? 3 : 20, FlowRate = 10000, FrictionFactor = 50, Length = 500, CrossSectionalArea = 100, Perimeter = 40, ThermalDefusivity = 0.04, ThermalConductivity = 1.5, RockTemperature = 80 });
+                }
+            });
+            Run1A(c);
+            MethodInfo fwcta = typeof(MFireConfig).GetMethod("MF2_FWCTA", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.Null(Record.Exception(() => fwcta.Invoke(c, null)));
         }
 
         [Fact]
