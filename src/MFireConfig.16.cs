@@ -597,8 +597,8 @@ namespace MELVANIA
         /// Temperature, contaminant and CH4 along airway I for the air coming from junction
         /// Inlet. The exit temperature is Tr + (T0 - Tr)*Y - P*(1 + Y), with Y = exp(-R), R =
         /// TemperatureExponent*Length/cp and P = dZ/(cp*1556.52): the profile whose mean is
-        /// MF1_TEVAL's AverageTemperature. A fire adds HeatInput (BTU/min) with cp = 0.2376 +
-        /// 2.4e-5*T, as Validate's estimate does, and ContamFlowRate / Q.
+        /// MF1_TEVAL's AverageTemperature. A fire burns as in phase 2 at its full rate (BurnFire);
+        /// the air behind it is the RoadBegTemperature that the heat-source report shows.
         /// </summary>
         private unsafe void SteadyAirway(int I, Junction Inlet)
         {
@@ -644,11 +644,10 @@ namespace MELVANIA
                 {
                     continue;
                 }
-                double Heat = Fires[f].HeatInput / (ReferenceDensity * Q * 1.2E-05);
-                T1 = Math.Sqrt((T1 + 9900.0) * (T1 + 9900.0) + Heat) - 9900.0;
-                ThisAirway.RoadEndContamConc += Fires[f].ContamFlowRate / Q;
-                Fires[f].ReducedHeatInput = Fires[f].HeatInput;
-                Fires[f].TemperatureBehindFire = T1;
+                double Contam = ThisAirway.RoadEndContamConc;
+                BurnFire(Fires[f], Q, double.MaxValue, ref T1, ref Contam, ThisAirway.RoadEndCH4Conc);
+                ThisAirway.RoadEndContamConc = Contam;
+                ThisAirway.RoadBegTemperature = T1;
             }
             ThisAirway.RoadEndTemperature = T1;
         }

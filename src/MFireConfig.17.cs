@@ -594,14 +594,15 @@ namespace MELVANIA
         /// The fire in an airway with airflow q (cfm): oxygen is consumed down to
         /// O2ConcLeavingFire, as far as the heat input asks (HeatInput / HeatPerCuFtO2) and the air
         /// reaching the fire carries; the heat and contaminant come from HeatPerCuFtO2 and
-        /// ContamPerCuFtO2, or from the fixed HeatInput and ContamFlowRate (cfm, as the steady heat
-        /// step adds it) when those are zero. All ramp up over TransitionTime (min). Sets O2BehindFire (%),
-        /// ReducedHeatInput (BTU/min) and TemperatureBehindFire, and the air leaving the fire.
+        /// ContamPerCuFtO2, or from the fixed HeatInput and ContamFlowRate (cfm) when those are
+        /// zero. All ramp up over TransitionTime (min); the steady heat step passes a step long
+        /// enough for the full rate. Sets O2BehindFire (%), ReducedHeatInput (BTU/min) and
+        /// TemperatureBehindFire, and the air leaving the fire.
         /// </summary>
         private void BurnFire(Fire fire, double q, double dt, ref double temperature, ref double contam, double ch4)
         {
-            double burnt;
-            FireBurnTime.TryGetValue(fire.AirwayNo, out burnt);
+            double burnt = 0.0;
+            FireBurnTime?.TryGetValue(fire.AirwayNo, out burnt);
             double ramp = fire.TransitionTime > 0 ? Math.Min(1.0, (burnt + dt) / (fire.TransitionTime * 60.0)) : 1.0;
             double o2In = 20.95 * Math.Max(0.0, 1.0 - contam - ch4);
             double o2Available = q * Math.Max(0.0, o2In - fire.O2ConcLeavingFire) / 100.0;

@@ -173,13 +173,28 @@ namespace MELVANIA.Tests
             Assert.Equal(7, c.Junctions.Count);
             Airway fire = No(c, 2);
             Assert.Equal(10, fire.Type);
-            Assert.True(fire.RoadEndTemperature > fire.RoadBegTemperature + 5);
+            Assert.True(fire.RoadEndTemperature > Junction(c, 2).Temperature + 5);
             double returnFlow = No(c, 5).FlowRate;
             Assert.Equal(150 / returnFlow, Junction(c, 4).ContamConcentration, 9);
             Assert.Equal(40 / returnFlow, Junction(c, 4).CH4Concentration, 9);
             // Junction 5 is an atmosphere junction the return air reaches: mixed, not fresh air.
             Assert.Equal(150 / returnFlow, Junction(c, 5).ContamConcentration, 9);
             Assert.Equal(0, Junction(c, 1).ContamConcentration);
+        }
+
+        [Fact]
+        public void AFireGivenByTheOxygenItUsesBurnsInTheSteadyState()
+        {
+            MFireConfig c = Network(n => n.Fires.Add(new Fire { AirwayNo = 2, O2ConcLeavingFire = 15, ContamPerCuFtO2 = 0.5, HeatPerCuFtO2 = 100, TransitionTime = 1 }));
+            Run1A(c);
+
+            Fire fire = c.Fires[0];
+            Airway burning = No(c, 2);
+            double oxygen = burning.FlowRate * (20.95 - 15) / 100;
+            Assert.Equal(15, fire.O2BehindFire, 6);
+            Assert.Equal(oxygen * 100, fire.ReducedHeatInput, 3);
+            Assert.Equal(oxygen * 0.5 / burning.FlowRate, burning.RoadEndContamConc, 9);
+            Assert.Equal(fire.TemperatureBehindFire, burning.RoadBegTemperature);
         }
 
         [Fact]
