@@ -168,13 +168,14 @@ namespace MELVANIA
                             {
                                 if (Fans[iTmp].AirwayNo == fe.AirwayNo)
                                 {
-                                    // Every later fan's airway number, count and first 30 points
-                                    // move down one slot. The last list entry is then dropped, so
-                                    // the list and NumOfFans shrink together.
+                                    // Every later fan's airway number, count, fitting method and
+                                    // first 30 points move down one slot. The last list entry is
+                                    // then dropped, so the list and NumOfFans shrink together.
                                     for (int j = iTmp; j < NumOfFans - 1; j++)
                                     {
                                         Fans[j].AirwayNo = Fans[j + 1].AirwayNo;
                                         Fans[j].DataCount = Fans[j + 1].DataCount;
+                                        Fans[j].CurveFittingMethod = Fans[j + 1].CurveFittingMethod;
 
                                         for (int k = 0; k < 30; k++)
                                         {

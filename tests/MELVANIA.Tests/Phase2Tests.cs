@@ -228,6 +228,25 @@ namespace MELVANIA.Tests
             File.Delete(file);
         }
 
+        /// <summary>A fan taken out by a one-point event leaves the next fan its own fitting method.</summary>
+        [Fact]
+        public void OnePointFanEventKeepsTheFittingMethodOfTheFanBehind()
+        {
+            MFireEngine engine = new MFireEngine();
+            Assert.True(engine.LoadConfig(Example));
+            MFireConfig config = engine.GetConfig();
+            FanEvent curve = new FanEvent { AirwayNo = 11, Count = 2, EventType = (int)EventType.EditFan };
+            curve.AddData(10000, 2.0);
+            curve.AddData(30000, 1.0);
+            config.ProcessLegacyEvent(curve);
+            config.Fans[1].CurveFittingMethod = 1;
+            FanEvent single = new FanEvent { AirwayNo = 10, Count = 1, EventType = (int)EventType.EditFan };
+            single.AddData(0.0, 3.0);
+            config.ProcessLegacyEvent(single);
+            Assert.Equal(11, config.Fans[0].AirwayNo);
+            Assert.Equal(1, config.Fans[0].CurveFittingMethod);
+        }
+
         /// <summary>A time-step change at 2 min: the steps keep pace with the engine's clock.</summary>
         [Fact]
         public void ChangedTimeStepKeepsPaceWithTheEngine()
