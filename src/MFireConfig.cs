@@ -115,7 +115,7 @@ namespace MELVANIA
         private double SumOfNVPCorrection;
         private OmittedAirwayData[] AirwaysOmitted;
         private int OmittedAirwayIndex;
-        private double TimeSpanIncrement;
+        internal double TimeSpanIncrement;
         private double FirstIntervalAirflowChange;
         private bool outputFlag;
         private bool continuousMode;

@@ -1768,8 +1768,9 @@ namespace MELVANIA
                     // Service the Engine Event Queue
                     // Simulated Events will occur here
                     ProcessCurrentEvents();
-                    // A ChangeTimeIncrement event changes the exchange interval from here on.
-                    configInterval = m_Config.TimeIncrement * 1000;
+                    // A ChangeTimeIncrement event changes the exchange interval from here on (the
+                    // step in force; a changed TimeIncrement parameter waits for the next load).
+                    configInterval = m_Config.TimeSpanIncrement * 1000;
 
                     // Simulation is running, and we aren't restarting it modifications.
                     if (m_CurrentState == EngineState.RUNNING)

@@ -146,5 +146,13 @@ namespace MELVANIA.Tests
             Assert.Equal(fromFile, fromApi);
             Assert.NotEqual(fromFile, FinalReport(withoutDoor, engine => { }));
         }
+
+        [Fact]
+        public void ChangedTimeIncrementParameterLeavesTheStepsInPaceWithTheClock()
+        {
+            // The parameter takes effect at the next load; the run's steps still reach 600 s.
+            string report = FinalReport(Example, engine => engine.AddChangeParameterEvent(2.0, MELVANIA.Events.SimulationParameter.TimeIncrement, 30));
+            Assert.Contains("\"ELAPSED TIME\", 600\r\n", report);
+        }
     }
 }
