@@ -402,16 +402,8 @@ namespace MELVANIA
             Dictionary<int, int> JunctionIndex = JunctionIndexes();
             for (int f = 0; f < NumOfFans; f++)
             {
-                int i = -1;
-                for (int a = 0; a < NumOfAirways; a++)
-                {
-                    if (Airways[a].Number == Fans[f].AirwayNo && Airways[a].Type == 1)
-                    {
-                        i = a;
-                        break;
-                    }
-                }
-                if (i < 0)
+                int i = GetAirwayIndex(Fans[f].AirwayNo);
+                if (i < 0 || Airways[i].Type != 1)
                 {
                     continue;
                 }

@@ -298,11 +298,7 @@ namespace MELVANIA
         /// </summary>
         private unsafe void TransportStep(int[] start0)
         {
-            Dictionary<int, int> junctionIdx = new Dictionary<int, int>();
-            for (int j = 0; j < NumOfJunctions; j++)
-            {
-                junctionIdx[Math.Abs(Junctions[j].Number)] = j;
-            }
+            Dictionary<int, int> junctionIdx = JunctionIndexes();
 
             // An airway turned round by the network starts again as one column: the air at its
             // old start is now at its end.
@@ -376,28 +372,8 @@ namespace MELVANIA
                 bool inlet = jn.IsInAtmosphere && jn.EnteringAirways.TrueForAll(e => Airways[e].FlowRate <= 1e-6 || Junctions[junctionIdx[Math.Abs(Airways[e].StartJunction)]].IsInAtmosphere);
                 if (--pending[end] == 0 && Math.Abs(jn.Number) != StartJunction && !inlet)
                 {
-                    jn.TotalAirFlow = 0.0;
-                    jn.TotalHeat = 0.0;
-                    jn.TotalContaminant = 0.0;
-                    jn.TotalCH4 = 0.0;
-                    foreach (int e in jn.EnteringAirways)
-                    {
-                        double q = Airways[e].FlowRate;
-                        if (q > 1e-6)
-                        {
-                            jn.TotalAirFlow += q;
-                            jn.TotalHeat += q * Airways[e].RoadEndTemperature;
-                            jn.TotalContaminant += q * Airways[e].RoadEndContamConc;
-                            jn.TotalCH4 += q * Airways[e].RoadEndCH4Conc;
-                        }
-                    }
-
-                    if (jn.TotalAirFlow > 0)
-                    {
-                        jn.Temperature = jn.TotalHeat / jn.TotalAirFlow;
-                        jn.ContamConcentration = jn.TotalContaminant / jn.TotalAirFlow;
-                        jn.CH4Concentration = jn.TotalCH4 / jn.TotalAirFlow;
-                    }
+                    // The airway just moved brings air, so the mix is never empty.
+                    MixJunction(jn, jn.EnteringAirways.FindAll(e => Airways[e].FlowRate > 1e-6));
                 }
             }
         }
