@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using MELVANIA;
 using MELVANIA.Events;
 using MELVANIA.Events.AirwayEvents;
@@ -17,22 +16,12 @@ namespace MELVANIA.Tests
     /// </summary>
     public class Phase2Tests
     {
-        static readonly string Example = FindExample();
+        static readonly string Example = Examples.Mine;
 
         public Phase2Tests()
         {
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        }
-
-        static string FindExample()
-        {
-            string dir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "examples", "mine.txt")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            return Path.Combine(dir, "examples", "mine.txt");
         }
 
         /// <summary>The example with lines replaced (old, new pairs; a null new drops the line) and lines added.</summary>
@@ -69,13 +58,7 @@ namespace MELVANIA.Tests
             {
                 Assert.True(engine.LoadConfig(file));
                 config = engine.GetConfig();
-                engine.RunSimulation();
-                DateTime limit = DateTime.Now.AddMinutes(3);
-                while (engine.GetEngineState() != EngineState.STOPPED && engine.GetEngineState() != EngineState.FATAL_ERROR && DateTime.Now < limit)
-                {
-                    Thread.Sleep(50);
-                }
-                state = engine.GetEngineState();
+                state = Examples.RunToEnd(engine);
                 config1B = engine.GetConfig();
             }
             finally

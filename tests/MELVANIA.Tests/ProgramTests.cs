@@ -10,18 +10,7 @@ namespace MELVANIA.Tests
     /// </summary>
     public class ProgramTests
     {
-        static readonly string Root = FindRoot();
-        static readonly string Example = Path.Combine(Root, "examples", "mine.txt");
-
-        static string FindRoot()
-        {
-            string dir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "examples", "mine.txt")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            return dir;
-        }
+        static readonly string Example = Examples.Mine;
 
         static string Variant(string extension, string oldText, string newText)
         {
@@ -123,12 +112,7 @@ namespace MELVANIA.Tests
             {
                 Assert.True(engine.LoadConfig(file));
                 beforeRun(engine);
-                engine.RunSimulation();
-                while (engine.GetEngineState() != EngineState.STOPPED && engine.GetEngineState() != EngineState.FATAL_ERROR)
-                {
-                    Thread.Sleep(10);
-                }
-                Assert.Equal(EngineState.STOPPED, engine.GetEngineState());
+                Assert.Equal(EngineState.STOPPED, Examples.RunToEnd(engine));
             }
             finally
             {

@@ -192,11 +192,6 @@ namespace MELVANIA.Tests
         [Fact]
         public void RunWithAResultDatabaseLeavesTheReportedRowsTimingAndIndexes()
         {
-            string example = AppContext.BaseDirectory;
-            while (!System.IO.File.Exists(Path.Combine(example, "examples", "mine.txt")))
-            {
-                example = Path.GetDirectoryName(example.TrimEnd(Path.DirectorySeparatorChar));
-            }
             string db = File("result.db");
             string report = null;
             OutputEventHandler handler = message => report = message;
@@ -204,15 +199,10 @@ namespace MELVANIA.Tests
             engine.RegisterDataReportCallback(handler);
             try
             {
-                Assert.True(engine.LoadConfig(Path.Combine(example, "examples", "mine.txt")));
+                Assert.True(engine.LoadConfig(Examples.Mine));
                 engine.GetConfig().setOutputDatabase(db, EngineeringUnits.Imperial, EngineeringUnits.Imperial, EngineeringUnits.Imperial);
                 engine.GetConfig().setTimingFlag(true);
-                engine.RunSimulation();
-                while (engine.GetEngineState() != EngineState.STOPPED && engine.GetEngineState() != EngineState.FATAL_ERROR)
-                {
-                    System.Threading.Thread.Sleep(10);
-                }
-                Assert.Equal(EngineState.STOPPED, engine.GetEngineState());
+                Assert.Equal(EngineState.STOPPED, Examples.RunToEnd(engine));
                 engine.GetConfig().Dispose();
             }
             finally

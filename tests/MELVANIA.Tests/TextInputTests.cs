@@ -17,24 +17,14 @@ namespace MELVANIA.Tests
     /// </summary>
     public class TextInputTests
     {
-        static readonly string Root = FindRoot();
-        static readonly string Example = Path.Combine(Root, "examples", "mine.txt");
+        static readonly string Root = Examples.Root;
+        static readonly string Example = Examples.Mine;
         static readonly string Metric = Path.Combine(Root, "tests", "MELVANIA.Tests", "Data", "mine-metric.txt");
 
         public TextInputTests()
         {
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        }
-
-        static string FindRoot()
-        {
-            string dir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "examples", "mine.txt")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            return dir;
         }
 
         static MFireConfig Load(string file, EngineeringUnits units)
