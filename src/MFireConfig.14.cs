@@ -129,6 +129,8 @@ namespace MELVANIA
             {
                 CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "Error occurred while loading database configuration " + VDSiteFile);
                 CLogger.LogMsg(LogSeverityLevel.ERROR_MF, ex);
+                // Released without Close's index building, which a file that is no database refuses too.
+                CppSQL.ud();
             }
             finally
             {

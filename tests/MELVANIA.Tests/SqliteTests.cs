@@ -266,10 +266,18 @@ namespace MELVANIA.Tests
             Assert.False(new MFireEngine().LoadConfig(c, new MFireConfig()));
             Assert.Null(MFireConfig.ConvertMFire(File("empty.db"), EngineeringUnits.Imperial, EngineeringUnits.Metric));
 
+            // A file that is not a database is refused, and leaves no connection behind.
+            errors.Clear();
+            System.IO.File.WriteAllText(File("junk.db"), "not a database");
+            Assert.Null(MFireConfig.ConvertMFire(File("junk.db"), EngineeringUnits.Metric, EngineeringUnits.Imperial));
+            Assert.False(CppSQL.isOpenDB());
+            Assert.Contains(errors, e => e.Contains("Error occurred while loading database configuration"));
+
             // An atmosphere junction that is not among the junctions.
             MFireConfig network = Network();
             network.CreateDB(File("input.db"));
             network.SaveInputValuesToSQLiteFile(File("input.db"), EngineeringUnits.Metric);
+            Assert.NotNull(MFireConfig.ConvertMFire(File("input.db"), EngineeringUnits.Imperial, EngineeringUnits.Metric));
             using (SqliteConnection connection = new SqliteConnection("Data Source=" + File("input.db") + ";Pooling=False"))
             {
                 connection.Open();
