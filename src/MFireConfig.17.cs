@@ -47,6 +47,16 @@ namespace MELVANIA
                     WriteTiming(start_time, t, "2_FORMMESHES");
                 }
 
+                // A fixed pressure that an event gave a fan airway since the last step (one point,
+                // so no curve) becomes the pressure that MF2_PARAM scales by temperature.
+                for (int i = 0; i < NumOfAirways; i++)
+                {
+                    if (Airways[i].Type == 1 && FanOfAirway(Airways[i].Number) < 0 && Airways[i].Resistance != Airways[i].ResistanceBkp)
+                    {
+                        Airways[i].StandardResistance = Airways[i].Resistance;
+                    }
+                }
+
                 // Each airway gets a control volume while slots last; the others are omitted.
                 for (int i = 0; i < NumOfAirways; i++)
                 {

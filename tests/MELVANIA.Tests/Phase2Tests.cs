@@ -211,6 +211,26 @@ namespace MELVANIA.Tests
             File.Delete(file);
         }
 
+        /// <summary>
+        /// A curve fan given one point at 3 min keeps that pressure (temperature-corrected) at every
+        /// later step, with an airflow near the steady state after the events.
+        /// </summary>
+        [Fact]
+        public void OnePointFanEventKeepsItsPressureInLaterSteps()
+        {
+            string file = Variant(new string[0], "2 3.0 10 1 80000 2.0");
+            EngineState state;
+            MFireConfig config, config1B;
+            Dictionary<double, string> reports = Reports(Run(file, out state, out config, out config1B));
+            Assert.Equal(EngineState.STOPPED, state);
+            foreach (double time in new[] { 240.0, 360.0, 480.0, 600.0 })
+            {
+                Assert.InRange(Row(reports[time], 10, 9), 1.95, 2.05);
+            }
+            Assert.InRange(Row(reports[600], 10, 4) / config1B.Airways.Find(a => a.Number == 10).FlowRate, 0.9, 1.05);
+            File.Delete(file);
+        }
+
         /// <summary>A fan taken out by a one-point event leaves the next fan its own fitting method.</summary>
         [Fact]
         public void OnePointFanEventKeepsTheFittingMethodOfTheFanBehind()
