@@ -427,6 +427,10 @@ namespace MELVANIA
                     Regression.XIntercept = Fans[f].AirFlowData[0];
                     Regression.YIntercept = Fans[f].AirFlowData[Fans[f].DataCount - 1];
                     SJ_FANFIT(f, Q, &Pressure, T, false);
+                    // SJ_FANFIT leaves a token slope; the curve's own (at the nearest end outside
+                    // the curve) lets Hardy Cross settle on it, as the spline's does.
+                    double QOnCurve = Math.Min(Math.Max(Q, Regression.XIntercept), Regression.YIntercept);
+                    Fans[f].Slope = (Fans[f].FanRegression.RegVal(QOnCurve + 1.0) - Fans[f].FanRegression.RegVal(QOnCurve - 1.0)) / 2.0;
                 }
                 Airways[i].Resistance = Pressure;
             }

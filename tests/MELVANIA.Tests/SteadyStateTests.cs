@@ -261,6 +261,31 @@ namespace MELVANIA.Tests
         }
 
         [Fact]
+        public void ALeastSquaresFanAsSteepAsTheNetworkSettlesOnItsCurve()
+        {
+            // P = 128.8 - 1e-3 Q falls about as fast as the resistance of the fan's mesh rises.
+            MFireConfig c = Network(n =>
+            {
+                n.Fans[0].CurveFittingMethod = 1;
+                n.Fans[0].Data.Clear();
+                for (int k = 0; k < 4; k++)
+                {
+                    n.Fans[0].AddData(30000 + k * 30000, 98.8 - k * 30);
+                }
+            });
+            Run1A(c);
+
+            Airway fan = No(c, 6);
+            double inlet = Junction(c, 5).Temperature;
+            Assert.Equal((128.8 - 1e-3 * fan.FlowRate) * 520 / (inlet + 460), fan.Resistance, 4);
+            foreach (Mesh m in c.Meshes)
+            {
+                double sum = m.MeshList.Sum(e => e.FlowDirection * c.Airways[e.AirwayIndex].PressureLoss * (c.Airways[e.AirwayIndex].Type == 1 ? -1 : 1));
+                Assert.True(Math.Abs(sum - m.AccumulatedNVP) <= 0.0002);
+            }
+        }
+
+        [Fact]
         public void AnAirwayRunningAgainstItsDirectionIsTurnedRoundAndCounted()
         {
             MFireConfig c = Network(n => { n.Airways[3].StartJunction = 4; n.Airways[3].EndJunction = 2; });
