@@ -102,6 +102,18 @@ namespace MELVANIA.Tests
             return (6 - 4e-5 * fan.FlowRate) * 520 / (inlet + 460);
         }
 
+        /// <summary>
+        /// Every mesh's headlosses (a fan's pressure against them) add up to its natural ventilation pressure
+        /// </summary>
+        private static void MeshesClose(MFireConfig c)
+        {
+            foreach (Mesh m in c.Meshes)
+            {
+                double sum = m.MeshList.Sum(e => e.FlowDirection * c.Airways[e.AirwayIndex].PressureLoss * (c.Airways[e.AirwayIndex].Type == 1 ? -1 : 1));
+                Assert.True(Math.Abs(sum - m.AccumulatedNVP) <= 0.0002);
+            }
+        }
+
         [Fact]
         public void Phase1ABalancesTheNetworkAndReportsIt()
         {
@@ -114,11 +126,7 @@ namespace MELVANIA.Tests
                 double outflow = c.Airways.Where(a => a.StartJunction == j.Number).Sum(a => a.FlowRate);
                 Assert.Equal(inflow, outflow, 3);
             }
-            foreach (Mesh m in c.Meshes)
-            {
-                double sum = m.MeshList.Sum(e => e.FlowDirection * c.Airways[e.AirwayIndex].PressureLoss * (c.Airways[e.AirwayIndex].Type == 1 ? -1 : 1));
-                Assert.True(Math.Abs(sum - m.AccumulatedNVP) <= 0.0002);
-            }
+            MeshesClose(c);
             Airway fan = No(c, 6);
             Assert.Equal(CurvePressure(c, fan), fan.Resistance, 4);
             // Cold intake air goes down (compressed, warmed) and the rock at 80 F warms it further.
@@ -278,11 +286,7 @@ namespace MELVANIA.Tests
             Airway fan = No(c, 6);
             double inlet = Junction(c, 5).Temperature;
             Assert.Equal((128.8 - 1e-3 * fan.FlowRate) * 520 / (inlet + 460), fan.Resistance, 4);
-            foreach (Mesh m in c.Meshes)
-            {
-                double sum = m.MeshList.Sum(e => e.FlowDirection * c.Airways[e.AirwayIndex].PressureLoss * (c.Airways[e.AirwayIndex].Type == 1 ? -1 : 1));
-                Assert.True(Math.Abs(sum - m.AccumulatedNVP) <= 0.0002);
-            }
+            MeshesClose(c);
         }
 
         [Fact]
