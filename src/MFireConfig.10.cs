@@ -489,12 +489,11 @@ namespace MELVANIA
                                     }
                                 default:
                                     {
-                                        // The value is converted as a resistance, although it
-                                        // holds a pressure loss as in the US branch.
-                                        K170 = ConvertOutputUnits(ConversionType.Resistance, K2548, OutputUnits);
+                                        // The value holds a pressure loss as in the US branch.
+                                        K170 = ConvertOutputUnits(ConversionType.Pressure, K2548, OutputUnits);
                                         K172 = ConvertOutputUnits(ConversionType.Airflow, Airways[K16].FlowRate, OutputUnits);
-                                        COutput.OutMsg("AIRWAY" + RJ(Airways[K16].Number.ToString("0"), 5) + " OF AIRFLOW RATE" + RJ(K172.ToString("0.") + ".", 7) + " (CFM) AND HEADLOSS OF " + RJ(K170.ToString(".000"), 7)
-                                            + " IN W.G.\r\n");
+                                        COutput.OutMsg("AIRWAY" + RJ(Airways[K16].Number.ToString("0"), 5) + " OF AIRFLOW RATE" + RJ(K172.ToString("0.") + ".", 7) + " (M3/S) AND HEADLOSS OF " + RJ(K170.ToString(".000"), 7)
+                                            + " PA\r\n");
 
                                         break;
                                     }
@@ -1040,10 +1039,8 @@ namespace MELVANIA
 
                                 COutput.OutData(K192.ToString("0") + ", , " + K220.ToString("0.000000E+00") + ", " + K1620.ToString("0.000000E+00") + "\r\n");
 
-                                // Here even indices end the line, the reverse of the steady
-                                // branch. The printed pairing therefore differs between the two
-                                // branches.
-                                if (K8 % 2 == 0)
+                                // Odd indices end the line, as in the steady branch.
+                                if (K8 % 2 != 0)
                                 {
                                     COutput.OutMsg("\r\n");
                                     K4018 = false;                                
@@ -1261,12 +1258,11 @@ namespace MELVANIA
                                     COutput.OutMsg("\r\n\r\n\r\n          IN THE FOLLOWING JUNCTIONS EXIST CRITICAL CONDITIONS\r\n\r\n"
                                         + " JUNCTION CH4  %  FUMES %  TEMP. F     JUNCTION CH4  %  FUMES %  TEMP. F");
                                     // Only the temperature limit is converted. The other limits
-                                    // are printed as stored, and the order of the header values
-                                    // differs between the two halves.
+                                    // are printed as stored.
                                     K42 = ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit);
                                     K40 = FumeWarningLimit;
                                     K38 = CH4WarningLimit;
-                                    K36 = TemperatureLimit;
+                                    K36 = ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit);
                                     K44 = FumeWarningLimit;
                                     K46 = CH4WarningLimit;
                                     COutput.OutMsg("\r\n          >" + RJ(K46.ToString(".00"), 5) + "  >" + RJ(K44.ToString(".000"), 6) + "   >" + RJ(K36.ToString("0."), 4) +
@@ -1306,8 +1302,8 @@ namespace MELVANIA
                                     K58 = Junctions[K10].Number;
                                     COutput.OutData(K58.ToString("0") + ", " + K60.ToString("0.000000E+00") + ", " + K62.ToString("0.000000E+00") + ", " + K64.ToString("0.000000E+00") + ", "
                                         + K66.ToString("0") + ", " + K68.ToString("0.000000E+00") + ", " + K70.ToString("0.000000E+00") + ", " + K72.ToString("0.000000E+00") + "\r\n");
-                                    // Database rows for a junction are written only when it forms
-                                    // a pair. A final unpaired junction is printed but not stored.
+                                    // Database rows for a pair; a final unpaired junction is
+                                    // stored below.
                                     CppSQL.WriteCRITICALJUNCTIONS(TimeAfterEvent + ", " + Junctions[K10].Number + ", '" + ActivePhase.ToString() + "', " + ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].CH4Concentration, VDSOutputUnits) * 100 + ", "
                                         + ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].ContamConcentration, VDSOutputUnits) * 100 + ", " + ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature, VDSOutputUnits));
 
@@ -1333,6 +1329,8 @@ namespace MELVANIA
                             K80 = Junctions[K10].Number;
 
                             COutput.OutData(K80.ToString("0") + ", " + K82.ToString("0.00") + ", " + K84.ToString("0.0000") + ", " + K86.ToString("0.0") + "\t\r\n");
+                            CppSQL.WriteCRITICALJUNCTIONS(TimeAfterEvent + ", " + Junctions[K10].Number + ", '" + ActivePhase.ToString() + "', " + ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].CH4Concentration, VDSOutputUnits) * 100 + ", "
+                                + ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].ContamConcentration, VDSOutputUnits) * 100 + ", " + ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature, VDSOutputUnits));
                         }
                         if (!flag1)
                         {

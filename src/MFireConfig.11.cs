@@ -395,6 +395,7 @@ namespace MELVANIA
                     int JuncNum = (Junctions[i].Number);
                     label2 = RJ(JuncNum.ToString("0"), 5) + "      IN: ";
                     i4 = 0;
+                    i2 = 0;
                     if (i4 < Junctions[i].EnteringAirwayCount)
                         {
                         do
@@ -911,7 +912,7 @@ namespace MELVANIA
                     try
                         {
                         XmlSerializer x = new XmlSerializer(typeof(MFireConfig));
-                        FileStream input = new FileStream(filename, FileMode.Open);
+                        using FileStream input = new FileStream(filename, FileMode.Open);
                         XmlReaderSettings settings = new XmlReaderSettings();
                         // DTDs are ignored and no resolver is set, so no external content is
                         // fetched while reading.

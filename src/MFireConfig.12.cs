@@ -42,7 +42,7 @@ namespace MELVANIA
 
                             XmlSerializer xmlDeserializer = new XmlSerializer(typeof(MFireConfig));
 
-                            FileStream inputStream = new FileStream(filename, FileMode.Open);
+                            using FileStream inputStream = new FileStream(filename, FileMode.Open);
 #pragma warning disable 1591
 
                             config = xmlDeserializer.Deserialize(inputStream) as MFireConfig;
@@ -220,7 +220,7 @@ namespace MELVANIA
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(MFireConfig));
-                TextWriter writer = new StreamWriter(filename);
+                using TextWriter writer = new StreamWriter(filename);
                 serializer.Serialize(writer, this);
                 writer.Close();
 

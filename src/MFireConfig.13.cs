@@ -169,15 +169,16 @@ namespace MELVANIA
                                 if (Fans[iTmp].AirwayNo == fe.AirwayNo)
                                 {
                                     // Every later fan's airway number, count, fitting method and
-                                    // first 30 points move down one slot. The last list entry is
-                                    // then dropped, so the list and NumOfFans shrink together.
+                                    // 40 points move down one slot (its fit is redone at the next
+                                    // first sweep). The last list entry is then dropped, so the
+                                    // list and NumOfFans shrink together.
                                     for (int j = iTmp; j < NumOfFans - 1; j++)
                                     {
                                         Fans[j].AirwayNo = Fans[j + 1].AirwayNo;
                                         Fans[j].DataCount = Fans[j + 1].DataCount;
                                         Fans[j].CurveFittingMethod = Fans[j + 1].CurveFittingMethod;
 
-                                        for (int k = 0; k < 30; k++)
+                                        for (int k = 0; k < 40; k++)
                                         {
                                             Fans[j].AirFlowData[k] = Fans[j + 1].AirFlowData[k];
                                             Fans[j].PressureData[k] = Fans[j + 1].PressureData[k];
@@ -495,7 +496,7 @@ namespace MELVANIA
                                 double d5 = Airways[i0].Length;
                                 double d6 = this.ConvertOutputUnits(ConversionType.Length, d5, this.OutputUnits);
                                 int nn = Airways[i0].Number;
-                                msg = "\r\n\r\n * ATTENTION *  AIRWAY" + RJ(nn.ToString("0"), 5) + " OF LENGTH " + RJ(d6.ToString("0") + ".", 8) + " FT CONTAINS A\r\n";
+                                msg = "\r\n\r\n * ATTENTION *  AIRWAY" + RJ(nn.ToString("0"), 5) + " OF LENGTH " + RJ(d6.ToString("0") + ".", 8) + " M CONTAINS A\r\n";
                                 msg += " HEAT/CONTAMINANT SOURCE AT" + RJ(d4.ToString(".00"), 7) + " MIN. AFTER EVENT.\r\n";
                                 msg += " IT IS ADVISED TO DIVIDE THE AIRWAY INTO TWO AND LOCATE THE\r\n";
                                 msg += " FIRE SOURCE IN THE ONE SHORTER THAN " + RJ(d3.ToString("0.00"), 1) + " M.";

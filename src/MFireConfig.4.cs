@@ -18,10 +18,9 @@ namespace MELVANIA
       // Set our flag first to indicate an error.
       ValidationSuccessful = false;
 
-      // An out-of-range reference temperature is reset here, before the 110 check further down.
-      // That check can therefore only fire on values from 110 up to the 60 +/- 50 band edge.
-      // Anything outside the band has already been replaced with 75.
-      if ((Math.Abs(ReferenceTemperature - 60e0) > 50e0))
+      // A reference temperature below the 60 +/- 50 band is reset here; one above it is left to
+      // the 110 check further down.
+      if ((Math.Abs(ReferenceTemperature - 60e0) > 50e0) && ReferenceTemperature < 60e0)
       {
         ReferenceTemperature = 75e0;
       }

@@ -245,8 +245,8 @@ namespace MELVANIA
                         if (found == false)
                         {
                             // Reached only when the flow exceeds every data point and no boundary
-                            // mode handled it.
-                            segment = pointCount - 1;
+                            // mode handled it: the last segment's cubic is extended.
+                            segment = pointCount - 2;
                         }
                     }
                     // For a flow below the first point, distance is negative and segment 0's cubic

@@ -316,6 +316,8 @@ namespace MELVANIA
                 double M3 = Airways[I].ThermalConductivity * -1.0;
                 double M4 = Airways[I].CoeffOfAge * M3;
                 double M1 = Airways[I].Perimeter * M4;
+                // Perimeter enters twice: in the wall coefficient Biot*k*P/(2A) and as the
+                // heated perimeter, as in the steady phases.
                 double M3_T_L = Airways[I].Perimeter * M1;
                 double M7 = Airways[I].FlowRateDamped * ReferenceDensity * M0 * 120.0;
                 // ABSORP is always zero or negative, because thermal conductivity is negated. Zero
@@ -356,10 +358,12 @@ namespace MELVANIA
                     if (VALUE_LOW > TARGET)
                     {
                         // The lower bound shrinks by a factor of 5 until it gives VALUE at or
-                        // below TARGET, stopping once it reaches 0.001 or less.
+                        // below TARGET, stopping at the last bound above 0.001, the one VALUE_LOW
+                        // was taken at.
                         COL_LOW = COL_LOW / 5.0;
                         if (COL_LOW > .001)
                             continue;
+                        COL_LOW = COL_LOW * 5.0;
                     }
                     break;
 
@@ -383,11 +387,12 @@ namespace MELVANIA
                     if (VALUE_HIGH < TARGET)
                     {
                         // The upper bound doubles until it gives VALUE at or above TARGET, up to
-                        // 1.0E+4. If it still falls short at that limit, the bracket does not
-                        // enclose the root.
+                        // the last bound below 1.0E+4, the one VALUE_HIGH was taken at. If it
+                        // still falls short there, the bracket does not enclose the root.
                         COL_HIGH = COL_HIGH * 2.0;
                         if (COL_HIGH < 1.0E+4)
                             continue;
+                        COL_HIGH = COL_HIGH / 2.0;
                     }
                     break;
                 } while (true);

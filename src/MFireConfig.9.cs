@@ -12,7 +12,7 @@ namespace MELVANIA
         /// <summary>
         /// Finds air recirculation paths and reports them to the output. Junction numbers are made
         /// negative to mark visited junctions, and every junction number is made positive again
-        /// before return, except on the early exit when BaseStartJunctions fills up.
+        /// before return, also on the early exit when BaseStartJunctions fills up.
         /// </summary>
         private void MF2_FWCTA()
         {
@@ -37,7 +37,8 @@ namespace MELVANIA
             // KTRAV holds one mark per airway: 0 means not yet traversed, 100 means reached by a
             // sweep, and 1 means the airway was kept in a reported recirculation path.
             KTRAV = new int[NumOfAirways];
-            TAVi = new int[NumOfAirways];
+            // TAVi takes a path as (airway, end junction) pairs, two entries an airway.
+            TAVi = new int[NumOfAirways * 2];
             for (IAVi = 0; IAVi < NumOfAirways; IAVi++)
             {
                 KTRAV[IAVi] = 0;
@@ -279,7 +280,7 @@ namespace MELVANIA
                                 // RECIRCULATION IS GOING ON. . .
                                 // BASESTARTJUNCTIONS IS FULL
                                 CLogger.LogMsg(LogSeverityLevel.WARNING, MSG);
-
+                                Junctions.ForEach(jn => jn.Number = Math.Abs(jn.Number));
                                 return;
                             }
                             BaseStartJunctions[IP] = IBJ - 1;
@@ -364,6 +365,7 @@ namespace MELVANIA
                             if (K > BaseEndJunctions.Length)
                             {
                                 CLogger.LogMsg(LogSeverityLevel.WARNING, "FWCTA MF2 EXCEED ");
+                                Junctions.ForEach(jn => jn.Number = Math.Abs(jn.Number));
                                 return;
                             }
                             BaseEndJunctions[K - 1] = BaseStartJunctions[IP];
@@ -708,7 +710,7 @@ namespace MELVANIA
 			try
 			{
 
-				PI = 3.1415936;
+				PI = 3.1415926;
 				*AX2 = 0.24; //Leave this alone in case of stochastic simulation.
 
 				XBJ = BFT; // The initial air temp 

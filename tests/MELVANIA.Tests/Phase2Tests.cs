@@ -231,16 +231,18 @@ namespace MELVANIA.Tests
             File.Delete(file);
         }
 
-        /// <summary>A fan taken out by a one-point event leaves the next fan its own fitting method.</summary>
+        /// <summary>A fan taken out by a one-point event leaves the next fan its own fitting method and all its points.</summary>
         [Fact]
         public void OnePointFanEventKeepsTheFittingMethodOfTheFanBehind()
         {
             MFireEngine engine = new MFireEngine();
             Assert.True(engine.LoadConfig(Example));
             MFireConfig config = engine.GetConfig();
-            FanEvent curve = new FanEvent { AirwayNo = 11, Count = 2, EventType = (int)EventType.EditFan };
-            curve.AddData(10000, 2.0);
-            curve.AddData(30000, 1.0);
+            FanEvent curve = new FanEvent { AirwayNo = 11, Count = 35, EventType = (int)EventType.EditFan };
+            for (int k = 0; k < 35; k++)
+            {
+                curve.AddData(10000 + k * 1000, 2.0 - k * 0.05);
+            }
             config.ProcessLegacyEvent(curve);
             config.Fans[1].CurveFittingMethod = 1;
             FanEvent single = new FanEvent { AirwayNo = 10, Count = 1, EventType = (int)EventType.EditFan };
@@ -248,6 +250,7 @@ namespace MELVANIA.Tests
             config.ProcessLegacyEvent(single);
             Assert.Equal(11, config.Fans[0].AirwayNo);
             Assert.Equal(1, config.Fans[0].CurveFittingMethod);
+            Assert.Equal(44000, config.Fans[0].AirFlowData[34]);
         }
 
         /// <summary>A time-step change at 2 min: the steps keep pace with the engine's clock.</summary>

@@ -228,6 +228,8 @@ namespace MELVANIA.Tests
             Assert.NotEmpty(Rows(db, "SELECT * FROM HEATSOURCES WHERE Airway = 12 AND Phase = 'MFire2'"));
             Assert.NotEmpty(Rows(db, "SELECT * FROM FUMEFRONT WHERE Fume > 0"));
             Assert.NotEmpty(Rows(db, "SELECT * FROM FANCALCS WHERE Airway = 10"));
+            // At 2 min junction 4 is the one critical junction, alone on its line.
+            Assert.NotEmpty(Rows(db, "SELECT * FROM CRITICALJUNCTIONS WHERE TimeAfterEvent = 120 AND Junction = 4"));
             Assert.Equal(new[] { "1a", "1b", "2" }, Rows(db, "SELECT DISTINCT Phase FROM TIMING ORDER BY Phase").Select(r => (string)r[0]));
             Assert.Equal(new[] { "CRITICALAIRWAYS_Index", "CRITICALJUNCTIONS_Index", "FUMEFRONT_INDEX", "HEATSOURCES_INDEX", "TEMPANDCONCENTRAAIRWAY_INDEX" },
                 Rows(db, "SELECT name FROM sqlite_master WHERE type = 'index' ORDER BY name").Select(r => (string)r[0]));

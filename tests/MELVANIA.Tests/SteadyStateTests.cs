@@ -236,6 +236,23 @@ namespace MELVANIA.Tests
             Run1A(c);
             MethodInfo fwcta = typeof(MFireConfig).GetMethod("MF2_FWCTA", BindingFlags.NonPublic | BindingFlags.Instance);
             Assert.Null(Record.Exception(() => fwcta.Invoke(c, null)));
+            // The walk that outgrew its arrays still gives every junction its number back.
+            Assert.All(c.Junctions, j => Assert.True(j.Number > 0));
+        }
+
+        [Fact]
+        public void ARecirculationPathThroughMostAirwaysIsReported()
+        {
+            // Without the way 2-4, a booster 5-2 closes the loop 2-3-4-5-2: four of the six airways.
+            MFireConfig c = Network(n =>
+            {
+                n.Airways.RemoveAt(3);
+                n.Airways.Add(new Airway { Number = 7, StartJunction = 5, EndJunction = 2, Type = 1, Resistance = 3, FlowRate = 10000, FrictionFactor = 50, Length = 500, CrossSectionalArea = 100, Perimeter = 40, ThermalDefusivity = 0.04, ThermalConductivity = 1.5, RockTemperature = 80 });
+            });
+            Run1A(c);
+            MethodInfo fwcta = typeof(MFireConfig).GetMethod("MF2_FWCTA", BindingFlags.NonPublic | BindingFlags.Instance);
+            string report = Capture(() => fwcta.Invoke(c, null));
+            Assert.Contains("7->(  2)->    2->(  3)->    3->(  4)->    5->(  5)->", report);
         }
 
         [Fact]
@@ -266,6 +283,40 @@ namespace MELVANIA.Tests
             double inlet = Junction(c, 5).Temperature;
             double expected = points == 1 ? 6 * 520 / (inlet + 460) : CurvePressure(c, fan);
             Assert.Equal(expected, fan.Resistance, 4);
+        }
+
+        [Fact]
+        public void ASplineFanPastItsLastPointFollowsItsLastSegment()
+        {
+            // Boundary mode 0 leaves a flow past the curve (0 to 30000 cfm) to the spline.
+            MFireConfig c = Network(n =>
+            {
+                n.FanCurveBoundry = 0;
+                n.Fans[0].Data.Clear();
+                for (int k = 0; k < 4; k++)
+                {
+                    n.Fans[0].AddData(k * 10000, 6 - k * 0.4);
+                }
+            });
+            Run1A(c);
+
+            Airway fan = No(c, 6);
+            Assert.True(fan.FlowRate > 30000);
+            Assert.Equal(CurvePressure(c, fan), fan.Resistance, 4);
+        }
+
+        [Fact]
+        public void AnUnstableAirwayIsReportedInMetricUnits()
+        {
+            MFireConfig c = Network();
+            Run1A(c);
+            c.OutputUnits = EngineeringUnits.Metric;
+            Airway level = No(c, 2);
+            level.SimulationReversals = c.MaxDynamicIterations;
+            MethodInfo output = typeof(MFireConfig).GetMethod("MF2_OUTPUT", BindingFlags.NonPublic | BindingFlags.Instance);
+            string report = Capture(() => output.Invoke(c, new object[] { 4, 0, c.MaxDynamicIterations }));
+            double pascals = level.Resistance * level.FlowRate * level.FlowRate * 1e-10 / MFireConvert.PASCALS_TO_INCH_WATER_GAUGE;
+            Assert.Contains(" (M3/S) AND HEADLOSS OF " + pascals.ToString(".000").PadLeft(7) + " PA", report);
         }
 
         [Fact]
