@@ -100,32 +100,36 @@ namespace MELVANIA
                 }
             }
 
-            // Queue is empty
-            if (m_PendingEvents.Count == 0)
+            // The engine thread takes events from the queue while callers add them.
+            lock (m_EventQueueLock)
             {
-                m_PendingEvents.Add(e);
-            }
-            // Queue is not empty
-            else
-            {
-                bool inserted = false;
-                // This is an insertion sort by TS. A new event goes after every existing event
-                // with an equal TS, so events with the same time keep the order they were added
-                // in. Each insert is linear in queue length.
-                for (int i = 0; i < m_PendingEvents.Count; i++)
-                {
-                    if (m_PendingEvents[i].TS > e.TS)
-                    {
-                        m_PendingEvents.Insert(i, e);
-                        inserted = true;
-                        break;
-                    }
-                }
-
-                // Found no event with later timestamp already in the queue, just add to end
-                if (!inserted)
+                // Queue is empty
+                if (m_PendingEvents.Count == 0)
                 {
                     m_PendingEvents.Add(e);
+                }
+                // Queue is not empty
+                else
+                {
+                    bool inserted = false;
+                    // This is an insertion sort by TS. A new event goes after every existing event
+                    // with an equal TS, so events with the same time keep the order they were added
+                    // in. Each insert is linear in queue length.
+                    for (int i = 0; i < m_PendingEvents.Count; i++)
+                    {
+                        if (m_PendingEvents[i].TS > e.TS)
+                        {
+                            m_PendingEvents.Insert(i, e);
+                            inserted = true;
+                            break;
+                        }
+                    }
+
+                    // Found no event with later timestamp already in the queue, just add to end
+                    if (!inserted)
+                    {
+                        m_PendingEvents.Add(e);
+                    }
                 }
             }
 
@@ -310,6 +314,14 @@ namespace MELVANIA
             // saved is the starting state plus the user's additions.
             if (m_CurrentTime != 0)
             {
+                // The reload replaces the running configuration, so a run that has not stopped
+                // (a paused one, say) is saved once it has ended.
+                if (m_CurrentState != EngineState.STOPPED)
+                {
+                    CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "Engine is running. Please end current simulation.");
+                    return retval;
+                }
+
                 // Reload original file and configurations
                 MFireConfig configFile1A;
                 MFireConfig configFile1B;
@@ -451,8 +463,9 @@ namespace MELVANIA
             // as a change.
             MFireConfig configFile = MFireConfig.LoadMFire(m_ConfigFile, m_InputUnits, ref inputUnits);
 
+            // An original that can't be reloaded leaves its text empty, so it counts as changed.
             string tempFile = Path.GetTempFileName();
-            configFile.Save(tempFile);
+            configFile?.Save(tempFile);
             string savedOutput = System.IO.File.ReadAllText(tempFile);
             System.IO.File.Delete(tempFile);
 
@@ -511,7 +524,10 @@ namespace MELVANIA
             CLogger.LogMsg(LogSeverityLevel.WARNING, "End simulation");
             // Setting STOPPED first is what makes the engine loop exit. The wait below depends on
             // it.
-            ChangeState(EngineState.STOPPED);
+            lock (m_StateLock)
+            {
+                ChangeState(EngineState.STOPPED);
+            }
 
             // Kill thread.
             if (m_EngineThread != null && m_EngineThread.IsAlive == true)
@@ -1351,7 +1367,11 @@ namespace MELVANIA
             // this call.
             while (m_PendingEvents.Count > 0)
             {
-                MELVANIA.Events.SimulationEvent currentEvent = m_PendingEvents[0];
+                MELVANIA.Events.SimulationEvent currentEvent;
+                lock (m_EventQueueLock)
+                {
+                    currentEvent = m_PendingEvents[0];
+                }
 
                 // Only process if the time arrived
                 if (currentEvent.TS > m_CurrentTime)
@@ -1415,8 +1435,11 @@ namespace MELVANIA
                 }
 
                 // The event is removed only after its handler has run, so a handler that reads the
-                // queue still sees the event at the head.
-                m_PendingEvents.RemoveAt(0);
+                // queue still sees it; by reference, as an event added meanwhile may stand before it.
+                lock (m_EventQueueLock)
+                {
+                    m_PendingEvents.Remove(currentEvent);
+                }
 
                 // Periodic event, restart it
                 if (legacy == false)
@@ -1887,10 +1910,14 @@ namespace MELVANIA
                     // means each RUNNING pass usually sees a few real milliseconds of delta.
                     Thread.Sleep(5);
 
-                    // Checked outside of engine running state in case of batch mode.
-                    if (m_CurrentTime >= m_Config.TimeSpan && m_ContinuousMode == false)
+                    // Checked outside of engine running state in case of batch mode. The check and
+                    // the change are one step, so a STOPPED set by EndSimulation stays.
+                    lock (m_StateLock)
                     {
-                        ChangeState(EngineState.COMPLETED);
+                        if (m_CurrentTime >= m_Config.TimeSpan && m_ContinuousMode == false && m_CurrentState != EngineState.STOPPED)
+                        {
+                            ChangeState(EngineState.COMPLETED);
+                        }
                     }
                 }
 
@@ -2130,6 +2157,7 @@ namespace MELVANIA
         private double m_EngineScale;
         private bool m_DataReportPending;
         private EngineState m_CurrentState;
+        private readonly object m_StateLock = new object();
 
         // Configuration
         private MFireConfig m_Config;
@@ -2139,6 +2167,7 @@ namespace MELVANIA
         /// </summary>
         private MFireConfig m_Config1B;
         private List<MELVANIA.Events.SimulationEvent> m_PendingEvents;
+        private readonly object m_EventQueueLock = new object();
         /// <summary>
         /// Legacy events handled during the timed run are collected here and become the 1B phase's
         /// queue.

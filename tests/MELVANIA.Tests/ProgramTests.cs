@@ -81,6 +81,34 @@ namespace MELVANIA.Tests
         }
 
         /// <summary>
+        /// A run paused at 3 min is saved only once it has stopped: its clock runs on and the
+        /// user's event is in the saved file once. A configuration whose file is gone counts as changed.
+        /// </summary>
+        [Fact]
+        public void APausedRunIsSavedOnceItHasStopped()
+        {
+            string file = Variant(".txt", "\n1 4.0 11 15", "\n1 4.0 11 15");
+            string saved = Path.ChangeExtension(file, ".xml");
+            MFireEngine engine = new MFireEngine();
+            Assert.True(engine.LoadConfig(file));
+            Assert.False(engine.ConfigChanged());
+            engine.AddAirwayNormalEvent(5.0, 7, 100);
+            engine.AddPauseEvent(3.0);
+            engine.RunSimulation();
+            Assert.True(SpinWait.SpinUntil(() => engine.GetEngineState() == EngineState.PAUSED, 60000));
+            Assert.False(engine.SaveConfig(saved));
+            Assert.True(engine.GetTime() >= 3.0);
+            engine.EndSimulation();
+            Assert.True(engine.SaveConfig(saved));
+            MFireEngine reopened = new MFireEngine();
+            Assert.True(reopened.LoadConfig(saved));
+            Assert.Single(reopened.GetConfig().AirwayNormalEvents, e => e.AirwayNo == 7);
+            File.Delete(saved);
+            Assert.True(reopened.ConfigChanged());
+            File.Delete(file);
+        }
+
+        /// <summary>
         /// Standard input that answers one line after a short wait
         /// </summary>
         class PausedReader : StringReader
