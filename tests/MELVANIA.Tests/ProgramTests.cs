@@ -87,7 +87,8 @@ namespace MELVANIA.Tests
         [Fact]
         public void APausedRunIsSavedOnceItHasStopped()
         {
-            string file = Variant(".txt", "\n1 4.0 11 15", "\n1 4.0 11 15");
+            string file = Path.Combine(Path.GetTempPath(), "melvania-start-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.Copy(Example, file);
             string saved = Path.ChangeExtension(file, ".xml");
             MFireEngine engine = new MFireEngine();
             Assert.True(engine.LoadConfig(file));

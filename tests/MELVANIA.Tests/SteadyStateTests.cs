@@ -89,6 +89,15 @@ namespace MELVANIA.Tests
             });
         }
 
+        /// <summary>
+        /// An airway of 500 ft added to the network, starting at 10000 cfm
+        /// </summary>
+        private static Airway Way(int number, int from, int to, int type, double resistance) => new Airway
+        {
+            Number = number, StartJunction = from, EndJunction = to, Type = type, Resistance = resistance, FlowRate = 10000, FrictionFactor = 50,
+            Length = 500, CrossSectionalArea = 100, Perimeter = 40, ThermalDefusivity = 0.04, ThermalConductivity = 1.5, RockTemperature = 80
+        };
+
         private static Airway No(MFireConfig c, int number) => c.Airways.First(a => a.Number == number);
 
         private static Junction Junction(MFireConfig c, int number) => c.Junctions.First(j => j.Number == number);
@@ -211,7 +220,7 @@ namespace MELVANIA.Tests
             // A booster of fixed pressure (Type 1, no curve) pushes air from 4 back to 2.
             MFireConfig c = Network(n =>
             {
-                n.Airways.Add(new Airway { Number = 7, StartJunction = 4, EndJunction = 2, Type = 1, Resistance = 3, FlowRate = 10000, FrictionFactor = 50, Length = 500, CrossSectionalArea = 100, Perimeter = 40, ThermalDefusivity = 0.04, ThermalConductivity = 1.5, RockTemperature = 80 });
+                n.Airways.Add(Way(7, 4, 2, 1, 3));
                 n.Fires.Add(new Fire { AirwayNo = 2, ContamFlowRate = 100, TransitionTime = 1 });
             });
             Run1A(c);
@@ -230,7 +239,7 @@ namespace MELVANIA.Tests
                 int[,] ends = { { 4, 2 }, { 3, 4 }, { 2, 3 } };
                 for (int i = 0; i < 3; i++)
                 {
-                    n.Airways.Add(new Airway { Number = 7 + i, StartJunction = ends[i, 0], EndJunction = ends[i, 1], Type = (i == 0) ? 1 : 0, Resistance = (i == 0) ? 3 : 20, FlowRate = 10000, FrictionFactor = 50, Length = 500, CrossSectionalArea = 100, Perimeter = 40, ThermalDefusivity = 0.04, ThermalConductivity = 1.5, RockTemperature = 80 });
+                    n.Airways.Add(Way(7 + i, ends[i, 0], ends[i, 1], (i == 0) ? 1 : 0, (i == 0) ? 3 : 20));
                 }
             });
             Run1A(c);
@@ -247,7 +256,7 @@ namespace MELVANIA.Tests
             MFireConfig c = Network(n =>
             {
                 n.Airways.RemoveAt(3);
-                n.Airways.Add(new Airway { Number = 7, StartJunction = 5, EndJunction = 2, Type = 1, Resistance = 3, FlowRate = 10000, FrictionFactor = 50, Length = 500, CrossSectionalArea = 100, Perimeter = 40, ThermalDefusivity = 0.04, ThermalConductivity = 1.5, RockTemperature = 80 });
+                n.Airways.Add(Way(7, 5, 2, 1, 3));
             });
             Run1A(c);
             MethodInfo fwcta = typeof(MFireConfig).GetMethod("MF2_FWCTA", BindingFlags.NonPublic | BindingFlags.Instance);
