@@ -18,8 +18,7 @@ namespace MELVANIA
 		/// </summary>
 		protected virtual void Dispose(bool disposing)
 		{
-			bool flag = disposing;
-			if (flag)
+			if (disposing)
 			{
 				this._Dispose();
 			}

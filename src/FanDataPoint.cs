@@ -13,8 +13,7 @@ namespace MELVANIA
 
 		protected virtual void Dispose(bool disposing)
 		{
-			bool flag = disposing;
-			if (flag)
+			if (disposing)
 			{
 				this._Dispose();
 			}
