@@ -119,9 +119,9 @@ namespace MELVANIA
         /// </summary>
         public static string FixFieldValues(string FieldValues)
         {
-            string text2 = FieldValues.Replace("NaN", "-99999");
-            text2 = text2.Replace("-Infinity", "-99999");
-            return text2.Replace("Infinity", "-99999");
+            string fixedValues = FieldValues.Replace("NaN", "-99999");
+            fixedValues = fixedValues.Replace("-Infinity", "-99999");
+            return fixedValues.Replace("Infinity", "-99999");
         }
 
         /// <summary>
