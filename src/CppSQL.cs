@@ -195,7 +195,6 @@ namespace MELVANIA
         public static void CreateTimingTable()
         {
             string szSQL = null;
-            Exception exception1 = null;
             if (!TableExists("TIMING"))
             {
                 try
@@ -204,11 +203,10 @@ namespace MELVANIA
                     execDML(szSQL);
                     blTIMING = true;
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    exception1 = exception2;
                     CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n PROBLEM CREATING TIMING. \r\n" + szSQL + "\r\n", true);
-                    throw exception1;
+                    throw exception;
                 }
             }
             else
