@@ -36,12 +36,12 @@ namespace MELVANIA
                     // items gives keys "Fans_0" and "Fans_1".
                     int count = int.Parse( iGetMethod.Invoke(obj, null).ToString());
                     
-                    Type[] idxs = new Type[1] { typeof(int) };
-                    iGetMethod = obj.GetType().GetMethod("GetValue", idxs);
+                    Type[] indexTypes = new Type[1] { typeof(int) };
+                    iGetMethod = obj.GetType().GetMethod("GetValue", indexTypes);
                     for (int i = 0; i < count ; i++)
                     {   
-                        object[] ambushParams = new object[1] { i };
-                        object itm = iGetMethod.Invoke(obj, ambushParams);
+                        object[] idx = new object[1] { i };
+                        object itm = iGetMethod.Invoke(obj, idx);
                         dct.Add(name + "_" + i, ToDictionary(name + "_" + i, itm));
                     }
                      
