@@ -34,18 +34,16 @@ namespace MELVANIA
 
 		public static void LogMsg(LogSeverityLevel severity, string message)
 		{
-			DateTime now = DateTime.Now;
-			string message2 = now.ToString("yyyy/MM/dd HH:mm:ss.fff") + " " + message;
+			string stampedMessage = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.fff") + " " + message;
 			if (CLogger.Instance().OnLogReceived != null)
 			{
-				CLogger.Instance().OnLogReceived(severity, message2);
+				CLogger.Instance().OnLogReceived(severity, stampedMessage);
 			}
 		}
 
 		public static void LogMsg(LogSeverityLevel severity, Exception ex)
 		{
-			DateTime now = DateTime.Now;
-			string message = now.ToString("yyyy/MM/dd HH:mm:ss.fff") + " " + ex.Message + "\r\n";
+			string message = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.fff") + " " + ex.Message + "\r\n";
 			if (CLogger.Instance().OnLogReceived != null)
 			{
 				CLogger.Instance().OnLogReceived(severity, message);
