@@ -586,7 +586,7 @@ namespace MELVANIA
 
             // Get Airway data
             Dictionary<string, Object> airways = new Dictionary<string, Object>();
-            int k, i;
+            int i;
             for (i = 0; i < m_Config.Airways.Count; i++)
             {
                 Airway airway = m_Config.Airways[i];
@@ -635,8 +635,7 @@ namespace MELVANIA
                 MELVANIA.Mesh mesh = m_Config.Meshes[i];
                 // Meshes get 1-based keys from their list position, not from Mesh.Number, so the
                 // first mesh is "Mesh_1".
-                k = i + 1;
-                int meshNo = k;
+                int meshNo = i + 1;
 
                 meshes.Add("Mesh_" + meshNo, MFireUtil.ToDictionary("", mesh));
             }
@@ -1491,7 +1490,7 @@ namespace MELVANIA
                 if (m_Config.Events[i].EventType == (int)MELVANIA.Events.EventType.SimulationResume)
                 {
                     m_ResumingSimulation = true;
-                    m_ResumeTime = (double)m_Config.Events[i].TS;
+                    m_ResumeTime = m_Config.Events[i].TS;
                 }
             }
 
