@@ -1355,8 +1355,8 @@ namespace MELVANIA
         /// </summary>
         internal void ProcessCurrentEvents()
         {
-            // An empty queue returns at once. The second test repeats the first.
-            if (m_PendingEvents.Count == 0 || m_PendingEvents.Count == 0)
+            // An empty queue returns at once.
+            if (m_PendingEvents.Count == 0)
             {
                 return;
             }
