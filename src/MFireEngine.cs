@@ -1887,8 +1887,7 @@ namespace MELVANIA
                             }
 
                             // Adjust for next tick
-                            tempMS = (interval - configInterval);
-                            interval = tempMS;
+                            interval = interval - configInterval;
                             CLogger.LogMsg(LogSeverityLevel.DEBUG, "Sleeping MFire Task " + (m_Config.TimeIncrement / currentSpeed) + " sec");
                         }
 
