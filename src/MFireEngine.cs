@@ -2089,7 +2089,7 @@ namespace MELVANIA
         }
         #endregion
 
-        #region IDispoable Implementation
+        #region IDisposable Implementation
 
         /// <summary>
         /// Releases un-managed and - optionally - managed resources.
