@@ -5,13 +5,13 @@ namespace MELVANIA
     public partial class MFireConfig : IDisposable
     {
         /// <summary>
-        /// Writes one report section per call, chosen by A_0: 4 gives the interval report
+        /// Writes one report section per call, chosen by section: 4 gives the interval report
         /// (convergence, airway ends, fume fronts, heat sources, junctions, reversals), 5 gives
-        /// critical conditions, 6 gives control-volume records. A_1 == 5 also forces the reversal
-        /// list in section 4. A_2 is the current iteration count and is compared with
+        /// critical conditions, 6 gives control-volume records. reversalReport == 5 also forces the reversal
+        /// list in section 4. iteration is the current iteration count and is compared with
         /// MaxDynamicIterations.
         /// </summary>
-        private void MF2_OUTPUT(int A_0, int A_1, int A_2)
+        private void MF2_OUTPUT(int section, int reversalReport, int iteration)
         {
             // Local names keep the numbered K-names of the matching step comments, so each
             // assignment can be traced back to its "K.. =" line.
@@ -34,9 +34,9 @@ namespace MELVANIA
             bool K2050, K2060, K2102, K4018; // BOOLEAN
             string K3304; // CHAR
 
-            // flag1 is true when a section header has already been written. The critical and
+            // headerWritten is true when a section header has already been written. The critical and
             // record sections reset it to false before their loops so the header is written once.
-            bool flag1 = true;
+            bool headerWritten = true;
 
             // K0 = KAN -> 01538;
             K0 = NumOfAirways;
@@ -52,14 +52,14 @@ namespace MELVANIA
             K12 = 0;
             K10504 = 0;
             // MCC600 is the mean airway pressure loss. Section 5 uses it to set the headloss
-            // threshold. It is only computed when A_0 != 1.
+            // threshold. It is only computed when section != 1.
             MCC600 = 0;
 
             try
             {
-                // Pressure losses are refreshed on every call except A_0 == 1, so later sections
+                // Pressure losses are refreshed on every call except section == 1, so later sections
                 // print the current values.
-                if (A_0 != 1)
+                if (section != 1)
                 {
                     // DO 2130 K18 = 1 TO KAN;
                     K18 = 0;
@@ -95,7 +95,7 @@ namespace MELVANIA
                     // The oscillation analysis runs only when the iteration limit was reached
                     // while writing section 4. It assumes IterAvgTemp holds the last 10 iteration
                     // averages for each airway.
-                    if (A_2 >= MaxDynamicIterations && A_0 == 4)
+                    if (iteration >= MaxDynamicIterations && section == 4)
                     {
                         // C[i] is the sum of squared deviations of the last 10 average
                         // temperatures from their mean. It measures how much an airway swung
@@ -374,7 +374,7 @@ namespace MELVANIA
                     }
                 }
 
-                if (A_0 == 4)
+                if (section == 4)
                 {
                     // Lists records that were dropped because arrays were full, then clears the
                     // counter so they are reported only once.
@@ -421,7 +421,7 @@ namespace MELVANIA
                     }
 
                     // K34 keeps the iteration count for the messages below. K32 holds the limit.
-                    K34 = A_2;
+                    K34 = iteration;
                     K32 = MaxDynamicIterations;
                     K170 = TimeAfterEvent;
                     COutput.OutMsg("\r\n\r\n\r\n\r\n                    TIME AT " + RJ(K170.ToString("0.") + ".", 6) + " SEC. AFTER EVENT\r\n\r\n\r\n");
@@ -432,7 +432,7 @@ namespace MELVANIA
                     // The iteration limit was reached, so convergence failed. The code reports the
                     // mean NVP correction per mesh and the airways that reversed too often, then
                     // the last-10-iteration table.
-                    if (A_2 >= K32)
+                    if (iteration >= K32)
                     {
                         COutput.OutMsg("\r\n\r\n\r\n THE CALCULATION WAS NOT COMPLETED SINCE THE" + " NUMBER OF EXCHANGES BETWEEN" + "\r\n");
                         COutput.OutMsg(" NETWORK AND TEMPERATURE PARTS OF THE PROGRAM BECAME EXCESSIVE.\r\n");
@@ -469,7 +469,7 @@ namespace MELVANIA
                             }
                             // Only Type 1 takes Resistance directly here. The refresh step above
                             // uses a broader condition (Type > 0 and not 10).
-                            if (Airways[K16].Type == 1)
+                            if (Airways[K16].Type == (int)AirwayType.FixedResistance)
                             {
                                 K2548 = Airways[K16].Resistance;
                             }
@@ -1064,7 +1064,7 @@ namespace MELVANIA
                     // opposite to the start. Only airways with positive flow are printed, so
                     // odd-count airways with zero or negative flow are skipped. If none are
                     // printed, the closing message says no reversal was detected.
-                    if (OutputDetail < 0 || A_1 == 5)
+                    if (OutputDetail < 0 || reversalReport == 5)
                     {
                         K2102 = false;
                         if (CppSQL.isOpenDB())
@@ -1114,7 +1114,7 @@ namespace MELVANIA
                         }
                     }
                 }
-                else if (A_0 == 5)
+                else if (section == 5)
                 {
                     K2318 = PressureDropWarningLimit;
                     // The four limits are summed only to test whether any were set. If their sum
@@ -1127,7 +1127,7 @@ namespace MELVANIA
                     }
                     else
                     {
-                        flag1 = false;
+                        headerWritten = false;
                         // The headloss limit is normally the user value. It is replaced by 5% of
                         // the mean airway loss when that is at most half the user value. Example:
                         // a mean of 0.2 gives 0.01. With a limit of 0.05 the half is 0.025, so
@@ -1167,7 +1167,7 @@ namespace MELVANIA
 
                             if (K16 + K14 + K12 + K10 > 0)
                             {
-                                if (!flag1)
+                                if (!headerWritten)
                                 {
                                     K138 = ConvertOutputUnits(ConversionType.Pressure, K904);
                                     K136 = ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit);
@@ -1187,7 +1187,7 @@ namespace MELVANIA
                                         + "\"AIRWAY\", \"FROM\" , \"TO\", \"CH4 %\", \"FUMES %\", \"TEMPERATURE\", \"HEADLOSS\"\r\n" + 
                                         ", , , \">" + K124.ToString("0.000000E+00") + "\", \">" + K126.ToString("0.000000E+00")
                                         + "\", \">" + K128.ToString("0.000000E+00") + "\", \"<" + K130.ToString("0.000000E+00") + "\"\r\n");
-                                    flag1 = true;
+                                    headerWritten = true;
                                 }
                                 K112 = ConvertOutputUnits(ConversionType.Pressure, Airways[K0].PressureLoss);
                                 K110 = ConvertOutputUnits(ConversionType.Temperature, Airways[K0].RoadEndTemperature);
@@ -1219,13 +1219,13 @@ namespace MELVANIA
                             CppSQL.Commit();
                         }
 
-                        if (!flag1)
+                        if (!headerWritten)
                         {
                             COutput.OutMsg("\r\n\r\n\r\n NO CRITICAL CONDITIONS AT AIRWAY ENDS WERE DETECTED\r\n");
                             COutput.OutData("\"NO CRITICAL CONDITIONS AT AIRWAY ENDS WERE DETECTED\"\r\n");
                         }
 
-                        flag1 = false;
+                        headerWritten = false;
                         // Critical junctions are printed two per line. K10 holds the index of a
                         // pending first junction (-1 when none). A pair is written when the second
                         // one arrives.
@@ -1253,7 +1253,7 @@ namespace MELVANIA
 
                             if (K18 + K16 + K14 > 0)
                             {
-                                if (!flag1)
+                                if (!headerWritten)
                                 {
                                     COutput.OutMsg("\r\n\r\n\r\n          IN THE FOLLOWING JUNCTIONS EXIST CRITICAL CONDITIONS\r\n\r\n"
                                         + " JUNCTION CH4  %  FUMES %  TEMP. F     JUNCTION CH4  %  FUMES %  TEMP. F");
@@ -1274,7 +1274,7 @@ namespace MELVANIA
                                         ", \">" + K3010.ToString("0.000000E+00") + "\", \">" + K3008.ToString("0.000000E+00") + "\", \">" + K3006.ToString("0.000000E+00") + "\"\r\n");
                                     
                                 }
-                                flag1 = true;
+                                headerWritten = true;
                                 if (K10 == -1)
                                 {
                                     K10 = K12;
@@ -1332,18 +1332,18 @@ namespace MELVANIA
                             CppSQL.WriteCRITICALJUNCTIONS(TimeAfterEvent + ", " + Junctions[K10].Number + ", '" + ActivePhase.ToString() + "', " + ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].CH4Concentration, VDSOutputUnits) * 100 + ", "
                                 + ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].ContamConcentration, VDSOutputUnits) * 100 + ", " + ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature, VDSOutputUnits));
                         }
-                        if (!flag1)
+                        if (!headerWritten)
                         {
                             COutput.OutMsg("\r\n\r\n\r\n NO CRITICAL CONDITIONS IN JUNCTIONS WERE DETECTED.\r\n");
                         }
                     }
                 }
-                else if (A_0 == 6)
+                else if (section == 6)
                 {
                     // Control-volume records are listed for every state except Transient.
                     if (TransientState != (int)MFireTransientState.Transient)
                     {
-                        flag1 = false;
+                        headerWritten = false;
                         K16 = 0;
 
                         for (K16 = 0; K16 < NumOfAirways; K16++)
@@ -1355,11 +1355,11 @@ namespace MELVANIA
                                 continue;
                             }
 
-                            if (!flag1)
+                            if (!headerWritten)
                             {
                                 COutput.OutMsg("\r\n\r\n\r\n                       DATA RECORD IN AIRWAYS\r\n\r\n" +
                                     " AIRWAY    DIST.  FROM   FRONT T    REAR T    FUME      CH4   AIR M (LB)\r\n\r\n");
-                                flag1 = true;
+                                headerWritten = true;
                             }
                             K12 = Airways[K16].ControlVolumeDataCount;
 
