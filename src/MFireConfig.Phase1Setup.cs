@@ -10,7 +10,7 @@ namespace MELVANIA
         /// Fills invalid airway data with averages, forces each length to be at least the elevation
         /// difference, and estimates rock temperature where none usable was given.
         /// </summary>
-        private unsafe void MF1_CCDATA(Int32 A_0 /*Argument*/, Int32* A_1 /*Argument*/ )
+        private unsafe void MF1_CCDATA(Int32 printLevel, Int32* count )
         {//C*******************************************************************C
             //C                         SUBROUTINE CCDATA                    C
             //C                                                              C
@@ -33,9 +33,9 @@ namespace MELVANIA
             int[] IL = new int[ NumOfAirways ];
 
             try {
-            // The average-value banner is printed only when A_0 <= 0. The same flag gates the
+            // The average-value banner is printed only when printLevel <= 0. The same flag gates the
             // other user messages below.
-            if ( A_0 <= 0 ) {
+            if ( printLevel <= 0 ) {
                 if ( AvgValueDataPresent <= 0 && OutputDetail < 0)
                     COutput.OutMsg( "\r\n\r\n"+
                                     " AVE.-VALUE CARD WAS OMITTED BY USER (NAV=0)"+
@@ -147,11 +147,11 @@ namespace MELVANIA
                         Airways[ I ].ElevationDifference = IS - IN;
                         // An airway can never be shorter than the vertical distance between its
                         // ends, so the length is raised to |ElevationDifference|. The message is
-                        // printed only when A_0 <= 0.
+                        // printed only when printLevel <= 0.
                         if ( Airways[ I ].Length < Module1.abs( Airways[ I ].ElevationDifference ) ) {
                             double TL = Module1.abs( Airways[ I ].ElevationDifference );
                             Airways[ I ].Length = TL;
-                            if ( A_0 <= 0 ) {
+                            if ( printLevel <= 0 ) {
                                 COutput.OutMsg( "\r\n * ATTENTION *  THE LENGTH OF AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " WAS LESS THAN ITS ELEVATION" );
                                 if ( OutputUnits == EngineeringUnits.Imperial ) {
                                     double P9999 = Airways[ I ].Length;
@@ -176,7 +176,7 @@ namespace MELVANIA
                                                                               RJ( TEST_TENTRCOXVZ.ToString( "#.0" ), 9 ) + " M\r\n" );
                                 }
                             }
-                            if ( Airways[ I ].Length > 5000 && A_0 <= 0 ) {
+                            if ( Airways[ I ].Length > 5000 && printLevel <= 0 ) {
                                 COutput.OutMsg( "\r\n * WARNING *  THE ELEVATION DIFFERENCE OF AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " IS UNLIKELY LARGE.\r\n" );
                                 CLogger.LogMsg( LogSeverityLevel.WARNING, "\r\n * WARNING *  THE ELEVATION DIFFERENCE OF AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " IS UNLIKELY LARGE.\r\n" );
                             }
@@ -184,7 +184,7 @@ namespace MELVANIA
                         if ( Airways[ I ].EndJunction == StartJunction ) {
                             JE = JS;
                         } //if
-                        if ( Airways[ I ].RockTemperature > 150 && A_0 <= 0 ) {
+                        if ( Airways[ I ].RockTemperature > 150 && printLevel <= 0 ) {
                             if ( OutputUnits == EngineeringUnits.Imperial ) {
                                 COutput.OutMsg( "\r\n * ATTENTION *  THE UNLIKELY INPUT VALUE OF ROCK  TEMPERATURE (" + RJ( Airways[ I ].RockTemperature.ToString( "0." ), 6 ) + " F)" );
                                 COutput.OutMsg( "\r\n FOR AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " IS IGNORED.\r\n" );
@@ -238,7 +238,7 @@ namespace MELVANIA
                 }
                 I += 1;
             } //I
-            if ( L > 0 && ( A_0 <= 0 || OutputDetail <= -2 ) ) {
+            if ( L > 0 && ( printLevel <= 0 || OutputDetail <= -2 ) ) {
                 //C--------THE MODIFIED VALUES ARE SHOW IN TABULAR ARRARY.
                 string JKK = "";
                 Q = 0;
@@ -338,22 +338,22 @@ namespace MELVANIA
             }
         }
         /// <summary>
-        /// A_1 receives the largest airway number and grows by one per fire split. A_0 is set to 1
-        /// as an error flag. A_2 receives a count used by the caller.
+        /// maxAirwayNumber receives the largest airway number and grows by one per fire split.
+        /// errorFlag is set to 1 on an error. count receives a count used by the caller.
         /// </summary>
-        private unsafe void MF1_CHECK1(Int32* A_0 /*Argument*/, Int32* A_1 /*Argument*/, Int32* A_2 /*Argument*/ )
+        private unsafe void MF1_CHECK1(Int32* errorFlag, Int32* maxAirwayNumber, Int32* count )
         {//C********************************************************************c
             //C                         SUBROUTINE CHECK1                          C
             //C   CHECKS SYNTAX OF INPUT DATA STREAM AND WRITES ERROR              C
             //C   MESSAGES, KEEPS TRACK OF USER'S MISTAKES.                        C
             //C   DETERMINES THE MAXIMUM JUNCTION NUMBER.                          C
             //C   INPUT:  NAIR,NJUNC,AIRWAY                                        C
-            //C  OUTPUT: NAIR,MXJU,A_0                                             C
+            //C  OUTPUT: NAIR,MXJU,errorFlag                                       C
             //C********************************************************************c
             try {
             Int32 I;
             for ( I = 0; I < NumOfAirways; I++ ) {
-                if ( Airways[ I ].Number > *A_1 ) *A_1 = Airways[ I ].Number;
+                if ( Airways[ I ].Number > *maxAirwayNumber ) *maxAirwayNumber = Airways[ I ].Number;
                 // A type-0 airway without resistance gets one computed from friction factor,
                 // length, perimeter and area, scaled by ReferenceDensity/0.075. Without a positive
                 // area and length, the error flag is raised instead.
@@ -365,8 +365,8 @@ namespace MELVANIA
                         Airways[ I ].Resistance = TRESTO;
                         CLogger.LogMsg( LogSeverityLevel.WARNING, "\r\n * WARNING *  NO RESISTANCE AND DIMENSION (OR KF) WERE STATED FOR AIRWAY " + Airways[ I ].Number.ToString( "0" ) + "\r\n" );
                     } else {
-                        *A_2 = NumOfAirways;
-                        *A_0 = 1;
+                        *count = NumOfAirways;
+                        *errorFlag = 1;
                     } //if-else
                 } //if
 
@@ -380,14 +380,14 @@ namespace MELVANIA
             for ( I = 0; I < NumOfAirways; I++ ) {
                 // An airway that starts and ends at the same junction raises the error flag.
                 if ( Airways[ I ].StartJunction == Airways[ I ].EndJunction ) {
-                    *A_2 = NumOfAirways;
-                    *A_0 = 1;
+                    *count = NumOfAirways;
+                    *errorFlag = 1;
                 } //if
 
                 Airways[ I ].IntervalReversals = 0;
                 if ( OmitJunctions <= 0 ) {
                     //It only detects number of junctions to read JUNCTION network conditions, which will be used in quality checking of the input.
-                    *A_2 = NumOfJunctions;
+                    *count = NumOfJunctions;
                     for ( Int32 K = 0; K < NumOfJunctions; K++ ) {
                         // MaxJunctionNumber is taken only in the first pass of the outer loop, and
                         // only when OmitJunctions <= 0. New fire junctions are numbered above it.
@@ -436,7 +436,7 @@ namespace MELVANIA
                             var MyAirway = CreateAirway( Airways[ Q1 ] );
                             var MyJunction = CreateJunction();
                             //************ATTENTION AIRWAY NUMBER FOR NEW AIRWAY
-                            MyAirway.Number = ( Airways[ Q1 ].Number > 9995 ) ? *A_1 + 1 : *A_1 + 1001;
+                            MyAirway.Number = ( Airways[ Q1 ].Number > 9995 ) ? *maxAirwayNumber + 1 : *maxAirwayNumber + 1001;
                             int TEST_CHECK_START1 = MaxJunctionNumber + 1;
                             MyAirway.StartJunction = TEST_CHECK_START1;
                             MyAirway.StartJunctionBkp = TEST_CHECK_START1;
@@ -471,11 +471,11 @@ namespace MELVANIA
                                 Airways.Add( MyAirway );
                             }
                             Junctions.Add( MyJunction );
-                            // The counts, A_1 and MaxJunctionNumber are raised each time, so a
+                            // The counts, maxAirwayNumber and MaxJunctionNumber are raised each time, so a
                             // second fire gets distinct airway and junction numbers.
                             NumOfAirways = NumOfAirways + 1;
                             NumOfJunctions = NumOfJunctions + 1;
-                            *A_1 = *A_1 + 1;
+                            *maxAirwayNumber = *maxAirwayNumber + 1;
                             MaxJunctionNumber = MaxJunctionNumber + 1;
                         } //if-else Q1,Q2
                     } //II.............................NFIRE
@@ -501,10 +501,10 @@ namespace MELVANIA
             }
         }//MF1CHECK1
         /// <summary>
-        /// A_0 is an air temperature in degrees F, made absolute by +460. A_1 receives a rock heat
-        /// transfer factor, and A_2 always receives 0.24. A_3 is the airway index.
+        /// airTemperature is in degrees F, made absolute by +460. heatRatio receives a rock heat
+        /// transfer factor, and specificHeat always receives 0.24. airwayIndex selects the airway.
         /// </summary>
-        private unsafe void MF1_KALPHA(Double A_0 /*Argument*/, Double* A_1 /*Argument*/, Double* A_2 /*Argument*/, Int32 A_3/*Argument*/)
+        private unsafe void MF1_KALPHA(Double airTemperature, Double* heatRatio, Double* specificHeat, Int32 airwayIndex)
         {//C*******************************************************************C
             //C                       SUBROUTINE KALPHA                      C
             //C                                                              C
@@ -515,35 +515,35 @@ namespace MELVANIA
             //C  OUTPUT:  TKA,FW,TK                                          C
             //C*******************************************************************C
             var T = 0.24;
-            *A_2 = T;
+            *specificHeat = T;
             double YN, EAB, TD, X2, XT2, SN, XP, XSY, VSC, RF, RR, PX, TM, DEN, DIT;
 
             //_* don't need to calculate density, it is set in RFAIR.
             double DENSITY = ReferenceDensity;
 
             //*****NON-DIMENSIONAL PAPAMETERS.
-            X2 = A_0 + 460;
+            X2 = airTemperature + 460;
             XT2 = ( ReferenceTemperature + 460 ) * ReferenceDensity / X2;
             XSY = X2 / 492;
             // TM scales the airway's mass flow by its perimeter with a temperature-dependent
             // viscosity term. It drives both the friction correlation and the heat transfer
             // coefficient RR.
-            TM = DENSITY * Airways[ A_3 ].FlowRate / ( Airways[ A_3 ].Perimeter * ( XT2 * 15 ) * ( Math.Pow( XSY, 1.75 ) * 0.000145 ) );
+            TM = DENSITY * Airways[ airwayIndex ].FlowRate / ( Airways[ airwayIndex ].Perimeter * ( XT2 * 15 ) * ( Math.Pow( XSY, 1.75 ) * 0.000145 ) );
 
-            VSC = Airways[ A_3 ].FrictionFactor * 0.075 / ( ( 0.221 / Math.Pow( TM, 0.237 ) + 0.0032 ) * ( ReferenceDensity * 809 ) );
+            VSC = Airways[ airwayIndex ].FrictionFactor * 0.075 / ( ( 0.221 / Math.Pow( TM, 0.237 ) + 0.0032 ) * ( ReferenceDensity * 809 ) );
             DEN = Math.Pow( VSC, ( Math.Pow( 100 / TM, 0.125 ) ) );
-            DIT = Airways[ A_3 ].Perimeter * ( Math.Pow( XSY, 0.81 ) * 0.014 * 0.005 ) * Math.Pow( TM, 0.8 ) * ( DEN );
-            RR = DIT / Airways[ A_3 ].CrossSectionalArea;
+            DIT = Airways[ airwayIndex ].Perimeter * ( Math.Pow( XSY, 0.81 ) * 0.014 * 0.005 ) * Math.Pow( TM, 0.8 ) * ( DEN );
+            RR = DIT / Airways[ airwayIndex ].CrossSectionalArea;
 
-            double DUN1 = Airways[ A_3 ].CrossSectionalArea;
+            double DUN1 = Airways[ airwayIndex ].CrossSectionalArea;
             double DUN2 = Module1.rq( DUN1, 2 );
-            double DUN3 = Math.Pow( Airways[ A_3 ].Perimeter, 2 );
+            double DUN3 = Math.Pow( Airways[ airwayIndex ].Perimeter, 2 );
             // TRQ is a dimensionless time: diffusivity times TimeEquillibrium over the square of
             // 2*Area/Perimeter. PX is the corresponding Biot number.
-            double TRQ = Airways[ A_3 ].ThermalDefusivity * TimeEquillibrium * DUN3 / ( DUN2 * 4 );
-            PX = Airways[ A_3 ].CrossSectionalArea * ( RR * 2 ) / ( Airways[ A_3 ].Perimeter * Airways[ A_3 ].ThermalConductivity );
-            Airways[ A_3 ].Biot = PX;
-            YN = ( Airways[ A_3 ].Biot + 0.375 ) * Math.Sqrt( TRQ );
+            double TRQ = Airways[ airwayIndex ].ThermalDefusivity * TimeEquillibrium * DUN3 / ( DUN2 * 4 );
+            PX = Airways[ airwayIndex ].CrossSectionalArea * ( RR * 2 ) / ( Airways[ airwayIndex ].Perimeter * Airways[ airwayIndex ].ThermalConductivity );
+            Airways[ airwayIndex ].Biot = PX;
+            YN = ( Airways[ airwayIndex ].Biot + 0.375 ) * Math.Sqrt( TRQ );
             // Below 2.5, exp(y²)·erfc(y) is built from the power series of erf. Above it, the
             // asymptotic series is used, stopped when terms fall under 1e-5 or stop shrinking.
             // Both branches return 1 - exp(y²)·erfc(y).
@@ -558,7 +558,7 @@ namespace MELVANIA
                     RF = I;
                     VERF = ( ( RF * 2 - 1 ) * ( VERF * -1 * TD ) / ( ( RF * 2 + 1 ) * RF ) );
                 } while ( Math.Abs( VERF ) >= 0.00001 );
-                *A_1 = 1 - ( 1 - 2 / Math.Sqrt( 3.1415926 ) * TR1 ) * Math.Exp( TD );
+                *heatRatio = 1 - ( 1 - 2 / Math.Sqrt( 3.1415926 ) * TR1 ) * Math.Exp( TD );
             } else {
                 int I = 0;
                 double TR1 = 0;
@@ -573,7 +573,7 @@ namespace MELVANIA
                     TRQ1 = ( I * 2 - 1 ) * ( TRQ1 * -1 ) / TRET;
                     TQW2 = Math.Abs( TRQ1 );
                 } while ( !( TQW2 < 0.00001 || Math.Abs( TPREV ) <= TQW2 ) );
-                *A_1 = 1 - TR1 / ( Math.Sqrt( 3.1415926 ) * YN );
+                *heatRatio = 1 - TR1 / ( Math.Sqrt( 3.1415926 ) * YN );
             } //if-else
         }
         /// <summary>
@@ -619,11 +619,11 @@ namespace MELVANIA
             }
         }
         /// <summary>
-        /// Clears earlier negative end-junction marks, then counts in A_1 the recirculation
+        /// Clears earlier negative end-junction marks, then counts in exceededCount the recirculation
         /// estimates that moved past their criteria. After that it stores the new values and marks
         /// those airways again by negating EndJunction.
         /// </summary>
-        private unsafe void MF1_PREP(Int32 A_0 /*Argument*/, Int32* A_1 /*Argument*/ )
+        private unsafe void MF1_PREP(Int32 estimateCount, Int32* exceededCount )
         {//C********************************************************************c
             //C                        SUBROUTINE PREP                           C
             //C                                                                  C
@@ -650,8 +650,8 @@ namespace MELVANIA
             } //for K...............................NJUNC
 
             //C-------ADJUST SOME PARAMETERS BASED ON AVERAGE RECIRCULATION AIRSHOCK
-            if ( A_0 != 0 ) {
-                for ( int J = 0; J < A_0; J++ ) {
+            if ( estimateCount != 0 ) {
+                for ( int J = 0; J < estimateCount; J++ ) {
                     var J1 = Estimates[ J ];
                     var N = J1.AirwayNo;
                     var TEXP1 = J1.EstimatedRecircConc - Airways[ N ].RoadEndContamConc;
@@ -659,10 +659,10 @@ namespace MELVANIA
                     var TEXP = Estimates[ J ].EstimatedTemperature - Airways[ N ].RoadEndTemperature;
 
                     // The fume and CH4 criteria are given in percent, hence /100. The temperature
-                    // criterion is compared directly. One estimate can add up to 3 to A_1.
-                    if ( Module1.abs( TEXP1 ) >= FumeCriteria / 100 ) *A_1 = *A_1 + 1;
-                    if ( Module1.abs( TEXP2 ) >= CH4Criteria / 100 ) *A_1 = *A_1 + 1;
-                    if ( Module1.abs( TEXP ) >= TemperatureCriteria ) *A_1 = *A_1 + 1;
+                    // criterion is compared directly. One estimate can add up to 3 to exceededCount.
+                    if ( Module1.abs( TEXP1 ) >= FumeCriteria / 100 ) *exceededCount = *exceededCount + 1;
+                    if ( Module1.abs( TEXP2 ) >= CH4Criteria / 100 ) *exceededCount = *exceededCount + 1;
+                    if ( Module1.abs( TEXP ) >= TemperatureCriteria ) *exceededCount = *exceededCount + 1;
 
                     Estimates[ J ].EstimatedRecircConc = Airways[ N ].RoadEndContamConc;
                     Estimates[ J ].EstimatedCH4Conc = Airways[ N ].RoadEndCH4Conc;
