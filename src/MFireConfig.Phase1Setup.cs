@@ -43,57 +43,45 @@ namespace MELVANIA
                 if ( OutputUnits == EngineeringUnits.Imperial ) {
                     COutput.OutMsg( "\r\n\r\n\r\n THE FOLLOWING AVERAGE VALUES WILL BE USED TO FILL ANY MISSING DATA:"+
                                     "\r\n" );
-                    double Location4AveDiffusivity = AverageDiffusivity;
-                    double TDF = Location4AveDiffusivity;
+                    double TDF = AverageDiffusivity;
                     COutput.OutMsg( "\r\n THERMAL DIFFUSIVITY OF ROCK " + RJ( TDF.ToString( "#.000" ), 9 ) + "    FT2/HR" );
 
-                    double Location3AveConductivity = AverageConductivity;
-                    double TDROCKCON = Location3AveConductivity;
+                    double TDROCKCON = AverageConductivity;
                     COutput.OutMsg( "\r\n ROCK THERMAL CONDUCTIVITY   " + RJ( TDROCKCON.ToString( "#.000" ), 9 ) + "    BTU/(HR*FT*F)" );
 
-                    double Location2AveFricionFactor = AverageFrictionFactor;
-                    double TDF1 = Location2AveFricionFactor;
+                    double TDF1 = AverageFrictionFactor;
                     COutput.OutMsg( "\r\n FRICTION FACTOR             " + RJ( TDF1.ToString( "0" ), 9 ) + "    1.E-10 LBF*MIN2/FT4" );
 
-                    double Location1AveLength = AverageLength;
-                    double TDLENGTH = Location1AveLength;
+                    double TDLENGTH = AverageLength;
                     COutput.OutMsg( "\r\n AIRWAY LENGTH               " + RJ( TDLENGTH.ToString( "0" ), 9 ) + "    FT" );
 
-                    double TESTTOSEE = AverageCrossSection;
-                    double TSCRATE = TESTTOSEE;
+                    double TSCRATE = AverageCrossSection;
                     COutput.OutMsg( "\r\n SECTIONAL AREA              " + RJ( TSCRATE.ToString( "#.000" ), 9 ) + "    FT2" );
 
-                    double A_6Location4AveDiffusivity = AveragePerimiter;
-                    double TPERIMETER = A_6Location4AveDiffusivity;
+                    double TPERIMETER = AveragePerimiter;
                     COutput.OutMsg( "\r\n PERIMETER                   " + RJ( TPERIMETER.ToString( "#.000" ), 9 ) + "    FT" + "\r\n\r\n" );
                 }
 
                 else {
                     COutput.OutMsg( "\r\n\r\n\r\n THE FOLLOWING AVERAGE VALUES WILL BE USED TO FILL ANY MISSING DATA:"+
                                     "\r\n" );
-                    double TESTATVEAVEGCOND = AverageDiffusivity;
-                    double TATVESURFAVEGDIF = ConvertOutputUnits( ConversionType.ThermalDiffusivity, TESTATVEAVEGCOND, OutputUnits );
-                    COutput.OutMsg( "\r\n THERMAL DIFFUSIVITY OF ROCK  " + RJ( TATVESURFAVEGDIF.ToString( "#.000" ), 9 ) + " M2/SEC" );
+                    double TDF = ConvertOutputUnits( ConversionType.ThermalDiffusivity, AverageDiffusivity, OutputUnits );
+                    COutput.OutMsg( "\r\n THERMAL DIFFUSIVITY OF ROCK  " + RJ( TDF.ToString( "#.000" ), 9 ) + " M2/SEC" );
 
-                    double TESTATVEDISTELEVAV = AverageConductivity;
-                    double TOALPHAMULTI = ConvertOutputUnits( ConversionType.ThermalConductivity, TESTATVEDISTELEVAV, OutputUnits );
-                    COutput.OutMsg( "\r\n ROCK THERMAL CONDUCTIVITY    " + RJ( TOALPHAMULTI.ToString( "#.000" ), 9 ) + " W/M*DEG.C" );
+                    double TDROCKCON = ConvertOutputUnits( ConversionType.ThermalConductivity, AverageConductivity, OutputUnits );
+                    COutput.OutMsg( "\r\n ROCK THERMAL CONDUCTIVITY    " + RJ( TDROCKCON.ToString( "#.000" ), 9 ) + " W/M*DEG.C" );
 
-                    double TESTZABSE = AverageFrictionFactor;
-                    double TESTTTYPDC = ConvertOutputUnits( ConversionType.FrictionFactor, TESTZABSE, OutputUnits );
-                    COutput.OutMsg( "\r\n FRICTION FACTOR              " + RJ( TESTTTYPDC.ToString( "0" ), 9 ) + " 1.E-10 KG/M3" );
+                    double TDF1 = ConvertOutputUnits( ConversionType.FrictionFactor, AverageFrictionFactor, OutputUnits );
+                    COutput.OutMsg( "\r\n FRICTION FACTOR              " + RJ( TDF1.ToString( "0" ), 9 ) + " 1.E-10 KG/M3" );
 
-                    double TEST_SC_EXPORT = AverageLength;
-                    double TEST_SCEXPORT = ConvertOutputUnits( ConversionType.Length, TEST_SC_EXPORT, OutputUnits );
-                    COutput.OutMsg( "\r\n AIRWAY LENGTH                " + RJ( TEST_SCEXPORT.ToString( "0" ), 9 ) + " M" );
+                    double TDLENGTH = ConvertOutputUnits( ConversionType.Length, AverageLength, OutputUnits );
+                    COutput.OutMsg( "\r\n AIRWAY LENGTH                " + RJ( TDLENGTH.ToString( "0" ), 9 ) + " M" );
 
-                    double TEST_TENTR_CONVP = AverageCrossSection;
-                    double TEST_TENTRCONVP = ConvertOutputUnits( ConversionType.Area, TEST_TENTR_CONVP, OutputUnits );
-                    COutput.OutMsg( "\r\n SECTIONAL AREA               " + RJ( TEST_TENTRCONVP.ToString( "#.000" ), 9 ) + " M2" );
+                    double TSCRATE = ConvertOutputUnits( ConversionType.Area, AverageCrossSection, OutputUnits );
+                    COutput.OutMsg( "\r\n SECTIONAL AREA               " + RJ( TSCRATE.ToString( "#.000" ), 9 ) + " M2" );
 
-                    double TEST_TENTR_COXVP = AveragePerimiter;
-                    double TEST_TENTRCOXVP = ConvertOutputUnits( ConversionType.Length, TEST_TENTR_COXVP, OutputUnits );
-                    COutput.OutMsg( "\r\n PERIMETER                    " + RJ( TEST_TENTRCOXVP.ToString( "#.000" ), 9 ) + " M" + "\r\n\r\n" );
+                    double TPERIMETER = ConvertOutputUnits( ConversionType.Length, AveragePerimiter, OutputUnits );
+                    COutput.OutMsg( "\r\n PERIMETER                    " + RJ( TPERIMETER.ToString( "#.000" ), 9 ) + " M" + "\r\n\r\n" );
                 }
             } 
 
@@ -154,26 +142,20 @@ namespace MELVANIA
                             if ( printLevel <= 0 ) {
                                 COutput.OutMsg( "\r\n * ATTENTION *  THE LENGTH OF AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " WAS LESS THAN ITS ELEVATION" );
                                 if ( OutputUnits == EngineeringUnits.Imperial ) {
-                                    double P9999 = Airways[ I ].Length;
-                                    double TEST_TENTRCOXVT = ConvertOutputUnits( ConversionType.Length, P9999, OutputUnits );
-                                    COutput.OutMsg( "\r\n  DIFFERENCE. THEY ARE NOW TAKEN EQUAL TO EACH OTHER AS: " + RJ( TEST_TENTRCOXVT.ToString( "#.0" ), 9 ) + " FT\r\n" );
+                                    double TDLENGTH = ConvertOutputUnits( ConversionType.Length, Airways[ I ].Length, OutputUnits );
+                                    COutput.OutMsg( "\r\n  DIFFERENCE. THEY ARE NOW TAKEN EQUAL TO EACH OTHER AS: " + RJ( TDLENGTH.ToString( "#.0" ), 9 ) + " FT\r\n" );
 
-                                    double P8888 = Airways[ I ].Length;
-                                    double TEST_TENTRCOXVZ = ConvertOutputUnits( ConversionType.Length, P8888, OutputUnits );
                                     CLogger.LogMsg( LogSeverityLevel.WARNING, "\r\n * ATTENTION *  THE LENGTH OF AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) +
                                                                               " WAS LESS THAN ITS ELEVATION DIFFERENCE. THEY ARE NOW TAKEN EQUAL TO EACH OTHER AS: " +
-                                                                              RJ( TEST_TENTRCOXVZ.ToString( "#.0" ), 9 ) + " FT\r\n" );
+                                                                              RJ( TDLENGTH.ToString( "#.0" ), 9 ) + " FT\r\n" );
                                 }
                                 else {
-                                    double P9999 = Airways[ I ].Length;
-                                    double TEST_TENTRCOXVT = ConvertOutputUnits( ConversionType.Length, P9999, OutputUnits );
-                                    COutput.OutMsg( "\r\n  DIFFERENCE. THEY ARE NOW TAKEN EQUAL TO EACH OTHER AS: " + RJ( TEST_TENTRCOXVT.ToString( "#.0" ), 9 ) + " M\r\n" );
+                                    double TDLENGTH = ConvertOutputUnits( ConversionType.Length, Airways[ I ].Length, OutputUnits );
+                                    COutput.OutMsg( "\r\n  DIFFERENCE. THEY ARE NOW TAKEN EQUAL TO EACH OTHER AS: " + RJ( TDLENGTH.ToString( "#.0" ), 9 ) + " M\r\n" );
 
-                                    double P8888 = Airways[ I ].Length;
-                                    double TEST_TENTRCOXVZ = ConvertOutputUnits( ConversionType.Length, P8888, OutputUnits );
                                     CLogger.LogMsg( LogSeverityLevel.WARNING, "\r\n * ATTENTION *  THE LENGTH OF AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) +
                                                                               " WAS LESS THAN ITS ELEVATION DIFFERENCE. THEY ARE NOW TAKEN EQUAL TO EACH OTHER AS: " +
-                                                                              RJ( TEST_TENTRCOXVZ.ToString( "#.0" ), 9 ) + " M\r\n" );
+                                                                              RJ( TDLENGTH.ToString( "#.0" ), 9 ) + " M\r\n" );
                                 }
                             }
                             if ( Airways[ I ].Length > 5000 && printLevel <= 0 ) {
@@ -192,14 +174,11 @@ namespace MELVANIA
                                     " F)" + " FOR AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " IS IGNORED.\r\n" );
                             }
                             else {
-                                double P9999 = Airways[ I ].RockTemperature;
-                                double TEST_TENTRCOXVT = ConvertOutputUnits( ConversionType.Temperature, P9999, OutputUnits );
-                                COutput.OutMsg( "\r\n * ATTENTION *  THE UNLIKELY INPUT VALUE OF ROCK  TEMPERATURE (" + RJ( TEST_TENTRCOXVT.ToString( "0." ), 6 ) + " C)" );
+                                double TDROCKTEMP = ConvertOutputUnits( ConversionType.Temperature, Airways[ I ].RockTemperature, OutputUnits );
+                                COutput.OutMsg( "\r\n * ATTENTION *  THE UNLIKELY INPUT VALUE OF ROCK  TEMPERATURE (" + RJ( TDROCKTEMP.ToString( "0." ), 6 ) + " C)" );
                                 COutput.OutMsg( "\r\n FOR AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " IS IGNORED.\r\n" );
 
-                                double P8888 = Airways[ I ].RockTemperature;
-                                double TEST_TENTRCOXVZ = ConvertOutputUnits( ConversionType.Temperature, P8888, OutputUnits );
-                                CLogger.LogMsg( LogSeverityLevel.WARNING, "\r\n * ATTENTION *  THE UNLIKELY INPUT VALUE OF ROCK  TEMPERATURE (" + RJ( TEST_TENTRCOXVZ.ToString( "0." ), 6 ) +
+                                CLogger.LogMsg( LogSeverityLevel.WARNING, "\r\n * ATTENTION *  THE UNLIKELY INPUT VALUE OF ROCK  TEMPERATURE (" + RJ( TDROCKTEMP.ToString( "0." ), 6 ) +
                                     " C)" + " FOR AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " IS IGNORED.\r\n" );
                             }
                         } //if
@@ -437,11 +416,10 @@ namespace MELVANIA
                             var MyJunction = CreateJunction();
                             //************ATTENTION AIRWAY NUMBER FOR NEW AIRWAY
                             MyAirway.Number = ( Airways[ Q1 ].Number > 9995 ) ? *maxAirwayNumber + 1 : *maxAirwayNumber + 1001;
-                            int TEST_CHECK_START1 = MaxJunctionNumber + 1;
-                            MyAirway.StartJunction = TEST_CHECK_START1;
-                            MyAirway.StartJunctionBkp = TEST_CHECK_START1;
-                            int TEST_CHECK_END = MaxJunctionNumber + 1;
-                            Airways[ Q1 ].EndJunction = TEST_CHECK_END;
+                            int NEWJUNCTION = MaxJunctionNumber + 1;
+                            MyAirway.StartJunction = NEWJUNCTION;
+                            MyAirway.StartJunctionBkp = NEWJUNCTION;
+                            Airways[ Q1 ].EndJunction = NEWJUNCTION;
                             // The fire segment becomes type 10 with length 0.1. Its resistance is
                             // one tenth of the old value divided by the old length, capped at
                             // 0.001, and its methane emission is cleared so the copy carries it.
@@ -514,9 +492,8 @@ namespace MELVANIA
             //C   INPUT:  OUT,TIME,RFLOR,ATMP,NAIR,AIRWAY                    C
             //C  OUTPUT:  TKA,FW,TK                                          C
             //C*******************************************************************C
-            var T = 0.24;
-            *specificHeat = T;
-            double YN, EAB, TD, X2, XT2, SN, XP, XSY, VSC, RF, RR, PX, TM, DEN, DIT;
+            *specificHeat = 0.24;
+            double YN, TD, X2, XT2, XSY, VSC, RF, RR, PX, TM, DEN, DIT;
 
             //_* don't need to calculate density, it is set in RFAIR.
             double DENSITY = ReferenceDensity;
@@ -635,18 +612,15 @@ namespace MELVANIA
             //C  OUTPUT:  NTYPE,NJUNC,AIRWAY,IREV,TO(I,J)                        C
             //C********************************************************************c
             try {
-            int IP;
             int I;
             // These Math.Abs steps must run before the marking loop, or marks from the previous
             // call would be flipped back to positive.
             for ( I = 0; I < NumOfAirways; I++ ) {
-                int YT = Math.Abs( Airways[ I ].EndJunction );
-                Airways[ I ].EndJunction = YT;
+                Airways[ I ].EndJunction = Math.Abs( Airways[ I ].EndJunction );
             } //I
 
             for ( int K = 0; K < NumOfJunctions; K++ ) {
-                int TL = Math.Abs( Junctions[ K ].Number );
-                Junctions[ K ].Number = TL;
+                Junctions[ K ].Number = Math.Abs( Junctions[ K ].Number );
             } //for K...............................NJUNC
 
             //C-------ADJUST SOME PARAMETERS BASED ON AVERAGE RECIRCULATION AIRSHOCK
@@ -669,8 +643,7 @@ namespace MELVANIA
                     Estimates[ J ].EstimatedTemperature = Airways[ N ].RoadEndTemperature;
                     // A negative EndJunction marks airway N as a recirculation airway for the
                     // output. It is undone by the Math.Abs loop on the next call.
-                    IP = -Airways[ N ].EndJunction;
-                    Airways[ N ].EndJunction = IP;
+                    Airways[ N ].EndJunction = -Airways[ N ].EndJunction;
                 } //J
             } //if
             } catch ( Exception ex ) {
