@@ -21,21 +21,21 @@ namespace MELVANIA
             {
 
                 //          I:      ACTUAL AIRWAY
-                for (int JO_6 = 0; JO_6 < NumOfMeshes; JO_6++)
+                for (int MESH = 0; MESH < NumOfMeshes; MESH++)
                 {
-                    I = Meshes[JO_6].MeshList[0].AirwayIndex;
+                    I = Meshes[MESH].MeshList[0].AirwayIndex;
                     X1 = 0.0D;
                     if (Airways[I].Type < 0)
                     {
                         // Start at 1 so the fixed-flow airway itself is left out of the pressure
                         // sum for the rest of the mesh.
-                        for (int JB1 = 1; JB1 < Meshes[JO_6].MeshListCount; JB1++)
+                        for (int JB1 = 1; JB1 < Meshes[MESH].MeshListCount; JB1++)
                         {
-                            JB = Meshes[JO_6].MeshList[JB1].AirwayIndex;
+                            JB = Meshes[MESH].MeshList[JB1].AirwayIndex;
                             // A Type 1 airway contributes its stored Resistance directly as a
                             // pressure, with the sign flipped. Any other airway contributes
                             // R*Q*|Q| scaled by 1.0E-10, so the sign follows the flow direction.
-                            if (Airways[JB].Type == 1)
+                            if (Airways[JB].Type == (int)AirwayType.FixedResistance)
                             {
                                 X2 = -Airways[JB].Resistance;
                             }
@@ -45,22 +45,20 @@ namespace MELVANIA
                                 X2 = Airways[JB].Resistance * aFlowRate * Module1.abs(aFlowRate) * 1.0E-10D;
                             }
 
-                            X1 = Meshes[JO_6].MeshList[JB1].FlowDirection * X2 + X1;
+                            X1 = Meshes[MESH].MeshList[JB1].FlowDirection * X2 + X1;
                         }
 
                         // Natural ventilation pressure for the mesh is included only when
                         // OmitJunctions is zero or positive.
                         if (OmitJunctions >= 0)
                         {
-                            X1 = X1 - Meshes[JO_6].AccumulatedNVP;
+                            X1 = X1 - Meshes[MESH].AccumulatedNVP;
                         }
 
-                        double aFlowRate1 = Airways[I].FlowRate;
                         // Gives the resistance that would balance the mesh at the fixed flow: R =
                         // -X1 * 1.0E+10 / Q^2. For example, X1 = -2.0 with Q = 1000 gives R =
                         // 2.0E+4.
-                        double StandardResistance = X1 * -1.0D * 1.0E+10D / (Airways[I].FlowRate * aFlowRate1);
-                        Airways[I].StandardResistance = StandardResistance;
+                        Airways[I].StandardResistance = X1 * -1.0D * 1.0E+10D / (Airways[I].FlowRate * Airways[I].FlowRate);
                         Airways[I].Resistance = Airways[I].StandardResistance;
 
 
@@ -72,7 +70,7 @@ namespace MELVANIA
                         {
                             Airways[I].Resistance = X1;
                             Airways[I].StandardResistance = Airways[I].Resistance;
-                            Airways[I].Type = 1;
+                            Airways[I].Type = (int)AirwayType.FixedResistance;
 
                             // Reports are printed and logged only when printLevel is zero or less;
                             // the type change happens either way.
@@ -130,12 +128,12 @@ namespace MELVANIA
                 return;
             }
 
-            catch (System.Exception Exception1)
+            catch (System.Exception ex)
             {
-                // Rethrowing with "throw Exception1" resets the stack trace to this method.
+                // Rethrowing with "throw ex" resets the stack trace to this method.
                 CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                     "\r\n CRITICAL PROBLEM IN MF1_RGLT. \r\n", true);
-                throw Exception1;
+                throw ex;
             }
         }
 
@@ -268,7 +266,7 @@ namespace MELVANIA
                                (M - 1.0) * Z4 + (Y - 1.0) * Z3 + Z2 * Y + Z5 * M;
                     // Constant-pressure fans keep Resistance as a pressure value set in MF1_RGLT,
                     // so it must not be rescaled here.
-                    if (Airways[i].Type != 1)
+                    if (Airways[i].Type != (int)AirwayType.FixedResistance)
                     {
                         double BK = ReferenceTemperature + 460.0;
                         Airways[i].Resistance = Airways[i].StandardResistance * Z / (BK * BK);
@@ -470,11 +468,11 @@ namespace MELVANIA
                 return;
             }
 
-            catch (System.Exception Exception1)
+            catch (System.Exception ex)
             {
                 CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                     "\r\n CRITICAL PROBLEM IN MF2_COLUMN. \r\n", true);
-                throw Exception1;
+                throw ex;
             }
 
         }
