@@ -24,7 +24,7 @@ namespace MELVANIA
             int J;
 
             int PTR1;
-            int I4, L5, j = 0, JC, K, IP, L = 0, KN, L1;
+            int I4, L5, j = 0, K, IP, L = 0, KN, L1;
             int I;
             int NAWY;
 
@@ -74,8 +74,7 @@ namespace MELVANIA
             {
                 if (Junctions[J].Number == StartJunction)
                 {
-                    IAVi = -Junctions[J].Number;
-                    Junctions[J].Number = IAVi;
+                    Junctions[J].Number = -Junctions[J].Number;
 
                     break;
                 }
@@ -152,8 +151,7 @@ namespace MELVANIA
                 // The chosen junction is marked by negating its number, and the sweep goes on from
                 // its exiting airways.
                 J = L5 - 1;
-                JC = -Junctions[J].Number;
-                Junctions[J].Number = JC;
+                Junctions[J].Number = -Junctions[J].Number;
                 KN = j;
             }
 
@@ -230,8 +228,7 @@ namespace MELVANIA
                     break;
 
                 IP = K - 1;
-                IAVi = -Junctions[IP].Number;
-                Junctions[IP].Number = IAVi;
+                Junctions[IP].Number = -Junctions[IP].Number;
                 J = L_6;
             }
 
@@ -506,19 +503,18 @@ namespace MELVANIA
             {
                 if (Junctions[I_2].Number < 0)
                 {
-                    IAVi = -Junctions[I_2].Number;
-                    Junctions[I_2].Number = IAVi;
+                    Junctions[I_2].Number = -Junctions[I_2].Number;
                 }
             }
 
         }
 
 		/// <summary>
-		/// Saves the starting values in the Bkp fields before a run. When mf2_init is 1 it also
+		/// Saves the starting values in the Bkp fields before a run. When initMode is 1 it also
 		/// makes airway end junction numbers positive and marks each airway that holds a fire as
 		/// Type 10.
 		/// </summary>
-		private void MF2_INIT(int mf2_init)
+		private void MF2_INIT(int initMode)
 		{
 			int L3;
             int I;
@@ -532,7 +528,7 @@ namespace MELVANIA
 			try
 			{
 
-				if (mf2_init == 1)
+				if (initMode == 1)
 				{
 
 					I = 0;
@@ -658,7 +654,7 @@ namespace MELVANIA
 					Airways[J].FlowRateBkp = Airways[J].FlowRate;
 					Airways[J].AvgFlowRateAtReversal = Airways[J].FlowRate;
 
-					if (TransientState == 1) //For dynamic simulation
+					if (TransientState == (int)MFireTransientState.Transient) //For dynamic simulation
 					{
 						Airways[J].RoadBegTemperatureInter = Airways[J].RoadBegTemperatureBkp;
 						Airways[J].RoadEndTemperatureInter = Airways[J].RoadEndTemperatureBkp;
