@@ -18,10 +18,10 @@ namespace MELVANIA
             int SortedAirwayIndex;
             int i;
             int FirstIndexOfPotential;
-            bool warger;
+            bool CandidateFound;
             bool IsFanAirway;
             int j;
-            int FanMax = 0;
+            int SmallestAirway = 0;
             SortedAirwayIndex = 0;
             // Fills from the back while SortedAirwayIndex fills from the front; the slots left
             // between them are what the |R*Q| pass fills.
@@ -46,7 +46,7 @@ namespace MELVANIA
                         for (j = 0; j < NumOfFans; j++)
                         {
                             if (this.Fans[j].AirwayNo == this.Airways[i].Number
-                                && (JWFANBYTOPO || this.Airways[i].Type == 1))
+                                && (JWFANBYTOPO || this.Airways[i].Type == (int)AirwayType.Fan))
                             {
                                 IsFanAirway = true;
                                 break;
@@ -78,7 +78,7 @@ namespace MELVANIA
                             {
                                 // Same fan test as above. It resets the fan's slope and exceeded
                                 // flag and records the airway index in FanCharacteristic.
-                                if (JWFANBYTOPO || this.Airways[i].Type == 1)
+                                if (JWFANBYTOPO || this.Airways[i].Type == (int)AirwayType.Fan)
                                 {
                                     this.Fans[j].Slope = 0.0;
                                     this.Fans[j].CharacteristicsExceeded = 0;
@@ -106,26 +106,26 @@ namespace MELVANIA
                         // the pick's Type to 0 drops it from later passes. Example: 10 airways
                         // with 3 at the front and 2 at the back leave FirstIndexOfPotential at 7,
                         // so five passes fill slots 3 to 7.
-                        warger = false;
+                        CandidateFound = false;
                         for (i = 0; i < this.NumOfAirways; i++)
                         {
                             if (this.Airways[i].Type >= 2)
                             {
-                                if (!warger)
+                                if (!CandidateFound)
                                 {
-                                    FanMax = i;
-                                    warger = true;
+                                    SmallestAirway = i;
+                                    CandidateFound = true;
                                 }
-                                if (this.Airways[FanMax].ResistanceXFlowRate
+                                if (this.Airways[SmallestAirway].ResistanceXFlowRate
                                     > this.Airways[i].ResistanceXFlowRate)
                                 {
-                                    FanMax = i;
+                                    SmallestAirway = i;
                                 }
                             }
                         }
-                        this.AirwaysSortedByRQ[SortedAirwayIndex] = FanMax;
+                        this.AirwaysSortedByRQ[SortedAirwayIndex] = SmallestAirway;
                         SortedAirwayIndex += 1;
-                        this.Airways[FanMax].Type = 0;
+                        this.Airways[SmallestAirway].Type = 0;
                     } while (FirstIndexOfPotential + 1 > SortedAirwayIndex);
                 }
                 // Fires are marked after ordering, so a fire airway keeps its slot this time; on a
@@ -137,8 +137,7 @@ namespace MELVANIA
                     {
                         for (i = 0; i < NumOfAirways; i++)
                         {
-                            int AirwayNumber = this.Airways[i].Number;
-                            if (this.Fires[j].AirwayNo == AirwayNumber)
+                            if (this.Fires[j].AirwayNo == this.Airways[i].Number)
                             {
                                 this.Airways[i].Type = 10;
                                 break;
@@ -430,7 +429,7 @@ namespace MELVANIA
                 InTree[i] = true;
                 Branches += 1;
                 bool IsCurveFan = false;
-                for (int f = 0; f < NumOfFans && AirwaysType[i] == 1; f++)
+                for (int f = 0; f < NumOfFans && AirwaysType[i] == (int)AirwayType.Fan; f++)
                 {
                     if (Fans[f].AirwayNo == Airways[i].Number)
                     {
@@ -504,10 +503,8 @@ namespace MELVANIA
         private unsafe void SJ_FANFIT(int FanIndex, double AirFlow, double* FanPressure,
            double NodeTemperature, [MarshalAs(UnmanagedType.U1)] bool BarometricAlgorithm)
         {
-            int FlagOutput;
             int OperationPoint;
             string CommaStr;
-            double TimeValue;
             double FanPres;
 
             // Fixed tiny slope on every call, whatever the curve gives.
@@ -549,23 +546,21 @@ namespace MELVANIA
             {
                 FanPressure[0] = (ReferenceTemperature + 460.0) * FanPres / (NodeTemperature + 460.0);
             }
+            // OperationPoint records which branch ran: 1 for barometric, 0 for
+            // temperature-corrected.
             if (BarometricAlgorithm)
             {
-                FlagOutput = 1;
+                OperationPoint = 1;
             }
             else
             {
-                FlagOutput = 0;
+                OperationPoint = 0;
             }
-            // OperationPoint records which branch ran: 1 for barometric, 0 for
-            // temperature-corrected.
-            OperationPoint = FlagOutput;
-            TimeValue = this.TimeAfterEvent;
             CommaStr = ",";
             // The logged pressure is the corrected value. The -5 here versus -6 in
             // SJ_CONSTANTPRESSURE tells the two fan methods apart in the record.
             CppSQL.WriteFANCALCS(
-                    TimeValue + "," +
+                    this.TimeAfterEvent + "," +
                    Fans[FanIndex].AirwayNo + "," +
                    ConvertOutputUnits(ConversionType.Airflow, AirFlow, this.VDSOutputUnits) + "," +
                    ConvertOutputUnits(ConversionType.Pressure, FanPressure[0], this.VDSOutputUnits) + "," +
@@ -583,10 +578,8 @@ namespace MELVANIA
         private unsafe void SJ_CONSTANTPRESSURE(int FanIndex, double AirFlow, double* FanPressure,
           double NodeTemperature, [MarshalAs(UnmanagedType.U1)] bool BarometricAlgorithm)
         {
-            int FlagOutput;
             int OperationPoint;
             string CommaStr;
-            double TimeValue;
 
             FanPressure[0] = Fans[FanIndex].PressureData[0];
 
@@ -597,18 +590,16 @@ namespace MELVANIA
             }
             if (BarometricAlgorithm)
             {
-                FlagOutput = 1;
+                OperationPoint = 1;
             }
             else
             {
-                FlagOutput = 0;
+                OperationPoint = 0;
             }
-            OperationPoint = FlagOutput;
-            TimeValue = this.TimeAfterEvent;
             CommaStr = ",";
 
             CppSQL.WriteFANCALCS(
-                    TimeValue + "," +
+                    this.TimeAfterEvent + "," +
                    Fans[FanIndex].AirwayNo + "," +
                    ConvertOutputUnits(ConversionType.Airflow, AirFlow, this.VDSOutputUnits) + "," +
                    ConvertOutputUnits(ConversionType.Pressure, FanPressure[0], this.VDSOutputUnits) + "," +
