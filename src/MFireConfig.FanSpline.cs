@@ -59,7 +59,7 @@ namespace MELVANIA
                     // Back-substitution must run from the last point down, because each c[i] needs
                     // c[i+1]. Each coefficient row holds a, b, c, d for a + b*dx + c*dx^2 + d*dx^3
                     // with dx measured from AirFlowData[i].
-                    for (int i = pointCount - 2; i >= 0; i += -1)
+                    for (int i = pointCount - 2; i >= 0; i--)
                     {
                         Fans[fanIndex].PolynomialCoeff[i][2] = Fans[fanIndex].SplineParm2[i] - Fans[fanIndex].SplineParm1[i] * Fans[fanIndex].PolynomialCoeff[i + 1][2];
                         double gradient = (Fans[fanIndex].PressureData[i + 1] - Fans[fanIndex].PressureData[i]) / Fans[fanIndex].InterpolatedAirFlow[i];
