@@ -227,10 +227,10 @@ namespace MELVANIA
                             // The +460 terms convert Fahrenheit to Rankine, and 53.352 is taken
                             // with 2116 (pressure per unit) in the same relation as the isothermal
                             // branch.
-                            double temp = (Airways[i].RoadEndTemperature + 460.0) /
+                            double absoluteRatio = (Airways[i].RoadEndTemperature + 460.0) /
                                           (Airways[i].RoadBegTemperature + 460.0);
-                            double temp1 = Math.Log(temp) / Math.Log(RM0086A);
-                            double KI = (Airways[i].ElevationDifference * 2116.0 * (1 - temp1));
+                            double logRatio = Math.Log(absoluteRatio) / Math.Log(RM0086A);
+                            double KI = (Airways[i].ElevationDifference * 2116.0 * (1 - logRatio));
                             double KJ = (RAD + 460.0) * 53.352;
                             Airways[i].TemperatureByElevation = KI / KJ;
 
