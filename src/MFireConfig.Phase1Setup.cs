@@ -10,7 +10,7 @@ namespace MELVANIA
         /// Fills invalid airway data with averages, forces each length to be at least the elevation
         /// difference, and estimates rock temperature where none usable was given.
         /// </summary>
-        private unsafe void MF1_CCDATA(Int32 A_0 /*Argument*/, Int32* A_1 /*Argument*/ )
+        private unsafe void MF1_CCDATA(Int32 printLevel, Int32* count )
         {//C*******************************************************************C
             //C                         SUBROUTINE CCDATA                    C
             //C                                                              C
@@ -33,9 +33,9 @@ namespace MELVANIA
             int[] IL = new int[ NumOfAirways ];
 
             try {
-            // The average-value banner is printed only when A_0 <= 0. The same flag gates the
+            // The average-value banner is printed only when printLevel <= 0. The same flag gates the
             // other user messages below.
-            if ( A_0 <= 0 ) {
+            if ( printLevel <= 0 ) {
                 if ( AvgValueDataPresent <= 0 && OutputDetail < 0)
                     COutput.OutMsg( "\r\n\r\n"+
                                     " AVE.-VALUE CARD WAS OMITTED BY USER (NAV=0)"+
@@ -43,57 +43,45 @@ namespace MELVANIA
                 if ( OutputUnits == EngineeringUnits.Imperial ) {
                     COutput.OutMsg( "\r\n\r\n\r\n THE FOLLOWING AVERAGE VALUES WILL BE USED TO FILL ANY MISSING DATA:"+
                                     "\r\n" );
-                    double Location4AveDiffusivity = AverageDiffusivity;
-                    double TDF = Location4AveDiffusivity;
+                    double TDF = AverageDiffusivity;
                     COutput.OutMsg( "\r\n THERMAL DIFFUSIVITY OF ROCK " + RJ( TDF.ToString( "#.000" ), 9 ) + "    FT2/HR" );
 
-                    double Location3AveConductivity = AverageConductivity;
-                    double TDROCKCON = Location3AveConductivity;
+                    double TDROCKCON = AverageConductivity;
                     COutput.OutMsg( "\r\n ROCK THERMAL CONDUCTIVITY   " + RJ( TDROCKCON.ToString( "#.000" ), 9 ) + "    BTU/(HR*FT*F)" );
 
-                    double Location2AveFricionFactor = AverageFrictionFactor;
-                    double TDF1 = Location2AveFricionFactor;
+                    double TDF1 = AverageFrictionFactor;
                     COutput.OutMsg( "\r\n FRICTION FACTOR             " + RJ( TDF1.ToString( "0" ), 9 ) + "    1.E-10 LBF*MIN2/FT4" );
 
-                    double Location1AveLength = AverageLength;
-                    double TDLENGTH = Location1AveLength;
+                    double TDLENGTH = AverageLength;
                     COutput.OutMsg( "\r\n AIRWAY LENGTH               " + RJ( TDLENGTH.ToString( "0" ), 9 ) + "    FT" );
 
-                    double TESTTOSEE = AverageCrossSection;
-                    double TSCRATE = TESTTOSEE;
+                    double TSCRATE = AverageCrossSection;
                     COutput.OutMsg( "\r\n SECTIONAL AREA              " + RJ( TSCRATE.ToString( "#.000" ), 9 ) + "    FT2" );
 
-                    double A_6Location4AveDiffusivity = AveragePerimiter;
-                    double TPERIMETER = A_6Location4AveDiffusivity;
+                    double TPERIMETER = AveragePerimiter;
                     COutput.OutMsg( "\r\n PERIMETER                   " + RJ( TPERIMETER.ToString( "#.000" ), 9 ) + "    FT" + "\r\n\r\n" );
                 }
 
                 else {
                     COutput.OutMsg( "\r\n\r\n\r\n THE FOLLOWING AVERAGE VALUES WILL BE USED TO FILL ANY MISSING DATA:"+
                                     "\r\n" );
-                    double TESTATVEAVEGCOND = AverageDiffusivity;
-                    double TATVESURFAVEGDIF = ConvertOutputUnits( ConversionType.ThermalDiffusivity, TESTATVEAVEGCOND, OutputUnits );
-                    COutput.OutMsg( "\r\n THERMAL DIFFUSIVITY OF ROCK  " + RJ( TATVESURFAVEGDIF.ToString( "#.000" ), 9 ) + " M2/SEC" );
+                    double TDF = ConvertOutputUnits( ConversionType.ThermalDiffusivity, AverageDiffusivity, OutputUnits );
+                    COutput.OutMsg( "\r\n THERMAL DIFFUSIVITY OF ROCK  " + RJ( TDF.ToString( "#.000" ), 9 ) + " M2/SEC" );
 
-                    double TESTATVEDISTELEVAV = AverageConductivity;
-                    double TOALPHAMULTI = ConvertOutputUnits( ConversionType.ThermalConductivity, TESTATVEDISTELEVAV, OutputUnits );
-                    COutput.OutMsg( "\r\n ROCK THERMAL CONDUCTIVITY    " + RJ( TOALPHAMULTI.ToString( "#.000" ), 9 ) + " W/M*DEG.C" );
+                    double TDROCKCON = ConvertOutputUnits( ConversionType.ThermalConductivity, AverageConductivity, OutputUnits );
+                    COutput.OutMsg( "\r\n ROCK THERMAL CONDUCTIVITY    " + RJ( TDROCKCON.ToString( "#.000" ), 9 ) + " W/M*DEG.C" );
 
-                    double TESTZABSE = AverageFrictionFactor;
-                    double TESTTTYPDC = ConvertOutputUnits( ConversionType.FrictionFactor, TESTZABSE, OutputUnits );
-                    COutput.OutMsg( "\r\n FRICTION FACTOR              " + RJ( TESTTTYPDC.ToString( "0" ), 9 ) + " 1.E-10 KG/M3" );
+                    double TDF1 = ConvertOutputUnits( ConversionType.FrictionFactor, AverageFrictionFactor, OutputUnits );
+                    COutput.OutMsg( "\r\n FRICTION FACTOR              " + RJ( TDF1.ToString( "0" ), 9 ) + " 1.E-10 KG/M3" );
 
-                    double TEST_SC_EXPORT = AverageLength;
-                    double TEST_SCEXPORT = ConvertOutputUnits( ConversionType.Length, TEST_SC_EXPORT, OutputUnits );
-                    COutput.OutMsg( "\r\n AIRWAY LENGTH                " + RJ( TEST_SCEXPORT.ToString( "0" ), 9 ) + " M" );
+                    double TDLENGTH = ConvertOutputUnits( ConversionType.Length, AverageLength, OutputUnits );
+                    COutput.OutMsg( "\r\n AIRWAY LENGTH                " + RJ( TDLENGTH.ToString( "0" ), 9 ) + " M" );
 
-                    double TEST_TENTR_CONVP = AverageCrossSection;
-                    double TEST_TENTRCONVP = ConvertOutputUnits( ConversionType.Area, TEST_TENTR_CONVP, OutputUnits );
-                    COutput.OutMsg( "\r\n SECTIONAL AREA               " + RJ( TEST_TENTRCONVP.ToString( "#.000" ), 9 ) + " M2" );
+                    double TSCRATE = ConvertOutputUnits( ConversionType.Area, AverageCrossSection, OutputUnits );
+                    COutput.OutMsg( "\r\n SECTIONAL AREA               " + RJ( TSCRATE.ToString( "#.000" ), 9 ) + " M2" );
 
-                    double TEST_TENTR_COXVP = AveragePerimiter;
-                    double TEST_TENTRCOXVP = ConvertOutputUnits( ConversionType.Length, TEST_TENTR_COXVP, OutputUnits );
-                    COutput.OutMsg( "\r\n PERIMETER                    " + RJ( TEST_TENTRCOXVP.ToString( "#.000" ), 9 ) + " M" + "\r\n\r\n" );
+                    double TPERIMETER = ConvertOutputUnits( ConversionType.Length, AveragePerimiter, OutputUnits );
+                    COutput.OutMsg( "\r\n PERIMETER                    " + RJ( TPERIMETER.ToString( "#.000" ), 9 ) + " M" + "\r\n\r\n" );
                 }
             } 
 
@@ -147,36 +135,30 @@ namespace MELVANIA
                         Airways[ I ].ElevationDifference = IS - IN;
                         // An airway can never be shorter than the vertical distance between its
                         // ends, so the length is raised to |ElevationDifference|. The message is
-                        // printed only when A_0 <= 0.
+                        // printed only when printLevel <= 0.
                         if ( Airways[ I ].Length < Module1.abs( Airways[ I ].ElevationDifference ) ) {
                             double TL = Module1.abs( Airways[ I ].ElevationDifference );
                             Airways[ I ].Length = TL;
-                            if ( A_0 <= 0 ) {
+                            if ( printLevel <= 0 ) {
                                 COutput.OutMsg( "\r\n * ATTENTION *  THE LENGTH OF AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " WAS LESS THAN ITS ELEVATION" );
                                 if ( OutputUnits == EngineeringUnits.Imperial ) {
-                                    double P9999 = Airways[ I ].Length;
-                                    double TEST_TENTRCOXVT = ConvertOutputUnits( ConversionType.Length, P9999, OutputUnits );
-                                    COutput.OutMsg( "\r\n  DIFFERENCE. THEY ARE NOW TAKEN EQUAL TO EACH OTHER AS: " + RJ( TEST_TENTRCOXVT.ToString( "#.0" ), 9 ) + " FT\r\n" );
+                                    double TDLENGTH = ConvertOutputUnits( ConversionType.Length, Airways[ I ].Length, OutputUnits );
+                                    COutput.OutMsg( "\r\n  DIFFERENCE. THEY ARE NOW TAKEN EQUAL TO EACH OTHER AS: " + RJ( TDLENGTH.ToString( "#.0" ), 9 ) + " FT\r\n" );
 
-                                    double P8888 = Airways[ I ].Length;
-                                    double TEST_TENTRCOXVZ = ConvertOutputUnits( ConversionType.Length, P8888, OutputUnits );
                                     CLogger.LogMsg( LogSeverityLevel.WARNING, "\r\n * ATTENTION *  THE LENGTH OF AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) +
                                                                               " WAS LESS THAN ITS ELEVATION DIFFERENCE. THEY ARE NOW TAKEN EQUAL TO EACH OTHER AS: " +
-                                                                              RJ( TEST_TENTRCOXVZ.ToString( "#.0" ), 9 ) + " FT\r\n" );
+                                                                              RJ( TDLENGTH.ToString( "#.0" ), 9 ) + " FT\r\n" );
                                 }
                                 else {
-                                    double P9999 = Airways[ I ].Length;
-                                    double TEST_TENTRCOXVT = ConvertOutputUnits( ConversionType.Length, P9999, OutputUnits );
-                                    COutput.OutMsg( "\r\n  DIFFERENCE. THEY ARE NOW TAKEN EQUAL TO EACH OTHER AS: " + RJ( TEST_TENTRCOXVT.ToString( "#.0" ), 9 ) + " M\r\n" );
+                                    double TDLENGTH = ConvertOutputUnits( ConversionType.Length, Airways[ I ].Length, OutputUnits );
+                                    COutput.OutMsg( "\r\n  DIFFERENCE. THEY ARE NOW TAKEN EQUAL TO EACH OTHER AS: " + RJ( TDLENGTH.ToString( "#.0" ), 9 ) + " M\r\n" );
 
-                                    double P8888 = Airways[ I ].Length;
-                                    double TEST_TENTRCOXVZ = ConvertOutputUnits( ConversionType.Length, P8888, OutputUnits );
                                     CLogger.LogMsg( LogSeverityLevel.WARNING, "\r\n * ATTENTION *  THE LENGTH OF AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) +
                                                                               " WAS LESS THAN ITS ELEVATION DIFFERENCE. THEY ARE NOW TAKEN EQUAL TO EACH OTHER AS: " +
-                                                                              RJ( TEST_TENTRCOXVZ.ToString( "#.0" ), 9 ) + " M\r\n" );
+                                                                              RJ( TDLENGTH.ToString( "#.0" ), 9 ) + " M\r\n" );
                                 }
                             }
-                            if ( Airways[ I ].Length > 5000 && A_0 <= 0 ) {
+                            if ( Airways[ I ].Length > 5000 && printLevel <= 0 ) {
                                 COutput.OutMsg( "\r\n * WARNING *  THE ELEVATION DIFFERENCE OF AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " IS UNLIKELY LARGE.\r\n" );
                                 CLogger.LogMsg( LogSeverityLevel.WARNING, "\r\n * WARNING *  THE ELEVATION DIFFERENCE OF AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " IS UNLIKELY LARGE.\r\n" );
                             }
@@ -184,7 +166,7 @@ namespace MELVANIA
                         if ( Airways[ I ].EndJunction == StartJunction ) {
                             JE = JS;
                         } //if
-                        if ( Airways[ I ].RockTemperature > 150 && A_0 <= 0 ) {
+                        if ( Airways[ I ].RockTemperature > 150 && printLevel <= 0 ) {
                             if ( OutputUnits == EngineeringUnits.Imperial ) {
                                 COutput.OutMsg( "\r\n * ATTENTION *  THE UNLIKELY INPUT VALUE OF ROCK  TEMPERATURE (" + RJ( Airways[ I ].RockTemperature.ToString( "0." ), 6 ) + " F)" );
                                 COutput.OutMsg( "\r\n FOR AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " IS IGNORED.\r\n" );
@@ -192,14 +174,11 @@ namespace MELVANIA
                                     " F)" + " FOR AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " IS IGNORED.\r\n" );
                             }
                             else {
-                                double P9999 = Airways[ I ].RockTemperature;
-                                double TEST_TENTRCOXVT = ConvertOutputUnits( ConversionType.Temperature, P9999, OutputUnits );
-                                COutput.OutMsg( "\r\n * ATTENTION *  THE UNLIKELY INPUT VALUE OF ROCK  TEMPERATURE (" + RJ( TEST_TENTRCOXVT.ToString( "0." ), 6 ) + " C)" );
+                                double TDROCKTEMP = ConvertOutputUnits( ConversionType.Temperature, Airways[ I ].RockTemperature, OutputUnits );
+                                COutput.OutMsg( "\r\n * ATTENTION *  THE UNLIKELY INPUT VALUE OF ROCK  TEMPERATURE (" + RJ( TDROCKTEMP.ToString( "0." ), 6 ) + " C)" );
                                 COutput.OutMsg( "\r\n FOR AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " IS IGNORED.\r\n" );
 
-                                double P8888 = Airways[ I ].RockTemperature;
-                                double TEST_TENTRCOXVZ = ConvertOutputUnits( ConversionType.Temperature, P8888, OutputUnits );
-                                CLogger.LogMsg( LogSeverityLevel.WARNING, "\r\n * ATTENTION *  THE UNLIKELY INPUT VALUE OF ROCK  TEMPERATURE (" + RJ( TEST_TENTRCOXVZ.ToString( "0." ), 6 ) +
+                                CLogger.LogMsg( LogSeverityLevel.WARNING, "\r\n * ATTENTION *  THE UNLIKELY INPUT VALUE OF ROCK  TEMPERATURE (" + RJ( TDROCKTEMP.ToString( "0." ), 6 ) +
                                     " C)" + " FOR AIRWAY " + RJ( Airways[ I ].Number.ToString( "0" ), 5 ) + " IS IGNORED.\r\n" );
                             }
                         } //if
@@ -238,7 +217,7 @@ namespace MELVANIA
                 }
                 I += 1;
             } //I
-            if ( L > 0 && ( A_0 <= 0 || OutputDetail <= -2 ) ) {
+            if ( L > 0 && ( printLevel <= 0 || OutputDetail <= -2 ) ) {
                 //C--------THE MODIFIED VALUES ARE SHOW IN TABULAR ARRARY.
                 string JKK = "";
                 Q = 0;
@@ -338,22 +317,22 @@ namespace MELVANIA
             }
         }
         /// <summary>
-        /// A_1 receives the largest airway number and grows by one per fire split. A_0 is set to 1
-        /// as an error flag. A_2 receives a count used by the caller.
+        /// maxAirwayNumber receives the largest airway number and grows by one per fire split.
+        /// errorFlag is set to 1 on an error. count receives a count used by the caller.
         /// </summary>
-        private unsafe void MF1_CHECK1(Int32* A_0 /*Argument*/, Int32* A_1 /*Argument*/, Int32* A_2 /*Argument*/ )
+        private unsafe void MF1_CHECK1(Int32* errorFlag, Int32* maxAirwayNumber, Int32* count )
         {//C********************************************************************c
             //C                         SUBROUTINE CHECK1                          C
             //C   CHECKS SYNTAX OF INPUT DATA STREAM AND WRITES ERROR              C
             //C   MESSAGES, KEEPS TRACK OF USER'S MISTAKES.                        C
             //C   DETERMINES THE MAXIMUM JUNCTION NUMBER.                          C
             //C   INPUT:  NAIR,NJUNC,AIRWAY                                        C
-            //C  OUTPUT: NAIR,MXJU,A_0                                             C
+            //C  OUTPUT: NAIR,MXJU,errorFlag                                       C
             //C********************************************************************c
             try {
             Int32 I;
             for ( I = 0; I < NumOfAirways; I++ ) {
-                if ( Airways[ I ].Number > *A_1 ) *A_1 = Airways[ I ].Number;
+                if ( Airways[ I ].Number > *maxAirwayNumber ) *maxAirwayNumber = Airways[ I ].Number;
                 // A type-0 airway without resistance gets one computed from friction factor,
                 // length, perimeter and area, scaled by ReferenceDensity/0.075. Without a positive
                 // area and length, the error flag is raised instead.
@@ -365,8 +344,8 @@ namespace MELVANIA
                         Airways[ I ].Resistance = TRESTO;
                         CLogger.LogMsg( LogSeverityLevel.WARNING, "\r\n * WARNING *  NO RESISTANCE AND DIMENSION (OR KF) WERE STATED FOR AIRWAY " + Airways[ I ].Number.ToString( "0" ) + "\r\n" );
                     } else {
-                        *A_2 = NumOfAirways;
-                        *A_0 = 1;
+                        *count = NumOfAirways;
+                        *errorFlag = 1;
                     } //if-else
                 } //if
 
@@ -380,14 +359,14 @@ namespace MELVANIA
             for ( I = 0; I < NumOfAirways; I++ ) {
                 // An airway that starts and ends at the same junction raises the error flag.
                 if ( Airways[ I ].StartJunction == Airways[ I ].EndJunction ) {
-                    *A_2 = NumOfAirways;
-                    *A_0 = 1;
+                    *count = NumOfAirways;
+                    *errorFlag = 1;
                 } //if
 
                 Airways[ I ].IntervalReversals = 0;
                 if ( OmitJunctions <= 0 ) {
                     //It only detects number of junctions to read JUNCTION network conditions, which will be used in quality checking of the input.
-                    *A_2 = NumOfJunctions;
+                    *count = NumOfJunctions;
                     for ( Int32 K = 0; K < NumOfJunctions; K++ ) {
                         // MaxJunctionNumber is taken only in the first pass of the outer loop, and
                         // only when OmitJunctions <= 0. New fire junctions are numbered above it.
@@ -436,12 +415,11 @@ namespace MELVANIA
                             var MyAirway = CreateAirway( Airways[ Q1 ] );
                             var MyJunction = CreateJunction();
                             //************ATTENTION AIRWAY NUMBER FOR NEW AIRWAY
-                            MyAirway.Number = ( Airways[ Q1 ].Number > 9995 ) ? *A_1 + 1 : *A_1 + 1001;
-                            int TEST_CHECK_START1 = MaxJunctionNumber + 1;
-                            MyAirway.StartJunction = TEST_CHECK_START1;
-                            MyAirway.StartJunctionBkp = TEST_CHECK_START1;
-                            int TEST_CHECK_END = MaxJunctionNumber + 1;
-                            Airways[ Q1 ].EndJunction = TEST_CHECK_END;
+                            MyAirway.Number = ( Airways[ Q1 ].Number > 9995 ) ? *maxAirwayNumber + 1 : *maxAirwayNumber + 1001;
+                            int NEWJUNCTION = MaxJunctionNumber + 1;
+                            MyAirway.StartJunction = NEWJUNCTION;
+                            MyAirway.StartJunctionBkp = NEWJUNCTION;
+                            Airways[ Q1 ].EndJunction = NEWJUNCTION;
                             // The fire segment becomes type 10 with length 0.1. Its resistance is
                             // one tenth of the old value divided by the old length, capped at
                             // 0.001, and its methane emission is cleared so the copy carries it.
@@ -471,11 +449,11 @@ namespace MELVANIA
                                 Airways.Add( MyAirway );
                             }
                             Junctions.Add( MyJunction );
-                            // The counts, A_1 and MaxJunctionNumber are raised each time, so a
+                            // The counts, maxAirwayNumber and MaxJunctionNumber are raised each time, so a
                             // second fire gets distinct airway and junction numbers.
                             NumOfAirways = NumOfAirways + 1;
                             NumOfJunctions = NumOfJunctions + 1;
-                            *A_1 = *A_1 + 1;
+                            *maxAirwayNumber = *maxAirwayNumber + 1;
                             MaxJunctionNumber = MaxJunctionNumber + 1;
                         } //if-else Q1,Q2
                     } //II.............................NFIRE
@@ -501,10 +479,10 @@ namespace MELVANIA
             }
         }//MF1CHECK1
         /// <summary>
-        /// A_0 is an air temperature in degrees F, made absolute by +460. A_1 receives a rock heat
-        /// transfer factor, and A_2 always receives 0.24. A_3 is the airway index.
+        /// airTemperature is in degrees F, made absolute by +460. heatRatio receives a rock heat
+        /// transfer factor, and specificHeat always receives 0.24. airwayIndex selects the airway.
         /// </summary>
-        private unsafe void MF1_KALPHA(Double A_0 /*Argument*/, Double* A_1 /*Argument*/, Double* A_2 /*Argument*/, Int32 A_3/*Argument*/)
+        private unsafe void MF1_KALPHA(Double airTemperature, Double* heatRatio, Double* specificHeat, Int32 airwayIndex)
         {//C*******************************************************************C
             //C                       SUBROUTINE KALPHA                      C
             //C                                                              C
@@ -514,36 +492,35 @@ namespace MELVANIA
             //C   INPUT:  OUT,TIME,RFLOR,ATMP,NAIR,AIRWAY                    C
             //C  OUTPUT:  TKA,FW,TK                                          C
             //C*******************************************************************C
-            var T = 0.24;
-            *A_2 = T;
-            double YN, EAB, TD, X2, XT2, SN, XP, XSY, VSC, RF, RR, PX, TM, DEN, DIT;
+            *specificHeat = 0.24;
+            double YN, TD, X2, XT2, XSY, VSC, RF, RR, PX, TM, DEN, DIT;
 
             //_* don't need to calculate density, it is set in RFAIR.
             double DENSITY = ReferenceDensity;
 
             //*****NON-DIMENSIONAL PAPAMETERS.
-            X2 = A_0 + 460;
+            X2 = airTemperature + 460;
             XT2 = ( ReferenceTemperature + 460 ) * ReferenceDensity / X2;
             XSY = X2 / 492;
             // TM scales the airway's mass flow by its perimeter with a temperature-dependent
             // viscosity term. It drives both the friction correlation and the heat transfer
             // coefficient RR.
-            TM = DENSITY * Airways[ A_3 ].FlowRate / ( Airways[ A_3 ].Perimeter * ( XT2 * 15 ) * ( Math.Pow( XSY, 1.75 ) * 0.000145 ) );
+            TM = DENSITY * Airways[ airwayIndex ].FlowRate / ( Airways[ airwayIndex ].Perimeter * ( XT2 * 15 ) * ( Math.Pow( XSY, 1.75 ) * 0.000145 ) );
 
-            VSC = Airways[ A_3 ].FrictionFactor * 0.075 / ( ( 0.221 / Math.Pow( TM, 0.237 ) + 0.0032 ) * ( ReferenceDensity * 809 ) );
+            VSC = Airways[ airwayIndex ].FrictionFactor * 0.075 / ( ( 0.221 / Math.Pow( TM, 0.237 ) + 0.0032 ) * ( ReferenceDensity * 809 ) );
             DEN = Math.Pow( VSC, ( Math.Pow( 100 / TM, 0.125 ) ) );
-            DIT = Airways[ A_3 ].Perimeter * ( Math.Pow( XSY, 0.81 ) * 0.014 * 0.005 ) * Math.Pow( TM, 0.8 ) * ( DEN );
-            RR = DIT / Airways[ A_3 ].CrossSectionalArea;
+            DIT = Airways[ airwayIndex ].Perimeter * ( Math.Pow( XSY, 0.81 ) * 0.014 * 0.005 ) * Math.Pow( TM, 0.8 ) * ( DEN );
+            RR = DIT / Airways[ airwayIndex ].CrossSectionalArea;
 
-            double DUN1 = Airways[ A_3 ].CrossSectionalArea;
+            double DUN1 = Airways[ airwayIndex ].CrossSectionalArea;
             double DUN2 = Module1.rq( DUN1, 2 );
-            double DUN3 = Math.Pow( Airways[ A_3 ].Perimeter, 2 );
+            double DUN3 = Math.Pow( Airways[ airwayIndex ].Perimeter, 2 );
             // TRQ is a dimensionless time: diffusivity times TimeEquillibrium over the square of
             // 2*Area/Perimeter. PX is the corresponding Biot number.
-            double TRQ = Airways[ A_3 ].ThermalDefusivity * TimeEquillibrium * DUN3 / ( DUN2 * 4 );
-            PX = Airways[ A_3 ].CrossSectionalArea * ( RR * 2 ) / ( Airways[ A_3 ].Perimeter * Airways[ A_3 ].ThermalConductivity );
-            Airways[ A_3 ].Biot = PX;
-            YN = ( Airways[ A_3 ].Biot + 0.375 ) * Math.Sqrt( TRQ );
+            double TRQ = Airways[ airwayIndex ].ThermalDefusivity * TimeEquillibrium * DUN3 / ( DUN2 * 4 );
+            PX = Airways[ airwayIndex ].CrossSectionalArea * ( RR * 2 ) / ( Airways[ airwayIndex ].Perimeter * Airways[ airwayIndex ].ThermalConductivity );
+            Airways[ airwayIndex ].Biot = PX;
+            YN = ( Airways[ airwayIndex ].Biot + 0.375 ) * Math.Sqrt( TRQ );
             // Below 2.5, exp(y²)·erfc(y) is built from the power series of erf. Above it, the
             // asymptotic series is used, stopped when terms fall under 1e-5 or stop shrinking.
             // Both branches return 1 - exp(y²)·erfc(y).
@@ -558,7 +535,7 @@ namespace MELVANIA
                     RF = I;
                     VERF = ( ( RF * 2 - 1 ) * ( VERF * -1 * TD ) / ( ( RF * 2 + 1 ) * RF ) );
                 } while ( Math.Abs( VERF ) >= 0.00001 );
-                *A_1 = 1 - ( 1 - 2 / Math.Sqrt( 3.1415926 ) * TR1 ) * Math.Exp( TD );
+                *heatRatio = 1 - ( 1 - 2 / Math.Sqrt( 3.1415926 ) * TR1 ) * Math.Exp( TD );
             } else {
                 int I = 0;
                 double TR1 = 0;
@@ -573,7 +550,7 @@ namespace MELVANIA
                     TRQ1 = ( I * 2 - 1 ) * ( TRQ1 * -1 ) / TRET;
                     TQW2 = Math.Abs( TRQ1 );
                 } while ( !( TQW2 < 0.00001 || Math.Abs( TPREV ) <= TQW2 ) );
-                *A_1 = 1 - TR1 / ( Math.Sqrt( 3.1415926 ) * YN );
+                *heatRatio = 1 - TR1 / ( Math.Sqrt( 3.1415926 ) * YN );
             } //if-else
         }
         /// <summary>
@@ -619,11 +596,11 @@ namespace MELVANIA
             }
         }
         /// <summary>
-        /// Clears earlier negative end-junction marks, then counts in A_1 the recirculation
+        /// Clears earlier negative end-junction marks, then counts in exceededCount the recirculation
         /// estimates that moved past their criteria. After that it stores the new values and marks
         /// those airways again by negating EndJunction.
         /// </summary>
-        private unsafe void MF1_PREP(Int32 A_0 /*Argument*/, Int32* A_1 /*Argument*/ )
+        private unsafe void MF1_PREP(Int32 estimateCount, Int32* exceededCount )
         {//C********************************************************************c
             //C                        SUBROUTINE PREP                           C
             //C                                                                  C
@@ -635,23 +612,20 @@ namespace MELVANIA
             //C  OUTPUT:  NTYPE,NJUNC,AIRWAY,IREV,TO(I,J)                        C
             //C********************************************************************c
             try {
-            int IP;
             int I;
             // These Math.Abs steps must run before the marking loop, or marks from the previous
             // call would be flipped back to positive.
             for ( I = 0; I < NumOfAirways; I++ ) {
-                int YT = Math.Abs( Airways[ I ].EndJunction );
-                Airways[ I ].EndJunction = YT;
+                Airways[ I ].EndJunction = Math.Abs( Airways[ I ].EndJunction );
             } //I
 
             for ( int K = 0; K < NumOfJunctions; K++ ) {
-                int TL = Math.Abs( Junctions[ K ].Number );
-                Junctions[ K ].Number = TL;
+                Junctions[ K ].Number = Math.Abs( Junctions[ K ].Number );
             } //for K...............................NJUNC
 
             //C-------ADJUST SOME PARAMETERS BASED ON AVERAGE RECIRCULATION AIRSHOCK
-            if ( A_0 != 0 ) {
-                for ( int J = 0; J < A_0; J++ ) {
+            if ( estimateCount != 0 ) {
+                for ( int J = 0; J < estimateCount; J++ ) {
                     var J1 = Estimates[ J ];
                     var N = J1.AirwayNo;
                     var TEXP1 = J1.EstimatedRecircConc - Airways[ N ].RoadEndContamConc;
@@ -659,18 +633,17 @@ namespace MELVANIA
                     var TEXP = Estimates[ J ].EstimatedTemperature - Airways[ N ].RoadEndTemperature;
 
                     // The fume and CH4 criteria are given in percent, hence /100. The temperature
-                    // criterion is compared directly. One estimate can add up to 3 to A_1.
-                    if ( Module1.abs( TEXP1 ) >= FumeCriteria / 100 ) *A_1 = *A_1 + 1;
-                    if ( Module1.abs( TEXP2 ) >= CH4Criteria / 100 ) *A_1 = *A_1 + 1;
-                    if ( Module1.abs( TEXP ) >= TemperatureCriteria ) *A_1 = *A_1 + 1;
+                    // criterion is compared directly. One estimate can add up to 3 to exceededCount.
+                    if ( Module1.abs( TEXP1 ) >= FumeCriteria / 100 ) *exceededCount = *exceededCount + 1;
+                    if ( Module1.abs( TEXP2 ) >= CH4Criteria / 100 ) *exceededCount = *exceededCount + 1;
+                    if ( Module1.abs( TEXP ) >= TemperatureCriteria ) *exceededCount = *exceededCount + 1;
 
                     Estimates[ J ].EstimatedRecircConc = Airways[ N ].RoadEndContamConc;
                     Estimates[ J ].EstimatedCH4Conc = Airways[ N ].RoadEndCH4Conc;
                     Estimates[ J ].EstimatedTemperature = Airways[ N ].RoadEndTemperature;
                     // A negative EndJunction marks airway N as a recirculation airway for the
                     // output. It is undone by the Math.Abs loop on the next call.
-                    IP = -Airways[ N ].EndJunction;
-                    Airways[ N ].EndJunction = IP;
+                    Airways[ N ].EndJunction = -Airways[ N ].EndJunction;
                 } //J
             } //if
             } catch ( Exception ex ) {
