@@ -51,7 +51,7 @@ namespace MELVANIA
                 // so no curve) becomes the pressure that MF2_PARAM scales by temperature.
                 for (int i = 0; i < NumOfAirways; i++)
                 {
-                    if (Airways[i].Type == 1 && FanOfAirway(Airways[i].Number) < 0 && Airways[i].Resistance != Airways[i].ResistanceBkp)
+                    if (Airways[i].Type == (int)AirwayType.Fan && FanOfAirway(Airways[i].Number) < 0 && Airways[i].Resistance != Airways[i].ResistanceBkp)
                     {
                         Airways[i].StandardResistance = Airways[i].Resistance;
                     }
@@ -119,7 +119,7 @@ namespace MELVANIA
                     MF2_PARAM();
                     for (int i = 0; i < NumOfAirways; i++)
                     {
-                        if (Airways[i].Type == 1 && FanOfAirway(Airways[i].Number) >= 0)
+                        if (Airways[i].Type == (int)AirwayType.Fan && FanOfAirway(Airways[i].Number) >= 0)
                         {
                             Airways[i].Resistance = fanPressure[i];
                         }

@@ -312,7 +312,7 @@ namespace MELVANIA
                     for (int j = 0; j < ThisMesh.MeshListCount; j++)
                     {
                         Airway ThisAirway = Airways[ThisMesh.MeshList[j].AirwayIndex];
-                        if (ThisAirway.Type == 1)
+                        if (ThisAirway.Type == (int)AirwayType.FixedResistance)
                         {
                             F -= ThisMesh.MeshList[j].FlowDirection * ThisAirway.Resistance;
                             int f = FanOfAirway(ThisAirway.Number);
@@ -349,7 +349,7 @@ namespace MELVANIA
             bool Reversed = false;
             for (int i = 0; i < NumOfAirways; i++)
             {
-                if (Airways[i].FlowRate >= 0.0 || Airways[i].Type == 1)
+                if (Airways[i].FlowRate >= 0.0 || Airways[i].Type == (int)AirwayType.Fan)
                 {
                     continue;
                 }
@@ -403,7 +403,7 @@ namespace MELVANIA
             for (int f = 0; f < NumOfFans; f++)
             {
                 int i = GetAirwayIndex(Fans[f].AirwayNo);
-                if (i < 0 || Airways[i].Type != 1)
+                if (i < 0 || Airways[i].Type != (int)AirwayType.Fan)
                 {
                     continue;
                 }
