@@ -71,14 +71,14 @@ namespace MELVANIA
                                 }
                             else
                                 {
-                                double num1 = Airways[i].RockTemperature;
+                                double baseTemp = Airways[i].RockTemperature;
                                 // Keeps the denominator of OutFact from being zero when the start
                                 // temperature equals the rock temperature.
-                                if (Module1.abs(Airways[i].RoadBegTemperature - num1) < .01)
+                                if (Module1.abs(Airways[i].RoadBegTemperature - baseTemp) < .01)
                                     {
-                                    num1 = Airways[i].RoadBegTemperature - 5.0;
+                                    baseTemp = Airways[i].RoadBegTemperature - 5.0;
                                     }
-                                double OutFact = (Airways[i].RoadEndTemperature - num1) / (Airways[i].RoadBegTemperature - num1);
+                                double OutFact = (Airways[i].RoadEndTemperature - baseTemp) / (Airways[i].RoadBegTemperature - baseTemp);
                                 // A ratio below 0.01, including a negative one when the two ends
                                 // lie on opposite sides of the base, cannot go into Math.Log. The
                                 // base is moved to 5 below the lower end so both differences are
@@ -88,14 +88,14 @@ namespace MELVANIA
                                     {
                                     if (Airways[i].RoadBegTemperature < Airways[i].RoadEndTemperature)
                                         {
-                                        num1 = Airways[i].RoadBegTemperature;
+                                        baseTemp = Airways[i].RoadBegTemperature;
                                         }
                                     else
                                         {
-                                        num1 = Airways[i].RoadEndTemperature;
+                                        baseTemp = Airways[i].RoadEndTemperature;
                                         }
-                                    num1 -= 5.0;
-                                    OutFact = (Airways[i].RoadEndTemperature - num1) / (Airways[i].RoadBegTemperature - num1);
+                                    baseTemp -= 5.0;
+                                    OutFact = (Airways[i].RoadEndTemperature - baseTemp) / (Airways[i].RoadBegTemperature - baseTemp);
                                     }
                                 // A ratio within 0.001 of 1 has a log near zero, and later lines
                                 // divide by that log, so the start temperature is used instead.
@@ -110,12 +110,12 @@ namespace MELVANIA
                                     }
                                 else
                                     {
-                                    double temp = Airways[i].RoadEndTemperature - num1;
-                                    double temp2 = (Airways[i].RoadBegTemperature - num1);
-                                    double B1D2 = num1 + 460.0;
+                                    double temp = Airways[i].RoadEndTemperature - baseTemp;
+                                    double temp2 = (Airways[i].RoadBegTemperature - baseTemp);
+                                    double B1D2 = baseTemp + 460.0;
                                     double AFlog = Math.Log(OutFact);
                                     // Mean of the squared shifted temperature over an exponential
-                                    // profile between the two ends, measured from base num1. It
+                                    // profile between the two ends, measured from baseTemp. It
                                     // becomes the temperature factor in the resistance below.
                                     K = (Airways[i].RoadEndTemperature - Airways[i].RoadBegTemperature) *
                                         (B1D2 * 2) / AFlog + B1D2 * B1D2 + (temp * temp -
@@ -125,15 +125,15 @@ namespace MELVANIA
                                     // average is -20/-0.693 + 60, about 88.9.
                                     Airways[i].AverageTemperature =
                                         (Airways[i].RoadEndTemperature - Airways[i].RoadBegTemperature) /
-                                        AFlog + num1;
+                                        AFlog + baseTemp;
                                     double TempTemp = (Airways[i].RoadEndTemperature + 460.0) /
                                         (Airways[i].RoadBegTemperature + 460.0);
                                     // Ratio of the log of the end-to-begin shifted temperature
                                     // ratio to AFlog. It scales the elevation term for the varying
                                     // temperature.
-                                    double Denom = Math.Log(TempTemp) / AFlog;
+                                    double logRatio = Math.Log(TempTemp) / AFlog;
                                     Airways[i].TemperatureByElevation = Airways[i].ElevationDifference * 2116.0 *
-                                        (1.0 - Denom) / (B1D2 * 53.352);
+                                        (1.0 - logRatio) / (B1D2 * 53.352);
                                     }
                                 }
                             }
@@ -144,7 +144,7 @@ namespace MELVANIA
                             // the count). Iteration and AirTempRearSegment must hold that many
                             // entries.
                             int ConVolInc = Airways[i].ControlVolumeDataCount;
-                            int iCount = Airways[i].ControlVolumeDataIndex;
+                            int cvIndex = Airways[i].ControlVolumeDataIndex;
                             // Average temperature, K and the elevation term are built as
                             // length-weighted sums and divided by Length after the loop.
                             Airways[i].AverageTemperature = 0.0;
@@ -155,27 +155,27 @@ namespace MELVANIA
                                 double Temp;
                                 double temp;
                                 double LenOfSeg;
-                                int iCount2;
+                                int prevIndex;
                                 ControlVolumeData tempData;
                                 if (index <= 0)
                                     {
                                     // The first segment runs from the airway length down to the
                                     // first iteration length. It uses the first-segment air
                                     // temperature and the road-end temperature.
-                                    LenOfSeg = Airways[i].Length - ControlVolumes[iCount].Iteration[index].Length;
-                                    Temp = ControlVolumes[iCount].AirTempFirstSegment;
+                                    LenOfSeg = Airways[i].Length - ControlVolumes[cvIndex].Iteration[index].Length;
+                                    Temp = ControlVolumes[cvIndex].AirTempFirstSegment;
                                     temp = Airways[i].RoadEndTemperature;
                                     }
                                 else
                                     {
                                     // Later segments span from the previous iteration point to
                                     // this one.
-                                    iCount2 = index - 1;
-                                    tempData = ControlVolumes[iCount];
+                                    prevIndex = index - 1;
+                                    tempData = ControlVolumes[cvIndex];
                                     var iteration = tempData.Iteration;
-                                    temp = iteration[iCount2].Temperature;
-                                    LenOfSeg = iteration[iCount2].Length - iteration[index].Length;
-                                    Temp = tempData.AirTempRearSegment[iCount2];
+                                    temp = iteration[prevIndex].Temperature;
+                                    LenOfSeg = iteration[prevIndex].Length - iteration[index].Length;
+                                    Temp = tempData.AirTempRearSegment[prevIndex];
                                     }
                                 // Zero or negative segment lengths are raised to 0.01 so that
                                 // every segment adds a positive weight.
@@ -199,81 +199,69 @@ namespace MELVANIA
                                 if (Temp2 < 0.1)
                                     {
                                     // Case where all temps are same
-                                    double temp5 = Airways[i].AverageTemperature + Temp * LenOfSeg;
-                                    Airways[i].AverageTemperature = temp5;
+                                    Airways[i].AverageTemperature += Temp * LenOfSeg;
                                     double TempPlus = Temp + 460.0;
-                                    // Holds the unsquared value; the square is taken on the next
-                                    // line.
-                                    double TempPlusSq = TempPlus;
-                                    K = TempPlusSq * TempPlusSq * LenOfSeg + K;
+                                    K = TempPlus * TempPlus * LenOfSeg + K;
                                     double dblTemp = Airways[i].ElevationDifference * 2116.0 * LenOfSeg / (TempPlus * 53.352);
-                                    double temp2 = Airways[i].TemperatureByElevation + dblTemp;
-                                    Airways[i].TemperatureByElevation = temp2;
+                                    Airways[i].TemperatureByElevation += dblTemp;
                                     }
                                 else
                                     {
-                                    double num1 = Airways[i].RockTemperature;
+                                    double baseTemp = Airways[i].RockTemperature;
                                     {
                                     // Shifts the base when the segment start equals the rock
                                     // temperature, to avoid dividing by zero.
-                                    if (Module1.abs(Temp - num1) < .01)
+                                    if (Module1.abs(Temp - baseTemp) < .01)
                                     {
-                                    num1 = Temp - 5.0;
+                                    baseTemp = Temp - 5.0;
                                     }
 
                                     }
-                                    double temp5 = temp - num1;
-                                    double TempMinus = Temp - num1;
-                                    double OutFact = temp5 / TempMinus;
+                                    double EndMinus = temp - baseTemp;
+                                    double TempMinus = Temp - baseTemp;
+                                    double OutFact = EndMinus / TempMinus;
                                     // Same base shift as the single-segment case, so the log
                                     // argument stays positive.
                                     if (OutFact < .01)
                                         {
                                         if (Temp < temp)
                                             {
-                                            num1 = Temp;
+                                            baseTemp = Temp;
                                             }
                                         else
                                             {
-                                            num1 = temp;
+                                            baseTemp = temp;
                                             }
-                                        num1 -= 5.0;
-                                        temp5 = temp - num1;
-                                        TempMinus = Temp - num1;
-                                        OutFact = temp5 / TempMinus;
+                                        baseTemp -= 5.0;
+                                        EndMinus = temp - baseTemp;
+                                        TempMinus = Temp - baseTemp;
+                                        OutFact = EndMinus / TempMinus;
                                         }
                                     if (Module1.abs(OutFact - 1.0) < .001)
                                         {
-                                        double temp6 = Airways[i].AverageTemperature + Temp * LenOfSeg;
-                                        Airways[i].AverageTemperature = temp6;
+                                        Airways[i].AverageTemperature += Temp * LenOfSeg;
                                         double TempPlus = Temp + 460.0;
-                                        double TempPlusSq = TempPlus;
-                                        K = TempPlusSq * TempPlusSq * LenOfSeg + K;
-                                        double temp2 = Airways[i].ElevationDifference * 2116.0 * LenOfSeg / (TempPlus * 53.352);
-                                        double temp1 = Airways[i].TemperatureByElevation + temp2;
-                                        Airways[i].TemperatureByElevation = temp1;
+                                        K = TempPlus * TempPlus * LenOfSeg + K;
+                                        double dblTemp = Airways[i].ElevationDifference * 2116.0 * LenOfSeg / (TempPlus * 53.352);
+                                        Airways[i].TemperatureByElevation += dblTemp;
                                         }
                                     else
                                         {
                                         double mtemp = temp - Temp;
                                         double AFlog = Math.Log(OutFact);
-                                        double temp7 = Airways[i].AverageTemperature +
-                                            (mtemp / AFlog + num1) * LenOfSeg;
-                                        Airways[i].AverageTemperature = temp7;
-                                        double a = temp5;
-                                        double b = TempMinus;
-                                        double B1D2 = num1 + 460.0;
+                                        Airways[i].AverageTemperature +=
+                                            (mtemp / AFlog + baseTemp) * LenOfSeg;
+                                        double B1D2 = baseTemp + 460.0;
                                         double c2 = AFlog * 2.0;
 
                                         // Per-segment form of the K expression above, weighted by
                                         // segment length.
-                                        K = ((a * a - b * b) / c2 + (B1D2 * 2.0 * mtemp / AFlog +
+                                        K = ((EndMinus * EndMinus - TempMinus * TempMinus) / c2 + (B1D2 * 2.0 * mtemp / AFlog +
                                             B1D2 * B1D2)) * LenOfSeg + K;
                                         double temp2 = (temp + 460.0) / (Temp + 460.0);
-                                        double num4 = Math.Log(temp2) / AFlog;
-                                        double dblTemp = Airways[i].ElevationDifference * 2116.0 * LenOfSeg * (1.0 - num4) / (B1D2 * 53.352);
-                                        double temp3 = Airways[i].TemperatureByElevation + dblTemp;
-                                        Airways[i].TemperatureByElevation = temp3;
+                                        double logRatio = Math.Log(temp2) / AFlog;
+                                        double dblTemp = Airways[i].ElevationDifference * 2116.0 * LenOfSeg * (1.0 - logRatio) / (B1D2 * 53.352);
+                                        Airways[i].TemperatureByElevation += dblTemp;
                                         }
                                     }
                                 index++;
@@ -323,10 +311,9 @@ namespace MELVANIA
                 do
                     {
                     string label = "";
-                    double num3 = Meshes[i].AccumulatedNVP;
-                    double OutputPressure = ConvertOutputUnits(ConversionType.Pressure, num3, OutputUnits);
+                    double OutputPressure = ConvertOutputUnits(ConversionType.Pressure, Meshes[i].AccumulatedNVP, OutputUnits);
                     label = RJ((i).ToString("0"), 5) + "     " + RJ(OutputPressure.ToString("0.000000"), 9) + " ";
-                    int num = 0;
+                    int airwaysOnLine = 0;
                     int j = 0;
                     if (j < Meshes[i].MeshListCount)
                         {
@@ -336,32 +323,29 @@ namespace MELVANIA
                             // "?".
                             if (Meshes[i].MeshList[j].FlowDirection == +1)
                                 {
-                                int num2 = (Meshes[i].MeshList[j].AirwayIndex);
-                                label = label + RJ(num2.ToString("0"), 5) + "+";
+                                label = label + RJ(Meshes[i].MeshList[j].AirwayIndex.ToString("0"), 5) + "+";
                                 }
                             else if (Meshes[i].MeshList[j].FlowDirection == -1)
                                 {
-                                int num2 = (Meshes[i].MeshList[j].AirwayIndex);
-                                label = label + RJ(num2.ToString("0"), 5) + "-";
+                                label = label + RJ(Meshes[i].MeshList[j].AirwayIndex.ToString("0"), 5) + "-";
                                 }
                             else
                                 {
-                                int num2 = (Meshes[i].MeshList[j].AirwayIndex);
-                                label = label + RJ(num2.ToString("0"), 5) + "?";
+                                label = label + RJ(Meshes[i].MeshList[j].AirwayIndex.ToString("0"), 5) + "?";
                                 }
-                            num++;
+                            airwaysOnLine++;
                             // Wraps after 8 airways. Continuation lines are padded with 20 spaces
                             // to line up under the airway column.
-                            if (num >= 8)
+                            if (airwaysOnLine >= 8)
                                 {
                                 COutput.OutMsg(label + "\r\n");
                                 label = "                    ";
-                                num = 0;
+                                airwaysOnLine = 0;
                                 }
                             j++;
                             } while (j < Meshes[i].MeshListCount);
                         // Writes the last, partly filled line.
-                        if (num > 0)
+                        if (airwaysOnLine > 0)
                             COutput.OutMsg(label + "\r\n");
                         }
                     i++;
@@ -381,7 +365,7 @@ namespace MELVANIA
             {
             // put the initial line in the file stream object
             COutput.OutMsg("\r\n\r\n\r\n JUNC.     AIRWAYS\r\n");
-            int i2 = 0;
+            int airwaysOnLine = 0;
             int i = 0;
             if (i < NumOfJunctions)
                 {
@@ -389,65 +373,62 @@ namespace MELVANIA
                     {
                     string label;
                     string label2;
-                    int i3;
-                    int i4;
+                    int outIndex;
+                    int inIndex;
                     int tempIndex;
-                    int JuncNum = (Junctions[i].Number);
-                    label2 = RJ(JuncNum.ToString("0"), 5) + "      IN: ";
-                    i4 = 0;
-                    i2 = 0;
-                    if (i4 < Junctions[i].EnteringAirwayCount)
+                    label2 = RJ(Junctions[i].Number.ToString("0"), 5) + "      IN: ";
+                    inIndex = 0;
+                    airwaysOnLine = 0;
+                    if (inIndex < Junctions[i].EnteringAirwayCount)
                         {
                         do
                             {
-                            tempIndex = Junctions[i].EnteringAirways[i4];
-                            int AirNum = (Airways[tempIndex].Number);
-                            label2 += RJ(AirNum.ToString("0"), 6);
+                            tempIndex = Junctions[i].EnteringAirways[inIndex];
+                            label2 += RJ(Airways[tempIndex].Number.ToString("0"), 6);
                             // An airway with a negative end junction is marked with "*".
                             if (Airways[tempIndex].EndJunction < 0)
                                 label2 += "*";
                             else
                                 label2 += " ";
-                            i2++;
+                            airwaysOnLine++;
                             // Wraps after 6 airways per line. Continuation lines are indented 15
                             // spaces.
-                            if (i2 >= 6)
+                            if (airwaysOnLine >= 6)
                                 {
                                 COutput.OutMsg(label2 + "\r\n");
-                                i2 = 0;
+                                airwaysOnLine = 0;
                                 label2 = "               ";
                                 }
-                            i4++;
-                            } while (i4 < Junctions[i].EnteringAirwayCount);
+                            inIndex++;
+                            } while (inIndex < Junctions[i].EnteringAirwayCount);
                         }
-                    if (i2 > 0)
+                    if (airwaysOnLine > 0)
                         COutput.OutMsg(label2);
                     //Force out the last label
                     label = "           OUT:";
-                    i2 = 0;
-                    i3 = 0;
-                    if (i3 < Junctions[i].ExitingAirwayCount)
+                    airwaysOnLine = 0;
+                    outIndex = 0;
+                    if (outIndex < Junctions[i].ExitingAirwayCount)
                         {
                         do
                             {
-                            tempIndex = Junctions[i].ExitingAirways[i3];
-                            int AirNum = (Airways[tempIndex].Number);
-                            label += RJ(AirNum.ToString("0"), 6);
+                            tempIndex = Junctions[i].ExitingAirways[outIndex];
+                            label += RJ(Airways[tempIndex].Number.ToString("0"), 6);
                             if (Airways[tempIndex].EndJunction < 0)
                                 label += "*";
                             else
                                 label += " ";
-                            i2++;
-                            if (i2 >= 6)
+                            airwaysOnLine++;
+                            if (airwaysOnLine >= 6)
                                 {
                                 COutput.OutMsg(label + "\r\n");
-                                i2 = 0;
+                                airwaysOnLine = 0;
                                 label = "               ";
                                 }
-                            i3++;
-                            } while (i3 < Junctions[i].ExitingAirwayCount);
+                            outIndex++;
+                            } while (outIndex < Junctions[i].ExitingAirwayCount);
                         // Writes the last, partly filled OUT line.
-                        if (i2 > 0)
+                        if (airwaysOnLine > 0)
                             COutput.OutMsg(label + "\r\n");
                         }
                     i++;
@@ -519,14 +500,14 @@ namespace MELVANIA
             airway.CollectDetailedData = false;
             // Both iteration history arrays are fixed at 10 entries.
             airway.IterAvgTemp = new double[10];
-            int i2 = 0;
-            if (i2 < 10)
+            int i = 0;
+            if (i < 10)
                     {
                     do
                         {
-                        airway.IterAvgTemp[i2] = 0.0;
-                        i2++;
-                        } while (i2 < 10);
+                        airway.IterAvgTemp[i] = 0.0;
+                        i++;
+                        } while (i < 10);
                     }
             airway.IterAvgFlowRate = new double[10];
             int j = 0;
@@ -603,24 +584,24 @@ namespace MELVANIA
 
             // The iteration history is not copied from the source; the copy starts with 10 zeros.
             airway.IterAvgTemp = new double[10];
-            int i3 = 0;
-            if (i3 < 10)
+            int i = 0;
+            if (i < 10)
                 {
                 do
                     {
-                    airway.IterAvgTemp[i3] = 0.0;
-                    i3++;
-                    } while (i3 < 10);
+                    airway.IterAvgTemp[i] = 0.0;
+                    i++;
+                    } while (i < 10);
                 }
             airway.IterAvgFlowRate = new double[10];
-            int i2 = 0;
-            if (i2 < 10)
+            int j = 0;
+            if (j < 10)
                 {
                 do
                     {
-                    airway.IterAvgFlowRate[i2] = 0.0;
-                    i2++;
-                    } while (i2 < 10);
+                    airway.IterAvgFlowRate[j] = 0.0;
+                    j++;
+                    } while (j < 10);
                 }
             return airway;
             } 
@@ -806,14 +787,13 @@ namespace MELVANIA
         /// <param name="ForceVDSOutputUnits"> engineering unist for saved VDS </param>
         public void setOutputDatabase(string FullyQualifiedDatabaseFileName, EngineeringUnits ForceOutputUnits, EngineeringUnits ForceVDSInputUnits, EngineeringUnits ForceVDSOutputUnits)
             {
-            bool flags = true;
             // Units are stored even if the database is already open.
             OutputUnits = ForceOutputUnits;
             VDSInputUnits = ForceVDSInputUnits;
             VDSOutputUnits = ForceVDSOutputUnits;
             CLogger.LogMsg(LogSeverityLevel.INFO, "\r\nSETTING DATABASE OUTPUT UNITS TO " + ForceOutputUnits.ToString() + "\r\n", true);
             // to see if the databse is connected to we need to call this function
-            if (CppSQL.isOpenDB() != flags)
+            if (!CppSQL.isOpenDB())
                 {
                 // The encryption flag must be set before Connect.
                 CppSQL.EncryptMe = EncryptMe; // this is for oct 07 release defect #45 fix
@@ -885,10 +865,9 @@ namespace MELVANIA
         /// <param name="CreateMe"></param>
         public void CreateDB(string CreateMe)
             {
-            bool flags = true;
             // Creates the file only when no database is open. File.Create empties an existing file
             // of that name.
-            if (CppSQL.isOpenDB() != flags)
+            if (!CppSQL.isOpenDB())
                 {
                 CLogger.LogMsg(LogSeverityLevel.INFO, "CREATING DATABASE " + CreateMe + "\r\n", true);
                 // Close releases the file handle so the database layer can open the file.
