@@ -66,26 +66,25 @@ namespace MELVANIA
       // Ideal-gas air density from the reference temperature, shifted by 460 to absolute degrees,
       // with 53.35 as the gas constant and 2112.6 as the pressure term. Example: 75 gives 2112.6 /
       // (535 * 53.35) = 2112.6 / 28542.25, about 0.0740.
-      var xo = 2112.6e0 / ((xv + 460e0) * 53.35e0);
+      var estimatedDensity = 2112.6e0 / ((xv + 460e0) * 53.35e0);
 
       // A density below 0.001 counts as "not given" and is filled from the estimate. Any other
       // value is compared with the estimate instead.
       if (ReferenceDensity < 0.001)
       {
-        ReferenceDensity = xo;
+        ReferenceDensity = estimatedDensity;
       }
       else
       {
         // Relative deviation from the estimate. Example: input 0.12 against 0.0740 gives |0.12 -
         // 0.0740| / 0.0740, about 0.62. That is above 0.50 and below 0.70, so it only warns.
-        var xu = System.Math.Abs((ReferenceDensity - xo) / xo);
-        EngineeringUnits eu;
+        var deviation = System.Math.Abs((ReferenceDensity - estimatedDensity) / estimatedDensity);
 
         // A deviation above 70 % is fatal. Between 50 % and 70 % it only warns and validation
         // continues.
-        if (xu > 0.70)
+        if (deviation > 0.70)
         {
-          if ((eu = OutputUnits) == EngineeringUnits.Imperial)
+          if (OutputUnits == EngineeringUnits.Imperial)
           {
             var txt = ReferenceDensity;
             var tem = ConvertOutputUnits(ConversionType.Density, txt, EngineeringUnits.Imperial);
@@ -105,9 +104,9 @@ namespace MELVANIA
           return ValidationSuccessful;
         }
 
-        if (xu > 0.50)
+        if (deviation > 0.50)
         {
-          if ((eu = OutputUnits) == EngineeringUnits.Imperial)
+          if (OutputUnits == EngineeringUnits.Imperial)
           {
             var txt = ReferenceDensity;
             var tem = ConvertOutputUnits(ConversionType.Density, txt, EngineeringUnits.Imperial);
@@ -459,15 +458,13 @@ namespace MELVANIA
             // denominator, a zero area would divide by zero.
             if (Airways[j].CrossSectionalArea > 0e0 && Airways[j].Length > 0e0)
             {
-              var r1 = Airways[j];
-              var eee = Airways[j].FrictionFactor * (r1.Length);
-              var tee = Airways[j].Perimeter * eee;
-              var pro = (Math.Pow(Airways[j].CrossSectionalArea, 3e0) * 5.2e0);
+              var frictionLength = Airways[j].FrictionFactor * Airways[j].Length;
+              var numerator = Airways[j].Perimeter * frictionLength;
+              var denominator = (Math.Pow(Airways[j].CrossSectionalArea, 3e0) * 5.2e0);
               // R = K * L * P / (5.2 * A^3), scaled by ReferenceDensity / 0.075. Example: K = 100,
               // L = 500, P = 40, A = 100 gives 2,000,000 / 5,200,000, about 0.385, before the
               // density ratio is applied.
-              var prop = tee / pro * ReferenceDensity / 0.075e0;
-              Airways[j].Resistance = prop;
+              Airways[j].Resistance = numerator / denominator * ReferenceDensity / 0.075e0;
             } else
             { 
               CLogger.LogMsg(LogSeverityLevel.WARNING,
@@ -481,8 +478,7 @@ namespace MELVANIA
           // The resistance is stored as the standard value for every airway, including fan and
           // fixed-flow airways. This happens after any derivation above, so it holds the final
           // figure.
-          var temp = Airways[j].Resistance;
-          Airways[j].StandardResistance = temp;
+          Airways[j].StandardResistance = Airways[j].Resistance;
 
           j = j + 1;
         } while (j < NumOfAirways);
@@ -596,7 +592,7 @@ namespace MELVANIA
             // because the other branch returns.
             if (Fans[i].DataCount >= 1 && Fans[i].DataCount <= 40)
             {
-              var flag = false;
+              var outOfOrder = false;
               var k = 0;
               // A single-point curve has no pairs to compare, so the order and sign checks are
               // skipped for it.
@@ -609,7 +605,7 @@ namespace MELVANIA
                   // later in the same curve is reported first.
                   if (Fans[i].Data[k].AirFlowData >= Fans[i].Data[k + 1].AirFlowData)
                   {
-                    flag = true;
+                    outOfOrder = true;
                   }
                   if (Fans[i].Data[k].AirFlowData < 0e0)
                   {
@@ -619,7 +615,7 @@ namespace MELVANIA
                   }
                   k = k + 1;
                 } while (k < Fans[i].DataCount - 1);
-                if (flag == true)
+                if (outOfOrder == true)
                 {
                   var txa = Fans[i].AirwayNo;
                   CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
@@ -650,26 +646,25 @@ namespace MELVANIA
         {
           // A type 1 airway with no matching fan curve is treated as a fixed-pressure fan, and its
           // Resistance field holds the fan pressure.
-          if (Airways[j1].Type == 1)
+          if (Airways[j1].Type == (int)AirwayType.Fan)
           {
-            var txb = NumOfFans;
             // This check runs only when at least one fan is defined. With no fans at all, type 1
             // airways are not pressure-checked here.
-            if (txb > 0)
+            if (NumOfFans > 0)
             {
-              var txa = 0;
+              var f = 0;
               var fanFound = false;
               if (NumOfFans > 0)
               {
                 do
                 {
-                  if (Airways[j1].Number == Fans[txa].AirwayNo)
+                  if (Airways[j1].Number == Fans[f].AirwayNo)
                   {
                     fanFound = true;
                     break;
                   }
-                  txa = txa + 1;
-                } while (txa < NumOfFans);
+                  f = f + 1;
+                } while (f < NumOfFans);
               }
               if (!fanFound)
               {
@@ -721,7 +716,7 @@ namespace MELVANIA
 
       // The flag is set when at least one fan curve belongs to a type 1 airway. Without such a
       // match, only a warning is logged.
-      var flag1 = false;
+      var fanAirwayFound = false;
       var d = 0;
       if (NumOfFans > 0)
       {
@@ -732,10 +727,10 @@ namespace MELVANIA
           {
             do
             {
-              if (Airways[j2].Type == 1 &&
+              if (Airways[j2].Type == (int)AirwayType.Fan &&
                   Airways[j2].Number == Fans[d].AirwayNo)
               {
-                flag1 = true;
+                fanAirwayFound = true;
               }
               j2 = j2 + 1;
             } while (j2 < NumOfAirways);
@@ -743,17 +738,16 @@ namespace MELVANIA
           d = d + 1;
         } while (d < NumOfFans);
       }
-      if (flag1 == false)
+      if (fanAirwayFound == false)
       {
         CLogger.LogMsg(LogSeverityLevel.WARNING, "\r\n* WARNING * NO FAN IN THE NETWORK.\r\n", outputFlag);
       }
-      var num = NumOfFires;
-      if (num > 0)
+      if (NumOfFires > 0)
       {
         // More than one source is allowed, but it draws a warning.
-        if (num > 1)
+        if (NumOfFires > 1)
         {
-          var txa = num;
+          var txa = NumOfFires;
           CLogger.LogMsg(LogSeverityLevel.WARNING, "\r\n * WARNING *  A MINE NETWORK CONTAINING MORE THAN ONE FIRE/HEAT/CONTAMINATION SOURCE " + "MAY PRODUCE UNPREDICTABLE RESULTS.  " + txa.ToString("0") + " FIRE/HEAT/CONTAMINATION SOURCES HAVE BEEN SPECIFIED IN THIS MINE NETWORK.\r\n");
         }
         var i = 0;
@@ -1204,18 +1198,18 @@ namespace MELVANIA
       }
       // Pairwise duplicate search over airway numbers. It is quadratic in the number of airways,
       // and the first duplicate found ends validation.
-      var i1 = 0;
+      var first = 0;
       if (NumOfAirways - 1 > 0)
       {
         do
         {
           var a = 0;
-          var jk = i1 + 1;
-          if (i1 + 1 < NumOfAirways)
+          var jk = first + 1;
+          if (first + 1 < NumOfAirways)
           {
             do
             {
-              if (Airways[i1].Number == Airways[jk].Number)
+              if (Airways[first].Number == Airways[jk].Number)
               {
                 a = a + 1;
               }
@@ -1223,15 +1217,15 @@ namespace MELVANIA
             } while (jk < NumOfAirways);
             if (a > 0)
             {
-              var txa = Airways[i1].Number;
+              var txa = Airways[first].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  DUPLICATED AIRWAY ID NUMBER " + txa.ToString("0") +
                              " IN THE AIRWAY SPECIFICATIONS.\r\n", outputFlag);
               return ValidationSuccessful;
             }
           }
-          i1 = i1 + 1;
-        } while (i1 < NumOfAirways - 1);
+          first = first + 1;
+        } while (first < NumOfAirways - 1);
       }
       // Pairwise duplicate search over junction numbers. Duplicates touching an airway end were
       // already caught above, so this pass catches the remaining ones.
