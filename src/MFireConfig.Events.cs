@@ -59,8 +59,7 @@ namespace MELVANIA
         {
             // These scratch variables are shared by several cases. Each case assigns them before
             // reading.
-            int a0, a1, i, i0, i1;
-            double d0;
+            int pointIdx, fireIdx, pointCount, airwayIdx;
             
             switch ((EventType)e.EventType)
             {
@@ -87,8 +86,7 @@ namespace MELVANIA
                     double d = Module1.rq(t, 2);
                     t = ReferenceTemperature + 460;
                     double dRef = Module1.rq(t, 2);
-                    double resistance = Airways[nIdx].StandardResistance * d / dRef;
-                    Airways[nIdx].Resistance = resistance;
+                    Airways[nIdx].Resistance = Airways[nIdx].StandardResistance * d / dRef;
                     // Type 0 is set before the fan lookup, so the airway ends up ordinary even
                     // when it has no fan entry.
                     Airways[nIdx].Type = 0;
@@ -124,12 +122,10 @@ namespace MELVANIA
                         int airwayNo = Airways[nIdx].Number;
                         msg = "\r\n\r\n * ATTENTION *  AIRWAY " + RJ(airwayNo.ToString("0"), 4) + " BECAME AN ORDINARY AIRWAY WITH\r\n";
                         COutput.OutMsg(msg);
-                        d0 = e.TS;
-                        double d2 = Airways[nIdx].StandardResistance;
                         // The printed R is the standard resistance, not the corrected Resistance
                         // set above.
-                        double d3 = ConvertOutputUnits(ConversionType.Resistance, d2, this.OutputUnits);
-                        msg = " R =" + RJ(d3.ToString(".000"), 9) + " AT" + RJ(d0.ToString(".0"), 6) + " MIN. AFTER EVENT.";
+                        double resistanceOut = ConvertOutputUnits(ConversionType.Resistance, Airways[nIdx].StandardResistance, this.OutputUnits);
+                        msg = " R =" + RJ(resistanceOut.ToString(".000"), 9) + " AT" + RJ(e.TS.ToString(".0"), 6) + " MIN. AFTER EVENT.";
                         COutput.OutMsg(msg);
                     }
                     break;
@@ -142,16 +138,15 @@ namespace MELVANIA
                         COutput.OutMsg(msg);
                         break;
                     }
-                    // The scratch curves hold 40 points. i is kept at 40 or less below, so
+                    // The scratch curves hold 40 points. pointCount is kept at 40 or less below, so
                     // indexing stays inside them.
                     double[] q = new double[40];
                     double[] p = new double[40];
                     int nFanSn = 0;
-                    int nDataCnt = fe.Count;
-                    i = nDataCnt;
+                    pointCount = fe.Count;
                     // A zero or negative count only prints a warning, in any phase. The airway and
                     // the fan list are left as they were.
-                    if (i <= 0)
+                    if (pointCount <= 0)
                     {
                         msg = "* WARNING *  INVALID NUMBER OF DATA POINTS FOR A FAN CURVE,\r\n";
                         COutput.OutMsg(msg);
@@ -159,7 +154,7 @@ namespace MELVANIA
                         msg = "WHICH IN THE TIME TABLE IS 1 TO " + nMaxDataPoints.ToString() + ".\r\n";
                         COutput.OutMsg(msg);
                     }
-                    else if (i == 1)
+                    else if (pointCount == 1)
                     {
                         double fixedPressure = fe.Data[0].PressureData;
                         if (NumOfFans > 0 )
@@ -191,7 +186,7 @@ namespace MELVANIA
                         }
                         // Type 1 marks a fan branch. With a single point, Resistance carries the
                         // fixed pressure.
-                        Airways[nAirwayIdx].Type = 1;
+                        Airways[nAirwayIdx].Type = (int)AirwayType.Fan;
                         Airways[nAirwayIdx].Resistance = fixedPressure;
                         if (ActivePhase == MFirePhase.MFire2)
                         {
@@ -203,18 +198,18 @@ namespace MELVANIA
                     {
                         // With more than 40 points a warning is printed and only the first 5 are
                         // used. Worked: a Count of 45 reads fe.Data[0] to fe.Data[4].
-                        if (i > 40)
+                        if (pointCount > 40)
                         {
                             msg = "* WARNING *  INVALID NUMBER OF DATA POINTS FOR A FAN CURVE\r\n";
                             COutput.OutMsg(msg);
                             int nMaxDataPoints = 40;
                             msg = "WHICH IN TIME TABLE IS 1 TO " + nMaxDataPoints.ToString() + ".\r\n";
                             COutput.OutMsg(msg);
-                            i = 5;
+                            pointCount = 5;
                         }
 
-                        // fe.Data must hold at least i entries.
-                        for (int iTmp = 0; iTmp < i; iTmp++)
+                        // fe.Data must hold at least pointCount entries.
+                        for (int iTmp = 0; iTmp < pointCount; iTmp++)
                         {
                             q[iTmp] = fe.Data[iTmp].AirFlowData;
                             p[iTmp] = fe.Data[iTmp].PressureData;
@@ -236,10 +231,10 @@ namespace MELVANIA
                         if (nFanIdx != -1)
                         {
                             nFanSn = nFanIdx;
-                            // An existing fan is reused. Its first i points are overwritten, and
-                            // entries past i keep their old values.
-                            Fans[nFanIdx].DataCount = i;
-                            for (int iTmp = 0; iTmp < i; iTmp++)
+                            // An existing fan is reused. Its first pointCount points are overwritten,
+                            // and entries past pointCount keep their old values.
+                            Fans[nFanIdx].DataCount = pointCount;
+                            for (int iTmp = 0; iTmp < pointCount; iTmp++)
                             {
                                 Fans[nFanIdx].AirFlowData[iTmp] = q[iTmp];
                                 Fans[nFanIdx].PressureData[iTmp] = p[iTmp];
@@ -271,7 +266,7 @@ namespace MELVANIA
                                     COutput.OutMsg(msg);
                                 }
                                 this.NumOfFans--;
-                                Airways[nAirwayIdx].Type = 1;
+                                Airways[nAirwayIdx].Type = (int)AirwayType.Fan;
                                 Airways[nAirwayIdx].Resistance = p[0];
                                 break;
                             }
@@ -298,9 +293,9 @@ namespace MELVANIA
                             // 1] is this fan only while Fans.Count equals NumOfFans.
                             this.Fans.Add(fan);
 
-                            Airways[nAirwayIdx].Type = 1;
+                            Airways[nAirwayIdx].Type = (int)AirwayType.Fan;
                             Fans[NumOfFans-1].AirwayNo = Airways[nAirwayIdx].Number;
-                            Fans[NumOfFans - 1].DataCount = i;
+                            Fans[NumOfFans - 1].DataCount = pointCount;
                             
                             if (ActivePhase== MFirePhase.MFire2)
                             {
@@ -309,7 +304,7 @@ namespace MELVANIA
                                 Fans[NumOfFans - 1].CurveFittingDone = 0;
                                 Fans[NumOfFans - 1].FanCharacteristic = nAirwayIdx;
                             }
-                            for (int iTmp = 0 ; iTmp < i; iTmp++)
+                            for (int iTmp = 0 ; iTmp < pointCount; iTmp++)
                             {
 
                                 // Each point goes through AddData and is also written straight
@@ -331,41 +326,36 @@ namespace MELVANIA
 
                         if (ActivePhase == MFirePhase.MFire2)
                         {
-                            d0 = e.TS;
                             msg = "\r\n\r\n * ATTENTION *  THE FOLLOWING CHARACTERISTICS FOR FAN " + fe.AirwayNo + "\r\n";
-                            msg += " ACTIVATED AT "+ RJ(d0.ToString(".00"),7)+" MIN. AFTER EVENT.\r\n";
+                            msg += " ACTIVATED AT "+ RJ(e.TS.ToString(".00"),7)+" MIN. AFTER EVENT.\r\n";
                             msg += "  Q/1000   PF";
                             COutput.OutMsg(msg);
                             // The column header repeats once per point on one line. The points
                             // then print one per call.
-                            if (i > 1)
+                            if (pointCount > 1)
                             {
-                                a1 = i - 1;
-                                for (int iTmp = 0; iTmp < a1; iTmp++)
+                                for (int iTmp = 0; iTmp < pointCount - 1; iTmp++)
                                 {
                                     COutput.OutMsg("    Q/1000   PF");
                                 }
                             }
                             COutput.OutMsg("\r\n");
 
-                            a0 = 0;
-                            i1 = i;
-                            if (a0 < i1)
+                            pointIdx = 0;
+                            if (pointIdx < pointCount)
                             {
                                 do
                                 {
                                     
-                                    double d1 = Fans[nFanSn].PressureData[a0];
-                                    double d2 = ConvertOutputUnits(ConversionType.Pressure, d1, this.OutputUnits);
-                                    double d3 = Fans[nFanSn].AirFlowData[a0];
-                                    double d4 = ConvertOutputUnits(ConversionType.Airflow, d3, this.OutputUnits);
+                                    double pressureOut = ConvertOutputUnits(ConversionType.Pressure, Fans[nFanSn].PressureData[pointIdx], this.OutputUnits);
+                                    double airflowOut = ConvertOutputUnits(ConversionType.Airflow, Fans[nFanSn].AirFlowData[pointIdx], this.OutputUnits);
 
-                                    msg = RJ(d4.ToString("0"), 7);
+                                    msg = RJ(airflowOut.ToString("0"), 7);
                                     msg += ".";
-                                    msg += RJ(d2.ToString(".00"), 7);
+                                    msg += RJ(pressureOut.ToString(".00"), 7);
                                     COutput.OutMsg(msg);
-                                    a0++;
-                                } while (a0 < i1);
+                                    pointIdx++;
+                                } while (pointIdx < pointCount);
                             }
                         }
                     }                   
@@ -402,19 +392,19 @@ namespace MELVANIA
                     {
                         // There is no break here. Every fire already on this airway is updated,
                         // and in MFire2 fiSn ends on the last match.
-                        for (a1 = 0; a1 < this.NumOfFires; a1++)
+                        for (fireIdx = 0; fireIdx < this.NumOfFires; fireIdx++)
                         {
-                            if (Fires[a1].AirwayNo == fse.AirwayNo)
+                            if (Fires[fireIdx].AirwayNo == fse.AirwayNo)
                             {
-                                Fires[a1].ContamFlowRate = cff;
-                                Fires[a1].ContamConcentration = cc;
-                                Fires[a1].HeatInput = hi;
-                                Fires[a1].O2ConcLeavingFire = oc;
-                                Fires[a1].ContamPerCuFtO2 = col;
-                                Fires[a1].HeatPerCuFtO2 = hopc;
-                                Fires[a1].StandardAirFlow = saf;
-                                Fires[a1].TransitionTime = tt;
-                                fiSn = ((ActivePhase != MFirePhase.MFire2) ? fiSn : a1);
+                                Fires[fireIdx].ContamFlowRate = cff;
+                                Fires[fireIdx].ContamConcentration = cc;
+                                Fires[fireIdx].HeatInput = hi;
+                                Fires[fireIdx].O2ConcLeavingFire = oc;
+                                Fires[fireIdx].ContamPerCuFtO2 = col;
+                                Fires[fireIdx].HeatPerCuFtO2 = hopc;
+                                Fires[fireIdx].StandardAirFlow = saf;
+                                Fires[fireIdx].TransitionTime = tt;
+                                fiSn = ((ActivePhase != MFirePhase.MFire2) ? fiSn : fireIdx);
                                 bNewFireSource = false;
                             }
                         }
@@ -432,9 +422,8 @@ namespace MELVANIA
                         // The count is raised before the limit test of 30 and restored on
                         // overflow. The break then skips the Type change and all printout. Worked:
                         // with 30 fires present, a 31st is rejected and NumOfFires stays 30.
-                        a0 = this.NumOfFires + 1;
-                        this.NumOfFires = a0;
-                        if (a0 > 30)
+                        this.NumOfFires++;
+                        if (this.NumOfFires > 30)
                         {
                             if (ActivePhase == MFirePhase.MFire2)
                             {
@@ -472,18 +461,15 @@ namespace MELVANIA
                     }
                     // Every airway whose Number matches is checked. The limit of 30 is compared
                     // with the stored Length before any unit conversion.
-                    for (i0 = 0; i0 < this.NumOfAirways; i0++)
+                    for (airwayIdx = 0; airwayIdx < this.NumOfAirways; airwayIdx++)
                     {
-                        if (Airways[i0].Number == fse.AirwayNo && Airways[i0].Length > 30 && ActivePhase == MFirePhase.MFire2)
+                        if (Airways[airwayIdx].Number == fse.AirwayNo && Airways[airwayIdx].Length > 30 && ActivePhase == MFirePhase.MFire2)
                         {
                             if (this.OutputUnits == EngineeringUnits.Imperial)
                             {
-                                d0 = fse.TS;
-                                double d1 = Airways[i0].Length;
-                                double d2 = this.ConvertOutputUnits(ConversionType.Length, d1, this.OutputUnits);
-                                int nn = Airways[i0].Number;
-                                msg = "\r\n\r\n * ATTENTION *  AIRWAY" + RJ(nn.ToString("0"), 5) + " OF LENGTH " + RJ(d2.ToString("0") + ".", 8) + " FT CONTAINS A\r\n";
-                                msg += " HEAT/CONTAMINANT SOURCE AT" + RJ(d0.ToString(".00"), 7) + " MIN. AFTER EVENT.\r\n";
+                                double lengthOut = this.ConvertOutputUnits(ConversionType.Length, Airways[airwayIdx].Length, this.OutputUnits);
+                                msg = "\r\n\r\n * ATTENTION *  AIRWAY" + RJ(Airways[airwayIdx].Number.ToString("0"), 5) + " OF LENGTH " + RJ(lengthOut.ToString("0") + ".", 8) + " FT CONTAINS A\r\n";
+                                msg += " HEAT/CONTAMINANT SOURCE AT" + RJ(fse.TS.ToString(".00"), 7) + " MIN. AFTER EVENT.\r\n";
                                 msg += " IT IS ADVISED TO DIVIDE THE AIRWAY INTO TWO AND LOCATE THE\r\n";
                                 msg += " FIRE SOURCE IN THE ONE SHORTER THAN 30 FT.";
                                 COutput.OutMsg(msg);
@@ -491,15 +477,12 @@ namespace MELVANIA
                             else
                             {
                                 // The advised limit is 30 converted to output units.
-                                double d3 = ConvertOutputUnits(ConversionType.Length, 30, this.OutputUnits);
-                                double d4 = fse.TS;
-                                double d5 = Airways[i0].Length;
-                                double d6 = this.ConvertOutputUnits(ConversionType.Length, d5, this.OutputUnits);
-                                int nn = Airways[i0].Number;
-                                msg = "\r\n\r\n * ATTENTION *  AIRWAY" + RJ(nn.ToString("0"), 5) + " OF LENGTH " + RJ(d6.ToString("0") + ".", 8) + " M CONTAINS A\r\n";
-                                msg += " HEAT/CONTAMINANT SOURCE AT" + RJ(d4.ToString(".00"), 7) + " MIN. AFTER EVENT.\r\n";
+                                double lengthLimit = ConvertOutputUnits(ConversionType.Length, 30, this.OutputUnits);
+                                double lengthOut = this.ConvertOutputUnits(ConversionType.Length, Airways[airwayIdx].Length, this.OutputUnits);
+                                msg = "\r\n\r\n * ATTENTION *  AIRWAY" + RJ(Airways[airwayIdx].Number.ToString("0"), 5) + " OF LENGTH " + RJ(lengthOut.ToString("0") + ".", 8) + " M CONTAINS A\r\n";
+                                msg += " HEAT/CONTAMINANT SOURCE AT" + RJ(fse.TS.ToString(".00"), 7) + " MIN. AFTER EVENT.\r\n";
                                 msg += " IT IS ADVISED TO DIVIDE THE AIRWAY INTO TWO AND LOCATE THE\r\n";
-                                msg += " FIRE SOURCE IN THE ONE SHORTER THAN " + RJ(d3.ToString("0.00"), 1) + " M.";
+                                msg += " FIRE SOURCE IN THE ONE SHORTER THAN " + RJ(lengthLimit.ToString("0.00"), 1) + " M.";
                                 COutput.OutMsg(msg);
                             }
                         }
@@ -507,43 +490,33 @@ namespace MELVANIA
 
                     if (ActivePhase == MFirePhase.MFire2)
                     {
-                        d0 = fse.TS;
-                        a1 = fse.AirwayNo;
-                        msg = "\r\n\r\n * ATTENTION *  BRANCH" + RJ(a1.ToString("0"), 5) + " CAUGHT IN FIRE AT" + RJ(d0.ToString(".00"), 7) + " MIN.\r\n";
+                        msg = "\r\n\r\n * ATTENTION *  BRANCH" + RJ(fse.AirwayNo.ToString("0"), 5) + " CAUGHT IN FIRE AT" + RJ(fse.TS.ToString(".00"), 7) + " MIN.\r\n";
                         COutput.OutMsg(msg);
                         // The table reads values back from the stored fire record. An update
                         // therefore shows the stored values, including a transition time that was
                         // raised.
-                        double d1 = Fires[fiSn].TransitionTime;
-                        msg = " LEADING TIME: " + RJ(d1.ToString(".0"), 5) + "  PARAMETERS AS FOLLOWS:\r\n\r\n";
+                        msg = " LEADING TIME: " + RJ(Fires[fiSn].TransitionTime.ToString(".0"), 5) + "  PARAMETERS AS FOLLOWS:\r\n\r\n";
                         COutput.OutMsg(msg);
                         COutput.OutMsg("      FIXED-HEAT-INPUT       OXYGEN-RICH       FUEL-RICH\r\n");
                         COutput.OutMsg(" FLOWRATE    CONC.    HEAT       (%)      FUME P O2  HEAT PO2    REF. Q\r\n\r\n");
-                        saf = Fires[fiSn].StandardAirFlow;
-                        double d2 = this.ConvertOutputUnits(ConversionType.Airflow, saf, this.OutputUnits);
-                        hopc = Fires[fiSn].HeatPerCuFtO2;
-                        double d3 = this.ConvertOutputUnits(ConversionType.HeatPerCuFtO2, hopc, this.OutputUnits);
-                        col = Fires[fiSn].ContamPerCuFtO2;
-                        double d4 = this.ConvertOutputUnits(ConversionType.ContamPerCuFtO2, col, this.OutputUnits);
-                        oc = Fires[fiSn].O2ConcLeavingFire;
-                        double d5 = this.ConvertOutputUnits(ConversionType.Concentration, oc, this.OutputUnits);
-                        hi = Fires[fiSn].HeatInput;
-                        double d6 = this.ConvertOutputUnits(ConversionType.HeatInput, hi, this.OutputUnits);
-                        cc = Fires[fiSn].ContamConcentration;
-                        double d7 = this.ConvertOutputUnits(ConversionType.Concentration, cc, this.OutputUnits);
-                        cff = Fires[fiSn].ContamFlowRate;
-                        double d8 = this.ConvertOutputUnits(ConversionType.ContamPerCuFtO2, cff, this.OutputUnits);
-                        msg = " " + RJ(d8.ToString("0.")+".", 8) + " " + RJ(d7.ToString(".00"), 8) + "  ";
-                        msg += RJ(d6.ToString(".000E+00"), 8) + " " + RJ(d5.ToString(".00"), 7) + "      ";
-                        msg += RJ(d4.ToString(".00"), 7) + "   " + RJ(d3.ToString(".00"), 7) + "   ";
-                        msg += RJ(d2.ToString("0.")+".", 9);
+                        double airflowOut = this.ConvertOutputUnits(ConversionType.Airflow, Fires[fiSn].StandardAirFlow, this.OutputUnits);
+                        double heatPerO2Out = this.ConvertOutputUnits(ConversionType.HeatPerCuFtO2, Fires[fiSn].HeatPerCuFtO2, this.OutputUnits);
+                        double contamPerO2Out = this.ConvertOutputUnits(ConversionType.ContamPerCuFtO2, Fires[fiSn].ContamPerCuFtO2, this.OutputUnits);
+                        double o2ConcOut = this.ConvertOutputUnits(ConversionType.Concentration, Fires[fiSn].O2ConcLeavingFire, this.OutputUnits);
+                        double heatInputOut = this.ConvertOutputUnits(ConversionType.HeatInput, Fires[fiSn].HeatInput, this.OutputUnits);
+                        double contamConcOut = this.ConvertOutputUnits(ConversionType.Concentration, Fires[fiSn].ContamConcentration, this.OutputUnits);
+                        double contamFlowOut = this.ConvertOutputUnits(ConversionType.ContamPerCuFtO2, Fires[fiSn].ContamFlowRate, this.OutputUnits);
+                        msg = " " + RJ(contamFlowOut.ToString("0.")+".", 8) + " " + RJ(contamConcOut.ToString(".00"), 8) + "  ";
+                        msg += RJ(heatInputOut.ToString(".000E+00"), 8) + " " + RJ(o2ConcOut.ToString(".00"), 7) + "      ";
+                        msg += RJ(contamPerO2Out.ToString(".00"), 7) + "   " + RJ(heatPerO2Out.ToString(".00"), 7) + "   ";
+                        msg += RJ(airflowOut.ToString("0.")+".", 9);
                         COutput.OutMsg(msg);
                     }
                     break;
                 case EventType.RemoveFire:
                     ClearFireEvent cfe = (ClearFireEvent)e;
-                    i0 = GetAirwayIndex(cfe.AirwayNo);
-                    if (i0 == -1)
+                    airwayIdx = GetAirwayIndex(cfe.AirwayNo);
+                    if (airwayIdx == -1)
                     {
                         msg = "\r\n * ATTENTION *  AIRWAY " + cfe.AirwayNo + " NOT FOUND, DATA IGNORED.  (CDCH)\r\n";
                         COutput.OutMsg(msg);
@@ -551,28 +524,27 @@ namespace MELVANIA
                     }
 
                     // Nothing happens when no fires exist.
-                    a0 = this.NumOfFires;
-                    if (a0 > 0)
+                    if (this.NumOfFires > 0)
                     {
                         int iDel = -1;
                         // Only the first matching fire is removed. Later entries are copied down
                         // field by field, then the last list element is dropped.
-                        for (int iTmp = 0; iTmp < 0 + a0; iTmp++)
+                        for (int iTmp = 0; iTmp < this.NumOfFires; iTmp++)
                         {
                             if (Fires[iTmp].AirwayNo == cfe.AirwayNo)
                             {
                                 iDel = iTmp;
-                                for (i1 = iDel; i1 < this.NumOfFires - 1; i1++)
+                                for (fireIdx = iDel; fireIdx < this.NumOfFires - 1; fireIdx++)
                                 {
-                                    Fires[i1].AirwayNo = Fires[i1 + 1].AirwayNo;
-                                    Fires[i1].ContamFlowRate = Fires[i1 + 1].ContamFlowRate;
-                                    Fires[i1].ContamConcentration = Fires[i1 + 1].ContamConcentration;
-                                    Fires[i1].HeatInput = Fires[i1 + 1].HeatInput;
-                                    Fires[i1].O2ConcLeavingFire = Fires[i1 + 1].O2ConcLeavingFire;
-                                    Fires[i1].ContamPerCuFtO2 = Fires[i1 + 1].ContamPerCuFtO2;
-                                    Fires[i1].HeatPerCuFtO2 = Fires[i1 + 1].HeatPerCuFtO2;
-                                    Fires[i1].StandardAirFlow = Fires[i1 + 1].StandardAirFlow;
-                                    Fires[i1].TransitionTime = Fires[i1 + 1].TransitionTime;
+                                    Fires[fireIdx].AirwayNo = Fires[fireIdx + 1].AirwayNo;
+                                    Fires[fireIdx].ContamFlowRate = Fires[fireIdx + 1].ContamFlowRate;
+                                    Fires[fireIdx].ContamConcentration = Fires[fireIdx + 1].ContamConcentration;
+                                    Fires[fireIdx].HeatInput = Fires[fireIdx + 1].HeatInput;
+                                    Fires[fireIdx].O2ConcLeavingFire = Fires[fireIdx + 1].O2ConcLeavingFire;
+                                    Fires[fireIdx].ContamPerCuFtO2 = Fires[fireIdx + 1].ContamPerCuFtO2;
+                                    Fires[fireIdx].HeatPerCuFtO2 = Fires[fireIdx + 1].HeatPerCuFtO2;
+                                    Fires[fireIdx].StandardAirFlow = Fires[fireIdx + 1].StandardAirFlow;
+                                    Fires[fireIdx].TransitionTime = Fires[fireIdx + 1].TransitionTime;
                                 }
 
                                 break;
@@ -587,7 +559,7 @@ namespace MELVANIA
                         Fires.RemoveAt(NumOfFires);
                         // The airway returns to Type 0 in every phase. The notice prints only in
                         // MFire2.
-                        Airways[i0].Type = 0;
+                        Airways[airwayIdx].Type = 0;
                         if (ActivePhase == MFirePhase.MFire2)
                         {
                             msg = "\r\n * ATTENTION *  FIRE " + cfe.AirwayNo + " CEESED AT " + string.Format("{0:0000.00}", cfe.TS) + " MIN.\r\n";
@@ -597,11 +569,11 @@ namespace MELVANIA
                     
                     break;
                 case EventType.ChangeTimeIncrement:
-                    d0 = ((ChangeTimeIncrementEvent)e).TimeIncrement;
+                    double newIncrement = ((ChangeTimeIncrementEvent)e).TimeIncrement;
                     // A step is accepted only above 0.001 and up to TimeSpan * 60 -
                     // TimeAfterEvent. Worked: TimeSpan 2 and TimeAfterEvent 30 allow steps up to
                     // 90.
-                    if (d0 > 0.001 && d0 <= (this.TimeSpan * 60) - this.TimeAfterEvent)
+                    if (newIncrement > 0.001 && newIncrement <= (this.TimeSpan * 60) - this.TimeAfterEvent)
                     {
                         if (ActivePhase == MFirePhase.MFire2)
                         {
@@ -609,31 +581,31 @@ namespace MELVANIA
                             // and the new step.
                             msg = " * ATTENTION *  SIMULATION STEP WAS CHANGED FROM ";
                             msg += string.Format("{0:0000.00}", this.TimeSpanIncrement) + " TO ";
-                            msg += string.Format("{0:0000.00}", d0) + " AT ";
+                            msg += string.Format("{0:0000.00}", newIncrement) + " AT ";
                             msg += string.Format("{0:0000.00}", e.TS) + " MINS. AFTER EVENT.\r\n";
                             COutput.OutMsg(msg);
                         }
-                        this.TimeIncrement = d0;
-                        this.TimeSpanIncrement = d0;
+                        this.TimeIncrement = newIncrement;
+                        this.TimeSpanIncrement = newIncrement;
                         break;
                     }
                     if (ActivePhase == MFirePhase.MFire2)
                     {
-                        msg = "* WARNING *  INVALID SIMULATION STEP (" + string.Format("{0:0000.00}", d0);
+                        msg = "* WARNING *  INVALID SIMULATION STEP (" + string.Format("{0:0000.00}", newIncrement);
                         msg += ") IGNORED\r\n";
                         COutput.OutMsg(msg);
                     }
                     break;
                 case EventType.ChangeOutputTimeInterval:
-                    d0 = ((ChangeOutputTimeIntervalEvent)e).TimeIntervalForReport;
+                    double reportInterval = ((ChangeOutputTimeIntervalEvent)e).TimeIntervalForReport;
                     // Values below 1e-5, including zero and negatives, become 1.0. The setting
                     // applies in every phase and is not reported.
-                    if (d0 < 0.00001)
+                    if (reportInterval < 0.00001)
                     {
-                        d0 = 1.0;
+                        reportInterval = 1.0;
                     }
-                    this.TimeIntervalForReport = d0;
-                    this.TimeIntervalForVerboseReport = d0;
+                    this.TimeIntervalForReport = reportInterval;
+                    this.TimeIntervalForVerboseReport = reportInterval;
                     break;
                 case EventType.ShowDetailedJunctionOutput:
                     ShowDetailedJunctionOutputEvent sdjoe = (ShowDetailedJunctionOutputEvent)e;
@@ -644,11 +616,11 @@ namespace MELVANIA
                         COutput.OutMsg(msg);
                         break;
                     }
-                    for (i0 = 0; i0 < this.NumOfAirways; i0++)
+                    for (airwayIdx = 0; airwayIdx < this.NumOfAirways; airwayIdx++)
                     {
-                        if (Math.Abs(Airways[i0].StartJunction) == sdjoe.JunctionNo || Math.Abs(Airways[i0].EndJunction) == sdjoe.JunctionNo)
+                        if (Math.Abs(Airways[airwayIdx].StartJunction) == sdjoe.JunctionNo || Math.Abs(Airways[airwayIdx].EndJunction) == sdjoe.JunctionNo)
                         {
-                            Airways[i0].CollectDetailedData = true;
+                            Airways[airwayIdx].CollectDetailedData = true;
                         }
                     }
                     break;
