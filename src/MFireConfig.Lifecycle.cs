@@ -155,7 +155,7 @@ namespace MELVANIA
                             // failed parse does not leave them open.
                             if (config != null)
                             {
-                                ((IDisposable)config).Dispose();
+                                config.Dispose();
                             }
 
                             config = null;
@@ -434,7 +434,7 @@ namespace MELVANIA
                 // The current flow and temperature values are copied into the intermediate fields
                 // only when TransientState is 1. With any other value, both copy loops run zero
                 // times.
-                while (k < NumOfAirways && TransientState == 1)
+                while (k < NumOfAirways && TransientState == (int)MFireTransientState.Transient)
                 {
                     Airways[k].FlowRateInter = Airways[k].FlowRate;
                     Airways[k].RoadEndTemperatureInter = Airways[k].RoadEndTemperature;
@@ -444,7 +444,7 @@ namespace MELVANIA
                 }
 
                 int jx = 0;
-                while (jx < NumOfJunctions && TransientState == 1)
+                while (jx < NumOfJunctions && TransientState == (int)MFireTransientState.Transient)
                 {
                     Junctions[jx].TemperatureInter = Junctions[jx].Temperature;
                     jx++;
@@ -460,7 +460,7 @@ namespace MELVANIA
                                     "NON-STEADY STATE SIMULATION OUTPUT\r\n");
                 COutput.OutData("\"NON-STEADY STATE SIMULATION OUTPUT\"\r\n");
 
-                if (TransientState == 1)
+                if (TransientState == (int)MFireTransientState.Transient)
                 {
                     COutput.OutMsg("\r\n" +
                                         "               " + 
@@ -477,33 +477,33 @@ namespace MELVANIA
 
                 // The adjacency lists are cleared first because InitMFire2 may run more than once.
                 // Without clearing, airway indices would be added again on each call.
-                for (int jd1 = 0; jd1 < Junctions.Count; jd1++)
+                for (int j = 0; j < Junctions.Count; j++)
                 {
-                    Junctions[jd1].EnteringAirways.Clear();
-                    Junctions[jd1].ExitingAirways.Clear();
+                    Junctions[j].EnteringAirways.Clear();
+                    Junctions[j].ExitingAirways.Clear();
                 }
 
                 // Each airway is matched to junctions by comparing junction numbers, not list
                 // positions. The index stored is the airway's position in Airways, not its Number.
                 // The scan is O(airways × junctions). An airway whose start and end are the same
                 // junction is added to both lists of that junction.
-                for (int jd2 = 0; jd2 < Airways.Count; jd2++)
+                for (int airwayIdx = 0; airwayIdx < Airways.Count; airwayIdx++)
                 {
-                    int startJunc = Airways[jd2].StartJunction;
-                    int endJunc = Airways[jd2].EndJunction;
+                    int startJunc = Airways[airwayIdx].StartJunction;
+                    int endJunc = Airways[airwayIdx].EndJunction;
 
-                    for (int jd3 = 0; jd3 < Junctions.Count; jd3++)
+                    for (int j = 0; j < Junctions.Count; j++)
                     {
-                        int junctionNumber = Junctions[jd3].Number;
+                        int junctionNumber = Junctions[j].Number;
 
                         if (junctionNumber == startJunc)
                         {
-                            Junctions[jd3].ExitingAirways.Add(jd2);
+                            Junctions[j].ExitingAirways.Add(airwayIdx);
                         }
 
                         if (junctionNumber == endJunc)
                         {
-                            Junctions[jd3].EnteringAirways.Add(jd2);
+                            Junctions[j].EnteringAirways.Add(airwayIdx);
                         }
                     }
                 }
@@ -516,16 +516,11 @@ namespace MELVANIA
                 // index will go out of range.
                 for (int ik = 0; ik < NumOfJunctions; ik++)
                 {
-                    int tk1 = Junctions[ik].Number;
-
-                    NGOUT += tk1.ToString("0") + ": ";
+                    NGOUT += Junctions[ik].Number.ToString("0") + ": ";
 
                     for (int LN4 = 0; LN4 < Junctions[ik].ExitingAirways.Count; LN4++)
                     {
-                        int tk3;
-                        tk3 = Airways[Junctions[ik].ExitingAirways[LN4]].Number;
-
-                        NGOUT += tk3.ToString("0") + " ";
+                        NGOUT += Airways[Junctions[ik].ExitingAirways[LN4]].Number.ToString("0") + " ";
                     }
 
                     NGOUT += "\r\n";
@@ -535,16 +530,11 @@ namespace MELVANIA
 
                 for (int ik = 0; ik < NumOfJunctions; ik++)
                 {
-                    int tk2 = Junctions[ik].Number;
-
-                    NGIN += tk2.ToString("0") + ": ";
+                    NGIN += Junctions[ik].Number.ToString("0") + ": ";
 
                     for (int LN4 = 0; LN4 < Junctions[ik].EnteringAirways.Count; LN4++)
                     {
-                        int tk4;
-                        tk4 = Airways[Junctions[ik].EnteringAirways[LN4]].Number;
-
-                        NGIN += tk4.ToString("0") + " ";
+                        NGIN += Airways[Junctions[ik].EnteringAirways[LN4]].Number.ToString("0") + " ";
                     }
 
                     NGIN += "\r\n";
