@@ -279,7 +279,7 @@ namespace MELVANIA
 
         string RJ(string buf, int field)
         {
-            string temp = "";
+            string padding = "";
             int diff;
             int index;
 
@@ -297,11 +297,11 @@ namespace MELVANIA
                     index = diff;
                     do
                     {
-                        temp = temp + " ";
+                        padding = padding + " ";
                         index = index - 1;
                     } while (index > 0);
                 }
-                return (temp + buf);
+                return (padding + buf);
             }
         }
 
