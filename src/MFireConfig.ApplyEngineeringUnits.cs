@@ -128,12 +128,12 @@ namespace MELVANIA {
                 // the initial fire.
                 if (this.FireSourceEvents.Count > 0) {
                     for (int s = 0; s < this.FireSourceEvents.Count; s++) {
-                        MELVANIA.Events.AirwayEvents.FireSourceEvent cte = this.FireSourceEvents[s];
-                        cte.ContamFlowRate = ConvertUnits(TargetUnits, ConversionType.Airflow, cte.ContamFlowRate);
-                        cte.HeatInput = ConvertUnits(TargetUnits, ConversionType.HeatInput, cte.HeatInput);
-                        cte.ContamPerCuFtO2 = ConvertUnits(TargetUnits, ConversionType.ContamPerCuFtO2, cte.ContamPerCuFtO2);
-                        cte.HeatPerCuFtO2 = ConvertUnits(TargetUnits, ConversionType.HeatPerCuFtO2, cte.HeatPerCuFtO2);
-                        cte.StandardAirFlow = ConvertUnits(TargetUnits, ConversionType.Airflow, cte.StandardAirFlow);
+                        MELVANIA.Events.AirwayEvents.FireSourceEvent fse = this.FireSourceEvents[s];
+                        fse.ContamFlowRate = ConvertUnits(TargetUnits, ConversionType.Airflow, fse.ContamFlowRate);
+                        fse.HeatInput = ConvertUnits(TargetUnits, ConversionType.HeatInput, fse.HeatInput);
+                        fse.ContamPerCuFtO2 = ConvertUnits(TargetUnits, ConversionType.ContamPerCuFtO2, fse.ContamPerCuFtO2);
+                        fse.HeatPerCuFtO2 = ConvertUnits(TargetUnits, ConversionType.HeatPerCuFtO2, fse.HeatPerCuFtO2);
+                        fse.StandardAirFlow = ConvertUnits(TargetUnits, ConversionType.Airflow, fse.StandardAirFlow);
                     }
                 }
 
@@ -145,7 +145,7 @@ namespace MELVANIA {
         }
 
         /// <summary>
-        /// Если ввод в метрической системе, то перевести в имперскую.
+        /// If the input is metric, converts it to imperial.
         /// </summary>
         private void ApplyEngineeringUnits() {
             // Any system other than imperial is taken as the source here, and each value is passed
@@ -229,12 +229,12 @@ namespace MELVANIA {
                 }
                 if (this.FireSourceEvents.Count > 0) {
                     for (int i = 0; i < this.FireSourceEvents.Count; i++) {
-                        MELVANIA.Events.AirwayEvents.FireSourceEvent cte = this.FireSourceEvents[i];
-                        cte.ContamFlowRate = ConvertInputUnits(ConversionType.Airflow, cte.ContamFlowRate, InputUnits);
-                        cte.HeatInput = ConvertInputUnits(ConversionType.HeatInput, cte.HeatInput, InputUnits);
-                        cte.ContamPerCuFtO2 = ConvertInputUnits(ConversionType.ContamPerCuFtO2, cte.ContamPerCuFtO2, InputUnits);
-                        cte.HeatPerCuFtO2 = ConvertInputUnits(ConversionType.HeatPerCuFtO2, cte.HeatPerCuFtO2, InputUnits);
-                        cte.StandardAirFlow = ConvertInputUnits(ConversionType.Airflow, cte.StandardAirFlow, InputUnits);
+                        MELVANIA.Events.AirwayEvents.FireSourceEvent fse = this.FireSourceEvents[i];
+                        fse.ContamFlowRate = ConvertInputUnits(ConversionType.Airflow, fse.ContamFlowRate, InputUnits);
+                        fse.HeatInput = ConvertInputUnits(ConversionType.HeatInput, fse.HeatInput, InputUnits);
+                        fse.ContamPerCuFtO2 = ConvertInputUnits(ConversionType.ContamPerCuFtO2, fse.ContamPerCuFtO2, InputUnits);
+                        fse.HeatPerCuFtO2 = ConvertInputUnits(ConversionType.HeatPerCuFtO2, fse.HeatPerCuFtO2, InputUnits);
+                        fse.StandardAirFlow = ConvertInputUnits(ConversionType.Airflow, fse.StandardAirFlow, InputUnits);
                     }
                 }
                 // Marking the data as imperial is what stops a repeat call from converting the
