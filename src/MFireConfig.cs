@@ -717,7 +717,7 @@ namespace MELVANIA
             // Each metric case multiplies by a metric-to-English factor. ConvertOutputUnits
             // divides by the same factor, so a value sent through both comes back unchanged apart
             // from floating-point rounding.
-            switch ((type))
+            switch (type)
             {
                 case ConversionType.Pressure:
                     {
@@ -733,15 +733,13 @@ namespace MELVANIA
                 // Length rather than using a separate constant.
                 case ConversionType.Area:
                     {
-                        double TempMETERS_TO_FEET = MFireConvert.METERS_TO_FEET;
-                        ReturnValue = (Module1.rq(TempMETERS_TO_FEET, 2) * (value));
+                        ReturnValue = (Module1.rq(MFireConvert.METERS_TO_FEET, 2) * (value));
                         break;
                     }
                 // Volume uses the same length factor with 3, matching Length and Area.
                 case ConversionType.Volume:
                     {
-                        double TempMETERS_TO_FEET = MFireConvert.METERS_TO_FEET;
-                        ReturnValue = (Module1.rq(TempMETERS_TO_FEET, 3)) * (value);
+                        ReturnValue = (Module1.rq(MFireConvert.METERS_TO_FEET, 3)) * (value);
                         break;
                     }
                 case ConversionType.Mass:
@@ -872,7 +870,7 @@ namespace MELVANIA
 
             // Each case reverses the matching case in ConvertInputUnits by dividing by the same
             // factor. A factor of zero would make the result infinite or NaN.
-            switch ((type))
+            switch (type)
             {
                 case ConversionType.Pressure:
                     {
@@ -888,16 +886,14 @@ namespace MELVANIA
                 // Area case.
                 case ConversionType.Area:
                     {
-                        double TempMETERS_TO_FEET = MFireConvert.METERS_TO_FEET;
-                        ReturnValue = (value) / (Module1.rq(TempMETERS_TO_FEET, 2));
+                        ReturnValue = (value) / (Module1.rq(MFireConvert.METERS_TO_FEET, 2));
                         break;
                     }
                 // This divides by the length factor passed to rq with 3, the reverse of the input
                 // Volume case.
                 case ConversionType.Volume:
                     {
-                        double TempMETERS_TO_FEET = MFireConvert.METERS_TO_FEET;
-                        ReturnValue = (value) / (Module1.rq(TempMETERS_TO_FEET, 3));
+                        ReturnValue = (value) / (Module1.rq(MFireConvert.METERS_TO_FEET, 3));
                         break;
                     }
                 case ConversionType.Mass:
@@ -1035,14 +1031,12 @@ namespace MELVANIA
                         }
                     case ConversionType.Area:
                         {
-                            double TempMETERS_TO_FEET = MFireConvert.METERS_TO_FEET;
-                            ReturnValue = (Module1.rq(TempMETERS_TO_FEET, 2) * (value));
+                            ReturnValue = (Module1.rq(MFireConvert.METERS_TO_FEET, 2) * (value));
                             break;
                         }
                     case ConversionType.Volume:
                         {
-                            double TempMETERS_TO_FEET = MFireConvert.METERS_TO_FEET;
-                            ReturnValue = (Module1.rq(TempMETERS_TO_FEET, 3)) * (value);
+                            ReturnValue = (Module1.rq(MFireConvert.METERS_TO_FEET, 3)) * (value);
                             break;
                         }
                     case ConversionType.Mass:
@@ -1139,14 +1133,12 @@ namespace MELVANIA
                         }
                     case ConversionType.Area:
                         {
-                            double TempMETERS_TO_FEET = MFireConvert.METERS_TO_FEET;
-                            ReturnValue = (value) / (Module1.rq(TempMETERS_TO_FEET, 2));
+                            ReturnValue = (value) / (Module1.rq(MFireConvert.METERS_TO_FEET, 2));
                             break;
                         }
                     case ConversionType.Volume:
                         {
-                            double TempMETERS_TO_FEET = MFireConvert.METERS_TO_FEET;
-                            ReturnValue = (value) / (Module1.rq(TempMETERS_TO_FEET, 3));
+                            ReturnValue = (value) / (Module1.rq(MFireConvert.METERS_TO_FEET, 3));
                             break;
                         }
                     case ConversionType.Mass:
