@@ -24,7 +24,7 @@ namespace MELVANIA
         public static unsafe void Connect(string file)
         {
             Close();
-            ud();
+            Disconnect();
             db->open(file);
             DataSource = file;
             dbOpen = true;
@@ -33,7 +33,7 @@ namespace MELVANIA
         /// <summary>
         /// Releases the connection
         /// </summary>
-        public static unsafe void ud()
+        public static unsafe void Disconnect()
         {
             if (transaction != null)
             {

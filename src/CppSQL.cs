@@ -24,7 +24,7 @@ namespace MELVANIA
             bool constructed = false;
             try
             {
-                db = (memory != null) ? Module1.qo(memory) : null;
+                db = (memory != null) ? Module1.construct(memory) : null;
                 constructed = true;
             }
             finally
@@ -106,10 +106,10 @@ namespace MELVANIA
                 {
                     execDML("CREATE INDEX main.TEMPANDCONCENTRAAIRWAY_INDEX ON TEMPANDCONCENTRAAIRWAY (TimeAfterEvent,Phase,Airway);");
                 }
-                // The flag and DataSource are reset before qt is called.
+                // The flag and DataSource are reset before close is called.
                 dbOpen = false;
                 DataSource = "";
-                Module1.qt(db);
+                Module1.close(db);
             }
         }
 
@@ -278,13 +278,13 @@ namespace MELVANIA
         }
 
         /// <summary>
-        /// disposing is true only from Dispose(). No finalizer path calls ud.
+        /// disposing is true only from Dispose(). No finalizer path calls Disconnect.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {
-                ud();
+                Disconnect();
             }
         }
 

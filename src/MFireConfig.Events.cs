@@ -79,13 +79,13 @@ namespace MELVANIA
                     }
 
                     Airways[nIdx].StandardResistance = ane.StandardResistance;
-                    // Both temperatures take the same +460 offset before rq. Worked: when
+                    // Both temperatures take the same +460 offset before pow. Worked: when
                     // AverageTemperature equals ReferenceTemperature, d equals dRef and Resistance
                     // equals StandardResistance.
                     double t = Airways[nIdx].AverageTemperature + 460;
-                    double d = Module1.rq(t, 2);
+                    double d = Module1.pow(t, 2);
                     t = ReferenceTemperature + 460;
-                    double dRef = Module1.rq(t, 2);
+                    double dRef = Module1.pow(t, 2);
                     Airways[nIdx].Resistance = Airways[nIdx].StandardResistance * d / dRef;
                     // Type 0 is set before the fan lookup, so the airway ends up ordinary even
                     // when it has no fan entry.

@@ -130,11 +130,11 @@ namespace MELVANIA
                 CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "Error occurred while loading database configuration " + VDSiteFile);
                 CLogger.LogMsg(LogSeverityLevel.ERROR_MF, ex);
                 // Released without Close's index building, which a file that is no database refuses too.
-                CppSQL.ud();
+                CppSQL.Disconnect();
             }
             finally
             {
-                DisonnectDB();
+                DisconnectDB();
             }
             // Post-load steps as in LoadMFire, only when the load succeeded; the values are
             // imperial already, so ApplyEngineeringUnits has nothing to do.

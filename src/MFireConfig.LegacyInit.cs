@@ -217,7 +217,7 @@ namespace MELVANIA
             sw.Close();
         }
 
-        private void DisonnectDB()
+        private void DisconnectDB()
         {
             if (CppSQL.isOpenDB() == true)
             {

@@ -856,7 +856,7 @@ namespace MELVANIA
             save_TimeTableEvents7();
             CLogger.LogMsg(LogSeverityLevel.INFO, "Input saved disconnecting database.\r\n", outputFlag);
             // The connection is closed after saving, so a later output call must connect again.
-            DisonnectDB();
+            DisconnectDB();
             }
 
         /// <summary>

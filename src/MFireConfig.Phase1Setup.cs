@@ -338,7 +338,7 @@ namespace MELVANIA
                 // area and length, the error flag is raised instead.
                 if ( Airways[ I ].Type == 0 && Airways[ I ].Resistance <= 0 ) {
                     if ( Airways[ I ].CrossSectionalArea > 0 && Airways[ I ].Length > 0 ) {
-                        var SRQ = Module1.rq( Airways[ I ].CrossSectionalArea, 3 );
+                        var SRQ = Module1.pow( Airways[ I ].CrossSectionalArea, 3 );
                         double TRQ = Airways[ I ].Length * Airways[ I ].FrictionFactor;
                         double TRESTO = Airways[ I ].Perimeter * TRQ / ( SRQ * 5.2 ) * ReferenceDensity / 0.075;
                         Airways[ I ].Resistance = TRESTO;
@@ -513,7 +513,7 @@ namespace MELVANIA
             RR = DIT / Airways[ airwayIndex ].CrossSectionalArea;
 
             double DUN1 = Airways[ airwayIndex ].CrossSectionalArea;
-            double DUN2 = Module1.rq( DUN1, 2 );
+            double DUN2 = Module1.pow( DUN1, 2 );
             double DUN3 = Math.Pow( Airways[ airwayIndex ].Perimeter, 2 );
             // TRQ is a dimensionless time: diffusivity times TimeEquillibrium over the square of
             // 2*Area/Perimeter. PX is the corresponding Biot number.

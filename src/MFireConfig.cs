@@ -729,17 +729,17 @@ namespace MELVANIA
                         ReturnValue = (MFireConvert.METERS_TO_FEET) * (value);
                         break;
                     }
-                // Area uses the length factor passed to rq with 2, so it stays consistent with
+                // Area uses the length factor passed to pow with 2, so it stays consistent with
                 // Length rather than using a separate constant.
                 case ConversionType.Area:
                     {
-                        ReturnValue = (Module1.rq(MFireConvert.METERS_TO_FEET, 2) * (value));
+                        ReturnValue = (Module1.pow(MFireConvert.METERS_TO_FEET, 2) * (value));
                         break;
                     }
                 // Volume uses the same length factor with 3, matching Length and Area.
                 case ConversionType.Volume:
                     {
-                        ReturnValue = (Module1.rq(MFireConvert.METERS_TO_FEET, 3)) * (value);
+                        ReturnValue = (Module1.pow(MFireConvert.METERS_TO_FEET, 3)) * (value);
                         break;
                     }
                 case ConversionType.Mass:
@@ -882,18 +882,18 @@ namespace MELVANIA
                         ReturnValue = (value) / (MFireConvert.METERS_TO_FEET);
                         break;
                     }
-                // This divides by the length factor passed to rq with 2, the reverse of the input
+                // This divides by the length factor passed to pow with 2, the reverse of the input
                 // Area case.
                 case ConversionType.Area:
                     {
-                        ReturnValue = (value) / (Module1.rq(MFireConvert.METERS_TO_FEET, 2));
+                        ReturnValue = (value) / (Module1.pow(MFireConvert.METERS_TO_FEET, 2));
                         break;
                     }
-                // This divides by the length factor passed to rq with 3, the reverse of the input
+                // This divides by the length factor passed to pow with 3, the reverse of the input
                 // Volume case.
                 case ConversionType.Volume:
                     {
-                        ReturnValue = (value) / (Module1.rq(MFireConvert.METERS_TO_FEET, 3));
+                        ReturnValue = (value) / (Module1.pow(MFireConvert.METERS_TO_FEET, 3));
                         break;
                     }
                 case ConversionType.Mass:
@@ -1031,12 +1031,12 @@ namespace MELVANIA
                         }
                     case ConversionType.Area:
                         {
-                            ReturnValue = (Module1.rq(MFireConvert.METERS_TO_FEET, 2) * (value));
+                            ReturnValue = (Module1.pow(MFireConvert.METERS_TO_FEET, 2) * (value));
                             break;
                         }
                     case ConversionType.Volume:
                         {
-                            ReturnValue = (Module1.rq(MFireConvert.METERS_TO_FEET, 3)) * (value);
+                            ReturnValue = (Module1.pow(MFireConvert.METERS_TO_FEET, 3)) * (value);
                             break;
                         }
                     case ConversionType.Mass:
@@ -1133,12 +1133,12 @@ namespace MELVANIA
                         }
                     case ConversionType.Area:
                         {
-                            ReturnValue = (value) / (Module1.rq(MFireConvert.METERS_TO_FEET, 2));
+                            ReturnValue = (value) / (Module1.pow(MFireConvert.METERS_TO_FEET, 2));
                             break;
                         }
                     case ConversionType.Volume:
                         {
-                            ReturnValue = (value) / (Module1.rq(MFireConvert.METERS_TO_FEET, 3));
+                            ReturnValue = (value) / (Module1.pow(MFireConvert.METERS_TO_FEET, 3));
                             break;
                         }
                     case ConversionType.Mass:

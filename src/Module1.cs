@@ -16,7 +16,7 @@ namespace MELVANIA
         /// <summary>
         /// x to the power n
         /// </summary>
-        public static double rq(double x, int n)
+        public static double pow(double x, int n)
         {
             return Math.Pow(x, n);
         }
@@ -39,7 +39,7 @@ namespace MELVANIA
         /// <summary>
         /// Sets up the database object in the block: a zeroed block is a closed database
         /// </summary>
-        public static CppSQLite3DB* qo(CppSQLite3DB* db)
+        public static CppSQLite3DB* construct(CppSQLite3DB* db)
         {
             *db = new CppSQLite3DB();
             return db;
@@ -48,9 +48,9 @@ namespace MELVANIA
         /// <summary>
         /// Closes the database object
         /// </summary>
-        public static void qt(CppSQLite3DB* db)
+        public static void close(CppSQLite3DB* db)
         {
-            CppSQL.ud();
+            CppSQL.Disconnect();
         }
     }
 }
