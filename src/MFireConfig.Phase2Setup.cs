@@ -17,7 +17,7 @@ namespace MELVANIA
         private void MF2_FWCTA()
         {
             string MSG = "";
-            int I_2;
+            int ISTART;
             int[] KTRAV;
             int[] TAVi;
             int IAVi;
@@ -29,10 +29,10 @@ namespace MELVANIA
             int NAWY;
 
             int IBJ;
-            int K5, J5, U = 0, D = 0, KC, K4, L_6 = 0;
+            int K5, J5, U = 0, D = 0, KC, K4, LPOS = 0;
             int outcome;
 
-            I_2 = 0;
+            ISTART = 0;
 
             // KTRAV holds one mark per airway: 0 means not yet traversed, 100 means reached by a
             // sweep, and 1 means the airway was kept in a reported recirculation path.
@@ -50,7 +50,7 @@ namespace MELVANIA
             {
                 if (SortedJunctionsNo[J - 1] == StartJunction)
                 {
-                    I_2 = J;
+                    ISTART = J;
 
                     break;
                 }
@@ -66,7 +66,7 @@ namespace MELVANIA
             }
 
             I = 0;
-            KN = I_2;
+            KN = ISTART;
 
             // Negating the start junction's number marks it as visited, so the sweeps below never
             // pick it again.
@@ -104,11 +104,11 @@ namespace MELVANIA
                     {
                         j = -1;
 
-                        for (int K_4 = 1; K_4 <= NumOfJunctions; K_4++)
+                        for (int KPOS = 1; KPOS <= NumOfJunctions; KPOS++)
                         {
-                            if (Math.Abs(SortedJunctionsNo[K_4 - 1]) == Math.Abs(Junctions[J].Number))
+                            if (Math.Abs(SortedJunctionsNo[KPOS - 1]) == Math.Abs(Junctions[J].Number))
                             {
-                                j = K_4;
+                                j = KPOS;
 
                                 break;
                             }
@@ -129,9 +129,9 @@ namespace MELVANIA
 
                         K = 0;
 
-                        for (int L_3 = 0; L_3 < L1; L_3++)
+                        for (int LIN = 0; LIN < L1; LIN++)
                         {
-                            I4 = Junctions[J].EnteringAirways[L_3] + 1;
+                            I4 = Junctions[J].EnteringAirways[LIN] + 1;
                             K = KTRAV[I4 - 1] > 0 ? K : 1;
                         }
 
@@ -156,7 +156,7 @@ namespace MELVANIA
             }
 
             // Backward sweep from the start junction.
-            J = I_2;
+            J = ISTART;
 
             while (true)
             {
@@ -177,25 +177,25 @@ namespace MELVANIA
                 {
                     if (Junctions[I4].Number > 0)
                     {
-                        L_6 = -1;
+                        LPOS = -1;
 
                         for (IP = 1; IP <= NumOfJunctions; IP++)
                         {
                             if (Math.Abs(SortedJunctionsNo[IP - 1]) == Math.Abs(Junctions[I4].Number))
                             {
-                                L_6 = IP;
+                                LPOS = IP;
 
                                 break;
                             }
                         }
 
-                        if (L_6 == -1)
+                        if (LPOS == -1)
                         {
                             MSG = "FWCTA ERROR 1170";
 
                             CLogger.LogMsg(LogSeverityLevel.WARNING, MSG);
 
-                            L_6 = NumOfJunctions + 1;
+                            LPOS = NumOfJunctions + 1;
                         }
 
                         L = Junctions[I4].ExitingAirways.Count;
@@ -212,7 +212,7 @@ namespace MELVANIA
                                 // J keeps the position of the last visited junction that still has
                                 // an exiting airway not reached by either sweep. Recirculation
                                 // tracing starts there, and a zero J means none was found.
-                                J = L_6;
+                                J = LPOS;
                             }
                         }
 
@@ -229,7 +229,7 @@ namespace MELVANIA
 
                 IP = K - 1;
                 Junctions[IP].Number = -Junctions[IP].Number;
-                J = L_6;
+                J = LPOS;
             }
 
             for (K5 = 0; K5 < NXX; K5++)
@@ -486,24 +486,24 @@ namespace MELVANIA
 
             // All work arrays and the visit marks on junction numbers are reset, so the next call
             // starts from a clean state.
-            for (I_2 = 0; I_2 < NumOfAirways; I_2++)
+            for (ISTART = 0; ISTART < NumOfAirways; ISTART++)
             {
-                TAVi[I_2] = 0;
-                KTRAV[I_2] = 0;
+                TAVi[ISTART] = 0;
+                KTRAV[ISTART] = 0;
             }
 
-            for (I_2 = 0; I_2 < NXX; I_2++)
+            for (ISTART = 0; ISTART < NXX; ISTART++)
             {
-                BaseAirways[I_2].AirwayIndex = -1;
-                BaseStartJunctions[I_2] = -1;
-                BaseEndJunctions[I_2] = -1;
+                BaseAirways[ISTART].AirwayIndex = -1;
+                BaseStartJunctions[ISTART] = -1;
+                BaseEndJunctions[ISTART] = -1;
             }
 
-            for (I_2 = 0; I_2 < NumOfJunctions; I_2++)
+            for (ISTART = 0; ISTART < NumOfJunctions; ISTART++)
             {
-                if (Junctions[I_2].Number < 0)
+                if (Junctions[ISTART].Number < 0)
                 {
-                    Junctions[I_2].Number = -Junctions[I_2].Number;
+                    Junctions[ISTART].Number = -Junctions[ISTART].Number;
                 }
             }
 
@@ -822,7 +822,7 @@ namespace MELVANIA
         {
 
             int I1;
-            int I_1;
+            int IPOS;
             int I;
             int NAW;
             double SOCW;
@@ -838,16 +838,16 @@ namespace MELVANIA
 
                     // Start in 2 here because we do not want to set the initial
                     // flow to zero. 
-                    I_1 = 1;
+                    IPOS = 1;
                     // Every zeroing happens before any flow is added, so an airway shared by
                     // several meshes ends up with the sum of their contributions.
-                    while (I_1 < I)
+                    while (IPOS < I)
                     {
 
-                        NAW = Meshes[I1].MeshList[I_1].AirwayIndex;
+                        NAW = Meshes[I1].MeshList[IPOS].AirwayIndex;
 
                         Airways[NAW].FlowRate = 0;
-                        I_1 = I_1 + 1;
+                        IPOS = IPOS + 1;
                     }
                 }
 
@@ -862,12 +862,12 @@ namespace MELVANIA
 
                     SOCW = Airways[NAW].FlowRate;
 
-                    for (I_1 = 1; I_1 < I; I_1++)
+                    for (IPOS = 1; IPOS < I; IPOS++)
                     {
        
-                        NAW = Meshes[I1].MeshList[I_1].AirwayIndex;
+                        NAW = Meshes[I1].MeshList[IPOS].AirwayIndex;
 
-                        QFD = Meshes[I1].MeshList[I_1].FlowDirection;
+                        QFD = Meshes[I1].MeshList[IPOS].FlowDirection;
 
                        AW2FLOWRATE = Airways[NAW].FlowRate + (QFD * SOCW);
 
