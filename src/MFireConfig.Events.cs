@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using System.Runtime.InteropServices;
 using MELVANIA.Events;
 using MELVANIA.Events.AirwayEvents;
 using MELVANIA.Events.SettingEvents;
@@ -32,7 +31,7 @@ namespace MELVANIA
         /// <summary>
         /// Cleanup runs only when disposing is true. A call with false does nothing here.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using System.Runtime.InteropServices;
 
 namespace MELVANIA
 {
@@ -11,7 +10,7 @@ namespace MELVANIA
         /// spline through the fan's (AirFlowData, PressureData) points, and FanCurveBoundry decides
         /// what happens outside them. Every path writes one FANCALCS row and sets Slope.
         /// </summary>
-        unsafe void MF_SPLINE(int fanIndex, double airflow, double* pressure, double temperature, int iteration, [MarshalAs(UnmanagedType.U1)] bool skipTemperatureCorrection)
+        unsafe void MF_SPLINE(int fanIndex, double airflow, double* pressure, double temperature, int iteration, bool skipTemperatureCorrection)
         {
             int segment = default;
             try

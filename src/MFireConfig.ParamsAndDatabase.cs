@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data.Common;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Security.Cryptography;
@@ -729,9 +728,7 @@ namespace MELVANIA
         /// This function sets whether the saved database will be WELSAVEX RC 4, 5, or 6 compatible
         /// </summary>
         /// <param name="WELSAVEX_Style"></param>
-        public void setOutputType(
-            [MarshalAs(UnmanagedType.U1)]
-        bool WELSAVEX_Style)
+        public void setOutputType(bool WELSAVEX_Style)
             {
             if (WELSAVEX_Style == true)
                 {
@@ -806,9 +803,7 @@ namespace MELVANIA
         /// This function sets whether time information should be recorded or not
         /// </summary>
         /// <param name="TimingState"></param>
-        public void setTimingFlag(
-            [MarshalAs(UnmanagedType.U1)]
-        bool TimingState)
+        public void setTimingFlag(bool TimingState)
             {
             DoTiming = TimingState;
             }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Xml.Serialization;
-using System.Runtime.InteropServices;
 
 namespace MELVANIA
 {
@@ -13,7 +12,7 @@ namespace MELVANIA
         /// the gap between is filled by ascending |R*Q|. Fires' airways are stamped Type 10 once
         /// the order is built.
         /// </summary>
-        private void MF_ARR(int NumOfFires, [MarshalAs(UnmanagedType.U1)] bool JWFANBYTOPO)
+        private void MF_ARR(int NumOfFires, bool JWFANBYTOPO)
         {
             int SortedAirwayIndex;
             int i;
@@ -501,7 +500,7 @@ namespace MELVANIA
         /// point. FanPressure must point to at least one writable double.
         /// </summary>
         private unsafe void SJ_FANFIT(int FanIndex, double AirFlow, double* FanPressure,
-           double NodeTemperature, [MarshalAs(UnmanagedType.U1)] bool BarometricAlgorithm)
+           double NodeTemperature, bool BarometricAlgorithm)
         {
             int OperationPoint;
             string CommaStr;
@@ -576,7 +575,7 @@ namespace MELVANIA
         /// double.
         /// </summary>
         private unsafe void SJ_CONSTANTPRESSURE(int FanIndex, double AirFlow, double* FanPressure,
-          double NodeTemperature, [MarshalAs(UnmanagedType.U1)] bool BarometricAlgorithm)
+          double NodeTemperature, bool BarometricAlgorithm)
         {
             int OperationPoint;
             string CommaStr;

@@ -1223,10 +1223,6 @@ namespace MELVANIA
         #endregion
 
 
-        /// <summary>
-        /// The bool result is marshalled as a single byte when it crosses to native code.
-        /// </summary>
-        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         //Checks to see if thisJunction is in atmosphere
         private static bool FindInAtmosphere(Junction thisJunction)
         {
@@ -1240,10 +1236,6 @@ namespace MELVANIA
             return false;
         }
 
-        /// <summary>
-        /// The bool result is marshalled as a single byte when it crosses to native code.
-        /// </summary>
-        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         //Finds the search int
         private static bool FindSearchInt(int s)
         {
