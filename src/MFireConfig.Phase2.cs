@@ -91,7 +91,7 @@ namespace MELVANIA
                         RestoreStep(start0);
                     }
 
-                    if (TransientState != 1)
+                    if (TransientState != (int)MFireTransientState.Transient)
                     {
                         t = Environment.TickCount;
                         CorrectAirflows(DynamicIterationCounter == 1);
@@ -102,7 +102,7 @@ namespace MELVANIA
                     BuildJunctionLists();
                     TransportStep(start0);
                     WriteTiming(start_time, t, "2_TRANSPORT");
-                    if (TransientState == 1)
+                    if (TransientState == (int)MFireTransientState.Transient)
                     {
                         break;
                     }
