@@ -48,8 +48,8 @@ namespace MELVANIA
 
       // The temperature is copied after the defaulting above, so the density estimate below uses
       // the corrected value.
-      var xv = ReferenceTemperature;
-      if (xv > 110)
+      var temperature = ReferenceTemperature;
+      if (temperature > 110)
       {
         if (OutputUnits == EngineeringUnits.Imperial)
         {
@@ -66,7 +66,7 @@ namespace MELVANIA
       // Ideal-gas air density from the reference temperature, shifted by 460 to absolute degrees,
       // with 53.35 as the gas constant and 2112.6 as the pressure term. Example: 75 gives 2112.6 /
       // (535 * 53.35) = 2112.6 / 28542.25, about 0.0740.
-      var estimatedDensity = 2112.6e0 / ((xv + 460e0) * 53.35e0);
+      var estimatedDensity = 2112.6e0 / ((temperature + 460e0) * 53.35e0);
 
       // A density below 0.001 counts as "not given" and is filled from the estimate. Any other
       // value is compared with the estimate instead.
@@ -86,19 +86,19 @@ namespace MELVANIA
         {
           if (OutputUnits == EngineeringUnits.Imperial)
           {
-            var txt = ReferenceDensity;
-            var tem = ConvertOutputUnits(ConversionType.Density, txt, EngineeringUnits.Imperial);
             CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                            "\r\n * ERROR *  REF. DENSITY MUST MATCH REF. TEMPERATURE AND  ATM. PRESSURE." +
-                           "    CURRENT INPUT = " + tem.ToString("0.00000000") + " LBM/FT3\r\n", outputFlag);
+                           "    CURRENT INPUT = " +
+                           ConvertOutputUnits(ConversionType.Density, ReferenceDensity, EngineeringUnits.Imperial).ToString("0.00000000") +
+                           " LBM/FT3\r\n", outputFlag);
           }
           else
           {
-            var txt = ReferenceDensity;
-            var tem = ConvertOutputUnits(ConversionType.Density, txt, OutputUnits);
             CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                            "\r\n * ERROR *  REF. DENSITY MUST MATCH REF. TEMPERATURE AND  ATM. PRESSURE." +
-                           "    CURRENT INPUT = " + tem.ToString("0.00000000") + " KG/M3\r\n", outputFlag);
+                           "    CURRENT INPUT = " +
+                           ConvertOutputUnits(ConversionType.Density, ReferenceDensity, OutputUnits).ToString("0.00000000") +
+                           " KG/M3\r\n", outputFlag);
           }
 
           return ValidationSuccessful;
@@ -108,45 +108,43 @@ namespace MELVANIA
         {
           if (OutputUnits == EngineeringUnits.Imperial)
           {
-            var txt = ReferenceDensity;
-            var tem = ConvertOutputUnits(ConversionType.Density, txt, EngineeringUnits.Imperial);
             CLogger.LogMsg(LogSeverityLevel.WARNING,
                            "\r\n * WARNING *  REF. DENSITY MUST MATCH REF. TEMPERATURE AND  ATM. PRESSURE." +
-                           "    CURRENT INPUT = " + tem.ToString("0.00000000") + " LBM/FT3\r\n", outputFlag);
+                           "    CURRENT INPUT = " +
+                           ConvertOutputUnits(ConversionType.Density, ReferenceDensity, EngineeringUnits.Imperial).ToString("0.00000000") +
+                           " LBM/FT3\r\n", outputFlag);
           }
           else
           {
-            var txt = ReferenceDensity;
-            var tem = ConvertOutputUnits(ConversionType.Density, txt, OutputUnits);
             CLogger.LogMsg(LogSeverityLevel.WARNING,
                            "\r\n * WARNING *  REF. DENSITY MUST MATCH REF. TEMPERATURE AND  ATM. PRESSURE." +
-                           "    CURRENT INPUT = " + tem.ToString("0.00000000") + " KG/M3\r\n", outputFlag);
+                           "    CURRENT INPUT = " +
+                           ConvertOutputUnits(ConversionType.Density, ReferenceDensity, OutputUnits).ToString("0.00000000") +
+                           " KG/M3\r\n", outputFlag);
           }
         }
       }
 
       // Out-of-range iteration limits are not fatal. They are logged and replaced with 10.
-      int xn;
+      int temperatureIterations;
       {
-        xn = MaxTemperatureIterations;
-        if (xn < 5 || xn > 80)
+        temperatureIterations = MaxTemperatureIterations;
+        if (temperatureIterations < 5 || temperatureIterations > 80)
         {
-          var txt = xn;
           CLogger.LogMsg(LogSeverityLevel.WARNING,
                          "\r\n * WARNING *  'MaxTemperatureIterations' MUST HAVE A VALUE OF 5 TO 80." +
-                         "    CURRENT INPUT = " + txt.ToString("0") + "\r\n DEFAULTING TO 10\r\n");
+                         "    CURRENT INPUT = " + temperatureIterations.ToString("0") + "\r\n DEFAULTING TO 10\r\n");
           MaxTemperatureIterations = 10;
         }
       }
-      int xm;
+      int dynamicIterations;
       {
-        xm = MaxDynamicIterations;
-        if (xm < 5 || xm > 80)
+        dynamicIterations = MaxDynamicIterations;
+        if (dynamicIterations < 5 || dynamicIterations > 80)
         {
-          var txt = xm;
           CLogger.LogMsg(LogSeverityLevel.WARNING,
                          "\r\n * WARNING *  'MaxDynamicIterations' MUST HAVE A VALUE OF 5 TO 80." +
-                         "    CURRENT INPUT = " + txt.ToString("0") + "\r\n DEFAULTING TO 10\r\n");
+                         "    CURRENT INPUT = " + dynamicIterations.ToString("0") + "\r\n DEFAULTING TO 10\r\n");
           MaxDynamicIterations = 10;
         }
       }
@@ -161,8 +159,7 @@ namespace MELVANIA
           break;
         default:
           {
-            var txt = OutputDetail;
-            CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  'OutputDetail' MUST HAVE A VALUE OF '1', '0', '-1' or '-2'." + "    CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+            CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  'OutputDetail' MUST HAVE A VALUE OF '1', '0', '-1' or '-2'." + "    CURRENT INPUT = " + OutputDetail.ToString("0") + "\r\n");
             return ValidationSuccessful;
           }
       }
