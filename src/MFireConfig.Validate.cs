@@ -180,64 +180,53 @@ namespace MELVANIA
         {
           if (Airways[j].Number < 0)
           {
-            var txt = Airways[j].Number;
-            var tem = j;
             CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                           "\r\n * ERROR *  'Airways[" + tem.ToString("0") + "]->Number' CANNOT BE NEGATIVE." +
-                           "  CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+                           "\r\n * ERROR *  'Airways[" + j.ToString("0") + "]->Number' CANNOT BE NEGATIVE." +
+                           "  CURRENT INPUT = " + Airways[j].Number.ToString("0") + "\r\n");
             return ValidationSuccessful;
           }
           // Numbers above 99999 only warn. Negative numbers are fatal.
           if (Airways[j].Number > 99999)
           {
-            var txt = Airways[j].Number;
-            int tem = 99999;
-            var tepa = j;
             CLogger.LogMsg(LogSeverityLevel.WARNING,
-                           "\r\n * WARNING *  'Airways[" + tepa.ToString("0") +
-                           "]->Number' IS GREATER THAN " + tem + ".  CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+                           "\r\n * WARNING *  'Airways[" + j.ToString("0") +
+                           "]->Number' IS GREATER THAN " + 99999 + ".  CURRENT INPUT = " + Airways[j].Number.ToString("0") + "\r\n");
           }
           if (Airways[j].StartJunction < 0)
           {
-            var txt = Airways[j].StartJunction;
-            var tem = Airways[j].Number;
-            CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE 'StartJunction' FOR AIRWAY " + tem.ToString("0") + " CANNOT BE NEGATIVE.    CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+            CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                           "\r\n * ERROR *  THE 'StartJunction' FOR AIRWAY " + Airways[j].Number.ToString("0") +
+                           " CANNOT BE NEGATIVE.    CURRENT INPUT = " + Airways[j].StartJunction.ToString("0") + "\r\n");
             return ValidationSuccessful;
           }
           if (Airways[j].StartJunction > 99999)
           {
-            var txt = Airways[j].StartJunction;
-            var tem = Airways[j].Number;
             CLogger.LogMsg(LogSeverityLevel.WARNING,
-                           "\r\n * WARNING *  THE 'StartJunction' FOR AIRWAY " + tem.ToString("0") +
-                           " IS GREATER THAN " + 99999 + ".    CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+                           "\r\n * WARNING *  THE 'StartJunction' FOR AIRWAY " + Airways[j].Number.ToString("0") +
+                           " IS GREATER THAN " + 99999 + ".    CURRENT INPUT = " + Airways[j].StartJunction.ToString("0") + "\r\n");
           }
 
           if (Airways[j].EndJunction < 0)
           {
-            var txt = Airways[j].EndJunction;
-            var tem = Airways[j].Number;
-            CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE 'EndJunction' FOR AIRWAY " + tem.ToString("0") + " CANNOT BE NEGATIVE.    CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+            CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                           "\r\n * ERROR *  THE 'EndJunction' FOR AIRWAY " + Airways[j].Number.ToString("0") +
+                           " CANNOT BE NEGATIVE.    CURRENT INPUT = " + Airways[j].EndJunction.ToString("0") + "\r\n");
             return ValidationSuccessful;
           }
           if (Airways[j].EndJunction > 99999)
           {
-            var txt = Airways[j].EndJunction;
-            var tem = Airways[j].Number;
             CLogger.LogMsg(LogSeverityLevel.WARNING,
-                           "\r\n * WARNING *  THE 'EndJunction' FOR AIRWAY " + tem.ToString("0") +
-                           " IS GREATER THAN " + 99999 + ".    CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+                           "\r\n * WARNING *  THE 'EndJunction' FOR AIRWAY " + Airways[j].Number.ToString("0") +
+                           " IS GREATER THAN " + 99999 + ".    CURRENT INPUT = " + Airways[j].EndJunction.ToString("0") + "\r\n");
           }
 
           // Type must be -1, 0 or 1. Type -1 is checked further on as a fixed airflow, type 1 as a
           // fan, and type 0 gets its resistance derived from dimensions.
           if (Airways[j].Type < -1 || Airways[j].Type > 1)
           {
-            var txt = Airways[j].Type;
-            var tem = Airways[j].Number;
             CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                           "\r\n * ERROR *  'Type' FOR AIRWAY " + tem.ToString("0") +
-                           " MUST HAVE A VALUE OF '-1', '0' OR '1'.    CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+                           "\r\n * ERROR *  'Type' FOR AIRWAY " + Airways[j].Number.ToString("0") +
+                           " MUST HAVE A VALUE OF '-1', '0' OR '1'.    CURRENT INPUT = " + Airways[j].Type.ToString("0") + "\r\n");
             return ValidationSuccessful;
           }
 
@@ -247,21 +236,17 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var txt = Airways[j].FrictionFactor;
-              var txa = ConvertOutputUnits(ConversionType.FrictionFactor, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'FrictionFactor' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " LBM*MIN2/FT4\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.FrictionFactor, Airways[j].FrictionFactor, OutputUnits).ToString("0.00000000") + " LBM*MIN2/FT4\r\n", outputFlag);
             }
             else
             {
-              var txt = Airways[j].FrictionFactor;
-              var txa = ConvertOutputUnits(ConversionType.FrictionFactor, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'FrictionFactor' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " KG/M3\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.FrictionFactor, Airways[j].FrictionFactor, OutputUnits).ToString("0.00000000") + " KG/M3\r\n", outputFlag);
             }
 
             return ValidationSuccessful;
@@ -270,21 +255,17 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var txt = Airways[j].Length;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'Length' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Length, OutputUnits).ToString("0.00000000") + " FT\r\n", outputFlag);
             }
             else
             {
-              var txt = Airways[j].Length;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'Length' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " M\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Length, OutputUnits).ToString("0.00000000") + " M\r\n", outputFlag);
             }
             return ValidationSuccessful;
           }
@@ -293,21 +274,17 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var txt = Airways[j].CrossSectionalArea;
-              var txa = ConvertOutputUnits(ConversionType.Area, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'CrossSectionalArea' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT2\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Area, Airways[j].CrossSectionalArea, OutputUnits).ToString("0.00000000") + " FT2\r\n", outputFlag);
             }
             else
             {
-              var txt = Airways[j].CrossSectionalArea;
-              var txa = ConvertOutputUnits(ConversionType.Area, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'CrossSectionalArea' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " M2\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Area, Airways[j].CrossSectionalArea, OutputUnits).ToString("0.00000000") + " M2\r\n", outputFlag);
             }
 
             return ValidationSuccessful;
@@ -316,21 +293,17 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var txt = Airways[j].Perimeter;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'Perimeter' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Perimeter, OutputUnits).ToString("0.00000000") + " FT\r\n", outputFlag);
             }
             else
             {
-              var txt = Airways[j].Perimeter;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'Perimeter' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " M\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Perimeter, OutputUnits).ToString("0.00000000") + " M\r\n", outputFlag);
             }
             return ValidationSuccessful;
           }
@@ -342,21 +315,21 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var tem = Airways[j].Number;
-              var txt = Airways[j].Perimeter;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              var txb = Airways[j].CrossSectionalArea;
-              var txc = ConvertOutputUnits(ConversionType.Area, txb, OutputUnits);
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE 'CrossSectionalArea' (" + txc.ToString("0.00000000") + " FT2) AND " + " 'Perimeter' (" + txa.ToString("0.00000000") + " FT) FOR AIRWAY " + tem.ToString("0") + " ARE UNREASONABLE.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  THE 'CrossSectionalArea' (" +
+                             ConvertOutputUnits(ConversionType.Area, Airways[j].CrossSectionalArea, OutputUnits).ToString("0.00000000") +
+                             " FT2) AND " + " 'Perimeter' (" +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Perimeter, OutputUnits).ToString("0.00000000") +
+                             " FT) FOR AIRWAY " + Airways[j].Number.ToString("0") + " ARE UNREASONABLE.\r\n", outputFlag);
             }
             else
             {
-              var tem = Airways[j].Number;
-              var txt = Airways[j].Perimeter;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              var txb = Airways[j].CrossSectionalArea;
-              var txc = ConvertOutputUnits(ConversionType.Area, txb, OutputUnits);
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE 'CrossSectionalArea' (" + txc.ToString("0.00000000") + " M2) AND " + " 'Perimeter' (" + txa.ToString("0.00000000") + " M) FOR AIRWAY " + tem.ToString("0") + " ARE UNREASONABLE.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  THE 'CrossSectionalArea' (" +
+                             ConvertOutputUnits(ConversionType.Area, Airways[j].CrossSectionalArea, OutputUnits).ToString("0.00000000") +
+                             " M2) AND " + " 'Perimeter' (" +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Perimeter, OutputUnits).ToString("0.00000000") + " M) FOR AIRWAY " +
+                             Airways[j].Number.ToString("0") + " ARE UNREASONABLE.\r\n", outputFlag);
             }
 
             return ValidationSuccessful;
@@ -366,17 +339,17 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var tem = Airways[j].Number;
-              var txt = Airways[j].CrossSectionalArea;
-              var txa = ConvertOutputUnits(ConversionType.Area, txt, OutputUnits);
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE 'CrossSectionalArea' (" + txa.ToString("0.00000000") + " FT2) FOR AIRWAY " + tem.ToString("0") + " IS UNREASONABLE.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  THE 'CrossSectionalArea' (" +
+                             ConvertOutputUnits(ConversionType.Area, Airways[j].CrossSectionalArea, OutputUnits).ToString("0.00000000") +
+                             " FT2) FOR AIRWAY " + Airways[j].Number.ToString("0") + " IS UNREASONABLE.\r\n", outputFlag);
             }
             else
             {
-              var tem = Airways[j].Number;
-              var txt = Airways[j].CrossSectionalArea;
-              var txa = ConvertOutputUnits(ConversionType.Area, txt, OutputUnits);
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE 'CrossSectionalArea' (" + txa.ToString("0.00000000") + " M2) FOR AIRWAY " + tem.ToString("0") + " IS UNREASONABLE.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  THE 'CrossSectionalArea' (" +
+                             ConvertOutputUnits(ConversionType.Area, Airways[j].CrossSectionalArea, OutputUnits).ToString("0.00000000") +
+                             " M2) FOR AIRWAY " + Airways[j].Number.ToString("0") + " IS UNREASONABLE.\r\n", outputFlag);
             }
             return ValidationSuccessful;
           }
@@ -385,17 +358,17 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var tem = Airways[j].Number;
-              var txt = Airways[j].Perimeter;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE 'Perimeter' (" + txa.ToString("0.00000000") + " FT) FOR AIRWAY " + tem.ToString("0") + " IS UNREASONABLE.\r\n", true);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  THE 'Perimeter' (" +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Perimeter, OutputUnits).ToString("0.00000000") +
+                             " FT) FOR AIRWAY " + Airways[j].Number.ToString("0") + " IS UNREASONABLE.\r\n", true);
             }
             else
             {
-              var tem = Airways[j].Number;
-              var txt = Airways[j].Perimeter;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  'Perimeter' (" + txa.ToString("0.00000000") + " M) FOR AIRWAY " + tem.ToString("0") + " IS UNREASONABLE.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  'Perimeter' (" +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Perimeter, OutputUnits).ToString("0.00000000") + " M) FOR AIRWAY " +
+                             Airways[j].Number.ToString("0") + " IS UNREASONABLE.\r\n", outputFlag);
             }
 
             return ValidationSuccessful;
@@ -407,21 +380,17 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var txt = Airways[j].FlowRate;
-              var txa = ConvertOutputUnits(ConversionType.Airflow, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  THE SPECIFIED FIXED AIRFLOW FOR AIRWAY " + tem.ToString("0") + " WAS\r\n" +
-                             " UNLIKELY SMALL OR NEGATIVE.  INPUT OF Q WAS " + RJ(txa.ToString("0.0"), 12) + " FT3/MIN\r\n", outputFlag);
+                             "\r\n * ERROR *  THE SPECIFIED FIXED AIRFLOW FOR AIRWAY " + Airways[j].Number.ToString("0") + " WAS\r\n" +
+                             " UNLIKELY SMALL OR NEGATIVE.  INPUT OF Q WAS " +
+                             RJ(ConvertOutputUnits(ConversionType.Airflow, Airways[j].FlowRate, OutputUnits).ToString("0.0"), 12) + " FT3/MIN\r\n", outputFlag);
             }
             else
             {
-              var txt = Airways[j].FlowRate;
-              var txa = ConvertOutputUnits(ConversionType.Airflow, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  THE SPECIFIED FIXED AIRFLOW FOR AIRWAY " + tem.ToString("0") + " WAS\r\n" +
-                             " UNLIKELY SMALL OR NEGATIVE.  INPUT OF Q WAS " + RJ(txa.ToString("0.0"), 12) + " M3/SEC\r\n", outputFlag);
+                             "\r\n * ERROR *  THE SPECIFIED FIXED AIRFLOW FOR AIRWAY " + Airways[j].Number.ToString("0") + " WAS\r\n" +
+                             " UNLIKELY SMALL OR NEGATIVE.  INPUT OF Q WAS " +
+                             RJ(ConvertOutputUnits(ConversionType.Airflow, Airways[j].FlowRate, OutputUnits).ToString("0.0"), 12) + " M3/SEC\r\n", outputFlag);
             }
 
             return ValidationSuccessful;
@@ -433,18 +402,15 @@ namespace MELVANIA
             Airways[j].FlowRate = 1e3;
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.WARNING,
-                             "\r\n * WARNING *  THE FLOWRATE FOR AIRWAY " + tem.ToString("0") +
+                             "\r\n * WARNING *  THE FLOWRATE FOR AIRWAY " + Airways[j].Number.ToString("0") +
                              " HAS BEEN SET TO 1000.\r\n");
             }
             else
             {
-              var tem = Airways[j].Number;
-              var txt = 1e3;
-              var txa = ConvertOutputUnits(ConversionType.Airflow, txt, OutputUnits);
               CLogger.LogMsg(LogSeverityLevel.WARNING,
-                             "\r\n * WARNING *  THE FLOWRATE FOR AIRWAY " + tem.ToString("0") + " HAS BEEN SET TO " + txa + ".\r\n");
+                             "\r\n * WARNING *  THE FLOWRATE FOR AIRWAY " + Airways[j].Number.ToString("0") + " HAS BEEN SET TO " +
+                             ConvertOutputUnits(ConversionType.Airflow, 1e3, OutputUnits) + ".\r\n");
             }
           }
           // Resistance is derived only for type 0 airways whose resistance is zero or negative. A
