@@ -458,27 +458,29 @@ namespace MELVANIA
             // where zero is allowed.
             if (Junctions[c].Number <= 0 || Junctions[c].Number > 99999)
             {
-              var txt = Junctions[c].Number;
-              var tem = c;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  'Junctions[" + tem.ToString("0") + "]->Number' MUST HAVE A VALUE OF 1 TO " + 99999 + ".    CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  'Junctions[" + c.ToString("0") + "]->Number' MUST HAVE A VALUE OF 1 TO " + 99999 +
+                             ".    CURRENT INPUT = " + Junctions[c].Number.ToString("0") + "\r\n");
               return ValidationSuccessful;
             }
             // 0 to 100 % is a hard limit. Above 5 % is only a warning on the next check.
             if (Junctions[c].CH4InitialConc < 0e0 || Junctions[c].CH4InitialConc > 1e2)
             {
-              var txt = Junctions[c].Number;
-              var txa = Junctions[c].CH4InitialConc;
               if (OutputUnits == EngineeringUnits.Imperial)
               {
-                var tem = ConvertOutputUnits(ConversionType.Concentration, txa, OutputUnits);
                 CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                               "\r\n * ERROR *  THE 'CH4InitialConc' (" + tem.ToString("0.00000000") + " %) FOR JUNCTION " + txt.ToString("0") + " IS INVALID.  IT MUST BE WITHIN 0.0 (NO CH4) AND 100.0 (PURE CH4).\r\n", outputFlag);
+                               "\r\n * ERROR *  THE 'CH4InitialConc' (" +
+                               ConvertOutputUnits(ConversionType.Concentration, Junctions[c].CH4InitialConc, OutputUnits).ToString("0.00000000") +
+                               " %) FOR JUNCTION " + Junctions[c].Number.ToString("0") +
+                               " IS INVALID.  IT MUST BE WITHIN 0.0 (NO CH4) AND 100.0 (PURE CH4).\r\n", outputFlag);
               }
               else
               {
-                var tem = ConvertOutputUnits(ConversionType.Concentration, txa, OutputUnits);
                 CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                               "\r\n * ERROR *  THE 'CH4InitialConc' (" + tem.ToString("0.00000000") + " %) FOR JUNCTION " + txt.ToString("0") + " IS INVALID.  IT MUST BE WITHIN 0.0 (NO CH4) AND 100.0 (PURE CH4).\r\n", outputFlag);
+                               "\r\n * ERROR *  THE 'CH4InitialConc' (" +
+                               ConvertOutputUnits(ConversionType.Concentration, Junctions[c].CH4InitialConc, OutputUnits).ToString("0.00000000") +
+                               " %) FOR JUNCTION " + Junctions[c].Number.ToString("0") +
+                               " IS INVALID.  IT MUST BE WITHIN 0.0 (NO CH4) AND 100.0 (PURE CH4).\r\n", outputFlag);
               }
 
               return ValidationSuccessful;
@@ -487,21 +489,17 @@ namespace MELVANIA
             {
               if (OutputUnits == EngineeringUnits.Imperial)
               {
-                var txt = Junctions[c].Number;
-                var txa = Junctions[c].CH4InitialConc;
-                var tem = ConvertOutputUnits(ConversionType.Concentration, txa, OutputUnits);
                 CLogger.LogMsg(LogSeverityLevel.WARNING,
-                               "\r\n * WARNING *  AN UNLIKELY INPUT OF CH4 CONCENTRATION" + RJ(tem.ToString("0.0"), 6) + " %\r\n" +
-                               " AT JUNCTION " + RJ(txt.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
+                               "\r\n * WARNING *  AN UNLIKELY INPUT OF CH4 CONCENTRATION" +
+                               RJ(ConvertOutputUnits(ConversionType.Concentration, Junctions[c].CH4InitialConc, OutputUnits).ToString("0.0"), 6) + " %\r\n" +
+                               " AT JUNCTION " + RJ(Junctions[c].Number.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
               }
               else
               {
-                var txt = Junctions[c].Number;
-                var txa = Junctions[c].CH4InitialConc;
-                var tem = ConvertOutputUnits(ConversionType.Concentration, txa, OutputUnits);
                 CLogger.LogMsg(LogSeverityLevel.WARNING,
-                               "\r\n * WARNING *  AN UNLIKELY INPUT OF 'CH4InitialConc' (" + RJ(tem.ToString("0.0"), 6) + " %\r\n" +
-                               " AT JUNCTION " + RJ(txt.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
+                               "\r\n * WARNING *  AN UNLIKELY INPUT OF 'CH4InitialConc' (" +
+                               RJ(ConvertOutputUnits(ConversionType.Concentration, Junctions[c].CH4InitialConc, OutputUnits).ToString("0.0"), 6) + " %\r\n" +
+                               " AT JUNCTION " + RJ(Junctions[c].Number.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
               }
             }
             // Junction temperatures more than 50 away from 75 only warn. Nothing is changed.
@@ -509,18 +507,17 @@ namespace MELVANIA
             {
               if (OutputUnits == EngineeringUnits.Imperial)
               {
-                var txt = Junctions[c].Number;
-                var txa = Junctions[c].Temperature;
-                var tem = ConvertOutputUnits(ConversionType.Temperature, txa, OutputUnits);
                 CLogger.LogMsg(LogSeverityLevel.WARNING,
-                               "\r\n * WARNING *  AN UNLIKELY INPUT OF 'Temperature' (" + tem.ToString("0.00000000") + " DEG.F) FOR JUNCTION " + RJ(txt.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
+                               "\r\n * WARNING *  AN UNLIKELY INPUT OF 'Temperature' (" +
+                               ConvertOutputUnits(ConversionType.Temperature, Junctions[c].Temperature, OutputUnits).ToString("0.00000000") +
+                               " DEG.F) FOR JUNCTION " + RJ(Junctions[c].Number.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
               }
               else
               {
-                var txt = Junctions[c].Number;
-                var txa = ConvertOutputUnits(ConversionType.Temperature, Junctions[c].Temperature);
                 CLogger.LogMsg(LogSeverityLevel.WARNING,
-                               "\r\n * WARNING *  AN UNLIKELY INPUT OF 'Temperature' (" + txa.ToString("0.00000000") + " DEG.C) FOR JUNCTION " + RJ(txt.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
+                               "\r\n * WARNING *  AN UNLIKELY INPUT OF 'Temperature' (" +
+                               ConvertOutputUnits(ConversionType.Temperature, Junctions[c].Temperature).ToString("0.00000000") +
+                               " DEG.C) FOR JUNCTION " + RJ(Junctions[c].Number.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
               }
             }
             c = c + 1;
@@ -548,8 +545,8 @@ namespace MELVANIA
             // A fan on an unknown airway is only a warning. Its curve is still checked.
             if (a >= NumOfAirways)
             {
-              var txt = Fans[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.WARNING, "\r\n * WARNING *  FAN " + txt.ToString("0") + " IS ISOLATED FROM THE NETWORK.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.WARNING,
+                             "\r\n * WARNING *  FAN " + Fans[i].AirwayNo.ToString("0") + " IS ISOLATED FROM THE NETWORK.\r\n", outputFlag);
             }
             // Curves must have 1 to 40 points. The loop index advances only in this branch,
             // because the other branch returns.
@@ -572,17 +569,17 @@ namespace MELVANIA
                   }
                   if (Fans[i].Data[k].AirFlowData < 0e0)
                   {
-                    var txa = Fans[i].AirwayNo;
-                    CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  NEGATIVE 'AirFlowData' INPUT DETECTED FOR FAN " + txa.ToString("0") + ".\r\n", outputFlag);
+                    CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                                   "\r\n * ERROR *  NEGATIVE 'AirFlowData' INPUT DETECTED FOR FAN " + Fans[i].AirwayNo.ToString("0") + ".\r\n", outputFlag);
                     return ValidationSuccessful;
                   }
                   k = k + 1;
                 } while (k < Fans[i].DataCount - 1);
                 if (outOfOrder == true)
                 {
-                  var txa = Fans[i].AirwayNo;
                   CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                                 "\r\n * ERROR *  FAN CURVE INPUT MUST BE IN THE ORDER FROM LOW-QF TO HIGH-QF. INVALID ORDER DETECTED FOR FAN  " + txa.ToString("0") + ".\r\n", outputFlag);
+                                 "\r\n * ERROR *  FAN CURVE INPUT MUST BE IN THE ORDER FROM LOW-QF TO HIGH-QF. INVALID ORDER DETECTED FOR FAN  " +
+                                 Fans[i].AirwayNo.ToString("0") + ".\r\n", outputFlag);
                   return ValidationSuccessful;
                 }
               }
@@ -590,26 +587,23 @@ namespace MELVANIA
             }
             else
             {
-              var txa = 40;
-              var txb = Fans[i].DataCount;
-              var txc = Fans[i].AirwayNo;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  FAN CURVE FOR FAN " + txc.ToString("0") + " CONTAINS " + txb.ToString("0") +
-                             " POINTS WHICH IS BEYOND THE CAPACITY OF THE DATA ARRAY (" + txa.ToString("0") + ").\r\n", outputFlag);
+                             "\r\n * ERROR *  FAN CURVE FOR FAN " + Fans[i].AirwayNo.ToString("0") + " CONTAINS " + Fans[i].DataCount.ToString("0") +
+                             " POINTS WHICH IS BEYOND THE CAPACITY OF THE DATA ARRAY (" + 40.ToString("0") + ").\r\n", outputFlag);
               return ValidationSuccessful;
             }
           } while (i < NumOfFans);
         }
       }
 
-      var j1 = 0;
+      var airwayIndex = 0;
       if (NumOfAirways > 0)
       {
         do
         {
           // A type 1 airway with no matching fan curve is treated as a fixed-pressure fan, and its
           // Resistance field holds the fan pressure.
-          if (Airways[j1].Type == (int)AirwayType.Fan)
+          if (Airways[airwayIndex].Type == (int)AirwayType.Fan)
           {
             // This check runs only when at least one fan is defined. With no fans at all, type 1
             // airways are not pressure-checked here.
@@ -621,7 +615,7 @@ namespace MELVANIA
               {
                 do
                 {
-                  if (Airways[j1].Number == Fans[f].AirwayNo)
+                  if (Airways[airwayIndex].Number == Fans[f].AirwayNo)
                   {
                     fanFound = true;
                     break;
@@ -631,50 +625,45 @@ namespace MELVANIA
               }
               if (!fanFound)
               {
-                if (Airways[j1].Resistance < 0e0)
+                if (Airways[airwayIndex].Resistance < 0e0)
                 {
                   if (OutputUnits == EngineeringUnits.Imperial)
                   {
-                    var txt = Airways[j1].Resistance;
-                    var txd = Airways[j1].Number;
                     CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                                   "\r\n * ERROR *  FIXED-PRESSURE FAN " + txd.ToString("0") + " HAS AN ILLEGAL NEGATIVE PRESSURE VALUE " + txt.ToString("0.000") + ".\r\n", outputFlag);
+                                   "\r\n * ERROR *  FIXED-PRESSURE FAN " + Airways[airwayIndex].Number.ToString("0") +
+                                   " HAS AN ILLEGAL NEGATIVE PRESSURE VALUE " + Airways[airwayIndex].Resistance.ToString("0.000") + ".\r\n", outputFlag);
                   }
                   else
                   {
-                    var txe = ConvertOutputUnits(ConversionType.Resistance, Airways[j1].Resistance);
-                    var txd = Airways[j1].Number;
                     CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                                   "\r\n * ERROR *  FIXED-PRESSURE FAN " + txd.ToString("0") + " HAS AN ILLEGAL NEGATIVE PRESSURE VALUE " + txe.ToString("0.000") + ".\r\n", outputFlag);
+                                   "\r\n * ERROR *  FIXED-PRESSURE FAN " + Airways[airwayIndex].Number.ToString("0") +
+                                   " HAS AN ILLEGAL NEGATIVE PRESSURE VALUE " +
+                                   ConvertOutputUnits(ConversionType.Resistance, Airways[airwayIndex].Resistance).ToString("0.000") + ".\r\n", outputFlag);
                   }
                   return ValidationSuccessful;
                 }
                 // Pressures above 18 only warn. Negative pressures are fatal.
-                if (Airways[j1].Resistance > 18e0)
+                if (Airways[airwayIndex].Resistance > 18e0)
                 {
                   if (OutputUnits == EngineeringUnits.Imperial)
                   {
-                    var txt = Airways[j1].Resistance;
-                    var txd = Airways[j1].Number;
                     CLogger.LogMsg(LogSeverityLevel.WARNING,
-                                   "\r\n * WARNING *  THE INPUT VALUE FOR FIXED-PRESSURE FAN " + txd.ToString("0") +
-                                   " WAS\r\n UNLIKELY TOO LARGE. THE INPUT FAN PRESSURE WAS " + RJ(txt.ToString("0.000"), 9) + ".\r\n", outputFlag);
+                                   "\r\n * WARNING *  THE INPUT VALUE FOR FIXED-PRESSURE FAN " + Airways[airwayIndex].Number.ToString("0") +
+                                   " WAS\r\n UNLIKELY TOO LARGE. THE INPUT FAN PRESSURE WAS " + RJ(Airways[airwayIndex].Resistance.ToString("0.000"), 9) + ".\r\n", outputFlag);
                   }
                   else
                   {
-                    var txt = Airways[j1].Resistance;
-                    var txe = ConvertOutputUnits(ConversionType.Resistance, txt);
-                    var txd = Airways[j1].Number;
                     CLogger.LogMsg(LogSeverityLevel.WARNING,
-                                   "\r\n * WARNING *  THE INPUT VALUE FOR FIXED-PRESSURE FAN " + txd.ToString("0") +
-                                   " WAS\r\n UNLIKELY TOO LARGE. THE INPUT FAN PRESSURE WAS " + RJ(txe.ToString("0.000"), 9) + ".\r\n", outputFlag);
+                                   "\r\n * WARNING *  THE INPUT VALUE FOR FIXED-PRESSURE FAN " + Airways[airwayIndex].Number.ToString("0") +
+                                   " WAS\r\n UNLIKELY TOO LARGE. THE INPUT FAN PRESSURE WAS " +
+                                   RJ(ConvertOutputUnits(ConversionType.Resistance, Airways[airwayIndex].Resistance).ToString("0.000"), 9) + ".\r\n", outputFlag);
                   }
                 }
               }
             }
           }
-          j1 = j1 + 1;
-        } while (j1 < NumOfAirways);
+          airwayIndex = airwayIndex + 1;
+        } while (airwayIndex < NumOfAirways);
       }
 
       // The flag is set when at least one fan curve belongs to a type 1 airway. Without such a
@@ -685,18 +674,18 @@ namespace MELVANIA
       {
         do
         {
-          var j2 = 0;
+          var j = 0;
           if (NumOfAirways > 0)
           {
             do
             {
-              if (Airways[j2].Type == (int)AirwayType.Fan &&
-                  Airways[j2].Number == Fans[d].AirwayNo)
+              if (Airways[j].Type == (int)AirwayType.Fan &&
+                  Airways[j].Number == Fans[d].AirwayNo)
               {
                 fanAirwayFound = true;
               }
-              j2 = j2 + 1;
-            } while (j2 < NumOfAirways);
+              j = j + 1;
+            } while (j < NumOfAirways);
           }
           d = d + 1;
         } while (d < NumOfFans);
