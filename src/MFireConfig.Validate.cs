@@ -699,8 +699,10 @@ namespace MELVANIA
         // More than one source is allowed, but it draws a warning.
         if (NumOfFires > 1)
         {
-          var txa = NumOfFires;
-          CLogger.LogMsg(LogSeverityLevel.WARNING, "\r\n * WARNING *  A MINE NETWORK CONTAINING MORE THAN ONE FIRE/HEAT/CONTAMINATION SOURCE " + "MAY PRODUCE UNPREDICTABLE RESULTS.  " + txa.ToString("0") + " FIRE/HEAT/CONTAMINATION SOURCES HAVE BEEN SPECIFIED IN THIS MINE NETWORK.\r\n");
+          CLogger.LogMsg(LogSeverityLevel.WARNING,
+                         "\r\n * WARNING *  A MINE NETWORK CONTAINING MORE THAN ONE FIRE/HEAT/CONTAMINATION SOURCE " +
+                         "MAY PRODUCE UNPREDICTABLE RESULTS.  " + NumOfFires.ToString("0") +
+                         " FIRE/HEAT/CONTAMINATION SOURCES HAVE BEEN SPECIFIED IN THIS MINE NETWORK.\r\n");
         }
         var i = 0;
         if (NumOfFires > 0)
@@ -725,8 +727,9 @@ namespace MELVANIA
             }
             if (!airwayFound)
             {
-              var txg = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  HEAT SOURCE " + txg.ToString("0") + " DOES NOT MATCH ANY AIRWAY IN THE NETWORK.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  HEAT SOURCE " + Fires[i].AirwayNo.ToString("0") +
+                             " DOES NOT MATCH ANY AIRWAY IN THE NETWORK.\r\n", outputFlag);
               return ValidationSuccessful;
             }
             // The fire airway's start junction must appear in the junction list. This lookup runs
@@ -747,114 +750,124 @@ namespace MELVANIA
             }
             if (!junctionFound)
             {
-              var txi = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE STARTING JUNCTION NUMBER OF HEAT SOURCE " + txi.ToString("0") + " COULD NOT BE FOUND.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  THE STARTING JUNCTION NUMBER OF HEAT SOURCE " + Fires[i].AirwayNo.ToString("0") +
+                             " COULD NOT BE FOUND.\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].ContamFlowRate < 0)
             {
-              var txa = ConvertOutputUnits(ConversionType.Airflow, Fires[i].ContamFlowRate);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'ContamFlowRate' FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'ContamFlowRate' FOR HEAT SOURCE " +
+                             Fires[i].AirwayNo.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Airflow, Fires[i].ContamFlowRate).ToString("0.00000000") + " FT\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].ContamConcentration < 0)
             {
-              var txa = ConvertOutputUnits(ConversionType.Concentration, Fires[i].ContamConcentration);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'ContamConcentration' FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " %\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'ContamConcentration' FOR HEAT SOURCE " +
+                             Fires[i].AirwayNo.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Concentration, Fires[i].ContamConcentration).ToString("0.00000000") + " %\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].ContamConcentration > 100e0)
             {
-              var txa = ConvertOutputUnits(ConversionType.Concentration, Fires[i].ContamConcentration);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  'ContamConcentration' HIGHER THAN 100% FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " %\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  'ContamConcentration' HIGHER THAN 100% FOR HEAT SOURCE " +
+                             Fires[i].AirwayNo.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Concentration, Fires[i].ContamConcentration).ToString("0.00000000") + " %\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].O2ConcLeavingFire < 0)
             {
-              var txa = ConvertOutputUnits(ConversionType.Concentration, Fires[i].O2ConcLeavingFire);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'O2ConcLeavingFire' FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'O2ConcLeavingFire' FOR HEAT SOURCE " +
+                             Fires[i].AirwayNo.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Concentration, Fires[i].O2ConcLeavingFire).ToString("0.00000000") + " FT\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].ContamPerCuFtO2 < 0)
             {
-              var txa = ConvertOutputUnits(ConversionType.ContamPerCuFtO2, Fires[i].ContamPerCuFtO2);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'ContamPerCuFtO2' FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'ContamPerCuFtO2' FOR HEAT SOURCE " +
+                             Fires[i].AirwayNo.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.ContamPerCuFtO2, Fires[i].ContamPerCuFtO2).ToString("0.00000000") + " FT\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].HeatPerCuFtO2 < 0)
             {
-              var txa = ConvertOutputUnits(ConversionType.HeatPerCuFtO2, Fires[i].HeatPerCuFtO2);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'HeatPerCuFtO2' FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'HeatPerCuFtO2' FOR HEAT SOURCE " +
+                             Fires[i].AirwayNo.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.HeatPerCuFtO2, Fires[i].HeatPerCuFtO2).ToString("0.00000000") + " FT\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].TransitionTime < 1e-05)
             {
-              var txa = Fires[i].TransitionTime;
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  'TransitionTime' LESS THAN 1.0E-5 MINS FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " MINS\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  'TransitionTime' LESS THAN 1.0E-5 MINS FOR HEAT SOURCE " + Fires[i].AirwayNo.ToString("0") +
+                             ".    CURRENT INPUT = " + Fires[i].TransitionTime.ToString("0.00000000") + " MINS\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].StandardAirFlow < 0e0)
             {
-              var txa = ConvertOutputUnits(ConversionType.Airflow, Fires[i].StandardAirFlow);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'StandardAirFlow' FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'StandardAirFlow' FOR HEAT SOURCE " +
+                             Fires[i].AirwayNo.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Airflow, Fires[i].StandardAirFlow).ToString("0.00000000") + " FT\r\n", outputFlag);
               return ValidationSuccessful;
             }
             // The temperature estimate is made only for standard airflows above 10. Smaller flows
             // skip it, which avoids the division by a near-zero flow.
             if (Fires[i].StandardAirFlow > 10e0)
             {
-              var txf = Fires[i].HeatInput * 2e0;
-              var txe = txf / (Fires[i].StandardAirFlow * ReferenceDensity * 24e-6);
-              // The rise term txe is added to (T + 9900)^2 and the square root is taken. Example:
+              var riseTerm = Fires[i].HeatInput * 2e0 / (Fires[i].StandardAirFlow * ReferenceDensity * 24e-6);
+              // The rise term riseTerm is added to (T + 9900)^2 and the square root is taken. Example:
               // T = 75 gives 9975^2 = 99,500,625. The sum drops below 9.4e7, and is reported as an
-              // error, only when txe is below about -5.5e6, which a negative HeatInput can
+              // error, only when riseTerm is below about -5.5e6, which a negative HeatInput can
               // produce.
-              var txr = Math.Pow(ReferenceTemperature + 9900e0, 2e0) + txe;
+              var rootArgument = Math.Pow(ReferenceTemperature + 9900e0, 2e0) + riseTerm;
               // 9.4e7 keeps the square-root argument positive. Its root, about 9695, makes -205
-              // the lowest estimate txq can take.
-              if (txr >= 9.4e+07)
+              // the lowest estimate estimatedTemperature can take.
+              if (rootArgument >= 9.4e+07)
               {
-                var txq = Math.Sqrt(txr) - 9900e0;
+                var estimatedTemperature = Math.Sqrt(rootArgument) - 9900e0;
                 // The abnormal-temperature warning applies only to sources that use no oxygen and
                 // produce no contaminant or heat per unit of oxygen.
                 if (Fires[i].O2ConcLeavingFire <= 0.1e0 && Fires[i].ContamPerCuFtO2 <= 1.0e-3 &&
                     Fires[i].HeatPerCuFtO2 < 1e0)
                 {
-                  if (txq < -70e0 || txq > 3e3)
+                  if (estimatedTemperature < -70e0 || estimatedTemperature > 3e3)
                   {
-                    var txl = Fires[i].AirwayNo;
                     CLogger.LogMsg(LogSeverityLevel.WARNING,
-                                   "\r\n * WARNING *  ABNORMAL TEMPERATURE MAY RESULT IN AIRWAY " + txl.ToString("0") + ".  ADJUST 'HeatInput' AND/OR 'StandardAirFlow'.\r\n", outputFlag);
+                                   "\r\n * WARNING *  ABNORMAL TEMPERATURE MAY RESULT IN AIRWAY " + Fires[i].AirwayNo.ToString("0") +
+                                   ".  ADJUST 'HeatInput' AND/OR 'StandardAirFlow'.\r\n", outputFlag);
                   }
                 }
               }
               else
               {
-                var txl = Fires[i].AirwayNo;
-                CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  ABNORMAL TEMPERATURE WAS RESULTED IN AIRWAY " + txl.ToString("0") + ".  ADJUST 'HeatInput' AND/OR 'StandardAirFlow'.\r\n", outputFlag);
+                CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                               "\r\n * ERROR *  ABNORMAL TEMPERATURE WAS RESULTED IN AIRWAY " + Fires[i].AirwayNo.ToString("0") +
+                               ".  ADJUST 'HeatInput' AND/OR 'StandardAirFlow'.\r\n", outputFlag);
                 return ValidationSuccessful;
               }
             }
             if (Fires[i].HeatPerCuFtO2 >= 500e0)
             {
-              var txa = ConvertOutputUnits(ConversionType.HeatPerCuFtO2, Fires[i].HeatPerCuFtO2);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.WARNING, "\r\n * WARNING *  'HeatPerCuFtO2' FOR HEAT SOURCE " + txc.ToString("0") + " IS UNLIKELY HIGH,  ANOMALOUS CONSEQUENCE MAY RESULT.    CURRENT INPUT = " + txa.ToString("0.00000000") + "\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.WARNING,
+                             "\r\n * WARNING *  'HeatPerCuFtO2' FOR HEAT SOURCE " + Fires[i].AirwayNo.ToString("0") +
+                             " IS UNLIKELY HIGH,  ANOMALOUS CONSEQUENCE MAY RESULT.    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.HeatPerCuFtO2, Fires[i].HeatPerCuFtO2).ToString("0.00000000") + "\r\n", outputFlag);
             }
             // A negative heat input marks a cooling station. Its oxygen, contaminant and
             // heat-per-oxygen values are zeroed after they have passed the checks above.
             if (Fires[i].HeatInput < 0e0)
             {
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.INFO, "\r\n * ATTENTION *  AIRWAY " + txc.ToString("0") + " IS DECLARED AS A FIXED-CAPACITY COOLING STATION.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.INFO,
+                             "\r\n * ATTENTION *  AIRWAY " + Fires[i].AirwayNo.ToString("0") +
+                             " IS DECLARED AS A FIXED-CAPACITY COOLING STATION.\r\n", outputFlag);
               Fires[i].O2ConcLeavingFire = 0e0;
               Fires[i].ContamPerCuFtO2 = 0e0;
               Fires[i].HeatPerCuFtO2 = 0e0;
