@@ -895,30 +895,27 @@ namespace MELVANIA
       }
       if (!startFound)
       {
-        var txj = StartJunction;
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                       "\r\n * ERROR *  'StartJunction' " + txj.ToString("0") + " NOT FOUND.\r\n", outputFlag);
+                       "\r\n * ERROR *  'StartJunction' " + StartJunction.ToString("0") + " NOT FOUND.\r\n", outputFlag);
         return ValidationSuccessful;
       }
 
       // The temperature bounds are tested on the stored value. The message shows it after
       // conversion, still labelled F.
-      var sjt = StartJunctionTemperature;
-      if (sjt < -40.0 || sjt > 120.0)
+      var startTemperature = StartJunctionTemperature;
+      if (startTemperature < -40.0 || startTemperature > 120.0)
       {
-        var ttt = ConvertOutputUnits(ConversionType.Temperature, sjt);
         CLogger.LogMsg(LogSeverityLevel.WARNING,
                        "\r\n * WARNING *  CHECK UNLIKELY VALUE OF AIR TEMP. AT STARTING JUNCTION.\r\n" +
-                       " THE CURRENT INPUT VALUE WAS" + RJ(ttt.ToString(".00"), 9) + " (F).\r\n");
+                       " THE CURRENT INPUT VALUE WAS" + RJ(ConvertOutputUnits(ConversionType.Temperature, startTemperature).ToString(".00"), 9) + " (F).\r\n");
       }
 
       // Equilibrium time must be strictly positive. Zero is fatal.
       if (TimeEquillibrium <= 0e0)
       {
-        var tea = TimeEquillibrium;
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                        "\r\n * ERROR *  ILLEGAL ZERO OR NEGATIVE INPUT VALUE " +
-                       "OF 'TimeEquillibrium' " + tea.ToString("0.0") + " (HOURS) DETECTED.");
+                       "OF 'TimeEquillibrium' " + TimeEquillibrium.ToString("0.0") + " (HOURS) DETECTED.");
         return ValidationSuccessful;
       }
 
@@ -926,57 +923,56 @@ namespace MELVANIA
       // ends validation.
       if (FumeCriteria < 0.0001 || FumeCriteria > 1e0)
       {
-        var txj = ConvertOutputUnits(ConversionType.Concentration, FumeCriteria);
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'FumeCriteria'.    CURRENT INPUT = " + txj.ToString("0.00000000") +
+                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'FumeCriteria'.    CURRENT INPUT = " +
+                       ConvertOutputUnits(ConversionType.Concentration, FumeCriteria).ToString("0.00000000") +
                        " %\r\n", outputFlag);
         return ValidationSuccessful;
       }
       if (CH4Criteria < 0.0001 || CH4Criteria > 1e0)
       {
-        var txj = ConvertOutputUnits(ConversionType.Concentration, CH4Criteria);
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'CH4Criteria'.    CURRENT INPUT = " + txj.ToString("0.00000000") +
+                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'CH4Criteria'.    CURRENT INPUT = " +
+                       ConvertOutputUnits(ConversionType.Concentration, CH4Criteria).ToString("0.00000000") +
                        " %\r\n", outputFlag);
         return ValidationSuccessful;
       }
       if (TemperatureCriteria < 0.0001 || TemperatureCriteria > 1e0)
       {
-        var txj = ConvertOutputUnits(ConversionType.Temperature, TemperatureCriteria);
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'TemperatureCriteria'.    CURRENT INPUT = " + txj.ToString("0.00000000") +
+                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'TemperatureCriteria'.    CURRENT INPUT = " +
+                       ConvertOutputUnits(ConversionType.Temperature, TemperatureCriteria).ToString("0.00000000") +
                        " DEG.F\r\n", outputFlag);
         return ValidationSuccessful;
       }
       if (PressureDropWarningLimit < 1.0e-10 || PressureDropWarningLimit > 0.5e0)
       {
-        var txj = ConvertOutputUnits(ConversionType.Pressure, PressureDropWarningLimit);
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                        "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'PressureDropWarningLimit'.    CURRENT INPUT = " +
-                       txj.ToString("0.00000000") + "\r\n", outputFlag);
+                       ConvertOutputUnits(ConversionType.Pressure, PressureDropWarningLimit).ToString("0.00000000") + "\r\n", outputFlag);
         return ValidationSuccessful;
       }
       if (FumeWarningLimit < 1.0e-10 || FumeWarningLimit > 1e0)
       {
-        var txj = ConvertOutputUnits(ConversionType.Concentration, FumeWarningLimit);
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'FumeWarningLimit'.    CURRENT INPUT = " + txj.ToString("0.00000000") +
+                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'FumeWarningLimit'.    CURRENT INPUT = " +
+                       ConvertOutputUnits(ConversionType.Concentration, FumeWarningLimit).ToString("0.00000000") +
                        " %\r\n", outputFlag);
         return ValidationSuccessful;
       }
       if (CH4WarningLimit < 1.0e-10 || CH4WarningLimit > 1e1)
       {
-        var txj = ConvertOutputUnits(ConversionType.Concentration, CH4WarningLimit);
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'CH4WarningLimit'.    CURRENT INPUT = " + txj.ToString("0.00000000") +
+                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'CH4WarningLimit'.    CURRENT INPUT = " +
+                       ConvertOutputUnits(ConversionType.Concentration, CH4WarningLimit).ToString("0.00000000") +
                        " %\r\n", outputFlag);
         return ValidationSuccessful;
       }
       if (TemperatureLimit < 1.0e-10 || TemperatureLimit > 1000e0)
       {
-        var txj = ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit);
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'TemperatureLimit'.    CURRENT INPUT = " + txj.ToString("0.00000000") +
+                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'TemperatureLimit'.    CURRENT INPUT = " +
+                       ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit).ToString("0.00000000") +
                        " DEG.F\r\n", outputFlag);
         return ValidationSuccessful;
       }
@@ -995,51 +991,45 @@ namespace MELVANIA
       {
         if (AverageDiffusivity < 0.00001 || AverageDiffusivity > 10e0)
         {
-          var txj = ConvertOutputUnits(ConversionType.ThermalDiffusivity, AverageDiffusivity);
           CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                          "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'AverageDiffusivity'.    CURRENT INPUT = " +
-                         txj.ToString("0.00000000") + " FT2/HR\r\n", outputFlag);
+                         ConvertOutputUnits(ConversionType.ThermalDiffusivity, AverageDiffusivity).ToString("0.00000000") + " FT2/HR\r\n", outputFlag);
           return ValidationSuccessful;
         }
         if (AverageConductivity < 0.00001 || AverageConductivity > 50e0)
         {
-          var txj = ConvertOutputUnits(ConversionType.ThermalConductivity, AverageConductivity);
           CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                          "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'AverageConductivity'.    CURRENT INPUT = " +
-                         txj.ToString("0.00000000") + " BTU/HR*FT*F\r\n", outputFlag);
+                         ConvertOutputUnits(ConversionType.ThermalConductivity, AverageConductivity).ToString("0.00000000") + " BTU/HR*FT*F\r\n", outputFlag);
           return ValidationSuccessful;
         }
         if (AverageFrictionFactor < 10e0 || AverageFrictionFactor > 1000e0)
         {
-          var txj = ConvertOutputUnits(ConversionType.FrictionFactor, AverageFrictionFactor);
           CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                          "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'AverageFrictionFactor'.    CURRENT INPUT = " +
-                         txj.ToString("0.00000000") +
+                         ConvertOutputUnits(ConversionType.FrictionFactor, AverageFrictionFactor).ToString("0.00000000") +
                          " LBM*MIN2/FT4\r\n", outputFlag);
           return ValidationSuccessful;
         }
         if (AverageLength < 1.0e+1 || AverageLength > 3.0e+3)
         {
-          var txj = ConvertOutputUnits(ConversionType.Length, AverageLength);
           CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                          "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'AverageLength'.    CURRENT INPUT = " +
-                         txj.ToString("0.00000000") + " FT\r\n", outputFlag);
+                         ConvertOutputUnits(ConversionType.Length, AverageLength).ToString("0.00000000") + " FT\r\n", outputFlag);
           return ValidationSuccessful;
         }
         if (AverageCrossSection < 0.1 || AverageCrossSection > 5.0e+2)
         {
-          var txj = ConvertOutputUnits(ConversionType.Area, AverageCrossSection);
           CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                          "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'AverageCrossSection'.    CURRENT INPUT = " +
-                         txj.ToString("0.00000000") + " FT2\r\n", outputFlag);
+                         ConvertOutputUnits(ConversionType.Area, AverageCrossSection).ToString("0.00000000") + " FT2\r\n", outputFlag);
           return ValidationSuccessful;
         }
         if (AveragePerimiter < 0.1 || AveragePerimiter > 1.0e+2)
         {
-          var txj = ConvertOutputUnits(ConversionType.Length, AveragePerimiter);
           CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                          "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'AveragePerimiter'.    CURRENT INPUT = " +
-                         txj.ToString("0.00000000") + " FT\r\n", outputFlag);
+                         ConvertOutputUnits(ConversionType.Length, AveragePerimiter).ToString("0.00000000") + " FT\r\n", outputFlag);
           return ValidationSuccessful;
         }
       }
@@ -1052,9 +1042,8 @@ namespace MELVANIA
           // An airway that starts and ends at the same junction is rejected as isolated.
           if (Airways[w].StartJunction == Airways[w].EndJunction)
           {
-            var txb = Airways[w].Number;
             CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                           "\r\n * ERROR *  AIRWAY " + txb.ToString("0") + " IS ISOLATED FROM THE NETWORK.\r\n", outputFlag);
+                           "\r\n * ERROR *  AIRWAY " + Airways[w].Number.ToString("0") + " IS ISOLATED FROM THE NETWORK.\r\n", outputFlag);
             return ValidationSuccessful;
           }
           // a counts junctions matching the start, and j counts those matching the end. Exactly
@@ -1082,35 +1071,29 @@ namespace MELVANIA
             }
             if (a == 0)
             {
-              var txa = Airways[w].StartJunction;
-              var txb = Airways[w].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  AIRWAY " + txb.ToString("0") + " IS ISOLATED FROM THE NETWORK " +
-                             " FOR THE UNSPECIFIED END " + txa.ToString("0") + " IN JUNCTION LIST.\r\n", outputFlag);
+                             "\r\n * ERROR *  AIRWAY " + Airways[w].Number.ToString("0") + " IS ISOLATED FROM THE NETWORK " +
+                             " FOR THE UNSPECIFIED END " + Airways[w].StartJunction.ToString("0") + " IN JUNCTION LIST.\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (a >= 2)
             {
-              var txa = Airways[w].StartJunction;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  DUPLICATED JUNCTION NUMBER " + txa.ToString("0") +
+                             "\r\n * ERROR *  DUPLICATED JUNCTION NUMBER " + Airways[w].StartJunction.ToString("0") +
                              " IN JUNCTION LIST.\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (j == 0)
             {
-              var txa = Airways[w].EndJunction;
-              var txb = Airways[w].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  AIRWAY " + txb.ToString("0") + " IS ISOLATED FROM THE NETWORK " +
-                             " FOR THE UNSPECIFIED END " + txa.ToString("0") + " IN JUNCTION LIST.\r\n", outputFlag);
+                             "\r\n * ERROR *  AIRWAY " + Airways[w].Number.ToString("0") + " IS ISOLATED FROM THE NETWORK " +
+                             " FOR THE UNSPECIFIED END " + Airways[w].EndJunction.ToString("0") + " IN JUNCTION LIST.\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (j >= 2)
             {
-              var txa = Airways[w].EndJunction;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  DUPLICATED JUNCTION NUMBER " + txa.ToString("0") +
+                             "\r\n * ERROR *  DUPLICATED JUNCTION NUMBER " + Airways[w].EndJunction.ToString("0") +
                              " IN JUNCTION LIST.\r\n", outputFlag);
               return ValidationSuccessful;
             }
@@ -1146,14 +1129,14 @@ namespace MELVANIA
             {
               case 0:
                 {
-                  var txa = Junctions[i].Number;
-                  CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  JUNCTION " + txa.ToString("0") + " IS ISOLATED FROM THE NETWORK.\r\n", outputFlag);
+                  CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                                 "\r\n * ERROR *  JUNCTION " + Junctions[i].Number.ToString("0") + " IS ISOLATED FROM THE NETWORK.\r\n", outputFlag);
                   return ValidationSuccessful;
                 }
               case 1:
                 {
-                  var txa = Junctions[i].Number;
-                  CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  JUNCTION " + txa.ToString("0") + " IS A DEADEND.\r\n", outputFlag);
+                  CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                                 "\r\n * ERROR *  JUNCTION " + Junctions[i].Number.ToString("0") + " IS A DEADEND.\r\n", outputFlag);
                   return ValidationSuccessful;
                 }
             }
@@ -1182,9 +1165,8 @@ namespace MELVANIA
             } while (jk < NumOfAirways);
             if (a > 0)
             {
-              var txa = Airways[first].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  DUPLICATED AIRWAY ID NUMBER " + txa.ToString("0") +
+                             "\r\n * ERROR *  DUPLICATED AIRWAY ID NUMBER " + Airways[first].Number.ToString("0") +
                              " IN THE AIRWAY SPECIFICATIONS.\r\n", outputFlag);
               return ValidationSuccessful;
             }
@@ -1215,9 +1197,8 @@ namespace MELVANIA
               } while (jk < Junctions.Count);
               if (a >= 1)
               {
-                var txa = Junctions[i].Number;
                 CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                               "\r\n * ERROR *  DUPLICATED JUNCTION ID NUMBER " + txa.ToString("0") +
+                               "\r\n * ERROR *  DUPLICATED JUNCTION ID NUMBER " + Junctions[i].Number.ToString("0") +
                                " IN THE JUNCTION SPECIFICATIONS.\r\n", outputFlag);
                 return ValidationSuccessful;
               }
