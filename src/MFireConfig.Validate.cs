@@ -48,8 +48,8 @@ namespace MELVANIA
 
       // The temperature is copied after the defaulting above, so the density estimate below uses
       // the corrected value.
-      var xv = ReferenceTemperature;
-      if (xv > 110)
+      var temperature = ReferenceTemperature;
+      if (temperature > 110)
       {
         if (OutputUnits == EngineeringUnits.Imperial)
         {
@@ -66,7 +66,7 @@ namespace MELVANIA
       // Ideal-gas air density from the reference temperature, shifted by 460 to absolute degrees,
       // with 53.35 as the gas constant and 2112.6 as the pressure term. Example: 75 gives 2112.6 /
       // (535 * 53.35) = 2112.6 / 28542.25, about 0.0740.
-      var estimatedDensity = 2112.6e0 / ((xv + 460e0) * 53.35e0);
+      var estimatedDensity = 2112.6e0 / ((temperature + 460e0) * 53.35e0);
 
       // A density below 0.001 counts as "not given" and is filled from the estimate. Any other
       // value is compared with the estimate instead.
@@ -86,19 +86,19 @@ namespace MELVANIA
         {
           if (OutputUnits == EngineeringUnits.Imperial)
           {
-            var txt = ReferenceDensity;
-            var tem = ConvertOutputUnits(ConversionType.Density, txt, EngineeringUnits.Imperial);
             CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                            "\r\n * ERROR *  REF. DENSITY MUST MATCH REF. TEMPERATURE AND  ATM. PRESSURE." +
-                           "    CURRENT INPUT = " + tem.ToString("0.00000000") + " LBM/FT3\r\n", outputFlag);
+                           "    CURRENT INPUT = " +
+                           ConvertOutputUnits(ConversionType.Density, ReferenceDensity, EngineeringUnits.Imperial).ToString("0.00000000") +
+                           " LBM/FT3\r\n", outputFlag);
           }
           else
           {
-            var txt = ReferenceDensity;
-            var tem = ConvertOutputUnits(ConversionType.Density, txt, OutputUnits);
             CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                            "\r\n * ERROR *  REF. DENSITY MUST MATCH REF. TEMPERATURE AND  ATM. PRESSURE." +
-                           "    CURRENT INPUT = " + tem.ToString("0.00000000") + " KG/M3\r\n", outputFlag);
+                           "    CURRENT INPUT = " +
+                           ConvertOutputUnits(ConversionType.Density, ReferenceDensity, OutputUnits).ToString("0.00000000") +
+                           " KG/M3\r\n", outputFlag);
           }
 
           return ValidationSuccessful;
@@ -108,45 +108,43 @@ namespace MELVANIA
         {
           if (OutputUnits == EngineeringUnits.Imperial)
           {
-            var txt = ReferenceDensity;
-            var tem = ConvertOutputUnits(ConversionType.Density, txt, EngineeringUnits.Imperial);
             CLogger.LogMsg(LogSeverityLevel.WARNING,
                            "\r\n * WARNING *  REF. DENSITY MUST MATCH REF. TEMPERATURE AND  ATM. PRESSURE." +
-                           "    CURRENT INPUT = " + tem.ToString("0.00000000") + " LBM/FT3\r\n", outputFlag);
+                           "    CURRENT INPUT = " +
+                           ConvertOutputUnits(ConversionType.Density, ReferenceDensity, EngineeringUnits.Imperial).ToString("0.00000000") +
+                           " LBM/FT3\r\n", outputFlag);
           }
           else
           {
-            var txt = ReferenceDensity;
-            var tem = ConvertOutputUnits(ConversionType.Density, txt, OutputUnits);
             CLogger.LogMsg(LogSeverityLevel.WARNING,
                            "\r\n * WARNING *  REF. DENSITY MUST MATCH REF. TEMPERATURE AND  ATM. PRESSURE." +
-                           "    CURRENT INPUT = " + tem.ToString("0.00000000") + " KG/M3\r\n", outputFlag);
+                           "    CURRENT INPUT = " +
+                           ConvertOutputUnits(ConversionType.Density, ReferenceDensity, OutputUnits).ToString("0.00000000") +
+                           " KG/M3\r\n", outputFlag);
           }
         }
       }
 
       // Out-of-range iteration limits are not fatal. They are logged and replaced with 10.
-      int xn;
+      int temperatureIterations;
       {
-        xn = MaxTemperatureIterations;
-        if (xn < 5 || xn > 80)
+        temperatureIterations = MaxTemperatureIterations;
+        if (temperatureIterations < 5 || temperatureIterations > 80)
         {
-          var txt = xn;
           CLogger.LogMsg(LogSeverityLevel.WARNING,
                          "\r\n * WARNING *  'MaxTemperatureIterations' MUST HAVE A VALUE OF 5 TO 80." +
-                         "    CURRENT INPUT = " + txt.ToString("0") + "\r\n DEFAULTING TO 10\r\n");
+                         "    CURRENT INPUT = " + temperatureIterations.ToString("0") + "\r\n DEFAULTING TO 10\r\n");
           MaxTemperatureIterations = 10;
         }
       }
-      int xm;
+      int dynamicIterations;
       {
-        xm = MaxDynamicIterations;
-        if (xm < 5 || xm > 80)
+        dynamicIterations = MaxDynamicIterations;
+        if (dynamicIterations < 5 || dynamicIterations > 80)
         {
-          var txt = xm;
           CLogger.LogMsg(LogSeverityLevel.WARNING,
                          "\r\n * WARNING *  'MaxDynamicIterations' MUST HAVE A VALUE OF 5 TO 80." +
-                         "    CURRENT INPUT = " + txt.ToString("0") + "\r\n DEFAULTING TO 10\r\n");
+                         "    CURRENT INPUT = " + dynamicIterations.ToString("0") + "\r\n DEFAULTING TO 10\r\n");
           MaxDynamicIterations = 10;
         }
       }
@@ -161,8 +159,7 @@ namespace MELVANIA
           break;
         default:
           {
-            var txt = OutputDetail;
-            CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  'OutputDetail' MUST HAVE A VALUE OF '1', '0', '-1' or '-2'." + "    CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+            CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  'OutputDetail' MUST HAVE A VALUE OF '1', '0', '-1' or '-2'." + "    CURRENT INPUT = " + OutputDetail.ToString("0") + "\r\n");
             return ValidationSuccessful;
           }
       }
@@ -183,64 +180,53 @@ namespace MELVANIA
         {
           if (Airways[j].Number < 0)
           {
-            var txt = Airways[j].Number;
-            var tem = j;
             CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                           "\r\n * ERROR *  'Airways[" + tem.ToString("0") + "]->Number' CANNOT BE NEGATIVE." +
-                           "  CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+                           "\r\n * ERROR *  'Airways[" + j.ToString("0") + "]->Number' CANNOT BE NEGATIVE." +
+                           "  CURRENT INPUT = " + Airways[j].Number.ToString("0") + "\r\n");
             return ValidationSuccessful;
           }
           // Numbers above 99999 only warn. Negative numbers are fatal.
           if (Airways[j].Number > 99999)
           {
-            var txt = Airways[j].Number;
-            int tem = 99999;
-            var tepa = j;
             CLogger.LogMsg(LogSeverityLevel.WARNING,
-                           "\r\n * WARNING *  'Airways[" + tepa.ToString("0") +
-                           "]->Number' IS GREATER THAN " + tem + ".  CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+                           "\r\n * WARNING *  'Airways[" + j.ToString("0") +
+                           "]->Number' IS GREATER THAN " + 99999 + ".  CURRENT INPUT = " + Airways[j].Number.ToString("0") + "\r\n");
           }
           if (Airways[j].StartJunction < 0)
           {
-            var txt = Airways[j].StartJunction;
-            var tem = Airways[j].Number;
-            CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE 'StartJunction' FOR AIRWAY " + tem.ToString("0") + " CANNOT BE NEGATIVE.    CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+            CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                           "\r\n * ERROR *  THE 'StartJunction' FOR AIRWAY " + Airways[j].Number.ToString("0") +
+                           " CANNOT BE NEGATIVE.    CURRENT INPUT = " + Airways[j].StartJunction.ToString("0") + "\r\n");
             return ValidationSuccessful;
           }
           if (Airways[j].StartJunction > 99999)
           {
-            var txt = Airways[j].StartJunction;
-            var tem = Airways[j].Number;
             CLogger.LogMsg(LogSeverityLevel.WARNING,
-                           "\r\n * WARNING *  THE 'StartJunction' FOR AIRWAY " + tem.ToString("0") +
-                           " IS GREATER THAN " + 99999 + ".    CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+                           "\r\n * WARNING *  THE 'StartJunction' FOR AIRWAY " + Airways[j].Number.ToString("0") +
+                           " IS GREATER THAN " + 99999 + ".    CURRENT INPUT = " + Airways[j].StartJunction.ToString("0") + "\r\n");
           }
 
           if (Airways[j].EndJunction < 0)
           {
-            var txt = Airways[j].EndJunction;
-            var tem = Airways[j].Number;
-            CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE 'EndJunction' FOR AIRWAY " + tem.ToString("0") + " CANNOT BE NEGATIVE.    CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+            CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                           "\r\n * ERROR *  THE 'EndJunction' FOR AIRWAY " + Airways[j].Number.ToString("0") +
+                           " CANNOT BE NEGATIVE.    CURRENT INPUT = " + Airways[j].EndJunction.ToString("0") + "\r\n");
             return ValidationSuccessful;
           }
           if (Airways[j].EndJunction > 99999)
           {
-            var txt = Airways[j].EndJunction;
-            var tem = Airways[j].Number;
             CLogger.LogMsg(LogSeverityLevel.WARNING,
-                           "\r\n * WARNING *  THE 'EndJunction' FOR AIRWAY " + tem.ToString("0") +
-                           " IS GREATER THAN " + 99999 + ".    CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+                           "\r\n * WARNING *  THE 'EndJunction' FOR AIRWAY " + Airways[j].Number.ToString("0") +
+                           " IS GREATER THAN " + 99999 + ".    CURRENT INPUT = " + Airways[j].EndJunction.ToString("0") + "\r\n");
           }
 
           // Type must be -1, 0 or 1. Type -1 is checked further on as a fixed airflow, type 1 as a
           // fan, and type 0 gets its resistance derived from dimensions.
           if (Airways[j].Type < -1 || Airways[j].Type > 1)
           {
-            var txt = Airways[j].Type;
-            var tem = Airways[j].Number;
             CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                           "\r\n * ERROR *  'Type' FOR AIRWAY " + tem.ToString("0") +
-                           " MUST HAVE A VALUE OF '-1', '0' OR '1'.    CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+                           "\r\n * ERROR *  'Type' FOR AIRWAY " + Airways[j].Number.ToString("0") +
+                           " MUST HAVE A VALUE OF '-1', '0' OR '1'.    CURRENT INPUT = " + Airways[j].Type.ToString("0") + "\r\n");
             return ValidationSuccessful;
           }
 
@@ -250,21 +236,17 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var txt = Airways[j].FrictionFactor;
-              var txa = ConvertOutputUnits(ConversionType.FrictionFactor, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'FrictionFactor' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " LBM*MIN2/FT4\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.FrictionFactor, Airways[j].FrictionFactor, OutputUnits).ToString("0.00000000") + " LBM*MIN2/FT4\r\n", outputFlag);
             }
             else
             {
-              var txt = Airways[j].FrictionFactor;
-              var txa = ConvertOutputUnits(ConversionType.FrictionFactor, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'FrictionFactor' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " KG/M3\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.FrictionFactor, Airways[j].FrictionFactor, OutputUnits).ToString("0.00000000") + " KG/M3\r\n", outputFlag);
             }
 
             return ValidationSuccessful;
@@ -273,21 +255,17 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var txt = Airways[j].Length;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'Length' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Length, OutputUnits).ToString("0.00000000") + " FT\r\n", outputFlag);
             }
             else
             {
-              var txt = Airways[j].Length;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'Length' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " M\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Length, OutputUnits).ToString("0.00000000") + " M\r\n", outputFlag);
             }
             return ValidationSuccessful;
           }
@@ -296,21 +274,17 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var txt = Airways[j].CrossSectionalArea;
-              var txa = ConvertOutputUnits(ConversionType.Area, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'CrossSectionalArea' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT2\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Area, Airways[j].CrossSectionalArea, OutputUnits).ToString("0.00000000") + " FT2\r\n", outputFlag);
             }
             else
             {
-              var txt = Airways[j].CrossSectionalArea;
-              var txa = ConvertOutputUnits(ConversionType.Area, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'CrossSectionalArea' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " M2\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Area, Airways[j].CrossSectionalArea, OutputUnits).ToString("0.00000000") + " M2\r\n", outputFlag);
             }
 
             return ValidationSuccessful;
@@ -319,21 +293,17 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var txt = Airways[j].Perimeter;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'Perimeter' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Perimeter, OutputUnits).ToString("0.00000000") + " FT\r\n", outputFlag);
             }
             else
             {
-              var txt = Airways[j].Perimeter;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                              "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'Perimeter' FOR AIRWAY " +
-                             tem.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " M\r\n", outputFlag);
+                             Airways[j].Number.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Perimeter, OutputUnits).ToString("0.00000000") + " M\r\n", outputFlag);
             }
             return ValidationSuccessful;
           }
@@ -345,21 +315,21 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var tem = Airways[j].Number;
-              var txt = Airways[j].Perimeter;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              var txb = Airways[j].CrossSectionalArea;
-              var txc = ConvertOutputUnits(ConversionType.Area, txb, OutputUnits);
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE 'CrossSectionalArea' (" + txc.ToString("0.00000000") + " FT2) AND " + " 'Perimeter' (" + txa.ToString("0.00000000") + " FT) FOR AIRWAY " + tem.ToString("0") + " ARE UNREASONABLE.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  THE 'CrossSectionalArea' (" +
+                             ConvertOutputUnits(ConversionType.Area, Airways[j].CrossSectionalArea, OutputUnits).ToString("0.00000000") +
+                             " FT2) AND " + " 'Perimeter' (" +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Perimeter, OutputUnits).ToString("0.00000000") +
+                             " FT) FOR AIRWAY " + Airways[j].Number.ToString("0") + " ARE UNREASONABLE.\r\n", outputFlag);
             }
             else
             {
-              var tem = Airways[j].Number;
-              var txt = Airways[j].Perimeter;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              var txb = Airways[j].CrossSectionalArea;
-              var txc = ConvertOutputUnits(ConversionType.Area, txb, OutputUnits);
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE 'CrossSectionalArea' (" + txc.ToString("0.00000000") + " M2) AND " + " 'Perimeter' (" + txa.ToString("0.00000000") + " M) FOR AIRWAY " + tem.ToString("0") + " ARE UNREASONABLE.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  THE 'CrossSectionalArea' (" +
+                             ConvertOutputUnits(ConversionType.Area, Airways[j].CrossSectionalArea, OutputUnits).ToString("0.00000000") +
+                             " M2) AND " + " 'Perimeter' (" +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Perimeter, OutputUnits).ToString("0.00000000") + " M) FOR AIRWAY " +
+                             Airways[j].Number.ToString("0") + " ARE UNREASONABLE.\r\n", outputFlag);
             }
 
             return ValidationSuccessful;
@@ -369,17 +339,17 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var tem = Airways[j].Number;
-              var txt = Airways[j].CrossSectionalArea;
-              var txa = ConvertOutputUnits(ConversionType.Area, txt, OutputUnits);
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE 'CrossSectionalArea' (" + txa.ToString("0.00000000") + " FT2) FOR AIRWAY " + tem.ToString("0") + " IS UNREASONABLE.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  THE 'CrossSectionalArea' (" +
+                             ConvertOutputUnits(ConversionType.Area, Airways[j].CrossSectionalArea, OutputUnits).ToString("0.00000000") +
+                             " FT2) FOR AIRWAY " + Airways[j].Number.ToString("0") + " IS UNREASONABLE.\r\n", outputFlag);
             }
             else
             {
-              var tem = Airways[j].Number;
-              var txt = Airways[j].CrossSectionalArea;
-              var txa = ConvertOutputUnits(ConversionType.Area, txt, OutputUnits);
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE 'CrossSectionalArea' (" + txa.ToString("0.00000000") + " M2) FOR AIRWAY " + tem.ToString("0") + " IS UNREASONABLE.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  THE 'CrossSectionalArea' (" +
+                             ConvertOutputUnits(ConversionType.Area, Airways[j].CrossSectionalArea, OutputUnits).ToString("0.00000000") +
+                             " M2) FOR AIRWAY " + Airways[j].Number.ToString("0") + " IS UNREASONABLE.\r\n", outputFlag);
             }
             return ValidationSuccessful;
           }
@@ -388,17 +358,17 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var tem = Airways[j].Number;
-              var txt = Airways[j].Perimeter;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE 'Perimeter' (" + txa.ToString("0.00000000") + " FT) FOR AIRWAY " + tem.ToString("0") + " IS UNREASONABLE.\r\n", true);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  THE 'Perimeter' (" +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Perimeter, OutputUnits).ToString("0.00000000") +
+                             " FT) FOR AIRWAY " + Airways[j].Number.ToString("0") + " IS UNREASONABLE.\r\n", true);
             }
             else
             {
-              var tem = Airways[j].Number;
-              var txt = Airways[j].Perimeter;
-              var txa = ConvertOutputUnits(ConversionType.Length, txt, OutputUnits);
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  'Perimeter' (" + txa.ToString("0.00000000") + " M) FOR AIRWAY " + tem.ToString("0") + " IS UNREASONABLE.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  'Perimeter' (" +
+                             ConvertOutputUnits(ConversionType.Length, Airways[j].Perimeter, OutputUnits).ToString("0.00000000") + " M) FOR AIRWAY " +
+                             Airways[j].Number.ToString("0") + " IS UNREASONABLE.\r\n", outputFlag);
             }
 
             return ValidationSuccessful;
@@ -410,21 +380,17 @@ namespace MELVANIA
           {
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var txt = Airways[j].FlowRate;
-              var txa = ConvertOutputUnits(ConversionType.Airflow, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  THE SPECIFIED FIXED AIRFLOW FOR AIRWAY " + tem.ToString("0") + " WAS\r\n" +
-                             " UNLIKELY SMALL OR NEGATIVE.  INPUT OF Q WAS " + RJ(txa.ToString("0.0"), 12) + " FT3/MIN\r\n", outputFlag);
+                             "\r\n * ERROR *  THE SPECIFIED FIXED AIRFLOW FOR AIRWAY " + Airways[j].Number.ToString("0") + " WAS\r\n" +
+                             " UNLIKELY SMALL OR NEGATIVE.  INPUT OF Q WAS " +
+                             RJ(ConvertOutputUnits(ConversionType.Airflow, Airways[j].FlowRate, OutputUnits).ToString("0.0"), 12) + " FT3/MIN\r\n", outputFlag);
             }
             else
             {
-              var txt = Airways[j].FlowRate;
-              var txa = ConvertOutputUnits(ConversionType.Airflow, txt, OutputUnits);
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  THE SPECIFIED FIXED AIRFLOW FOR AIRWAY " + tem.ToString("0") + " WAS\r\n" +
-                             " UNLIKELY SMALL OR NEGATIVE.  INPUT OF Q WAS " + RJ(txa.ToString("0.0"), 12) + " M3/SEC\r\n", outputFlag);
+                             "\r\n * ERROR *  THE SPECIFIED FIXED AIRFLOW FOR AIRWAY " + Airways[j].Number.ToString("0") + " WAS\r\n" +
+                             " UNLIKELY SMALL OR NEGATIVE.  INPUT OF Q WAS " +
+                             RJ(ConvertOutputUnits(ConversionType.Airflow, Airways[j].FlowRate, OutputUnits).ToString("0.0"), 12) + " M3/SEC\r\n", outputFlag);
             }
 
             return ValidationSuccessful;
@@ -436,18 +402,15 @@ namespace MELVANIA
             Airways[j].FlowRate = 1e3;
             if (OutputUnits == EngineeringUnits.Imperial)
             {
-              var tem = Airways[j].Number;
               CLogger.LogMsg(LogSeverityLevel.WARNING,
-                             "\r\n * WARNING *  THE FLOWRATE FOR AIRWAY " + tem.ToString("0") +
+                             "\r\n * WARNING *  THE FLOWRATE FOR AIRWAY " + Airways[j].Number.ToString("0") +
                              " HAS BEEN SET TO 1000.\r\n");
             }
             else
             {
-              var tem = Airways[j].Number;
-              var txt = 1e3;
-              var txa = ConvertOutputUnits(ConversionType.Airflow, txt, OutputUnits);
               CLogger.LogMsg(LogSeverityLevel.WARNING,
-                             "\r\n * WARNING *  THE FLOWRATE FOR AIRWAY " + tem.ToString("0") + " HAS BEEN SET TO " + txa + ".\r\n");
+                             "\r\n * WARNING *  THE FLOWRATE FOR AIRWAY " + Airways[j].Number.ToString("0") + " HAS BEEN SET TO " +
+                             ConvertOutputUnits(ConversionType.Airflow, 1e3, OutputUnits) + ".\r\n");
             }
           }
           // Resistance is derived only for type 0 airways whose resistance is zero or negative. A
@@ -495,27 +458,29 @@ namespace MELVANIA
             // where zero is allowed.
             if (Junctions[c].Number <= 0 || Junctions[c].Number > 99999)
             {
-              var txt = Junctions[c].Number;
-              var tem = c;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  'Junctions[" + tem.ToString("0") + "]->Number' MUST HAVE A VALUE OF 1 TO " + 99999 + ".    CURRENT INPUT = " + txt.ToString("0") + "\r\n");
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  'Junctions[" + c.ToString("0") + "]->Number' MUST HAVE A VALUE OF 1 TO " + 99999 +
+                             ".    CURRENT INPUT = " + Junctions[c].Number.ToString("0") + "\r\n");
               return ValidationSuccessful;
             }
             // 0 to 100 % is a hard limit. Above 5 % is only a warning on the next check.
             if (Junctions[c].CH4InitialConc < 0e0 || Junctions[c].CH4InitialConc > 1e2)
             {
-              var txt = Junctions[c].Number;
-              var txa = Junctions[c].CH4InitialConc;
               if (OutputUnits == EngineeringUnits.Imperial)
               {
-                var tem = ConvertOutputUnits(ConversionType.Concentration, txa, OutputUnits);
                 CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                               "\r\n * ERROR *  THE 'CH4InitialConc' (" + tem.ToString("0.00000000") + " %) FOR JUNCTION " + txt.ToString("0") + " IS INVALID.  IT MUST BE WITHIN 0.0 (NO CH4) AND 100.0 (PURE CH4).\r\n", outputFlag);
+                               "\r\n * ERROR *  THE 'CH4InitialConc' (" +
+                               ConvertOutputUnits(ConversionType.Concentration, Junctions[c].CH4InitialConc, OutputUnits).ToString("0.00000000") +
+                               " %) FOR JUNCTION " + Junctions[c].Number.ToString("0") +
+                               " IS INVALID.  IT MUST BE WITHIN 0.0 (NO CH4) AND 100.0 (PURE CH4).\r\n", outputFlag);
               }
               else
               {
-                var tem = ConvertOutputUnits(ConversionType.Concentration, txa, OutputUnits);
                 CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                               "\r\n * ERROR *  THE 'CH4InitialConc' (" + tem.ToString("0.00000000") + " %) FOR JUNCTION " + txt.ToString("0") + " IS INVALID.  IT MUST BE WITHIN 0.0 (NO CH4) AND 100.0 (PURE CH4).\r\n", outputFlag);
+                               "\r\n * ERROR *  THE 'CH4InitialConc' (" +
+                               ConvertOutputUnits(ConversionType.Concentration, Junctions[c].CH4InitialConc, OutputUnits).ToString("0.00000000") +
+                               " %) FOR JUNCTION " + Junctions[c].Number.ToString("0") +
+                               " IS INVALID.  IT MUST BE WITHIN 0.0 (NO CH4) AND 100.0 (PURE CH4).\r\n", outputFlag);
               }
 
               return ValidationSuccessful;
@@ -524,21 +489,17 @@ namespace MELVANIA
             {
               if (OutputUnits == EngineeringUnits.Imperial)
               {
-                var txt = Junctions[c].Number;
-                var txa = Junctions[c].CH4InitialConc;
-                var tem = ConvertOutputUnits(ConversionType.Concentration, txa, OutputUnits);
                 CLogger.LogMsg(LogSeverityLevel.WARNING,
-                               "\r\n * WARNING *  AN UNLIKELY INPUT OF CH4 CONCENTRATION" + RJ(tem.ToString("0.0"), 6) + " %\r\n" +
-                               " AT JUNCTION " + RJ(txt.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
+                               "\r\n * WARNING *  AN UNLIKELY INPUT OF CH4 CONCENTRATION" +
+                               RJ(ConvertOutputUnits(ConversionType.Concentration, Junctions[c].CH4InitialConc, OutputUnits).ToString("0.0"), 6) + " %\r\n" +
+                               " AT JUNCTION " + RJ(Junctions[c].Number.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
               }
               else
               {
-                var txt = Junctions[c].Number;
-                var txa = Junctions[c].CH4InitialConc;
-                var tem = ConvertOutputUnits(ConversionType.Concentration, txa, OutputUnits);
                 CLogger.LogMsg(LogSeverityLevel.WARNING,
-                               "\r\n * WARNING *  AN UNLIKELY INPUT OF 'CH4InitialConc' (" + RJ(tem.ToString("0.0"), 6) + " %\r\n" +
-                               " AT JUNCTION " + RJ(txt.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
+                               "\r\n * WARNING *  AN UNLIKELY INPUT OF 'CH4InitialConc' (" +
+                               RJ(ConvertOutputUnits(ConversionType.Concentration, Junctions[c].CH4InitialConc, OutputUnits).ToString("0.0"), 6) + " %\r\n" +
+                               " AT JUNCTION " + RJ(Junctions[c].Number.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
               }
             }
             // Junction temperatures more than 50 away from 75 only warn. Nothing is changed.
@@ -546,18 +507,17 @@ namespace MELVANIA
             {
               if (OutputUnits == EngineeringUnits.Imperial)
               {
-                var txt = Junctions[c].Number;
-                var txa = Junctions[c].Temperature;
-                var tem = ConvertOutputUnits(ConversionType.Temperature, txa, OutputUnits);
                 CLogger.LogMsg(LogSeverityLevel.WARNING,
-                               "\r\n * WARNING *  AN UNLIKELY INPUT OF 'Temperature' (" + tem.ToString("0.00000000") + " DEG.F) FOR JUNCTION " + RJ(txt.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
+                               "\r\n * WARNING *  AN UNLIKELY INPUT OF 'Temperature' (" +
+                               ConvertOutputUnits(ConversionType.Temperature, Junctions[c].Temperature, OutputUnits).ToString("0.00000000") +
+                               " DEG.F) FOR JUNCTION " + RJ(Junctions[c].Number.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
               }
               else
               {
-                var txt = Junctions[c].Number;
-                var txa = ConvertOutputUnits(ConversionType.Temperature, Junctions[c].Temperature);
                 CLogger.LogMsg(LogSeverityLevel.WARNING,
-                               "\r\n * WARNING *  AN UNLIKELY INPUT OF 'Temperature' (" + txa.ToString("0.00000000") + " DEG.C) FOR JUNCTION " + RJ(txt.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
+                               "\r\n * WARNING *  AN UNLIKELY INPUT OF 'Temperature' (" +
+                               ConvertOutputUnits(ConversionType.Temperature, Junctions[c].Temperature).ToString("0.00000000") +
+                               " DEG.C) FOR JUNCTION " + RJ(Junctions[c].Number.ToString("0"), 3) + " DETECTED.\r\n", outputFlag);
               }
             }
             c = c + 1;
@@ -585,8 +545,8 @@ namespace MELVANIA
             // A fan on an unknown airway is only a warning. Its curve is still checked.
             if (a >= NumOfAirways)
             {
-              var txt = Fans[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.WARNING, "\r\n * WARNING *  FAN " + txt.ToString("0") + " IS ISOLATED FROM THE NETWORK.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.WARNING,
+                             "\r\n * WARNING *  FAN " + Fans[i].AirwayNo.ToString("0") + " IS ISOLATED FROM THE NETWORK.\r\n", outputFlag);
             }
             // Curves must have 1 to 40 points. The loop index advances only in this branch,
             // because the other branch returns.
@@ -609,17 +569,17 @@ namespace MELVANIA
                   }
                   if (Fans[i].Data[k].AirFlowData < 0e0)
                   {
-                    var txa = Fans[i].AirwayNo;
-                    CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  NEGATIVE 'AirFlowData' INPUT DETECTED FOR FAN " + txa.ToString("0") + ".\r\n", outputFlag);
+                    CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                                   "\r\n * ERROR *  NEGATIVE 'AirFlowData' INPUT DETECTED FOR FAN " + Fans[i].AirwayNo.ToString("0") + ".\r\n", outputFlag);
                     return ValidationSuccessful;
                   }
                   k = k + 1;
                 } while (k < Fans[i].DataCount - 1);
                 if (outOfOrder == true)
                 {
-                  var txa = Fans[i].AirwayNo;
                   CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                                 "\r\n * ERROR *  FAN CURVE INPUT MUST BE IN THE ORDER FROM LOW-QF TO HIGH-QF. INVALID ORDER DETECTED FOR FAN  " + txa.ToString("0") + ".\r\n", outputFlag);
+                                 "\r\n * ERROR *  FAN CURVE INPUT MUST BE IN THE ORDER FROM LOW-QF TO HIGH-QF. INVALID ORDER DETECTED FOR FAN  " +
+                                 Fans[i].AirwayNo.ToString("0") + ".\r\n", outputFlag);
                   return ValidationSuccessful;
                 }
               }
@@ -627,26 +587,23 @@ namespace MELVANIA
             }
             else
             {
-              var txa = 40;
-              var txb = Fans[i].DataCount;
-              var txc = Fans[i].AirwayNo;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  FAN CURVE FOR FAN " + txc.ToString("0") + " CONTAINS " + txb.ToString("0") +
-                             " POINTS WHICH IS BEYOND THE CAPACITY OF THE DATA ARRAY (" + txa.ToString("0") + ").\r\n", outputFlag);
+                             "\r\n * ERROR *  FAN CURVE FOR FAN " + Fans[i].AirwayNo.ToString("0") + " CONTAINS " + Fans[i].DataCount.ToString("0") +
+                             " POINTS WHICH IS BEYOND THE CAPACITY OF THE DATA ARRAY (" + 40.ToString("0") + ").\r\n", outputFlag);
               return ValidationSuccessful;
             }
           } while (i < NumOfFans);
         }
       }
 
-      var j1 = 0;
+      var airwayIndex = 0;
       if (NumOfAirways > 0)
       {
         do
         {
           // A type 1 airway with no matching fan curve is treated as a fixed-pressure fan, and its
           // Resistance field holds the fan pressure.
-          if (Airways[j1].Type == (int)AirwayType.Fan)
+          if (Airways[airwayIndex].Type == (int)AirwayType.Fan)
           {
             // This check runs only when at least one fan is defined. With no fans at all, type 1
             // airways are not pressure-checked here.
@@ -658,7 +615,7 @@ namespace MELVANIA
               {
                 do
                 {
-                  if (Airways[j1].Number == Fans[f].AirwayNo)
+                  if (Airways[airwayIndex].Number == Fans[f].AirwayNo)
                   {
                     fanFound = true;
                     break;
@@ -668,50 +625,45 @@ namespace MELVANIA
               }
               if (!fanFound)
               {
-                if (Airways[j1].Resistance < 0e0)
+                if (Airways[airwayIndex].Resistance < 0e0)
                 {
                   if (OutputUnits == EngineeringUnits.Imperial)
                   {
-                    var txt = Airways[j1].Resistance;
-                    var txd = Airways[j1].Number;
                     CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                                   "\r\n * ERROR *  FIXED-PRESSURE FAN " + txd.ToString("0") + " HAS AN ILLEGAL NEGATIVE PRESSURE VALUE " + txt.ToString("0.000") + ".\r\n", outputFlag);
+                                   "\r\n * ERROR *  FIXED-PRESSURE FAN " + Airways[airwayIndex].Number.ToString("0") +
+                                   " HAS AN ILLEGAL NEGATIVE PRESSURE VALUE " + Airways[airwayIndex].Resistance.ToString("0.000") + ".\r\n", outputFlag);
                   }
                   else
                   {
-                    var txe = ConvertOutputUnits(ConversionType.Resistance, Airways[j1].Resistance);
-                    var txd = Airways[j1].Number;
                     CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                                   "\r\n * ERROR *  FIXED-PRESSURE FAN " + txd.ToString("0") + " HAS AN ILLEGAL NEGATIVE PRESSURE VALUE " + txe.ToString("0.000") + ".\r\n", outputFlag);
+                                   "\r\n * ERROR *  FIXED-PRESSURE FAN " + Airways[airwayIndex].Number.ToString("0") +
+                                   " HAS AN ILLEGAL NEGATIVE PRESSURE VALUE " +
+                                   ConvertOutputUnits(ConversionType.Resistance, Airways[airwayIndex].Resistance).ToString("0.000") + ".\r\n", outputFlag);
                   }
                   return ValidationSuccessful;
                 }
                 // Pressures above 18 only warn. Negative pressures are fatal.
-                if (Airways[j1].Resistance > 18e0)
+                if (Airways[airwayIndex].Resistance > 18e0)
                 {
                   if (OutputUnits == EngineeringUnits.Imperial)
                   {
-                    var txt = Airways[j1].Resistance;
-                    var txd = Airways[j1].Number;
                     CLogger.LogMsg(LogSeverityLevel.WARNING,
-                                   "\r\n * WARNING *  THE INPUT VALUE FOR FIXED-PRESSURE FAN " + txd.ToString("0") +
-                                   " WAS\r\n UNLIKELY TOO LARGE. THE INPUT FAN PRESSURE WAS " + RJ(txt.ToString("0.000"), 9) + ".\r\n", outputFlag);
+                                   "\r\n * WARNING *  THE INPUT VALUE FOR FIXED-PRESSURE FAN " + Airways[airwayIndex].Number.ToString("0") +
+                                   " WAS\r\n UNLIKELY TOO LARGE. THE INPUT FAN PRESSURE WAS " + RJ(Airways[airwayIndex].Resistance.ToString("0.000"), 9) + ".\r\n", outputFlag);
                   }
                   else
                   {
-                    var txt = Airways[j1].Resistance;
-                    var txe = ConvertOutputUnits(ConversionType.Resistance, txt);
-                    var txd = Airways[j1].Number;
                     CLogger.LogMsg(LogSeverityLevel.WARNING,
-                                   "\r\n * WARNING *  THE INPUT VALUE FOR FIXED-PRESSURE FAN " + txd.ToString("0") +
-                                   " WAS\r\n UNLIKELY TOO LARGE. THE INPUT FAN PRESSURE WAS " + RJ(txe.ToString("0.000"), 9) + ".\r\n", outputFlag);
+                                   "\r\n * WARNING *  THE INPUT VALUE FOR FIXED-PRESSURE FAN " + Airways[airwayIndex].Number.ToString("0") +
+                                   " WAS\r\n UNLIKELY TOO LARGE. THE INPUT FAN PRESSURE WAS " +
+                                   RJ(ConvertOutputUnits(ConversionType.Resistance, Airways[airwayIndex].Resistance).ToString("0.000"), 9) + ".\r\n", outputFlag);
                   }
                 }
               }
             }
           }
-          j1 = j1 + 1;
-        } while (j1 < NumOfAirways);
+          airwayIndex = airwayIndex + 1;
+        } while (airwayIndex < NumOfAirways);
       }
 
       // The flag is set when at least one fan curve belongs to a type 1 airway. Without such a
@@ -722,18 +674,18 @@ namespace MELVANIA
       {
         do
         {
-          var j2 = 0;
+          var j = 0;
           if (NumOfAirways > 0)
           {
             do
             {
-              if (Airways[j2].Type == (int)AirwayType.Fan &&
-                  Airways[j2].Number == Fans[d].AirwayNo)
+              if (Airways[j].Type == (int)AirwayType.Fan &&
+                  Airways[j].Number == Fans[d].AirwayNo)
               {
                 fanAirwayFound = true;
               }
-              j2 = j2 + 1;
-            } while (j2 < NumOfAirways);
+              j = j + 1;
+            } while (j < NumOfAirways);
           }
           d = d + 1;
         } while (d < NumOfFans);
@@ -747,8 +699,10 @@ namespace MELVANIA
         // More than one source is allowed, but it draws a warning.
         if (NumOfFires > 1)
         {
-          var txa = NumOfFires;
-          CLogger.LogMsg(LogSeverityLevel.WARNING, "\r\n * WARNING *  A MINE NETWORK CONTAINING MORE THAN ONE FIRE/HEAT/CONTAMINATION SOURCE " + "MAY PRODUCE UNPREDICTABLE RESULTS.  " + txa.ToString("0") + " FIRE/HEAT/CONTAMINATION SOURCES HAVE BEEN SPECIFIED IN THIS MINE NETWORK.\r\n");
+          CLogger.LogMsg(LogSeverityLevel.WARNING,
+                         "\r\n * WARNING *  A MINE NETWORK CONTAINING MORE THAN ONE FIRE/HEAT/CONTAMINATION SOURCE " +
+                         "MAY PRODUCE UNPREDICTABLE RESULTS.  " + NumOfFires.ToString("0") +
+                         " FIRE/HEAT/CONTAMINATION SOURCES HAVE BEEN SPECIFIED IN THIS MINE NETWORK.\r\n");
         }
         var i = 0;
         if (NumOfFires > 0)
@@ -773,8 +727,9 @@ namespace MELVANIA
             }
             if (!airwayFound)
             {
-              var txg = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  HEAT SOURCE " + txg.ToString("0") + " DOES NOT MATCH ANY AIRWAY IN THE NETWORK.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  HEAT SOURCE " + Fires[i].AirwayNo.ToString("0") +
+                             " DOES NOT MATCH ANY AIRWAY IN THE NETWORK.\r\n", outputFlag);
               return ValidationSuccessful;
             }
             // The fire airway's start junction must appear in the junction list. This lookup runs
@@ -795,114 +750,124 @@ namespace MELVANIA
             }
             if (!junctionFound)
             {
-              var txi = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  THE STARTING JUNCTION NUMBER OF HEAT SOURCE " + txi.ToString("0") + " COULD NOT BE FOUND.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  THE STARTING JUNCTION NUMBER OF HEAT SOURCE " + Fires[i].AirwayNo.ToString("0") +
+                             " COULD NOT BE FOUND.\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].ContamFlowRate < 0)
             {
-              var txa = ConvertOutputUnits(ConversionType.Airflow, Fires[i].ContamFlowRate);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'ContamFlowRate' FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'ContamFlowRate' FOR HEAT SOURCE " +
+                             Fires[i].AirwayNo.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Airflow, Fires[i].ContamFlowRate).ToString("0.00000000") + " FT\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].ContamConcentration < 0)
             {
-              var txa = ConvertOutputUnits(ConversionType.Concentration, Fires[i].ContamConcentration);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'ContamConcentration' FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " %\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'ContamConcentration' FOR HEAT SOURCE " +
+                             Fires[i].AirwayNo.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Concentration, Fires[i].ContamConcentration).ToString("0.00000000") + " %\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].ContamConcentration > 100e0)
             {
-              var txa = ConvertOutputUnits(ConversionType.Concentration, Fires[i].ContamConcentration);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  'ContamConcentration' HIGHER THAN 100% FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " %\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  'ContamConcentration' HIGHER THAN 100% FOR HEAT SOURCE " +
+                             Fires[i].AirwayNo.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Concentration, Fires[i].ContamConcentration).ToString("0.00000000") + " %\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].O2ConcLeavingFire < 0)
             {
-              var txa = ConvertOutputUnits(ConversionType.Concentration, Fires[i].O2ConcLeavingFire);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'O2ConcLeavingFire' FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'O2ConcLeavingFire' FOR HEAT SOURCE " +
+                             Fires[i].AirwayNo.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Concentration, Fires[i].O2ConcLeavingFire).ToString("0.00000000") + " FT\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].ContamPerCuFtO2 < 0)
             {
-              var txa = ConvertOutputUnits(ConversionType.ContamPerCuFtO2, Fires[i].ContamPerCuFtO2);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'ContamPerCuFtO2' FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'ContamPerCuFtO2' FOR HEAT SOURCE " +
+                             Fires[i].AirwayNo.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.ContamPerCuFtO2, Fires[i].ContamPerCuFtO2).ToString("0.00000000") + " FT\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].HeatPerCuFtO2 < 0)
             {
-              var txa = ConvertOutputUnits(ConversionType.HeatPerCuFtO2, Fires[i].HeatPerCuFtO2);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'HeatPerCuFtO2' FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'HeatPerCuFtO2' FOR HEAT SOURCE " +
+                             Fires[i].AirwayNo.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.HeatPerCuFtO2, Fires[i].HeatPerCuFtO2).ToString("0.00000000") + " FT\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].TransitionTime < 1e-05)
             {
-              var txa = Fires[i].TransitionTime;
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  'TransitionTime' LESS THAN 1.0E-5 MINS FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " MINS\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  'TransitionTime' LESS THAN 1.0E-5 MINS FOR HEAT SOURCE " + Fires[i].AirwayNo.ToString("0") +
+                             ".    CURRENT INPUT = " + Fires[i].TransitionTime.ToString("0.00000000") + " MINS\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (Fires[i].StandardAirFlow < 0e0)
             {
-              var txa = ConvertOutputUnits(ConversionType.Airflow, Fires[i].StandardAirFlow);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'StandardAirFlow' FOR HEAT SOURCE " + txc.ToString("0") + ".    CURRENT INPUT = " + txa.ToString("0.00000000") + " FT\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                             "\r\n * ERROR *  ILLEGAL NEGATIVE INPUT DETECTED FOR 'StandardAirFlow' FOR HEAT SOURCE " +
+                             Fires[i].AirwayNo.ToString("0") + ".    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.Airflow, Fires[i].StandardAirFlow).ToString("0.00000000") + " FT\r\n", outputFlag);
               return ValidationSuccessful;
             }
             // The temperature estimate is made only for standard airflows above 10. Smaller flows
             // skip it, which avoids the division by a near-zero flow.
             if (Fires[i].StandardAirFlow > 10e0)
             {
-              var txf = Fires[i].HeatInput * 2e0;
-              var txe = txf / (Fires[i].StandardAirFlow * ReferenceDensity * 24e-6);
-              // The rise term txe is added to (T + 9900)^2 and the square root is taken. Example:
+              var riseTerm = Fires[i].HeatInput * 2e0 / (Fires[i].StandardAirFlow * ReferenceDensity * 24e-6);
+              // The rise term riseTerm is added to (T + 9900)^2 and the square root is taken. Example:
               // T = 75 gives 9975^2 = 99,500,625. The sum drops below 9.4e7, and is reported as an
-              // error, only when txe is below about -5.5e6, which a negative HeatInput can
+              // error, only when riseTerm is below about -5.5e6, which a negative HeatInput can
               // produce.
-              var txr = Math.Pow(ReferenceTemperature + 9900e0, 2e0) + txe;
+              var rootArgument = Math.Pow(ReferenceTemperature + 9900e0, 2e0) + riseTerm;
               // 9.4e7 keeps the square-root argument positive. Its root, about 9695, makes -205
-              // the lowest estimate txq can take.
-              if (txr >= 9.4e+07)
+              // the lowest estimate estimatedTemperature can take.
+              if (rootArgument >= 9.4e+07)
               {
-                var txq = Math.Sqrt(txr) - 9900e0;
+                var estimatedTemperature = Math.Sqrt(rootArgument) - 9900e0;
                 // The abnormal-temperature warning applies only to sources that use no oxygen and
                 // produce no contaminant or heat per unit of oxygen.
                 if (Fires[i].O2ConcLeavingFire <= 0.1e0 && Fires[i].ContamPerCuFtO2 <= 1.0e-3 &&
                     Fires[i].HeatPerCuFtO2 < 1e0)
                 {
-                  if (txq < -70e0 || txq > 3e3)
+                  if (estimatedTemperature < -70e0 || estimatedTemperature > 3e3)
                   {
-                    var txl = Fires[i].AirwayNo;
                     CLogger.LogMsg(LogSeverityLevel.WARNING,
-                                   "\r\n * WARNING *  ABNORMAL TEMPERATURE MAY RESULT IN AIRWAY " + txl.ToString("0") + ".  ADJUST 'HeatInput' AND/OR 'StandardAirFlow'.\r\n", outputFlag);
+                                   "\r\n * WARNING *  ABNORMAL TEMPERATURE MAY RESULT IN AIRWAY " + Fires[i].AirwayNo.ToString("0") +
+                                   ".  ADJUST 'HeatInput' AND/OR 'StandardAirFlow'.\r\n", outputFlag);
                   }
                 }
               }
               else
               {
-                var txl = Fires[i].AirwayNo;
-                CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  ABNORMAL TEMPERATURE WAS RESULTED IN AIRWAY " + txl.ToString("0") + ".  ADJUST 'HeatInput' AND/OR 'StandardAirFlow'.\r\n", outputFlag);
+                CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                               "\r\n * ERROR *  ABNORMAL TEMPERATURE WAS RESULTED IN AIRWAY " + Fires[i].AirwayNo.ToString("0") +
+                               ".  ADJUST 'HeatInput' AND/OR 'StandardAirFlow'.\r\n", outputFlag);
                 return ValidationSuccessful;
               }
             }
             if (Fires[i].HeatPerCuFtO2 >= 500e0)
             {
-              var txa = ConvertOutputUnits(ConversionType.HeatPerCuFtO2, Fires[i].HeatPerCuFtO2);
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.WARNING, "\r\n * WARNING *  'HeatPerCuFtO2' FOR HEAT SOURCE " + txc.ToString("0") + " IS UNLIKELY HIGH,  ANOMALOUS CONSEQUENCE MAY RESULT.    CURRENT INPUT = " + txa.ToString("0.00000000") + "\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.WARNING,
+                             "\r\n * WARNING *  'HeatPerCuFtO2' FOR HEAT SOURCE " + Fires[i].AirwayNo.ToString("0") +
+                             " IS UNLIKELY HIGH,  ANOMALOUS CONSEQUENCE MAY RESULT.    CURRENT INPUT = " +
+                             ConvertOutputUnits(ConversionType.HeatPerCuFtO2, Fires[i].HeatPerCuFtO2).ToString("0.00000000") + "\r\n", outputFlag);
             }
             // A negative heat input marks a cooling station. Its oxygen, contaminant and
             // heat-per-oxygen values are zeroed after they have passed the checks above.
             if (Fires[i].HeatInput < 0e0)
             {
-              var txc = Fires[i].AirwayNo;
-              CLogger.LogMsg(LogSeverityLevel.INFO, "\r\n * ATTENTION *  AIRWAY " + txc.ToString("0") + " IS DECLARED AS A FIXED-CAPACITY COOLING STATION.\r\n", outputFlag);
+              CLogger.LogMsg(LogSeverityLevel.INFO,
+                             "\r\n * ATTENTION *  AIRWAY " + Fires[i].AirwayNo.ToString("0") +
+                             " IS DECLARED AS A FIXED-CAPACITY COOLING STATION.\r\n", outputFlag);
               Fires[i].O2ConcLeavingFire = 0e0;
               Fires[i].ContamPerCuFtO2 = 0e0;
               Fires[i].HeatPerCuFtO2 = 0e0;
@@ -930,30 +895,27 @@ namespace MELVANIA
       }
       if (!startFound)
       {
-        var txj = StartJunction;
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                       "\r\n * ERROR *  'StartJunction' " + txj.ToString("0") + " NOT FOUND.\r\n", outputFlag);
+                       "\r\n * ERROR *  'StartJunction' " + StartJunction.ToString("0") + " NOT FOUND.\r\n", outputFlag);
         return ValidationSuccessful;
       }
 
       // The temperature bounds are tested on the stored value. The message shows it after
       // conversion, still labelled F.
-      var sjt = StartJunctionTemperature;
-      if (sjt < -40.0 || sjt > 120.0)
+      var startTemperature = StartJunctionTemperature;
+      if (startTemperature < -40.0 || startTemperature > 120.0)
       {
-        var ttt = ConvertOutputUnits(ConversionType.Temperature, sjt);
         CLogger.LogMsg(LogSeverityLevel.WARNING,
                        "\r\n * WARNING *  CHECK UNLIKELY VALUE OF AIR TEMP. AT STARTING JUNCTION.\r\n" +
-                       " THE CURRENT INPUT VALUE WAS" + RJ(ttt.ToString(".00"), 9) + " (F).\r\n");
+                       " THE CURRENT INPUT VALUE WAS" + RJ(ConvertOutputUnits(ConversionType.Temperature, startTemperature).ToString(".00"), 9) + " (F).\r\n");
       }
 
       // Equilibrium time must be strictly positive. Zero is fatal.
       if (TimeEquillibrium <= 0e0)
       {
-        var tea = TimeEquillibrium;
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                        "\r\n * ERROR *  ILLEGAL ZERO OR NEGATIVE INPUT VALUE " +
-                       "OF 'TimeEquillibrium' " + tea.ToString("0.0") + " (HOURS) DETECTED.");
+                       "OF 'TimeEquillibrium' " + TimeEquillibrium.ToString("0.0") + " (HOURS) DETECTED.");
         return ValidationSuccessful;
       }
 
@@ -961,57 +923,56 @@ namespace MELVANIA
       // ends validation.
       if (FumeCriteria < 0.0001 || FumeCriteria > 1e0)
       {
-        var txj = ConvertOutputUnits(ConversionType.Concentration, FumeCriteria);
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'FumeCriteria'.    CURRENT INPUT = " + txj.ToString("0.00000000") +
+                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'FumeCriteria'.    CURRENT INPUT = " +
+                       ConvertOutputUnits(ConversionType.Concentration, FumeCriteria).ToString("0.00000000") +
                        " %\r\n", outputFlag);
         return ValidationSuccessful;
       }
       if (CH4Criteria < 0.0001 || CH4Criteria > 1e0)
       {
-        var txj = ConvertOutputUnits(ConversionType.Concentration, CH4Criteria);
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'CH4Criteria'.    CURRENT INPUT = " + txj.ToString("0.00000000") +
+                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'CH4Criteria'.    CURRENT INPUT = " +
+                       ConvertOutputUnits(ConversionType.Concentration, CH4Criteria).ToString("0.00000000") +
                        " %\r\n", outputFlag);
         return ValidationSuccessful;
       }
       if (TemperatureCriteria < 0.0001 || TemperatureCriteria > 1e0)
       {
-        var txj = ConvertOutputUnits(ConversionType.Temperature, TemperatureCriteria);
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'TemperatureCriteria'.    CURRENT INPUT = " + txj.ToString("0.00000000") +
+                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'TemperatureCriteria'.    CURRENT INPUT = " +
+                       ConvertOutputUnits(ConversionType.Temperature, TemperatureCriteria).ToString("0.00000000") +
                        " DEG.F\r\n", outputFlag);
         return ValidationSuccessful;
       }
       if (PressureDropWarningLimit < 1.0e-10 || PressureDropWarningLimit > 0.5e0)
       {
-        var txj = ConvertOutputUnits(ConversionType.Pressure, PressureDropWarningLimit);
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                        "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'PressureDropWarningLimit'.    CURRENT INPUT = " +
-                       txj.ToString("0.00000000") + "\r\n", outputFlag);
+                       ConvertOutputUnits(ConversionType.Pressure, PressureDropWarningLimit).ToString("0.00000000") + "\r\n", outputFlag);
         return ValidationSuccessful;
       }
       if (FumeWarningLimit < 1.0e-10 || FumeWarningLimit > 1e0)
       {
-        var txj = ConvertOutputUnits(ConversionType.Concentration, FumeWarningLimit);
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'FumeWarningLimit'.    CURRENT INPUT = " + txj.ToString("0.00000000") +
+                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'FumeWarningLimit'.    CURRENT INPUT = " +
+                       ConvertOutputUnits(ConversionType.Concentration, FumeWarningLimit).ToString("0.00000000") +
                        " %\r\n", outputFlag);
         return ValidationSuccessful;
       }
       if (CH4WarningLimit < 1.0e-10 || CH4WarningLimit > 1e1)
       {
-        var txj = ConvertOutputUnits(ConversionType.Concentration, CH4WarningLimit);
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'CH4WarningLimit'.    CURRENT INPUT = " + txj.ToString("0.00000000") +
+                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'CH4WarningLimit'.    CURRENT INPUT = " +
+                       ConvertOutputUnits(ConversionType.Concentration, CH4WarningLimit).ToString("0.00000000") +
                        " %\r\n", outputFlag);
         return ValidationSuccessful;
       }
       if (TemperatureLimit < 1.0e-10 || TemperatureLimit > 1000e0)
       {
-        var txj = ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit);
         CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'TemperatureLimit'.    CURRENT INPUT = " + txj.ToString("0.00000000") +
+                       "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'TemperatureLimit'.    CURRENT INPUT = " +
+                       ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit).ToString("0.00000000") +
                        " DEG.F\r\n", outputFlag);
         return ValidationSuccessful;
       }
@@ -1030,51 +991,45 @@ namespace MELVANIA
       {
         if (AverageDiffusivity < 0.00001 || AverageDiffusivity > 10e0)
         {
-          var txj = ConvertOutputUnits(ConversionType.ThermalDiffusivity, AverageDiffusivity);
           CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                          "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'AverageDiffusivity'.    CURRENT INPUT = " +
-                         txj.ToString("0.00000000") + " FT2/HR\r\n", outputFlag);
+                         ConvertOutputUnits(ConversionType.ThermalDiffusivity, AverageDiffusivity).ToString("0.00000000") + " FT2/HR\r\n", outputFlag);
           return ValidationSuccessful;
         }
         if (AverageConductivity < 0.00001 || AverageConductivity > 50e0)
         {
-          var txj = ConvertOutputUnits(ConversionType.ThermalConductivity, AverageConductivity);
           CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                          "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'AverageConductivity'.    CURRENT INPUT = " +
-                         txj.ToString("0.00000000") + " BTU/HR*FT*F\r\n", outputFlag);
+                         ConvertOutputUnits(ConversionType.ThermalConductivity, AverageConductivity).ToString("0.00000000") + " BTU/HR*FT*F\r\n", outputFlag);
           return ValidationSuccessful;
         }
         if (AverageFrictionFactor < 10e0 || AverageFrictionFactor > 1000e0)
         {
-          var txj = ConvertOutputUnits(ConversionType.FrictionFactor, AverageFrictionFactor);
           CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                          "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'AverageFrictionFactor'.    CURRENT INPUT = " +
-                         txj.ToString("0.00000000") +
+                         ConvertOutputUnits(ConversionType.FrictionFactor, AverageFrictionFactor).ToString("0.00000000") +
                          " LBM*MIN2/FT4\r\n", outputFlag);
           return ValidationSuccessful;
         }
         if (AverageLength < 1.0e+1 || AverageLength > 3.0e+3)
         {
-          var txj = ConvertOutputUnits(ConversionType.Length, AverageLength);
           CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                          "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'AverageLength'.    CURRENT INPUT = " +
-                         txj.ToString("0.00000000") + " FT\r\n", outputFlag);
+                         ConvertOutputUnits(ConversionType.Length, AverageLength).ToString("0.00000000") + " FT\r\n", outputFlag);
           return ValidationSuccessful;
         }
         if (AverageCrossSection < 0.1 || AverageCrossSection > 5.0e+2)
         {
-          var txj = ConvertOutputUnits(ConversionType.Area, AverageCrossSection);
           CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                          "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'AverageCrossSection'.    CURRENT INPUT = " +
-                         txj.ToString("0.00000000") + " FT2\r\n", outputFlag);
+                         ConvertOutputUnits(ConversionType.Area, AverageCrossSection).ToString("0.00000000") + " FT2\r\n", outputFlag);
           return ValidationSuccessful;
         }
         if (AveragePerimiter < 0.1 || AveragePerimiter > 1.0e+2)
         {
-          var txj = ConvertOutputUnits(ConversionType.Length, AveragePerimiter);
           CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
                          "\r\n * ERROR *  ILLEGAL INPUT DETECTED FOR 'AveragePerimiter'.    CURRENT INPUT = " +
-                         txj.ToString("0.00000000") + " FT\r\n", outputFlag);
+                         ConvertOutputUnits(ConversionType.Length, AveragePerimiter).ToString("0.00000000") + " FT\r\n", outputFlag);
           return ValidationSuccessful;
         }
       }
@@ -1087,9 +1042,8 @@ namespace MELVANIA
           // An airway that starts and ends at the same junction is rejected as isolated.
           if (Airways[w].StartJunction == Airways[w].EndJunction)
           {
-            var txb = Airways[w].Number;
             CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                           "\r\n * ERROR *  AIRWAY " + txb.ToString("0") + " IS ISOLATED FROM THE NETWORK.\r\n", outputFlag);
+                           "\r\n * ERROR *  AIRWAY " + Airways[w].Number.ToString("0") + " IS ISOLATED FROM THE NETWORK.\r\n", outputFlag);
             return ValidationSuccessful;
           }
           // a counts junctions matching the start, and j counts those matching the end. Exactly
@@ -1117,35 +1071,29 @@ namespace MELVANIA
             }
             if (a == 0)
             {
-              var txa = Airways[w].StartJunction;
-              var txb = Airways[w].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  AIRWAY " + txb.ToString("0") + " IS ISOLATED FROM THE NETWORK " +
-                             " FOR THE UNSPECIFIED END " + txa.ToString("0") + " IN JUNCTION LIST.\r\n", outputFlag);
+                             "\r\n * ERROR *  AIRWAY " + Airways[w].Number.ToString("0") + " IS ISOLATED FROM THE NETWORK " +
+                             " FOR THE UNSPECIFIED END " + Airways[w].StartJunction.ToString("0") + " IN JUNCTION LIST.\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (a >= 2)
             {
-              var txa = Airways[w].StartJunction;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  DUPLICATED JUNCTION NUMBER " + txa.ToString("0") +
+                             "\r\n * ERROR *  DUPLICATED JUNCTION NUMBER " + Airways[w].StartJunction.ToString("0") +
                              " IN JUNCTION LIST.\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (j == 0)
             {
-              var txa = Airways[w].EndJunction;
-              var txb = Airways[w].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  AIRWAY " + txb.ToString("0") + " IS ISOLATED FROM THE NETWORK " +
-                             " FOR THE UNSPECIFIED END " + txa.ToString("0") + " IN JUNCTION LIST.\r\n", outputFlag);
+                             "\r\n * ERROR *  AIRWAY " + Airways[w].Number.ToString("0") + " IS ISOLATED FROM THE NETWORK " +
+                             " FOR THE UNSPECIFIED END " + Airways[w].EndJunction.ToString("0") + " IN JUNCTION LIST.\r\n", outputFlag);
               return ValidationSuccessful;
             }
             if (j >= 2)
             {
-              var txa = Airways[w].EndJunction;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  DUPLICATED JUNCTION NUMBER " + txa.ToString("0") +
+                             "\r\n * ERROR *  DUPLICATED JUNCTION NUMBER " + Airways[w].EndJunction.ToString("0") +
                              " IN JUNCTION LIST.\r\n", outputFlag);
               return ValidationSuccessful;
             }
@@ -1181,14 +1129,14 @@ namespace MELVANIA
             {
               case 0:
                 {
-                  var txa = Junctions[i].Number;
-                  CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  JUNCTION " + txa.ToString("0") + " IS ISOLATED FROM THE NETWORK.\r\n", outputFlag);
+                  CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                                 "\r\n * ERROR *  JUNCTION " + Junctions[i].Number.ToString("0") + " IS ISOLATED FROM THE NETWORK.\r\n", outputFlag);
                   return ValidationSuccessful;
                 }
               case 1:
                 {
-                  var txa = Junctions[i].Number;
-                  CLogger.LogMsg(LogSeverityLevel.ERROR_MF, "\r\n * ERROR *  JUNCTION " + txa.ToString("0") + " IS A DEADEND.\r\n", outputFlag);
+                  CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
+                                 "\r\n * ERROR *  JUNCTION " + Junctions[i].Number.ToString("0") + " IS A DEADEND.\r\n", outputFlag);
                   return ValidationSuccessful;
                 }
             }
@@ -1217,9 +1165,8 @@ namespace MELVANIA
             } while (jk < NumOfAirways);
             if (a > 0)
             {
-              var txa = Airways[first].Number;
               CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                             "\r\n * ERROR *  DUPLICATED AIRWAY ID NUMBER " + txa.ToString("0") +
+                             "\r\n * ERROR *  DUPLICATED AIRWAY ID NUMBER " + Airways[first].Number.ToString("0") +
                              " IN THE AIRWAY SPECIFICATIONS.\r\n", outputFlag);
               return ValidationSuccessful;
             }
@@ -1250,9 +1197,8 @@ namespace MELVANIA
               } while (jk < Junctions.Count);
               if (a >= 1)
               {
-                var txa = Junctions[i].Number;
                 CLogger.LogMsg(LogSeverityLevel.ERROR_MF,
-                               "\r\n * ERROR *  DUPLICATED JUNCTION ID NUMBER " + txa.ToString("0") +
+                               "\r\n * ERROR *  DUPLICATED JUNCTION ID NUMBER " + Junctions[i].Number.ToString("0") +
                                " IN THE JUNCTION SPECIFICATIONS.\r\n", outputFlag);
                 return ValidationSuccessful;
               }
