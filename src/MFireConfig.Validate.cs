@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 
 namespace MELVANIA
@@ -12,7 +11,6 @@ namespace MELVANIA
     /// Validates the data set loaded into the mine.
     /// </summary>
     /// <returns>True if valid, false otherwise.</returns>
-    [return: MarshalAs(UnmanagedType.U1)]
     private Boolean Validate()
     {
       // Set our flag first to indicate an error.
