@@ -608,7 +608,7 @@ namespace MELVANIA
 
         #endregion
 
-        #region Junciton functions
+        #region Junction functions
         /// <summary>
         /// Creates a new junction
         /// </summary>
