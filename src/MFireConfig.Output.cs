@@ -17,8 +17,8 @@ namespace MELVANIA
             // assignment can be traced back to its "K.. =" line.
             int K0, K8, K10, K12, K14, K16, K18, K24, K26, K28, K30, K32, K34; // INT16
             double K20, K22, K36, K38, K224, K838; // REAL
-            int K176, K638, K954, K2036, K2042, K2158, K2300, K10504; // INT16
-            double K1202, K1244, K1382, K1504, K1506, K2166, K2548, MCC600; // REAL
+            int K176, K638, K2036, K2042, K2158, K2300, K10504; // INT16
+            double K1382, K1504, K1506, K2166, K2548, MCC600; // REAL
             double K168, K170, K172, K174, K178, K182, K188, K192, K196, K200, K202, K206, K208, K210, K212, K214, K216, K218, K220, K238, K240, K242, K256, K266, K280; // REAL
             double K1502, K1604, K1618, K1620, K1622, K1714, K1718, K1808, K1904, K1906, K1908, K1930, K1932, K1934, K1942, K1944, K1952, K1958, K2012, K2014, K2132, K2182; // REAL
             double K2330, K2348, K2354, K2356, K2366, K2368, K2376, K2384; // REAL
@@ -78,10 +78,8 @@ namespace MELVANIA
                         }
                         else
                         {
-                            // K22 = ABS(KA(K18) -> 00066) * KA(K18) -> 00258 * KA(K18) -> 00066 * 0.0000000001;
-                            K22 = Math.Abs(Airways[K18].FlowRate) * (Airways[K18].Resistance * Airways[K18].FlowRate) * 0.0000000001;
-                            // KA(K18) -> 00014 = K22;
-                            Airways[K18].PressureLoss = K22;
+                            // KA(K18) -> 00014 = ABS(KA(K18) -> 00066) * KA(K18) -> 00258 * KA(K18) -> 00066 * 0.0000000001;
+                            Airways[K18].PressureLoss = Math.Abs(Airways[K18].FlowRate) * (Airways[K18].Resistance * Airways[K18].FlowRate) * 0.0000000001;
                         }
                         // K2548 = K2548 + KA(K18) -> 00014;
                         K2548 = Airways[K18].PressureLoss + K2548;
@@ -162,8 +160,7 @@ namespace MELVANIA
                                 K28 = 0;
                                 while (K28 < K10)
                                 {
-                                    K954 = halt[K28];
-                                    if (C[K24] > C[K954])
+                                    if (C[K24] > C[halt[K28]])
                                     {
                                         ++K638;
                                     }
@@ -259,8 +256,7 @@ namespace MELVANIA
 
                             while (K32 >= 2)
                             {
-                                K1202 = Airways[K18].IterAvgTemp[K32] - Airways[K18].IterAvgTemp[K32 - 2];
-                                K22 = Math.Pow(K1202, 2) + K22;
+                                K22 = Math.Pow(Airways[K18].IterAvgTemp[K32] - Airways[K18].IterAvgTemp[K32 - 2], 2) + K22;
                                 --K32;
                             }
 
@@ -269,8 +265,7 @@ namespace MELVANIA
                             K32 = 9;
                             while (K32 >= 3)
                             {
-                                K1244 = Airways[K18].IterAvgTemp[K32] - Airways[K18].IterAvgTemp[K32 - 3];
-                                K22 = Math.Pow(K1244, 2) + K22;
+                                K22 = Math.Pow(Airways[K18].IterAvgTemp[K32] - Airways[K18].IterAvgTemp[K32 - 3], 2) + K22;
                                 --K32;
                             }
 
@@ -279,8 +274,7 @@ namespace MELVANIA
                             K30 = 9;
                             while (K30 >= 4)
                             {
-                                K1244 = Airways[K18].IterAvgTemp[K30] - Airways[K18].IterAvgTemp[K30 - 4];
-                                K22 = Math.Pow(K1244, 2) + K22;
+                                K22 = Math.Pow(Airways[K18].IterAvgTemp[K30] - Airways[K18].IterAvgTemp[K30 - 4], 2) + K22;
                                 --K30;
                             }
 
