@@ -19,16 +19,16 @@ namespace MELVANIA
             double K20, K22, K36, K38, K224, K838; // REAL
             int K176, K638, K2036, K2042, K2158, K2300, K10504; // INT16
             double K1382, K1504, K1506, K2166, K2548, MCC600; // REAL
-            double K168, K170, K172, K174, K178, K182, K188, K192, K196, K200, K202, K206, K208, K210, K212, K214, K216, K218, K220, K238, K240, K242, K256, K266, K280; // REAL
-            double K1502, K1604, K1618, K1620, K1622, K1714, K1718, K1808, K1904, K1906, K1908, K1930, K1932, K1934, K1942, K1944, K1952, K1958, K2012, K2014, K2132, K2182; // REAL
-            double K2330, K2348, K2354, K2356, K2366, K2368, K2376, K2384; // REAL
+            double K182, K188, K192, K196, K202, K206, K208, K210, K212, K214, K216, K218, K220, K238, K240, K280; // REAL
+            double K1502, K1618, K1620, K1622, K1714, K1718, K1808, K1904, K1906, K1908, K1930, K1932, K1934, K1942, K1944, K1952, K1958, K2012, K2014; // REAL
+            double K2330, K2354, K2356, K2366, K2368; // REAL
             double K2480, K2482, K2484, K2490, K2502, K2506, K2508, K2510, K2512, K2532, K2534, K2536, K2538, K2558, K2562; // REAL
             double K2600, K2604, K2608, K2612, K2614, K2618, K2622, K2646, K2650, K2654, K2658, K2662, K2666, K2670; // REAL
             double K3022, K3024, K3026, K3028, K3030, K3036, K3038, K3040, K3042, K3044, K3160; // REAL
             int K2428, K2494, K2514, K2516, K2528, K2902, K2904, K2936, K2942, K2946, K2948, K2958, K2960, K2982, K2998; // INT16
             int K3034, K3050, K3052, K3070, K3074, K3090, K3144, K3162, K3176, K3190, K10530; // INT16
             double K900, K904, K1332, K2318; // REAL
-            double K40, K42, K44, K46, K54, K56, K58, K60, K62, K64, K66, K68, K70, K72, K76, K78, K80, K82, K84, K86, K88; // REAL
+            double K40, K42, K44, K46, K54, K56, K58, K60, K62, K64, K66, K68, K70, K72, K76, K78, K80, K82, K84, K86; // REAL
             double K100, K102, K104, K106, K108, K110, K112, K124, K126, K128, K130, K132, K134, K136, K138; // REAL
             double K3006, K3008, K3010; // REAL
             bool K2050, K2060, K2102, K4018; // BOOLEAN
@@ -391,16 +391,10 @@ namespace MELVANIA
                             // AirwayNo is used as a zero-based index into Airways, not as an
                             // airway Number.
                             K2042 = AirwaysOmitted[K18].AirwayNo;
-                            K266 = ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].CH4Conc, OutputUnits);
-                            K256 = ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].FumeConc, OutputUnits);
-                            K242 = ConvertOutputUnits(ConversionType.Temperature, AirwaysOmitted[K18].Temperature, OutputUnits);
-                            COutput.OutMsg(RJ(Airways[K2042].Number.ToString("0"), 5) + "             " + RJ(Airways[K2042].StartJunction.ToString("0"), 5) + "       " + RJ(K242.ToString(".0"), 8) + "     " + 
-                                RJ(K256.ToString(".000"), 7) + "        " + RJ(K266.ToString(".000"), 7) + "\r\n");
-                            K216 = ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].CH4Conc, OutputUnits);
-                            K206 = ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].FumeConc, OutputUnits);
-                            K192 = ConvertOutputUnits(ConversionType.Temperature, AirwaysOmitted[K18].Temperature, OutputUnits);
-                            COutput.OutData(Airways[K2042].Number.ToString("0") + ", " + Airways[K2042].StartJunction.ToString("0") + ", " + K192.ToString("0.000000E+00")
-                                + ", " + K206.ToString("0.000000E+00") + ", " + K216.ToString("0.000000E+00") + "\r\n");
+                            COutput.OutMsg(RJ(Airways[K2042].Number.ToString("0"), 5) + "             " + RJ(Airways[K2042].StartJunction.ToString("0"), 5) + "       " + RJ(ConvertOutputUnits(ConversionType.Temperature, AirwaysOmitted[K18].Temperature, OutputUnits).ToString(".0"), 8) + "     " + 
+                                RJ(ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].FumeConc, OutputUnits).ToString(".000"), 7) + "        " + RJ(ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].CH4Conc, OutputUnits).ToString(".000"), 7) + "\r\n");
+                            COutput.OutData(Airways[K2042].Number.ToString("0") + ", " + Airways[K2042].StartJunction.ToString("0") + ", " + ConvertOutputUnits(ConversionType.Temperature, AirwaysOmitted[K18].Temperature, OutputUnits).ToString("0.000000E+00")
+                                + ", " + ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].FumeConc, OutputUnits).ToString("0.000000E+00") + ", " + ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].CH4Conc, OutputUnits).ToString("0.000000E+00") + "\r\n");
                             // The database row uses VDSOutputUnits, while the printed and CSV rows
                             // use OutputUnits. The two can differ.
                             CppSQL.WriteOMITTED(Airways[K2042].Number + ", " + Airways[K2042].StartJunction + ", " + ConvertOutputUnits(ConversionType.Temperature, AirwaysOmitted[K18].Temperature, VDSOutputUnits)
@@ -414,19 +408,15 @@ namespace MELVANIA
                         OmittedAirwayIndex = 0;
                     }
 
-                    // K34 keeps the iteration count for the messages below. K32 holds the limit.
+                    // K34 keeps the iteration count for the messages below.
                     K34 = iteration;
-                    K32 = MaxDynamicIterations;
-                    K170 = TimeAfterEvent;
-                    COutput.OutMsg("\r\n\r\n\r\n\r\n                    TIME AT " + RJ(K170.ToString("0.") + ".", 6) + " SEC. AFTER EVENT\r\n\r\n\r\n");
+                    COutput.OutMsg("\r\n\r\n\r\n\r\n                    TIME AT " + RJ(TimeAfterEvent.ToString("0.") + ".", 6) + " SEC. AFTER EVENT\r\n\r\n\r\n");
 
-                    K172 = TimeAfterEvent;
-
-                    COutput.OutData("\"ELAPSED TIME\", " + K172.ToString("0.") + "\r\n");
+                    COutput.OutData("\"ELAPSED TIME\", " + TimeAfterEvent.ToString("0.") + "\r\n");
                     // The iteration limit was reached, so convergence failed. The code reports the
                     // mean NVP correction per mesh and the airways that reversed too often, then
                     // the last-10-iteration table.
-                    if (iteration >= K32)
+                    if (iteration >= MaxDynamicIterations)
                     {
                         COutput.OutMsg("\r\n\r\n\r\n THE CALCULATION WAS NOT COMPLETED SINCE THE" + " NUMBER OF EXCHANGES BETWEEN" + "\r\n");
                         COutput.OutMsg(" NETWORK AND TEMPERATURE PARTS OF THE PROGRAM BECAME EXCESSIVE.\r\n");
@@ -434,15 +424,12 @@ namespace MELVANIA
                         {
                             COutput.OutMsg(" THRESHOLD IN NVP IS 0.0002 IN.W.G. PER MESH. THE NVP CORRECTION PER\r\n");
                             // Divides by NumOfMeshes, which is assumed to be non-zero.
-                            K206 = SumOfNVPCorrection / NumOfMeshes;
-                            COutput.OutMsg(" MESH NOW EQUALS " + RJ(K206.ToString(".00000"), 7) + " IN.W.G.\r\n");
+                            COutput.OutMsg(" MESH NOW EQUALS " + RJ((SumOfNVPCorrection / NumOfMeshes).ToString(".00000"), 7) + " IN.W.G.\r\n");
                         }
                         else
                         {
                             COutput.OutMsg(" THRESHOLD IN NVP IS 48.9 mPa PER MESH. THE NVP CORRECTION PER\r\n");
-                            K2132 = SumOfNVPCorrection / NumOfMeshes;
-                            K192 = ConvertOutputUnits(ConversionType.Pressure, K2132, OutputUnits);
-                            COutput.OutMsg(" MESH NOW EQUALS " + RJ(K192.ToString(".00000"), 7) + " Pa\r\n");
+                            COutput.OutMsg(" MESH NOW EQUALS " + RJ(ConvertOutputUnits(ConversionType.Pressure, SumOfNVPCorrection / NumOfMeshes, OutputUnits).ToString(".00000"), 7) + " Pa\r\n");
                         }
                         K2102 = false;
                         for (K16 = 0; K16 < NumOfAirways; K16++)
@@ -484,9 +471,7 @@ namespace MELVANIA
                                 default:
                                     {
                                         // The value holds a pressure loss as in the US branch.
-                                        K170 = ConvertOutputUnits(ConversionType.Pressure, K2548, OutputUnits);
-                                        K172 = ConvertOutputUnits(ConversionType.Airflow, Airways[K16].FlowRate, OutputUnits);
-                                        COutput.OutMsg("AIRWAY" + RJ(Airways[K16].Number.ToString("0"), 5) + " OF AIRFLOW RATE" + RJ(K172.ToString("0.") + ".", 7) + " (M3/S) AND HEADLOSS OF " + RJ(K170.ToString(".000"), 7)
+                                        COutput.OutMsg("AIRWAY" + RJ(Airways[K16].Number.ToString("0"), 5) + " OF AIRFLOW RATE" + RJ(ConvertOutputUnits(ConversionType.Airflow, Airways[K16].FlowRate, OutputUnits).ToString("0.") + ".", 7) + " (M3/S) AND HEADLOSS OF " + RJ(ConvertOutputUnits(ConversionType.Pressure, K2548, OutputUnits).ToString(".000"), 7)
                                             + " PA\r\n");
 
                                         break;
@@ -560,9 +545,7 @@ namespace MELVANIA
                                 COutput.OutMsg(" ");
                             }
                             // IterNVPVariation is expected to hold at least 10 entries.
-                            K1620 = IterNVPVariation[K12];
-                            K1604 = ConvertOutputUnits(ConversionType.Pressure, K1620, OutputUnits);
-                            COutput.OutMsg(RJ(K1604.ToString(".0000"), 6));
+                            COutput.OutMsg(RJ(ConvertOutputUnits(ConversionType.Pressure, IterNVPVariation[K12], OutputUnits).ToString(".0000"), 6));
                             ++K12;
                         }
                         COutput.OutMsg("\r\n\r\n");
@@ -586,22 +569,14 @@ namespace MELVANIA
                                 K28 = Airways[K8].StartJunction;
                             }
 
-                            // The order matters: K30 must read K28 before K28 is overwritten, and
-                            // K28 must read K26 before K26 is reused for the airway number.
-                            K30 = Math.Abs(K28);
-                            K28 = Math.Abs(K26);
-                            K26 = Math.Abs(Airways[K8].Number);
-
-                            COutput.OutMsg(" AIRWAY: " + RJ(K26.ToString("0"), 4) + "          JS:" + RJ(K28.ToString("0"), 4) + "      JF:" +
-                                RJ(K30.ToString("0"), 4) + "\r\n");
+                            COutput.OutMsg(" AIRWAY: " + RJ(Math.Abs(Airways[K8].Number).ToString("0"), 4) + "          JS:" + RJ(Math.Abs(K26).ToString("0"), 4) + "      JF:" +
+                                RJ(Math.Abs(K28).ToString("0"), 4) + "\r\n");
 
                             COutput.OutMsg(" T");
                             for (K14 = 0; K14 < 10; K14++)
                             {
                                 COutput.OutMsg(" ");
-                                K2368 = Airways[K8].IterAvgTemp[K14];
-                                K2348 = ConvertOutputUnits(ConversionType.Temperature, K2368, OutputUnits);
-                                COutput.OutMsg(RJ(K2348.ToString(".0"), 6));
+                                COutput.OutMsg(RJ(ConvertOutputUnits(ConversionType.Temperature, Airways[K8].IterAvgTemp[K14], OutputUnits).ToString(".0"), 6));
                             }
 
                             COutput.OutMsg("\r\n");
@@ -611,9 +586,7 @@ namespace MELVANIA
                                 COutput.OutMsg(" ");
                                 // Flow is divided by 1000 first to match the "1000 FT3/MIN" units
                                 // header.
-                                K2384 = Airways[K8].IterAvgFlowRate[K14] / 1000d;
-                                K2376 = ConvertOutputUnits(ConversionType.Airflow, K2384, OutputUnits);
-                                COutput.OutMsg(RJ(K2376.ToString(".0"), 6));
+                                COutput.OutMsg(RJ(ConvertOutputUnits(ConversionType.Airflow, Airways[K8].IterAvgFlowRate[K14] / 1000d, OutputUnits).ToString(".0"), 6));
                             }
 
                             COutput.OutMsg("\r\n\r\n");
@@ -630,21 +603,15 @@ namespace MELVANIA
                             if (OutputUnits == EngineeringUnits.Imperial)
                             {
                                 COutput.OutMsg("\r\n\r\n\r\n\r\n\r\n THRESHOLD IN ACCURACY (SUM OF NVP CORRECTIONS PER MESH < 2.E-4 IN.W.G.)\r\n");
-                                K172 = K34;
-                                K170 = SumOfNVPCorrection / NumOfMeshes;
-                                COutput.OutMsg(" SATISFIED. CURRENT SUMFNV PER MESH" + RJ(K170.ToString(".000000"), 9) + " IN.W.G.,   ITERATIONS " + RJ(K172.ToString("0"), 5)
+                                COutput.OutMsg(" SATISFIED. CURRENT SUMFNV PER MESH" + RJ((SumOfNVPCorrection / NumOfMeshes).ToString(".000000"), 9) + " IN.W.G.,   ITERATIONS " + RJ(K34.ToString("0"), 5)
                                     + "\r\n");
                             }
                             else
                             {
                                 COutput.OutMsg("\r\n\r\n\r\n\r\n\r\n THRESHOLD IN ACCURACY (SUM OF NVP CORRECTIONS PER MESH < 49.8 mPa)\r\n");
-                                K174 = K34;
-                                K2182 = SumOfNVPCorrection;
-                                K168 = ConvertOutputUnits(ConversionType.Pressure, K2182, OutputUnits);
                                 // The metric branch converts the sum first and then divides by the
                                 // mesh count. The US branch divides without converting.
-                                K178 = K168 / NumOfMeshes;
-                                COutput.OutMsg(" SATISFIED. CURRENT SUMFNV PER MESH" + RJ(K178.ToString(".000000"), 9) + " Pa,   ITERATIONS " + RJ(K174.ToString("0"), 5) + "\r\n");
+                                COutput.OutMsg(" SATISFIED. CURRENT SUMFNV PER MESH" + RJ((ConvertOutputUnits(ConversionType.Pressure, SumOfNVPCorrection, OutputUnits) / NumOfMeshes).ToString(".000000"), 9) + " Pa,   ITERATIONS " + RJ(K34.ToString("0"), 5) + "\r\n");
                             }
                         }
 
@@ -655,18 +622,12 @@ namespace MELVANIA
                             if (OutputUnits == EngineeringUnits.Imperial)
                             {
                                 COutput.OutMsg("\r\n\r\n\r\n\r\n\r\n THRESHOLD IN ACCURACY (SUM OF NVP CORRECTIONS PER MESH<2.E-4 IN. W.G.)\r\n");
-                                K202 = K34;
-                                K200 = SumOfNVPCorrection / NumOfMeshes;
-                                COutput.OutMsg(" NOT SATISFIED. CURRENT SUMFNV:" + RJ(K200.ToString(".000000"), 9) + " IN.W.G., ITER." + RJ(K202.ToString("0"), 5) + "\r\n");
+                                COutput.OutMsg(" NOT SATISFIED. CURRENT SUMFNV:" + RJ((SumOfNVPCorrection / NumOfMeshes).ToString(".000000"), 9) + " IN.W.G., ITER." + RJ(K34.ToString("0"), 5) + "\r\n");
                             }
                             else
                             {
                                 COutput.OutMsg("\r\n\r\n\r\n\r\n\r\n THRESHOLD IN ACCURACY (SUM OF NVP CORRECTIONS PER MESH<49.8 mPa)\r\n");
-                                K172 = K34;
-                                K138 = SumOfNVPCorrection;
-                                K126 = ConvertOutputUnits(ConversionType.Pressure, K138, OutputUnits);
-                                K170 = K126 / NumOfMeshes;
-                                COutput.OutMsg(" NOT SATISFIED. CURRENT SUMFNV:" + RJ(K170.ToString(".000000"), 9) + " Pa, ITER." + RJ(K172.ToString("0"), 5) + "\r\n");
+                                COutput.OutMsg(" NOT SATISFIED. CURRENT SUMFNV:" + RJ((ConvertOutputUnits(ConversionType.Pressure, SumOfNVPCorrection, OutputUnits) / NumOfMeshes).ToString(".000000"), 9) + " Pa, ITER." + RJ(K34.ToString("0"), 5) + "\r\n");
                             }
                         }
                     }
