@@ -20,13 +20,12 @@ namespace MELVANIA
             int K176, K638, K2036, K2042, K2158, K2300, K10504; // INT16
             double K1382, K1504, K1506, K2166, K2548, MCC600; // REAL
             double K182, K188, K192, K196, K202, K206, K208, K210, K212, K214, K216, K218, K220, K238, K240, K280; // REAL
-            double K1502, K1618, K1620, K1622, K1714, K1718, K1808, K1904, K1906, K1908, K1930, K1932, K1934, K1942, K1944, K1952, K1958, K2012, K2014; // REAL
+            double K1502, K1618, K1620, K1622, K1714, K1942, K1944, K1952; // REAL
             double K2330, K2354, K2356, K2366, K2368; // REAL
-            double K2480, K2482, K2484, K2490, K2502, K2506, K2508, K2510, K2512, K2532, K2534, K2536, K2538, K2558, K2562; // REAL
-            double K2600, K2604, K2608, K2612, K2614, K2618, K2622, K2646, K2650, K2654, K2658, K2662, K2666, K2670; // REAL
-            double K3022, K3024, K3026, K3028, K3030, K3036, K3038, K3040, K3042, K3044, K3160; // REAL
-            int K2428, K2494, K2514, K2516, K2528, K2902, K2904, K2936, K2942, K2946, K2948, K2958, K2960, K2982, K2998; // INT16
-            int K3034, K3050, K3052, K3070, K3074, K3090, K3144, K3162, K3176, K3190, K10530; // INT16
+            double K2480, K2482, K2484, K2490, K2502, K2506, K2508, K2510, K2512, K2532, K2534, K2536, K2538, K2562; // REAL
+            double K3160; // REAL
+            int K2428, K2494, K2514, K2516, K2902, K2904, K2942, K2946, K2948; // INT16
+            int K3090, K3144, K3162, K3176, K3190, K10530; // INT16
             double K900, K904, K1332, K2318; // REAL
             double K40, K42, K44, K46, K54, K56, K58, K60, K62, K64, K66, K68, K70, K72, K76, K78, K80, K82, K84, K86; // REAL
             double K100, K102, K104, K106, K108, K110, K112, K124, K126, K128, K130, K132, K134, K136, K138; // REAL
@@ -391,10 +390,14 @@ namespace MELVANIA
                             // AirwayNo is used as a zero-based index into Airways, not as an
                             // airway Number.
                             K2042 = AirwaysOmitted[K18].AirwayNo;
-                            COutput.OutMsg(RJ(Airways[K2042].Number.ToString("0"), 5) + "             " + RJ(Airways[K2042].StartJunction.ToString("0"), 5) + "       " + RJ(ConvertOutputUnits(ConversionType.Temperature, AirwaysOmitted[K18].Temperature, OutputUnits).ToString(".0"), 8) + "     " + 
-                                RJ(ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].FumeConc, OutputUnits).ToString(".000"), 7) + "        " + RJ(ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].CH4Conc, OutputUnits).ToString(".000"), 7) + "\r\n");
-                            COutput.OutData(Airways[K2042].Number.ToString("0") + ", " + Airways[K2042].StartJunction.ToString("0") + ", " + ConvertOutputUnits(ConversionType.Temperature, AirwaysOmitted[K18].Temperature, OutputUnits).ToString("0.000000E+00")
-                                + ", " + ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].FumeConc, OutputUnits).ToString("0.000000E+00") + ", " + ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].CH4Conc, OutputUnits).ToString("0.000000E+00") + "\r\n");
+                            COutput.OutMsg(RJ(Airways[K2042].Number.ToString("0"), 5) + "             " + RJ(Airways[K2042].StartJunction.ToString("0"), 5) + "       "
+                                + RJ(ConvertOutputUnits(ConversionType.Temperature, AirwaysOmitted[K18].Temperature, OutputUnits).ToString(".0"), 8) + "     "
+                                + RJ(ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].FumeConc, OutputUnits).ToString(".000"), 7) + "        "
+                                + RJ(ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].CH4Conc, OutputUnits).ToString(".000"), 7) + "\r\n");
+                            COutput.OutData(Airways[K2042].Number.ToString("0") + ", " + Airways[K2042].StartJunction.ToString("0") + ", "
+                                + ConvertOutputUnits(ConversionType.Temperature, AirwaysOmitted[K18].Temperature, OutputUnits).ToString("0.000000E+00") + ", "
+                                + ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].FumeConc, OutputUnits).ToString("0.000000E+00") + ", "
+                                + ConvertOutputUnits(ConversionType.Concentration, AirwaysOmitted[K18].CH4Conc, OutputUnits).ToString("0.000000E+00") + "\r\n");
                             // The database row uses VDSOutputUnits, while the printed and CSV rows
                             // use OutputUnits. The two can differ.
                             CppSQL.WriteOMITTED(Airways[K2042].Number + ", " + Airways[K2042].StartJunction + ", " + ConvertOutputUnits(ConversionType.Temperature, AirwaysOmitted[K18].Temperature, VDSOutputUnits)
@@ -471,8 +474,9 @@ namespace MELVANIA
                                 default:
                                     {
                                         // The value holds a pressure loss as in the US branch.
-                                        COutput.OutMsg("AIRWAY" + RJ(Airways[K16].Number.ToString("0"), 5) + " OF AIRFLOW RATE" + RJ(ConvertOutputUnits(ConversionType.Airflow, Airways[K16].FlowRate, OutputUnits).ToString("0.") + ".", 7) + " (M3/S) AND HEADLOSS OF " + RJ(ConvertOutputUnits(ConversionType.Pressure, K2548, OutputUnits).ToString(".000"), 7)
-                                            + " PA\r\n");
+                                        COutput.OutMsg("AIRWAY" + RJ(Airways[K16].Number.ToString("0"), 5) + " OF AIRFLOW RATE"
+                                            + RJ(ConvertOutputUnits(ConversionType.Airflow, Airways[K16].FlowRate, OutputUnits).ToString("0.") + ".", 7)
+                                            + " (M3/S) AND HEADLOSS OF " + RJ(ConvertOutputUnits(ConversionType.Pressure, K2548, OutputUnits).ToString(".000"), 7) + " PA\r\n");
 
                                         break;
                                     }
@@ -611,7 +615,9 @@ namespace MELVANIA
                                 COutput.OutMsg("\r\n\r\n\r\n\r\n\r\n THRESHOLD IN ACCURACY (SUM OF NVP CORRECTIONS PER MESH < 49.8 mPa)\r\n");
                                 // The metric branch converts the sum first and then divides by the
                                 // mesh count. The US branch divides without converting.
-                                COutput.OutMsg(" SATISFIED. CURRENT SUMFNV PER MESH" + RJ((ConvertOutputUnits(ConversionType.Pressure, SumOfNVPCorrection, OutputUnits) / NumOfMeshes).ToString(".000000"), 9) + " Pa,   ITERATIONS " + RJ(K34.ToString("0"), 5) + "\r\n");
+                                COutput.OutMsg(" SATISFIED. CURRENT SUMFNV PER MESH"
+                                    + RJ((ConvertOutputUnits(ConversionType.Pressure, SumOfNVPCorrection, OutputUnits) / NumOfMeshes).ToString(".000000"), 9) + " Pa,   ITERATIONS "
+                                    + RJ(K34.ToString("0"), 5) + "\r\n");
                             }
                         }
 
@@ -627,7 +633,9 @@ namespace MELVANIA
                             else
                             {
                                 COutput.OutMsg("\r\n\r\n\r\n\r\n\r\n THRESHOLD IN ACCURACY (SUM OF NVP CORRECTIONS PER MESH<49.8 mPa)\r\n");
-                                COutput.OutMsg(" NOT SATISFIED. CURRENT SUMFNV:" + RJ((ConvertOutputUnits(ConversionType.Pressure, SumOfNVPCorrection, OutputUnits) / NumOfMeshes).ToString(".000000"), 9) + " Pa, ITER." + RJ(K34.ToString("0"), 5) + "\r\n");
+                                COutput.OutMsg(" NOT SATISFIED. CURRENT SUMFNV:"
+                                    + RJ((ConvertOutputUnits(ConversionType.Pressure, SumOfNVPCorrection, OutputUnits) / NumOfMeshes).ToString(".000000"), 9) + " Pa, ITER."
+                                    + RJ(K34.ToString("0"), 5) + "\r\n");
                             }
                         }
                     }
@@ -647,52 +655,27 @@ namespace MELVANIA
                         // so column positions stay the same.
                         if (TransientState == (int)MFireTransientState.None)
                         {
-                            K2670 = Airways[K14].PressureLoss;
-                            K1718 = ConvertOutputUnits(ConversionType.Pressure, K2670, OutputUnits);
-                            K2666 = Airways[K14].RoadEndCH4Conc;
                             // Concentrations are stored as fractions and multiplied by 100 for
                             // percent.
-                            K1714 = ConvertOutputUnits(ConversionType.Concentration, K2666, OutputUnits) * 100;
-                            K2662 = Airways[K14].RoadEndContamConc;
-                            K1622 = ConvertOutputUnits(ConversionType.Concentration, K2662, OutputUnits) * 100;
-                            K2658 = Airways[K14].RoadEndTemperature;
-                            K1620 = ConvertOutputUnits(ConversionType.Temperature, K2658, OutputUnits);
-                            K2654 = Airways[K14].AverageTemperature;
-                            K1618 = ConvertOutputUnits(ConversionType.Temperature, K2654, OutputUnits);
-                            K2650 = Airways[K14].FlowRate;
-                            K1808 = ConvertOutputUnits(ConversionType.Airflow, K2650, OutputUnits);
-                            K2646 = Airways[K14].FlowRateDelta;
-                            K1930 = ConvertOutputUnits(ConversionType.Airflow, K2646, OutputUnits);
-                            K2958 = Math.Abs(Airways[K14].EndJunction);
-                            K2982 = Math.Abs(Airways[K14].StartJunction);
-                            K2936 = Airways[K14].Number;
+                            COutput.OutMsg(RJ(Airways[K14].Number.ToString("0"), 5) + RJ(Math.Abs(Airways[K14].StartJunction).ToString("0"), 6)
+                                + RJ(Math.Abs(Airways[K14].EndJunction).ToString("0"), 5)
+                                + RJ(ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRateDelta, OutputUnits).ToString("0.") + ".", 8)
+                                + RJ(ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRate, OutputUnits).ToString("0.") + ".", 11)
+                                + RJ(ConvertOutputUnits(ConversionType.Temperature, Airways[K14].AverageTemperature, OutputUnits).ToString(".00"), 8)
+                                + RJ(ConvertOutputUnits(ConversionType.Temperature, Airways[K14].RoadEndTemperature, OutputUnits).ToString(".00"), 8)
+                                + RJ((ConvertOutputUnits(ConversionType.Concentration, Airways[K14].RoadEndContamConc, OutputUnits) * 100).ToString(".0000"), 8)
+                                + RJ((ConvertOutputUnits(ConversionType.Concentration, Airways[K14].RoadEndCH4Conc, OutputUnits) * 100).ToString(".00"), 6) + "  "
+                                + RJ(ConvertOutputUnits(ConversionType.Pressure, Airways[K14].PressureLoss, OutputUnits).ToString(".000"), 6) + "\r\n");
 
-                            COutput.OutMsg(RJ(K2936.ToString("0"), 5) + RJ(K2982.ToString("0"), 6) + RJ(K2958.ToString("0"), 5) +
-                                RJ(K1930.ToString("0.") + ".", 8) + RJ(K1808.ToString("0.") + ".", 11) + RJ(K1618.ToString(".00"), 8) + RJ(K1620.ToString(".00"), 8) +
-                                RJ(K1622.ToString(".0000"), 8) + RJ(K1714.ToString(".00"), 6) + "  " + RJ(K1718.ToString(".000"), 6) + "\r\n");
-
-                            K2622 = Airways[K14].PressureLoss;
-                            K2012 = ConvertOutputUnits(ConversionType.Pressure, K2622, OutputUnits);
-                            K2618 = Airways[K14].RoadEndCH4Conc;
-                            K2014 = ConvertOutputUnits(ConversionType.Concentration, K2618, OutputUnits) * 100;
-                            K2614 = Airways[K14].RoadEndContamConc;
-                            K1934 = ConvertOutputUnits(ConversionType.Concentration, K2614, OutputUnits) * 100;
-                            K2612 = Airways[K14].RoadEndTemperature;
-                            K1908 = ConvertOutputUnits(ConversionType.Temperature, K2612, OutputUnits);
-                            K2608 = Airways[K14].AverageTemperature;
-                            K1906 = ConvertOutputUnits(ConversionType.Temperature, K2608, OutputUnits);
-                            K2604 = Airways[K14].FlowRate;
-                            K1904 = ConvertOutputUnits(ConversionType.Airflow, K2604, OutputUnits);
-                            K2600 = Airways[K14].FlowRateDelta;
-                            K1932 = ConvertOutputUnits(ConversionType.Airflow, K2600, OutputUnits);
-                            K3074 = Math.Abs(Airways[K14].EndJunction);
-                            K3070 = Math.Abs(Airways[K14].StartJunction);
-                            K2528 = Airways[K14].Number;
-
-                            COutput.OutData(K2528.ToString("0") + ", " + K3070.ToString("0") + ", " + K3074.ToString("0") + 
-                                ", " + K1932.ToString("0.000000E+00") + ", " + K1904.ToString("0.000000E+00") + ", " + K1906.ToString("0.000000E+00") 
-                                + ", " + K1908.ToString("0.000000E+00") + ", " + K1934.ToString("0.000000E+00") + ", " + K2014.ToString("0.000000E+00") 
-                                + ", " + K2012.ToString("0.000000E+00") + "\r\n");
+                            COutput.OutData(Airways[K14].Number.ToString("0") + ", " + Math.Abs(Airways[K14].StartJunction).ToString("0") + ", "
+                                + Math.Abs(Airways[K14].EndJunction).ToString("0") + ", "
+                                + ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRateDelta, OutputUnits).ToString("0.000000E+00") + ", "
+                                + ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRate, OutputUnits).ToString("0.000000E+00") + ", "
+                                + ConvertOutputUnits(ConversionType.Temperature, Airways[K14].AverageTemperature, OutputUnits).ToString("0.000000E+00") + ", "
+                                + ConvertOutputUnits(ConversionType.Temperature, Airways[K14].RoadEndTemperature, OutputUnits).ToString("0.000000E+00") + ", "
+                                + (ConvertOutputUnits(ConversionType.Concentration, Airways[K14].RoadEndContamConc, OutputUnits) * 100).ToString("0.000000E+00") + ", "
+                                + (ConvertOutputUnits(ConversionType.Concentration, Airways[K14].RoadEndCH4Conc, OutputUnits) * 100).ToString("0.000000E+00") + ", "
+                                + ConvertOutputUnits(ConversionType.Pressure, Airways[K14].PressureLoss, OutputUnits).ToString("0.000000E+00") + "\r\n");
                             CppSQL.WriteTEMPANDCONCENTRAAIRWAY(TimeAfterEvent + ", '" + ActivePhase.ToString() + "', " + Airways[K14].Number +
                                 ", " + Math.Abs(Airways[K14].StartJunction) + ", " + Math.Abs(Airways[K14].EndJunction) + ", " + ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRateDelta, VDSOutputUnits)
                                 + ", " + ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRate, VDSOutputUnits)
@@ -704,42 +687,23 @@ namespace MELVANIA
                         }
                         else
                         {
-                            K2666 = Airways[K14].PressureLoss;
-                            K2012 = ConvertOutputUnits(ConversionType.Pressure, K2666, OutputUnits);
-                            K2662 = Airways[K14].RoadEndCH4Conc;
-                            K1934 = ConvertOutputUnits(ConversionType.Concentration, K2662, OutputUnits) * 100;
                             // Here the factor 100 is applied before conversion, unlike the steady
                             // branch. This matches only if the conversion is linear.
-                            K224 = Airways[K14].RoadEndContamConc * 100;
-                            K2014 = ConvertOutputUnits(ConversionType.Concentration, K224, OutputUnits);
-                            K2562 = Airways[K14].FlowRate;
-                            K1958 = ConvertOutputUnits(ConversionType.Airflow, K2562, OutputUnits);
-                            K2558 = Airways[K14].FlowRateDelta;
-                            K38 = ConvertOutputUnits(ConversionType.Airflow, K2558, OutputUnits);
-                            K3052 = Math.Abs(Airways[K14].EndJunction);
-                            K3050 = Math.Abs(Airways[K14].StartJunction);
-                            K3034 = Airways[K14].Number;
+                            COutput.OutMsg(RJ(Airways[K14].Number.ToString("0"), 5) + " " + RJ(Math.Abs(Airways[K14].StartJunction).ToString("0"), 6)
+                                + RJ(Math.Abs(Airways[K14].EndJunction).ToString("0"), 5)
+                                + RJ(ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRateDelta, OutputUnits).ToString("0."), 8) + "  "
+                                + RJ(ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRate, OutputUnits).ToString("0"), 9) + "                      "
+                                + RJ(ConvertOutputUnits(ConversionType.Concentration, Airways[K14].RoadEndContamConc * 100, OutputUnits).ToString(".0000"), 8)
+                                + RJ((ConvertOutputUnits(ConversionType.Concentration, Airways[K14].RoadEndCH4Conc, OutputUnits) * 100).ToString(".000"), 6) + "   "
+                                + RJ(ConvertOutputUnits(ConversionType.Pressure, Airways[K14].PressureLoss, OutputUnits).ToString(".000"), 6) + "\r\n");
 
-                            COutput.OutMsg(RJ(K3034.ToString("0"), 5) + " " + RJ(K3050.ToString("0"), 6) + RJ(K3052.ToString("0"), 5)
-                                + RJ(K38.ToString("0."), 8) + "  " + RJ(K1958.ToString("0"), 9) + "                      " + RJ(K2014.ToString(".0000"), 8)
-                                + RJ(K1934.ToString(".000"), 6) + "   " + RJ(K2012.ToString(".000"), 6) + "\r\n");
-                            K3030 = Airways[K14].PressureLoss;
-                            K3036 = ConvertOutputUnits(ConversionType.Pressure, K3030, OutputUnits);
-                            K3028 = Airways[K14].RoadEndCH4Conc;
-                            K3038 = ConvertOutputUnits(ConversionType.Concentration, K3028, OutputUnits) * 100;
-                            K3026 = Airways[K14].RoadEndContamConc;
-                            K3040 = ConvertOutputUnits(ConversionType.Concentration, K3026, OutputUnits) * 100;
-                            K3024 = Airways[K14].FlowRate;
-                            K3044 = ConvertOutputUnits(ConversionType.Airflow, K3024, OutputUnits);
-                            K3022 = Airways[K14].FlowRateDelta;
-                            K3042 = ConvertOutputUnits(ConversionType.Airflow, K3022, OutputUnits);
-                            K2998 = Math.Abs(Airways[K14].EndJunction);
-                            K2982 = Math.Abs(Airways[K14].StartJunction);
-                            K2960 = Airways[K14].Number;
-
-                            COutput.OutData(K2960.ToString("0") + ", " + K2982.ToString("0") + ", " + K2998.ToString("0") + ", " + K3042.ToString("0.000000E+00") 
-                                + ", " + K3044.ToString("0.000000E+00") + ", " + ", , " + K3040.ToString("0.000000E+00") + ", " + K3038.ToString("0.000000E+00") + ", " 
-                                + K3036.ToString("0.000000E+00") + "\r\n");
+                            COutput.OutData(Airways[K14].Number.ToString("0") + ", " + Math.Abs(Airways[K14].StartJunction).ToString("0") + ", "
+                                + Math.Abs(Airways[K14].EndJunction).ToString("0") + ", "
+                                + ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRateDelta, OutputUnits).ToString("0.000000E+00") + ", "
+                                + ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRate, OutputUnits).ToString("0.000000E+00") + ", " + ", , "
+                                + (ConvertOutputUnits(ConversionType.Concentration, Airways[K14].RoadEndContamConc, OutputUnits) * 100).ToString("0.000000E+00") + ", "
+                                + (ConvertOutputUnits(ConversionType.Concentration, Airways[K14].RoadEndCH4Conc, OutputUnits) * 100).ToString("0.000000E+00") + ", "
+                                + ConvertOutputUnits(ConversionType.Pressure, Airways[K14].PressureLoss, OutputUnits).ToString("0.000000E+00") + "\r\n");
                             CppSQL.WriteTEMPANDCONCENTRAAIRWAY(TimeAfterEvent + ", '" + ActivePhase.ToString() + "', " + Airways[K14].Number + ", " + Math.Abs(Airways[K14].StartJunction) + ", " + Math.Abs(Airways[K14].EndJunction)
                                 + ", " + ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRateDelta, VDSOutputUnits) + ", " + ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRate, VDSOutputUnits)
                                 + ", " + ", " + ", " + ConvertOutputUnits(ConversionType.Concentration, Airways[K14].RoadEndContamConc, VDSOutputUnits) * 100
@@ -880,12 +844,14 @@ namespace MELVANIA
                                     K2480 = Airways[K14].FlowRate;
                                     K1942 = ConvertOutputUnits(ConversionType.Airflow, K2480);
                                     K3144 = Airways[K14].Number;
-                                    COutput.OutMsg(RJ(K3144.ToString("0"), 5) + "  " + RJ(K1942.ToString("0.") + ".", 10) + "    " + RJ(K218.ToString(".00"), 8) + "    " + RJ(K2484.ToString(".0000"), 7) + "         " + RJ(K182.ToString(".00"), 7) + "   " + RJ(K1502.ToString(".000E+00"), 10) + "\r\n");
+                                    COutput.OutMsg(RJ(K3144.ToString("0"), 5) + "  " + RJ(K1942.ToString("0.") + ".", 10) + "    " + RJ(K218.ToString(".00"), 8) + "    "
+                                        + RJ(K2484.ToString(".0000"), 7) + "         " + RJ(K182.ToString(".00"), 7) + "   " + RJ(K1502.ToString(".000E+00"), 10) + "\r\n");
                                     K2158 = Airways[K14].Number;
-                                    COutput.OutData(K2158.ToString("0") + ", " + ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRate).ToString("0.000000E+00") + ", " + ConvertOutputUnits(ConversionType.Temperature, Airways[K14].RoadBegTemperature).ToString("0.000000E+00")
-                                        + ", " + ConvertOutputUnits(ConversionType.Concentration, Airways[K14].RoadEndContamConc * 100).ToString("0.000000E+00")
-                                        + ", " + ConvertOutputUnits(ConversionType.Concentration, Fires[K12].O2BehindFire).ToString("0.000000E+00")
-                                        + ", " + ConvertOutputUnits(ConversionType.HeatInput, Fires[K12].ReducedHeatInput).ToString("0.000000E+00") + "\r\n");
+                                    COutput.OutData(K2158.ToString("0") + ", " + ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRate).ToString("0.000000E+00") + ", "
+                                        + ConvertOutputUnits(ConversionType.Temperature, Airways[K14].RoadBegTemperature).ToString("0.000000E+00") + ", "
+                                        + ConvertOutputUnits(ConversionType.Concentration, Airways[K14].RoadEndContamConc * 100).ToString("0.000000E+00") + ", "
+                                        + ConvertOutputUnits(ConversionType.Concentration, Fires[K12].O2BehindFire).ToString("0.000000E+00") + ", "
+                                        + ConvertOutputUnits(ConversionType.HeatInput, Fires[K12].ReducedHeatInput).ToString("0.000000E+00") + "\r\n");
                                     CppSQL.WriteHEATSOURCE(TimeAfterEvent + ", " + Airways[K14].Number + ", '" + ActivePhase.ToString() + "', "
                                         + ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRate, VDSOutputUnits) + ", " + ConvertOutputUnits(ConversionType.Temperature, Airways[K14].RoadBegTemperature, VDSOutputUnits)
                                         + ", " + ConvertOutputUnits(ConversionType.Concentration, Airways[K14].RoadEndContamConc * 100, VDSOutputUnits) + ", " + ConvertOutputUnits(ConversionType.Concentration, Fires[K12].O2BehindFire, VDSOutputUnits)
