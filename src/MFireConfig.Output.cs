@@ -19,13 +19,11 @@ namespace MELVANIA
             double K20, K22, K36, K38, K224, K838; // REAL
             int K176, K638, K2036, K2042, K2158, K2300, K10504; // INT16
             double K1382, K1504, K1506, K2166, K2548, MCC600; // REAL
-            double K182, K188, K192, K196, K202, K206, K208, K210, K212, K214, K216, K218, K220, K238, K240, K280; // REAL
-            double K1502, K1618, K1620, K1622, K1714, K1942, K1944, K1952; // REAL
-            double K2330, K2354, K2356, K2366, K2368; // REAL
-            double K2480, K2482, K2484, K2490, K2502, K2506, K2508, K2510, K2512, K2532, K2534, K2536, K2538, K2562; // REAL
-            double K3160; // REAL
-            int K2428, K2494, K2514, K2516, K2902, K2904, K2942, K2946, K2948; // INT16
-            int K3090, K3144, K3162, K3176, K3190, K10530; // INT16
+            double K182, K192, K202, K206, K210, K212, K214, K216, K218, K220; // REAL
+            double K1502, K1618, K1620, K1622, K1714, K1942; // REAL
+            double K2480, K2482, K2484, K2490; // REAL
+            int K2514, K2902, K2904, K2942, K2946, K2948; // INT16
+            int K3144, K10530; // INT16
             double K900, K904, K1332, K2318; // REAL
             double K40, K42, K44, K46, K54, K56, K58, K60, K62, K64, K66, K68, K70, K72, K76, K78, K80, K82, K84, K86; // REAL
             double K100, K102, K104, K106, K108, K110, K112, K124, K126, K128, K130, K132, K134, K136, K138; // REAL
@@ -735,11 +733,9 @@ namespace MELVANIA
                         // If neither reaches that level the airway is skipped.
                         K30 = -1;
 
-                        K1952 = ControlVolumes[K176].Iteration[1].FumeConc;
-                        if (K1952 >= 0.0001)
+                        if (ControlVolumes[K176].Iteration[1].FumeConc >= 0.0001)
                             K30 = 1;
-                        K1944 = ControlVolumes[K176].Iteration[0].FumeConc;
-                        if (K1944 >= 0.0001)
+                        if (ControlVolumes[K176].Iteration[0].FumeConc >= 0.0001)
                         {
                             K30 = 0;
                         }
@@ -758,28 +754,18 @@ namespace MELVANIA
 
                         if (TransientState == (int)MFireTransientState.None)
                         {
-                            K2356 = ControlVolumes[K176].Iteration[K30].CH4Conc * 100;
-                            K2354 = ControlVolumes[K176].Iteration[K30].FumeConc * 100;
-                            K2330 = ControlVolumes[K176].Iteration[K30].Temperature;
-                            K188 = ConvertOutputUnits(ConversionType.Temperature, K2330, OutputUnits);
-                            K3090 = Airways[K14].StartJunction;
-                            K2330 = ControlVolumes[K176].Iteration[K30].Length;
-                            K196 = ConvertOutputUnits(ConversionType.Length, K2330, OutputUnits);
-                            K2516 = Airways[K14].Number;
-                            COutput.OutMsg(RJ(K2516.ToString("0"), 6) + "    " + RJ(K196.ToString(".00"), 7) + " " + RJ(K3090.ToString("0"), 5) + "              " + RJ(K188.ToString(".00"), 8) +
-                                "   " + RJ(K2354.ToString(".0000"), 7) + "     " + RJ(K2356.ToString(".00"), 6) + "\r\n");
-                            K2562 = ControlVolumes[K176].Iteration[K30].CH4Conc;
-                            K240 = ConvertOutputUnits(ConversionType.Concentration, K2562, OutputUnits) * 100;
-                            K2536 = ControlVolumes[K176].Iteration[K30].FumeConc;
-                            K238 = ConvertOutputUnits(ConversionType.Concentration, K2536, OutputUnits) * 100;
-                            K2368 = ControlVolumes[K176].Iteration[K30].Temperature;
-                            K208 = ConvertOutputUnits(ConversionType.Temperature, K2368, OutputUnits);
-                            K2946 = Airways[K14].StartJunction;
-                            K2366 = ControlVolumes[K176].Iteration[K30].Length;
-                            K280 = ConvertOutputUnits(ConversionType.Length, K2366, OutputUnits);
-                            K2428 = Airways[K14].Number;
-                            COutput.OutData(K2428.ToString("0") + ", " + K280.ToString("0.000000E+00") + ", " + K2946.ToString("0")
-                                + ", " + K208.ToString("0.000000E+00") + ", " + K238.ToString("0.000000E+00") + ", " + K240.ToString("0.000000E+00")
+                            COutput.OutMsg(RJ(Airways[K14].Number.ToString("0"), 6) + "    "
+                                + RJ(ConvertOutputUnits(ConversionType.Length, ControlVolumes[K176].Iteration[K30].Length, OutputUnits).ToString(".00"), 7) + " "
+                                + RJ(Airways[K14].StartJunction.ToString("0"), 5) + "              "
+                                + RJ(ConvertOutputUnits(ConversionType.Temperature, ControlVolumes[K176].Iteration[K30].Temperature, OutputUnits).ToString(".00"), 8) + "   "
+                                + RJ((ControlVolumes[K176].Iteration[K30].FumeConc * 100).ToString(".0000"), 7) + "     "
+                                + RJ((ControlVolumes[K176].Iteration[K30].CH4Conc * 100).ToString(".00"), 6) + "\r\n");
+                            COutput.OutData(Airways[K14].Number.ToString("0") + ", "
+                                + ConvertOutputUnits(ConversionType.Length, ControlVolumes[K176].Iteration[K30].Length, OutputUnits).ToString("0.000000E+00") + ", "
+                                + Airways[K14].StartJunction.ToString("0") + ", "
+                                + ConvertOutputUnits(ConversionType.Temperature, ControlVolumes[K176].Iteration[K30].Temperature, OutputUnits).ToString("0.000000E+00") + ", "
+                                + (ConvertOutputUnits(ConversionType.Concentration, ControlVolumes[K176].Iteration[K30].FumeConc, OutputUnits) * 100).ToString("0.000000E+00")
+                                + ", " + (ConvertOutputUnits(ConversionType.Concentration, ControlVolumes[K176].Iteration[K30].CH4Conc, OutputUnits) * 100).ToString("0.000000E+00")
                                 + "\r\n");
                             CppSQL.WriteFUMEFRONT(TimeAfterEvent + ", " + Airways[K14].Number + ", " + ConvertOutputUnits(ConversionType.Length, ControlVolumes[K176].Iteration[K30].Length, VDSOutputUnits)
                                 + ", " + Airways[K14].StartJunction + ", " + ConvertOutputUnits(ConversionType.Temperature, ControlVolumes[K176].Iteration[K30].Temperature, VDSOutputUnits)
@@ -788,23 +774,19 @@ namespace MELVANIA
                         }
                         else
                         {
-                            K2534 = ConvertOutputUnits(ConversionType.Concentration, ControlVolumes[K176].Iteration[K30].CH4Conc, OutputUnits) * 100;
-                            K2532 = ConvertOutputUnits(ConversionType.Concentration, ControlVolumes[K176].Iteration[K30].FumeConc, OutputUnits) * 100;
-                            K3190 = Airways[K14].StartJunction;
-                            K2508 = ControlVolumes[K176].Iteration[K30].Length;
-                            K2506 = ConvertOutputUnits(ConversionType.Length, K2508, OutputUnits);
-                            K2494 = Airways[K14].Number;
-                            COutput.OutMsg(RJ(K2494.ToString("0"), 5) + "      " + RJ(K2506.ToString(".00"), 7) + " "
-                                + RJ(K3190.ToString("0"), 5) + "                          " + RJ(K2532.ToString(".0000"), 7) + "     " + RJ(K2534.ToString(".00"), 6) + "\r\n");
-                            K2510 = ControlVolumes[K176].Iteration[K30].CH4Conc;
-                            K2538 = ConvertOutputUnits(ConversionType.Concentration, K2510, OutputUnits) * 100;
-                            K2512 = ControlVolumes[K176].Iteration[K30].FumeConc;
-                            K2536 = ConvertOutputUnits(ConversionType.Concentration, K2512, OutputUnits) * 100;
-                            K3176 = Airways[K14].StartJunction;
-                            K2502 = ControlVolumes[K176].Iteration[K30].Length;
-                            K3160 = ConvertOutputUnits(ConversionType.Length, K2502, OutputUnits);
-                            K3162 = Airways[K14].Number;
-                            COutput.OutData(K3162.ToString("0") + ", " + K3160.ToString("0.000000E+00") + ", " + K3176.ToString("0") + ", , " + K2536.ToString("0.000000E+00") + ", " + K2538.ToString("0.000000E+00") + "\r\n");
+                            COutput.OutMsg(RJ(Airways[K14].Number.ToString("0"), 5) + "      "
+                                + RJ(ConvertOutputUnits(ConversionType.Length, ControlVolumes[K176].Iteration[K30].Length, OutputUnits).ToString(".00"), 7) + " "
+                                + RJ(Airways[K14].StartJunction.ToString("0"), 5) + "                          "
+                                + RJ((ConvertOutputUnits(ConversionType.Concentration, ControlVolumes[K176].Iteration[K30].FumeConc, OutputUnits) * 100).ToString(".0000"), 7)
+                                + "     "
+                                + RJ((ConvertOutputUnits(ConversionType.Concentration, ControlVolumes[K176].Iteration[K30].CH4Conc, OutputUnits) * 100).ToString(".00"), 6)
+                                + "\r\n");
+                            COutput.OutData(Airways[K14].Number.ToString("0") + ", "
+                                + ConvertOutputUnits(ConversionType.Length, ControlVolumes[K176].Iteration[K30].Length, OutputUnits).ToString("0.000000E+00") + ", "
+                                + Airways[K14].StartJunction.ToString("0") + ", , "
+                                + (ConvertOutputUnits(ConversionType.Concentration, ControlVolumes[K176].Iteration[K30].FumeConc, OutputUnits) * 100).ToString("0.000000E+00")
+                                + ", " + (ConvertOutputUnits(ConversionType.Concentration, ControlVolumes[K176].Iteration[K30].CH4Conc, OutputUnits) * 100).ToString("0.000000E+00")
+                                + "\r\n");
                             CppSQL.WriteFUMEFRONT(TimeAfterEvent + ", " + Airways[K14].Number + ", " + ConvertOutputUnits(ConversionType.Length, ControlVolumes[K176].Iteration[K30].Length, VDSOutputUnits) + ", " + Airways[K14].StartJunction +
                                 ", " + ", " + ConvertOutputUnits(ConversionType.Concentration, ControlVolumes[K176].Iteration[K30].FumeConc, VDSOutputUnits) * 100 + ", " + ConvertOutputUnits(ConversionType.Concentration, ControlVolumes[K176].Iteration[K30].CH4Conc, VDSOutputUnits) * 100);
                         }
