@@ -17,13 +17,10 @@ namespace MELVANIA
             // assignment can be traced back to its "K.. =" line.
             int K0, K8, K10, K12, K14, K16, K18, K24, K26, K28, K30, K32, K34; // INT16
             double K20, K22, K36, K38, K224, K838; // REAL
-            int K176, K638, K2036, K2042, K2158, K2300, K10504; // INT16
+            int K176, K638, K2036, K2042, K2300, K10504; // INT16
             double K1382, K1504, K1506, K2166, K2548, MCC600; // REAL
-            double K182, K192, K202, K206, K210, K212, K214, K216, K218, K220; // REAL
-            double K1502, K1618, K1620, K1622, K1714, K1942; // REAL
-            double K2480, K2482, K2484, K2490; // REAL
+            double K192, K202, K206, K210, K212, K214, K216; // REAL
             int K2514, K2902, K2904, K2942, K2946, K2948; // INT16
-            int K3144, K10530; // INT16
             double K900, K904, K1332, K2318; // REAL
             double K40, K42, K44, K46, K54, K56, K58, K60, K62, K64, K66, K68, K70, K72, K76, K78, K80, K82, K84, K86; // REAL
             double K100, K102, K104, K106, K108, K110, K112, K124, K126, K128, K130, K132, K134, K136, K138; // REAL
@@ -817,19 +814,13 @@ namespace MELVANIA
                                 {
                                     // These conversions pass no unit argument, so they use the
                                     // conversion's default target, not OutputUnits.
-                                    K1502 = ConvertOutputUnits(ConversionType.HeatInput, Fires[K12].ReducedHeatInput);
-                                    K182 = ConvertOutputUnits(ConversionType.Concentration, Fires[K12].O2BehindFire);
-                                    K2490 = Airways[K14].RoadEndContamConc;
-                                    K2484 = ConvertOutputUnits(ConversionType.Concentration, K2490) * 100;
-                                    K2482 = Airways[K14].RoadBegTemperature;
-                                    K218 = ConvertOutputUnits(ConversionType.Temperature, K2482);
-                                    K2480 = Airways[K14].FlowRate;
-                                    K1942 = ConvertOutputUnits(ConversionType.Airflow, K2480);
-                                    K3144 = Airways[K14].Number;
-                                    COutput.OutMsg(RJ(K3144.ToString("0"), 5) + "  " + RJ(K1942.ToString("0.") + ".", 10) + "    " + RJ(K218.ToString(".00"), 8) + "    "
-                                        + RJ(K2484.ToString(".0000"), 7) + "         " + RJ(K182.ToString(".00"), 7) + "   " + RJ(K1502.ToString(".000E+00"), 10) + "\r\n");
-                                    K2158 = Airways[K14].Number;
-                                    COutput.OutData(K2158.ToString("0") + ", " + ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRate).ToString("0.000000E+00") + ", "
+                                    COutput.OutMsg(RJ(Airways[K14].Number.ToString("0"), 5) + "  "
+                                        + RJ(ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRate).ToString("0.") + ".", 10) + "    "
+                                        + RJ(ConvertOutputUnits(ConversionType.Temperature, Airways[K14].RoadBegTemperature).ToString(".00"), 8) + "    "
+                                        + RJ((ConvertOutputUnits(ConversionType.Concentration, Airways[K14].RoadEndContamConc) * 100).ToString(".0000"), 7) + "         "
+                                        + RJ(ConvertOutputUnits(ConversionType.Concentration, Fires[K12].O2BehindFire).ToString(".00"), 7) + "   "
+                                        + RJ(ConvertOutputUnits(ConversionType.HeatInput, Fires[K12].ReducedHeatInput).ToString(".000E+00"), 10) + "\r\n");
+                                    COutput.OutData(Airways[K14].Number.ToString("0") + ", " + ConvertOutputUnits(ConversionType.Airflow, Airways[K14].FlowRate).ToString("0.000000E+00") + ", "
                                         + ConvertOutputUnits(ConversionType.Temperature, Airways[K14].RoadBegTemperature).ToString("0.000000E+00") + ", "
                                         + ConvertOutputUnits(ConversionType.Concentration, Airways[K14].RoadEndContamConc * 100).ToString("0.000000E+00") + ", "
                                         + ConvertOutputUnits(ConversionType.Concentration, Fires[K12].O2BehindFire).ToString("0.000000E+00") + ", "
@@ -843,8 +834,7 @@ namespace MELVANIA
                                     // temperature before any conversion.
                                     if (Airways[K14].RoadBegTemperature > 3200)
                                     {
-                                        K2158 = Airways[K14].Number;
-                                        COutput.OutMsg("\r\n* WARNING *  AIR TEMP. IN BRANCH " + RJ(K2158.ToString("0"), 5) + " IS ABNORMAL UNDER MINING CONDITIONS\r\n"
+                                        COutput.OutMsg("\r\n* WARNING *  AIR TEMP. IN BRANCH " + RJ(Airways[K14].Number.ToString("0"), 5) + " IS ABNORMAL UNDER MINING CONDITIONS\r\n"
                                             + " THE POSSIBLE CAUSES ARE:\r\n" + " 1. \"QCENT\" WAS NOT SPECIFIED;\r\n" + " 2. \"QCENT\" DOES NOT MATCH \"HEAT\";\r\n"
                                             + " 3. \"HTPO2\" WAS TOO LARGE.\r\n");
                                     }
@@ -891,24 +881,19 @@ namespace MELVANIA
                             {
                                 if (K10 % 2 != 0)
                                 {
-                                    K1714 = ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].CH4Concentration) * 100;
-                                    K1622 = ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].ContamConcentration) * 100;
-                                    K1618 = ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature);
-
-                                    K10530 = Junctions[K10].Number;
-
-                                    COutput.OutMsg(RJ(K10530.ToString("0"), 8) + RJ(K1618.ToString(".00"), 9) + "    " + RJ(K1622.ToString(".0000"), 8) + RJ(K1714.ToString(".00"), 8));
+                                    COutput.OutMsg(RJ(Junctions[K10].Number.ToString("0"), 8)
+                                        + RJ(ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature).ToString(".00"), 9) + "    "
+                                        + RJ((ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].ContamConcentration) * 100).ToString(".0000"), 8)
+                                        + RJ((ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].CH4Concentration) * 100).ToString(".00"), 8));
                                     COutput.OutMsg("\r\n");
                                     K4018 = false;
                                 }
                                 else
                                 {
-                                    K1714 = ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].CH4Concentration) * 100;
-                                    K1622 = ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].ContamConcentration) * 100;
-                                    K1618 = ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature);
-                                    K10530 = Junctions[K10].Number;
-
-                                    COutput.OutMsg(RJ(K10530.ToString("0"), 6) + RJ(K1618.ToString(".00"), 8) + "     " + RJ(K1622.ToString(".0000"), 8) + "  " + RJ(K1714.ToString(".00"), 8));
+                                    COutput.OutMsg(RJ(Junctions[K10].Number.ToString("0"), 6)
+                                        + RJ(ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature).ToString(".00"), 8) + "     "
+                                        + RJ((ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].ContamConcentration) * 100).ToString(".0000"), 8) + "  "
+                                        + RJ((ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].CH4Concentration) * 100).ToString(".00"), 8));
                                     K4018 = true;
                                 }
                             }
@@ -931,16 +916,13 @@ namespace MELVANIA
 
                             for (K8 = 0; K8 < NumOfJunctions; K8++)
                             {
-                                K1622 = ConvertOutputUnits(ConversionType.Concentration, Junctions[K8].CH4Concentration) * 100;
-                                K206 = ConvertOutputUnits(ConversionType.Concentration, Junctions[K8].ContamConcentration) * 100;
-                                K10530 = Junctions[K8].Number;
-                                COutput.OutMsg(RJ(K10530.ToString("0"), 6) + "              " + RJ(K206.ToString(".0000"), 8) + "  " + RJ(K1622.ToString(".00"), 8) + "  ");
+                                COutput.OutMsg(RJ(Junctions[K8].Number.ToString("0"), 6) + "              "
+                                    + RJ((ConvertOutputUnits(ConversionType.Concentration, Junctions[K8].ContamConcentration) * 100).ToString(".0000"), 8) + "  "
+                                    + RJ((ConvertOutputUnits(ConversionType.Concentration, Junctions[K8].CH4Concentration) * 100).ToString(".00"), 8) + "  ");
 
-                                K1620 = ConvertOutputUnits(ConversionType.Concentration, Junctions[K8].CH4Concentration) * 100;
-                                K220 = ConvertOutputUnits(ConversionType.Concentration, Junctions[K8].ContamConcentration) * 100;
-                                K192 = Junctions[K8].Number;
-
-                                COutput.OutData(K192.ToString("0") + ", , " + K220.ToString("0.000000E+00") + ", " + K1620.ToString("0.000000E+00") + "\r\n");
+                                COutput.OutData(Junctions[K8].Number.ToString("0") + ", , "
+                                    + (ConvertOutputUnits(ConversionType.Concentration, Junctions[K8].ContamConcentration) * 100).ToString("0.000000E+00") + ", "
+                                    + (ConvertOutputUnits(ConversionType.Concentration, Junctions[K8].CH4Concentration) * 100).ToString("0.000000E+00") + "\r\n");
 
                                 // Odd indices end the line, as in the steady branch.
                                 if (K8 % 2 != 0)
