@@ -20,10 +20,8 @@ namespace MELVANIA
             int K176, K638, K2036, K2042, K2300, K10504; // INT16
             double K1382, K1504, K1506, K2166, K2548, MCC600; // REAL
             double K192, K202, K206, K210, K212, K214, K216; // REAL
-            int K2514, K2902, K2904, K2942, K2946, K2948; // INT16
-            double K900, K904, K1332, K2318; // REAL
+            double K900, K904, K2318; // REAL
             double K40, K42, K44, K46, K54, K56, K58, K60, K62, K64, K66, K68, K70, K72, K76, K78, K80, K82, K84, K86; // REAL
-            double K100, K102, K104, K106, K108, K110, K112, K124, K126, K128, K130, K132, K134, K136, K138; // REAL
             double K3006, K3008, K3010; // REAL
             bool K2050, K2060, K2102, K4018; // BOOLEAN
             string K3304; // CHAR
@@ -971,14 +969,10 @@ namespace MELVANIA
 
                                 if (Airways[K8].FlowRate > 0)
                                 {
-                                    K28 = Math.Abs(Airways[K8].EndJunction);
-                                    K26 = Math.Abs(Airways[K8].StartJunction);
-                                    K24 = Airways[K8].Number;
-                                    COutput.OutMsg("\r\n AIRWAY" + RJ(K24.ToString("0"), 6) + " IS NOW CARRYING AIR FROM" + RJ(K26.ToString("0"), 6) + " TO" + RJ(K28.ToString("0"), 6));
-                                    K28 = Math.Abs(Airways[K8].EndJunction);
-                                    K26 = Math.Abs(Airways[K8].StartJunction);
-                                    K24 = Airways[K8].Number;
-                                    COutput.OutData("\"AIRWAY" + RJ(K24.ToString("0"), 6) + " IS NOW CARRYING AIR FROM " + RJ(K26.ToString("0"), 6) + " TO " + RJ(K28.ToString("0"), 6) + "\"\r\n");
+                                    COutput.OutMsg("\r\n AIRWAY" + RJ(Airways[K8].Number.ToString("0"), 6) + " IS NOW CARRYING AIR FROM"
+                                        + RJ(Math.Abs(Airways[K8].StartJunction).ToString("0"), 6) + " TO" + RJ(Math.Abs(Airways[K8].EndJunction).ToString("0"), 6));
+                                    COutput.OutData("\"AIRWAY" + RJ(Airways[K8].Number.ToString("0"), 6) + " IS NOW CARRYING AIR FROM "
+                                        + RJ(Math.Abs(Airways[K8].StartJunction).ToString("0"), 6) + " TO " + RJ(Math.Abs(Airways[K8].EndJunction).ToString("0"), 6) + "\"\r\n");
 
                                     CppSQL.WriteAIRREVERSALS(TimeAfterEvent, Airways[K8].Number, Math.Abs(Airways[K8].StartJunction), Math.Abs(Airways[K8].EndJunction));
                                 }
@@ -1004,8 +998,7 @@ namespace MELVANIA
                     K2318 = PressureDropWarningLimit;
                     // The four limits are summed only to test whether any were set. If their sum
                     // is at most zero, nothing is checked.
-                    K1332 = CH4WarningLimit + K2318 + FumeWarningLimit + TemperatureLimit;
-                    if (K1332 <= 0)
+                    if (CH4WarningLimit + K2318 + FumeWarningLimit + TemperatureLimit <= 0)
                     {
                         COutput.OutMsg("\r\n\r\n\r\n NO THRESHOLD FOR CRITICAL STATES WERE SPECIFIED.\r\n");
                         COutput.OutData("\"NO THRESHOLD FOR CRITICAL STATES WERE SPECIFIED.\"\r\n");
@@ -1054,46 +1047,33 @@ namespace MELVANIA
                             {
                                 if (!headerWritten)
                                 {
-                                    K138 = ConvertOutputUnits(ConversionType.Pressure, K904);
-                                    K136 = ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit);
-                                    K134 = ConvertOutputUnits(ConversionType.Concentration, FumeWarningLimit);
-                                    K132 = ConvertOutputUnits(ConversionType.Concentration, CH4WarningLimit);
                                     // The printed header always shows "F" and "IN.WG." whatever
                                     // OutputUnits is.
                                     COutput.OutMsg("\r\n\r\n\r\n         IN THE FOLLOWING AIRWAYS EXIST CRITICAL CONDITIONS\r\n\r\n"
                                         + " AIRWAY  FROM  TO    CH4 %      FUMES %     TEMPERATURE     HEADLOSS\r\n" + "                     >"
-                                        + RJ(K132.ToString(".000"), 5) + "     >" + RJ(K134.ToString(".0000"), 7) + "     >" + RJ(K136.ToString("0."), 4)
-                                        + ". F     <" + RJ(K138.ToString(".000"), 6) + " IN.WG.\r\n\r\n");
-                                    K130 = ConvertOutputUnits(ConversionType.Pressure, K904);
-                                    K128 = ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit);
-                                    K126 = ConvertOutputUnits(ConversionType.Concentration, FumeWarningLimit);
-                                    K124 = ConvertOutputUnits(ConversionType.Concentration, CH4WarningLimit);
+                                        + RJ(ConvertOutputUnits(ConversionType.Concentration, CH4WarningLimit).ToString(".000"), 5) + "     >"
+                                        + RJ(ConvertOutputUnits(ConversionType.Concentration, FumeWarningLimit).ToString(".0000"), 7) + "     >"
+                                        + RJ(ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit).ToString("0."), 4) + ". F     <"
+                                        + RJ(ConvertOutputUnits(ConversionType.Pressure, K904).ToString(".000"), 6) + " IN.WG.\r\n\r\n");
                                     COutput.OutData("\"IN THE FOLLOWING AIRWAYS EXIST CRITICAL CONDITIONS\"\r\n"
                                         + "\"AIRWAY\", \"FROM\" , \"TO\", \"CH4 %\", \"FUMES %\", \"TEMPERATURE\", \"HEADLOSS\"\r\n" + 
-                                        ", , , \">" + K124.ToString("0.000000E+00") + "\", \">" + K126.ToString("0.000000E+00")
-                                        + "\", \">" + K128.ToString("0.000000E+00") + "\", \"<" + K130.ToString("0.000000E+00") + "\"\r\n");
+                                        ", , , \">" + ConvertOutputUnits(ConversionType.Concentration, CH4WarningLimit).ToString("0.000000E+00") + "\", \">" + ConvertOutputUnits(ConversionType.Concentration, FumeWarningLimit).ToString("0.000000E+00")
+                                        + "\", \">" + ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit).ToString("0.000000E+00") + "\", \"<" + ConvertOutputUnits(ConversionType.Pressure, K904).ToString("0.000000E+00") + "\"\r\n");
                                     headerWritten = true;
                                 }
-                                K112 = ConvertOutputUnits(ConversionType.Pressure, Airways[K0].PressureLoss);
-                                K110 = ConvertOutputUnits(ConversionType.Temperature, Airways[K0].RoadEndTemperature);
                                 // The printed percentages are not converted, while the CSV row
                                 // below converts them.
-                                K108 = Airways[K0].RoadEndContamConc * 100;
-                                K20 = Airways[K0].RoadEndCH4Conc * 100;
-                                K2946 = Math.Abs(Airways[K0].EndJunction);
-                                K2942 = Math.Abs(Airways[K0].StartJunction);
-                                K2948 = Airways[K0].Number;
-                                COutput.OutMsg(RJ(K2948.ToString("0"), 5) + RJ(K2942.ToString("0"), 7) + RJ(K2946.ToString("0"), 5) + "   " + RJ(K20.ToString(".00"), 6)
-                                    + "     " + RJ(K108.ToString(".0000"), 8) + "     " + RJ(K110.ToString(".0"), 8) + "         " + RJ(K112.ToString(".000"), 6) + "\r\n");
-                                K106 = ConvertOutputUnits(ConversionType.Pressure, Airways[K0].PressureLoss);
-                                K104 = ConvertOutputUnits(ConversionType.Temperature, Airways[K0].RoadEndTemperature);
-                                K102 = ConvertOutputUnits(ConversionType.Concentration, Airways[K0].RoadEndContamConc) * 100;
-                                K100 = ConvertOutputUnits(ConversionType.Concentration, Airways[K0].RoadEndCH4Conc) * 100;
-                                K2902 = Math.Abs(Airways[K0].EndJunction);
-                                K2904 = Math.Abs(Airways[K0].StartJunction);
-                                K2514 = Airways[K0].Number;
-                                COutput.OutData(K2514.ToString("0") + ", " + K2904.ToString("0") + ", " + K2902.ToString("0") + ", " + K100.ToString("0.000000E+00")
-                                    + ", " + K102.ToString("0.000000E+00") + ", " + K104.ToString("0.000000E+00") + ", " + K106.ToString("0.000000E+00") + "\r\n");
+                                COutput.OutMsg(RJ(Airways[K0].Number.ToString("0"), 5) + RJ(Math.Abs(Airways[K0].StartJunction).ToString("0"), 7)
+                                    + RJ(Math.Abs(Airways[K0].EndJunction).ToString("0"), 5) + "   " + RJ((Airways[K0].RoadEndCH4Conc * 100).ToString(".00"), 6) + "     "
+                                    + RJ((Airways[K0].RoadEndContamConc * 100).ToString(".0000"), 8) + "     "
+                                    + RJ(ConvertOutputUnits(ConversionType.Temperature, Airways[K0].RoadEndTemperature).ToString(".0"), 8) + "         "
+                                    + RJ(ConvertOutputUnits(ConversionType.Pressure, Airways[K0].PressureLoss).ToString(".000"), 6) + "\r\n");
+                                COutput.OutData(Airways[K0].Number.ToString("0") + ", " + Math.Abs(Airways[K0].StartJunction).ToString("0") + ", "
+                                    + Math.Abs(Airways[K0].EndJunction).ToString("0") + ", "
+                                    + (ConvertOutputUnits(ConversionType.Concentration, Airways[K0].RoadEndCH4Conc) * 100).ToString("0.000000E+00") + ", "
+                                    + (ConvertOutputUnits(ConversionType.Concentration, Airways[K0].RoadEndContamConc) * 100).ToString("0.000000E+00") + ", "
+                                    + ConvertOutputUnits(ConversionType.Temperature, Airways[K0].RoadEndTemperature).ToString("0.000000E+00") + ", "
+                                    + ConvertOutputUnits(ConversionType.Pressure, Airways[K0].PressureLoss).ToString("0.000000E+00") + "\r\n");
                                 CppSQL.WriteCRITICALAIRWAYS(TimeAfterEvent + ", " + Airways[K0].Number + ", '" + ActivePhase.ToString() + "', " + Math.Abs(Airways[K0].StartJunction) + ", " + Math.Abs(Airways[K0].EndJunction) +
                                     ", " + ConvertOutputUnits(ConversionType.Concentration, Airways[K0].RoadEndCH4Conc, VDSOutputUnits) * 100 + ", " + ConvertOutputUnits(ConversionType.Concentration, Airways[K0].RoadEndContamConc, VDSOutputUnits) * 100 +
                                     ", " + ConvertOutputUnits(ConversionType.Temperature, Airways[K0].RoadEndTemperature, VDSOutputUnits) + ", " + ConvertOutputUnits(ConversionType.Pressure, Airways[K0].PressureLoss, VDSOutputUnits));
