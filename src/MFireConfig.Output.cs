@@ -16,13 +16,10 @@ namespace MELVANIA
             // Local names keep the numbered K-names of the matching step comments, so each
             // assignment can be traced back to its "K.. =" line.
             int K0, K8, K10, K12, K14, K16, K18, K24, K26, K28, K30, K32, K34; // INT16
-            double K20, K22, K36, K38, K224, K838; // REAL
+            double K20, K22, K36, K224, K838; // REAL
             int K176, K638, K2036, K2042, K2300, K10504; // INT16
             double K1382, K1504, K1506, K2166, K2548, MCC600; // REAL
-            double K192, K202, K206, K210, K212, K214, K216; // REAL
             double K900, K904, K2318; // REAL
-            double K40, K42, K44, K46, K54, K56, K58, K60, K62, K64, K66, K68, K70, K72, K76, K78, K80, K82, K84, K86; // REAL
-            double K3006, K3008, K3010; // REAL
             bool K2050, K2060, K2102, K4018; // BOOLEAN
             string K3304; // CHAR
 
@@ -1124,19 +1121,14 @@ namespace MELVANIA
                                         + " JUNCTION CH4  %  FUMES %  TEMP. F     JUNCTION CH4  %  FUMES %  TEMP. F");
                                     // Only the temperature limit is converted. The other limits
                                     // are printed as stored.
-                                    K42 = ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit);
-                                    K40 = FumeWarningLimit;
-                                    K38 = CH4WarningLimit;
-                                    K36 = ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit);
-                                    K44 = FumeWarningLimit;
-                                    K46 = CH4WarningLimit;
-                                    COutput.OutMsg("\r\n          >" + RJ(K46.ToString(".00"), 5) + "  >" + RJ(K44.ToString(".000"), 6) + "   >" + RJ(K36.ToString("0."), 4) +
-                                        ".              >" + RJ(K38.ToString(".00"), 5) + "  >" + RJ(K40.ToString(".000"), 6) + "   >" + RJ(K42.ToString("0.") + ".", 5) + "\r\n\r\n");
-                                    K3006 = ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit);
-                                    K3008 = ConvertOutputUnits(ConversionType.Concentration, FumeWarningLimit);
-                                    K3010 = ConvertOutputUnits(ConversionType.Concentration, CH4WarningLimit);
-                                    COutput.OutData("\"IN THE FOLLOWING JUNCTIONS EXIST CRITICAL CONDITIONS\"\r\n" + "\"JUNCTION\", \"CH4 %\", \"FUMES %\", \"TEMP. F\"\r\n" +
-                                        ", \">" + K3010.ToString("0.000000E+00") + "\", \">" + K3008.ToString("0.000000E+00") + "\", \">" + K3006.ToString("0.000000E+00") + "\"\r\n");
+                                    COutput.OutMsg("\r\n          >" + RJ(CH4WarningLimit.ToString(".00"), 5) + "  >" + RJ(FumeWarningLimit.ToString(".000"), 6) + "   >"
+                                        + RJ(ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit).ToString("0."), 4) + ".              >"
+                                        + RJ(CH4WarningLimit.ToString(".00"), 5) + "  >" + RJ(FumeWarningLimit.ToString(".000"), 6) + "   >"
+                                        + RJ(ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit).ToString("0.") + ".", 5) + "\r\n\r\n");
+                                    COutput.OutData("\"IN THE FOLLOWING JUNCTIONS EXIST CRITICAL CONDITIONS\"\r\n" + "\"JUNCTION\", \"CH4 %\", \"FUMES %\", \"TEMP. F\"\r\n"
+                                        + ", \">" + ConvertOutputUnits(ConversionType.Concentration, CH4WarningLimit).ToString("0.000000E+00") + "\", \">"
+                                        + ConvertOutputUnits(ConversionType.Concentration, FumeWarningLimit).ToString("0.000000E+00") + "\", \">"
+                                        + ConvertOutputUnits(ConversionType.Temperature, TemperatureLimit).ToString("0.000000E+00") + "\"\r\n");
                                     
                                 }
                                 headerWritten = true;
@@ -1146,27 +1138,20 @@ namespace MELVANIA
                                 }
                                 else
                                 {
-                                    K68 = ConvertOutputUnits(ConversionType.Temperature, Junctions[K12].Temperature);
-                                    K66 = Junctions[K12].ContamConcentration * 100;
-                                    K64 = Junctions[K12].CH4Concentration * 100;
-                                    K62 = Junctions[K12].Number;
-                                    K60 = ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature);
-                                    K58 = Junctions[K10].ContamConcentration * 100;
-                                    K56 = Junctions[K10].CH4Concentration * 100;
-                                    K54 = Junctions[K10].Number;
-                                    COutput.OutMsg(RJ(K54.ToString("0"), 6) + "    " + RJ(K56.ToString(".00"), 5) + " " + RJ(K58.ToString(".0000"), 8) +
-                                        "  " + RJ(K60.ToString(".0"), 7) + "     " + RJ(K62.ToString("0"), 6) + "    " + RJ(K64.ToString(".00"), 5) +
-                                         " " + RJ(K66.ToString(".0000"), 8) + "  " + RJ(K68.ToString(".0"), 7) + "\r\n");
-                                    K72 = ConvertOutputUnits(ConversionType.Temperature, Junctions[K12].Temperature);
-                                    K70 = ConvertOutputUnits(ConversionType.Concentration, Junctions[K12].ContamConcentration) * 100;
-                                    K68 = ConvertOutputUnits(ConversionType.Concentration, Junctions[K12].CH4Concentration) * 100;
-                                    K66 = Junctions[K12].Number;
-                                    K64 = ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature);
-                                    K62 = ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].ContamConcentration) * 100;
-                                    K60 = ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].CH4Concentration) * 100;
-                                    K58 = Junctions[K10].Number;
-                                    COutput.OutData(K58.ToString("0") + ", " + K60.ToString("0.000000E+00") + ", " + K62.ToString("0.000000E+00") + ", " + K64.ToString("0.000000E+00") + ", "
-                                        + K66.ToString("0") + ", " + K68.ToString("0.000000E+00") + ", " + K70.ToString("0.000000E+00") + ", " + K72.ToString("0.000000E+00") + "\r\n");
+                                    COutput.OutMsg(RJ(Junctions[K10].Number.ToString("0"), 6) + "    " + RJ((Junctions[K10].CH4Concentration * 100).ToString(".00"), 5) + " "
+                                        + RJ((Junctions[K10].ContamConcentration * 100).ToString(".0000"), 8) + "  "
+                                        + RJ(ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature).ToString(".0"), 7) + "     "
+                                        + RJ(Junctions[K12].Number.ToString("0"), 6) + "    " + RJ((Junctions[K12].CH4Concentration * 100).ToString(".00"), 5) + " "
+                                        + RJ((Junctions[K12].ContamConcentration * 100).ToString(".0000"), 8) + "  "
+                                        + RJ(ConvertOutputUnits(ConversionType.Temperature, Junctions[K12].Temperature).ToString(".0"), 7) + "\r\n");
+                                    COutput.OutData(Junctions[K10].Number.ToString("0") + ", "
+                                        + (ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].CH4Concentration) * 100).ToString("0.000000E+00") + ", "
+                                        + (ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].ContamConcentration) * 100).ToString("0.000000E+00") + ", "
+                                        + ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature).ToString("0.000000E+00") + ", "
+                                        + Junctions[K12].Number.ToString("0") + ", "
+                                        + (ConvertOutputUnits(ConversionType.Concentration, Junctions[K12].CH4Concentration) * 100).ToString("0.000000E+00") + ", "
+                                        + (ConvertOutputUnits(ConversionType.Concentration, Junctions[K12].ContamConcentration) * 100).ToString("0.000000E+00") + ", "
+                                        + ConvertOutputUnits(ConversionType.Temperature, Junctions[K12].Temperature).ToString("0.000000E+00") + "\r\n");
                                     // Database rows for a pair; a final unpaired junction is
                                     // stored below.
                                     CppSQL.WriteCRITICALJUNCTIONS(TimeAfterEvent + ", " + Junctions[K10].Number + ", '" + ActivePhase.ToString() + "', " + ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].CH4Concentration, VDSOutputUnits) * 100 + ", "
@@ -1182,18 +1167,14 @@ namespace MELVANIA
                         // rather than the exponent format.
                         if (K10 >= 0)
                         {
-                            K82 = ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature);
-                            K80 = Junctions[K10].ContamConcentration * 100;
-                            K78 = Junctions[K10].CH4Concentration * 100;
-                            K76 = Junctions[K10].Number;
+                            COutput.OutMsg(RJ(Junctions[K10].Number.ToString("0"), 6) + "    " + RJ((Junctions[K10].CH4Concentration * 100).ToString(".00"), 5) + " "
+                                + RJ((Junctions[K10].ContamConcentration * 100).ToString(".0000"), 8) + "  "
+                                + RJ(ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature).ToString(".0"), 7) + "\r\n");
 
-                            COutput.OutMsg(RJ(K76.ToString("0"), 6) + "    " + RJ(K78.ToString(".00"), 5) + " " + RJ(K80.ToString(".0000"), 8) + "  " + RJ(K82.ToString(".0"), 7) + "\r\n");
-                            K86 = ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature);
-                            K84 = ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].ContamConcentration) * 100;
-                            K82 = ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].CH4Concentration) * 100;
-                            K80 = Junctions[K10].Number;
-
-                            COutput.OutData(K80.ToString("0") + ", " + K82.ToString("0.00") + ", " + K84.ToString("0.0000") + ", " + K86.ToString("0.0") + "\t\r\n");
+                            COutput.OutData(Junctions[K10].Number.ToString("0") + ", "
+                                + (ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].CH4Concentration) * 100).ToString("0.00") + ", "
+                                + (ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].ContamConcentration) * 100).ToString("0.0000") + ", "
+                                + ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature).ToString("0.0") + "\t\r\n");
                             CppSQL.WriteCRITICALJUNCTIONS(TimeAfterEvent + ", " + Junctions[K10].Number + ", '" + ActivePhase.ToString() + "', " + ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].CH4Concentration, VDSOutputUnits) * 100 + ", "
                                 + ConvertOutputUnits(ConversionType.Concentration, Junctions[K10].ContamConcentration, VDSOutputUnits) * 100 + ", " + ConvertOutputUnits(ConversionType.Temperature, Junctions[K10].Temperature, VDSOutputUnits));
                         }
@@ -1230,8 +1211,7 @@ namespace MELVANIA
 
                             if (K12 > 0)
                             {
-                                K192 = Airways[K16].Number;
-                                COutput.OutMsg(RJ(K192.ToString("0"), 6));
+                                COutput.OutMsg(RJ(Airways[K16].Number.ToString("0"), 6));
                                 K14 = K12 - 1;
                                 // Control volumes are printed from the last to the first. The
                                 // airway number appears only on the first line, and the following
@@ -1242,16 +1222,12 @@ namespace MELVANIA
                                     {
                                         COutput.OutMsg("      ");
                                     }
-                                    K192 = ConvertOutputUnits(ConversionType.Mass, ControlVolumes[K10].Iteration[K8].AirMass);
-                                    K202 = ControlVolumes[K10].Iteration[K8].CH4Conc * 100;
-                                    K206 = ControlVolumes[K10].Iteration[K8].FumeConc * 100;
-                                    K210 = ConvertOutputUnits(ConversionType.Temperature, ControlVolumes[K10].AirTempRearSegment[K8]);
-                                    K212 = ConvertOutputUnits(ConversionType.Temperature, ControlVolumes[K10].Iteration[K8].Temperature);
-                                    K214 = Airways[K16].StartJunction;
-                                    K216 = ControlVolumes[K10].Iteration[K8].Length;
-                                    COutput.OutMsg(RJ(K216.ToString(".00"), 10) + RJ(K214.ToString("0"), 5) + "    " + RJ(K212.ToString(".00"), 7) + "  "
-                                        + RJ(K210.ToString(".00"), 8) + RJ(K206.ToString(".00"), 8) + "  " + RJ(K202.ToString(".00"), 7) + RJ(K192.ToString(".00"), 10)
-                                        + "\r\n");
+                                    COutput.OutMsg(RJ(ControlVolumes[K10].Iteration[K8].Length.ToString(".00"), 10) + RJ(Airways[K16].StartJunction.ToString("0"), 5) + "    "
+                                        + RJ(ConvertOutputUnits(ConversionType.Temperature, ControlVolumes[K10].Iteration[K8].Temperature).ToString(".00"), 7) + "  "
+                                        + RJ(ConvertOutputUnits(ConversionType.Temperature, ControlVolumes[K10].AirTempRearSegment[K8]).ToString(".00"), 8)
+                                        + RJ((ControlVolumes[K10].Iteration[K8].FumeConc * 100).ToString(".00"), 8) + "  "
+                                        + RJ((ControlVolumes[K10].Iteration[K8].CH4Conc * 100).ToString(".00"), 7)
+                                        + RJ(ConvertOutputUnits(ConversionType.Mass, ControlVolumes[K10].Iteration[K8].AirMass).ToString(".00"), 10) + "\r\n");
                                 }
                                 COutput.OutMsg("\r\n");
                                 continue;
@@ -1259,12 +1235,10 @@ namespace MELVANIA
 
                             // Airways that have an index but a count of 0 show only their end
                             // temperatures and fume level.
-                            K44 = ConvertOutputUnits(ConversionType.Concentration, Airways[K16].RoadEndContamConc) * 100;
-                            K46 = ConvertOutputUnits(ConversionType.Temperature, Airways[K16].RoadEndTemperature);
-                            K36 = ConvertOutputUnits(ConversionType.Temperature, Airways[K16].RoadBegTemperature);
-                            K38 = Airways[K16].Number;
-                            COutput.OutMsg(RJ(K38.ToString("0"), 6) + "  " + "NO C.V. T(BGG)=" + RJ(K36.ToString(".0"), 7) + ", T(END)=" + RJ(K46.ToString(".0"), 7) + ",          FUME=" +
-                                RJ(K44.ToString(".0000"), 8) + "%.\r\n\r\n");
+                            COutput.OutMsg(RJ(Airways[K16].Number.ToString("0"), 6) + "  " + "NO C.V. T(BGG)="
+                                + RJ(ConvertOutputUnits(ConversionType.Temperature, Airways[K16].RoadBegTemperature).ToString(".0"), 7) + ", T(END)="
+                                + RJ(ConvertOutputUnits(ConversionType.Temperature, Airways[K16].RoadEndTemperature).ToString(".0"), 7) + ",          FUME="
+                                + RJ((ConvertOutputUnits(ConversionType.Concentration, Airways[K16].RoadEndContamConc) * 100).ToString(".0000"), 8) + "%.\r\n\r\n");
                         }
                     }
                 }
