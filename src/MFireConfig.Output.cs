@@ -461,7 +461,6 @@ namespace MELVANIA
                                     }
                                 default:
                                     {
-                                        // The value holds a pressure loss as in the US branch.
                                         COutput.OutMsg("AIRWAY" + RJ(Airways[position].Number.ToString("0"), 5) + " OF AIRFLOW RATE"
                                             + RJ(ConvertOutputUnits(ConversionType.Airflow, Airways[position].FlowRate, OutputUnits).ToString("0.") + ".", 7)
                                             + " (M3/S) AND HEADLOSS OF " + RJ(ConvertOutputUnits(ConversionType.Pressure, pressureLoss, OutputUnits).ToString(".000"), 7) + " PA\r\n");
