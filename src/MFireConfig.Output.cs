@@ -13,13 +13,13 @@ namespace MELVANIA
         /// </summary>
         private void MF2_OUTPUT(int section, int reversalReport, int iteration)
         {
-            int airway, item, entry, counter, index, position, current, pick, left, right, slot, sample, passes; // INT16
-            double lag2Spread, sum, spread, candidateSpread, extreme; // REAL
-            int volumeIndex, beaten, reversals, omittedAirway, seedPasses, haltCount; // INT16
-            double smallestSpread, largestSpread, figure, lag3Spread, pressureLoss, meanPressureLoss; // REAL
-            double meanThreshold, headlossThreshold, headlossLimit; // REAL
-            bool chainExtended, frontHeaderWritten, listHeaderWritten, lineOpen; // BOOLEAN
-            string separator; // CHAR
+            int airway, item, entry, counter, index, position, current, pick, left, right, slot, sample, passes;
+            double lag2Spread, sum, spread, candidateSpread, extreme;
+            int volumeIndex, beaten, reversals, omittedAirway, seedPasses, haltCount;
+            double smallestSpread, largestSpread, figure, lag3Spread, pressureLoss, meanPressureLoss;
+            double meanThreshold, headlossThreshold, headlossLimit;
+            bool chainExtended, frontHeaderWritten, listHeaderWritten, lineOpen;
+            string separator;
 
             // headerWritten is true when a section header has already been written. The critical and
             // record sections reset it to false before their loops so the header is written once.
