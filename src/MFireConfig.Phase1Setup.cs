@@ -43,45 +43,33 @@ namespace MELVANIA
                 if ( OutputUnits == EngineeringUnits.Imperial ) {
                     COutput.OutMsg( "\r\n\r\n\r\n THE FOLLOWING AVERAGE VALUES WILL BE USED TO FILL ANY MISSING DATA:"+
                                     "\r\n" );
-                    double TDF = AverageDiffusivity;
-                    COutput.OutMsg( "\r\n THERMAL DIFFUSIVITY OF ROCK " + RJ( TDF.ToString( "#.000" ), 9 ) + "    FT2/HR" );
+                    COutput.OutMsg( "\r\n THERMAL DIFFUSIVITY OF ROCK " + RJ( AverageDiffusivity.ToString( "#.000" ), 9 ) + "    FT2/HR" );
 
-                    double TDROCKCON = AverageConductivity;
-                    COutput.OutMsg( "\r\n ROCK THERMAL CONDUCTIVITY   " + RJ( TDROCKCON.ToString( "#.000" ), 9 ) + "    BTU/(HR*FT*F)" );
+                    COutput.OutMsg( "\r\n ROCK THERMAL CONDUCTIVITY   " + RJ( AverageConductivity.ToString( "#.000" ), 9 ) + "    BTU/(HR*FT*F)" );
 
-                    double TDF1 = AverageFrictionFactor;
-                    COutput.OutMsg( "\r\n FRICTION FACTOR             " + RJ( TDF1.ToString( "0" ), 9 ) + "    1.E-10 LBF*MIN2/FT4" );
+                    COutput.OutMsg( "\r\n FRICTION FACTOR             " + RJ( AverageFrictionFactor.ToString( "0" ), 9 ) + "    1.E-10 LBF*MIN2/FT4" );
 
-                    double TDLENGTH = AverageLength;
-                    COutput.OutMsg( "\r\n AIRWAY LENGTH               " + RJ( TDLENGTH.ToString( "0" ), 9 ) + "    FT" );
+                    COutput.OutMsg( "\r\n AIRWAY LENGTH               " + RJ( AverageLength.ToString( "0" ), 9 ) + "    FT" );
 
-                    double TSCRATE = AverageCrossSection;
-                    COutput.OutMsg( "\r\n SECTIONAL AREA              " + RJ( TSCRATE.ToString( "#.000" ), 9 ) + "    FT2" );
+                    COutput.OutMsg( "\r\n SECTIONAL AREA              " + RJ( AverageCrossSection.ToString( "#.000" ), 9 ) + "    FT2" );
 
-                    double TPERIMETER = AveragePerimiter;
-                    COutput.OutMsg( "\r\n PERIMETER                   " + RJ( TPERIMETER.ToString( "#.000" ), 9 ) + "    FT" + "\r\n\r\n" );
+                    COutput.OutMsg( "\r\n PERIMETER                   " + RJ( AveragePerimiter.ToString( "#.000" ), 9 ) + "    FT" + "\r\n\r\n" );
                 }
 
                 else {
                     COutput.OutMsg( "\r\n\r\n\r\n THE FOLLOWING AVERAGE VALUES WILL BE USED TO FILL ANY MISSING DATA:"+
                                     "\r\n" );
-                    double TDF = ConvertOutputUnits( ConversionType.ThermalDiffusivity, AverageDiffusivity, OutputUnits );
-                    COutput.OutMsg( "\r\n THERMAL DIFFUSIVITY OF ROCK  " + RJ( TDF.ToString( "#.000" ), 9 ) + " M2/SEC" );
+                    COutput.OutMsg( "\r\n THERMAL DIFFUSIVITY OF ROCK  " + RJ( ConvertOutputUnits( ConversionType.ThermalDiffusivity, AverageDiffusivity, OutputUnits ).ToString( "#.000" ), 9 ) + " M2/SEC" );
 
-                    double TDROCKCON = ConvertOutputUnits( ConversionType.ThermalConductivity, AverageConductivity, OutputUnits );
-                    COutput.OutMsg( "\r\n ROCK THERMAL CONDUCTIVITY    " + RJ( TDROCKCON.ToString( "#.000" ), 9 ) + " W/M*DEG.C" );
+                    COutput.OutMsg( "\r\n ROCK THERMAL CONDUCTIVITY    " + RJ( ConvertOutputUnits( ConversionType.ThermalConductivity, AverageConductivity, OutputUnits ).ToString( "#.000" ), 9 ) + " W/M*DEG.C" );
 
-                    double TDF1 = ConvertOutputUnits( ConversionType.FrictionFactor, AverageFrictionFactor, OutputUnits );
-                    COutput.OutMsg( "\r\n FRICTION FACTOR              " + RJ( TDF1.ToString( "0" ), 9 ) + " 1.E-10 KG/M3" );
+                    COutput.OutMsg( "\r\n FRICTION FACTOR              " + RJ( ConvertOutputUnits( ConversionType.FrictionFactor, AverageFrictionFactor, OutputUnits ).ToString( "0" ), 9 ) + " 1.E-10 KG/M3" );
 
-                    double TDLENGTH = ConvertOutputUnits( ConversionType.Length, AverageLength, OutputUnits );
-                    COutput.OutMsg( "\r\n AIRWAY LENGTH                " + RJ( TDLENGTH.ToString( "0" ), 9 ) + " M" );
+                    COutput.OutMsg( "\r\n AIRWAY LENGTH                " + RJ( ConvertOutputUnits( ConversionType.Length, AverageLength, OutputUnits ).ToString( "0" ), 9 ) + " M" );
 
-                    double TSCRATE = ConvertOutputUnits( ConversionType.Area, AverageCrossSection, OutputUnits );
-                    COutput.OutMsg( "\r\n SECTIONAL AREA               " + RJ( TSCRATE.ToString( "#.000" ), 9 ) + " M2" );
+                    COutput.OutMsg( "\r\n SECTIONAL AREA               " + RJ( ConvertOutputUnits( ConversionType.Area, AverageCrossSection, OutputUnits ).ToString( "#.000" ), 9 ) + " M2" );
 
-                    double TPERIMETER = ConvertOutputUnits( ConversionType.Length, AveragePerimiter, OutputUnits );
-                    COutput.OutMsg( "\r\n PERIMETER                    " + RJ( TPERIMETER.ToString( "#.000" ), 9 ) + " M" + "\r\n\r\n" );
+                    COutput.OutMsg( "\r\n PERIMETER                    " + RJ( ConvertOutputUnits( ConversionType.Length, AveragePerimiter, OutputUnits ).ToString( "#.000" ), 9 ) + " M" + "\r\n\r\n" );
                 }
             } 
 
