@@ -25,12 +25,9 @@ namespace MELVANIA
             // record sections reset it to false before their loops so the header is written once.
             bool headerWritten = true;
 
-            // airway = KAN -> 01538;
             airway = NumOfAirways;
 
-            // INT16[] halt = new INT16[KAN];
             int[] halt = new int[airway];
-            // REAL[] C = new REAL[KAN];
             double[] C = new double[airway];
 
             // counter is the detected cycle length (0 when none). haltCount is how many entries of halt
@@ -48,7 +45,6 @@ namespace MELVANIA
                 // print the current values.
                 if (section != 1)
                 {
-                    // DO 2130 current = 1 TO KAN;
                     current = 0;
                     pressureLoss = 0;
                     // Airways with Type > 0 and Type != 10 take Resistance directly as their loss.
@@ -57,24 +53,19 @@ namespace MELVANIA
                     // gives 10000*2*10000*1e-10 = 0.02.
                     while (current < NumOfAirways)
                     {
-                        // IF (KA(current) -> 01208 > 0) & (KA(current)->01208 != 10) THEN
                         if (Airways[current].Type > 0 && Airways[current].Type != 10)
                         {
-                            // KA(current) -> 00014 = KA(current) -> 00258;
                             Airways[current].PressureLoss = Airways[current].Resistance;
                         }
                         else
                         {
-                            // KA(current) -> 00014 = ABS(KA(current) -> 00066) * KA(current) -> 00258 * KA(current) -> 00066 * 0.0000000001;
                             Airways[current].PressureLoss = Math.Abs(Airways[current].FlowRate) * (Airways[current].Resistance * Airways[current].FlowRate) * 0.0000000001;
                         }
-                        // pressureLoss = pressureLoss + KA(current) -> 00014;
                         pressureLoss = Airways[current].PressureLoss + pressureLoss;
 
                         ++current;
-                    } // END;
+                    }
 
-                    // meanPressureLoss = pressureLoss / KAN;
                     meanPressureLoss = pressureLoss / NumOfAirways;
 
                     // The oscillation analysis runs only when the iteration limit was reached
@@ -221,7 +212,7 @@ namespace MELVANIA
                             ++seedPasses;
                             if (seedPasses > 3)
                                 break;
-                        } // END;
+                        }
 
                         lag2Spread = 0;
                         lag3Spread = 0;
