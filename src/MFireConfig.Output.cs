@@ -13,7 +13,7 @@ namespace MELVANIA
         /// </summary>
         private void MF2_OUTPUT(int section, int reversalReport, int iteration)
         {
-            int airway, item, entry, counter, index, position, current, pick, left, right, slot, sample, passes;
+            int airway, item, entry, counter, index, position, current, pick, left, right, slot, sample, haltIndex;
             double lag2Spread, sum, spread, candidateSpread, extreme;
             int volumeIndex, beaten, reversals, omittedAirway, seedPasses, haltCount;
             double smallestSpread, largestSpread, figure, lag3Spread, pressureLoss, meanPressureLoss;
@@ -217,14 +217,14 @@ namespace MELVANIA
                         lag2Spread = 0;
                         lag3Spread = 0;
                         spread = 0;
-                        passes = 0;
+                        haltIndex = 0;
                         // For each collected airway, sums the mean squared differences between
                         // temperatures that are 2, 3 and 4 iterations apart. Over the 10 samples
                         // that gives 8, 7 and 6 pairs, matching the divisors 0.125, 7 and 6. A
                         // small value at a lag means the pattern repeats with that period.
-                        while (passes < entry)
+                        while (haltIndex < entry)
                         {
-                            current = halt[passes];
+                            current = halt[haltIndex];
                             // Restores the sign that marked the airway during the search, so later
                             // output shows positive airway numbers.
                             Airways[current].Number = Math.Abs(Airways[current].Number);
@@ -257,7 +257,7 @@ namespace MELVANIA
                             }
 
                             spread = sum / 6 + spread;
-                            ++passes;
+                            ++haltIndex;
                         }
 
                         // Averages over the collected airways, entry of them. If entry were 0 the divisions
@@ -390,8 +390,6 @@ namespace MELVANIA
                         OmittedAirwayIndex = 0;
                     }
 
-                    // passes keeps the iteration count for the messages below.
-                    passes = iteration;
                     COutput.OutMsg("\r\n\r\n\r\n\r\n                    TIME AT " + RJ(TimeAfterEvent.ToString("0.") + ".", 6) + " SEC. AFTER EVENT\r\n\r\n\r\n");
 
                     COutput.OutData("\"ELAPSED TIME\", " + TimeAfterEvent.ToString("0.") + "\r\n");
@@ -459,7 +457,7 @@ namespace MELVANIA
                                         break;
                                     }
                             }
-                            COutput.OutMsg(" HAD ITS AIRFLOW DIRECTION REVERSED " + RJ(reversals.ToString("0"), 3) + " TIMES IN" + RJ(passes.ToString("0"), 3) + " ITERATIONS\r\n");
+                            COutput.OutMsg(" HAD ITS AIRFLOW DIRECTION REVERSED " + RJ(reversals.ToString("0"), 3) + " TIMES IN" + RJ(iteration.ToString("0"), 3) + " ITERATIONS\r\n");
                         }
 
                         // position is the iteration number just before the last 10, so the column
@@ -585,7 +583,7 @@ namespace MELVANIA
                             if (OutputUnits == EngineeringUnits.Imperial)
                             {
                                 COutput.OutMsg("\r\n\r\n\r\n\r\n\r\n THRESHOLD IN ACCURACY (SUM OF NVP CORRECTIONS PER MESH < 2.E-4 IN.W.G.)\r\n");
-                                COutput.OutMsg(" SATISFIED. CURRENT SUMFNV PER MESH" + RJ((SumOfNVPCorrection / NumOfMeshes).ToString(".000000"), 9) + " IN.W.G.,   ITERATIONS " + RJ(passes.ToString("0"), 5)
+                                COutput.OutMsg(" SATISFIED. CURRENT SUMFNV PER MESH" + RJ((SumOfNVPCorrection / NumOfMeshes).ToString(".000000"), 9) + " IN.W.G.,   ITERATIONS " + RJ(iteration.ToString("0"), 5)
                                     + "\r\n");
                             }
                             else
@@ -595,7 +593,7 @@ namespace MELVANIA
                                 // mesh count. The US branch divides without converting.
                                 COutput.OutMsg(" SATISFIED. CURRENT SUMFNV PER MESH"
                                     + RJ((ConvertOutputUnits(ConversionType.Pressure, SumOfNVPCorrection, OutputUnits) / NumOfMeshes).ToString(".000000"), 9) + " Pa,   ITERATIONS "
-                                    + RJ(passes.ToString("0"), 5) + "\r\n");
+                                    + RJ(iteration.ToString("0"), 5) + "\r\n");
                             }
                         }
 
@@ -606,14 +604,14 @@ namespace MELVANIA
                             if (OutputUnits == EngineeringUnits.Imperial)
                             {
                                 COutput.OutMsg("\r\n\r\n\r\n\r\n\r\n THRESHOLD IN ACCURACY (SUM OF NVP CORRECTIONS PER MESH<2.E-4 IN. W.G.)\r\n");
-                                COutput.OutMsg(" NOT SATISFIED. CURRENT SUMFNV:" + RJ((SumOfNVPCorrection / NumOfMeshes).ToString(".000000"), 9) + " IN.W.G., ITER." + RJ(passes.ToString("0"), 5) + "\r\n");
+                                COutput.OutMsg(" NOT SATISFIED. CURRENT SUMFNV:" + RJ((SumOfNVPCorrection / NumOfMeshes).ToString(".000000"), 9) + " IN.W.G., ITER." + RJ(iteration.ToString("0"), 5) + "\r\n");
                             }
                             else
                             {
                                 COutput.OutMsg("\r\n\r\n\r\n\r\n\r\n THRESHOLD IN ACCURACY (SUM OF NVP CORRECTIONS PER MESH<49.8 mPa)\r\n");
                                 COutput.OutMsg(" NOT SATISFIED. CURRENT SUMFNV:"
                                     + RJ((ConvertOutputUnits(ConversionType.Pressure, SumOfNVPCorrection, OutputUnits) / NumOfMeshes).ToString(".000000"), 9) + " Pa, ITER."
-                                    + RJ(passes.ToString("0"), 5) + "\r\n");
+                                    + RJ(iteration.ToString("0"), 5) + "\r\n");
                             }
                         }
                     }
